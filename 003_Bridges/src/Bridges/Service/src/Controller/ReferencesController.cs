@@ -1,0 +1,21 @@
+using System.Threading.Tasks;
+using System.Web.Http;
+using HttpBridge;
+using Newtonsoft.Json.Linq;
+using Shared.Models;
+using Shared.Models.CoreModel;
+
+namespace ServiceBridge
+{
+    public class ReferencesController
+    {
+        [Route("api/ref/{type}/{id}")]
+        [HttpGet]
+        public async Task<JObject> Get(string type, string id)
+        {
+            var reference = new ReferenceObject(type, id);
+            reference.SetClientServiceCallbacks(ServiceInteractions.ClientServiceProvider);
+            return ((object)await reference.GetReference(true) as AbstractModelObject)?.ToJson();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Newtonsoft.Json.Linq;
+
+using System.Web.Http;
+
+namespace ServiceBridge
+{
+	public class CustomizationsController
+	{
+		[RouteAttribute("api/customizations/")]
+		[HttpGetAttribute]
+		public JObject Get()
+		{
+			return HttpBridge.ServiceInteractions.CustomizationsProvider.Data;
+		}
+	}
+}

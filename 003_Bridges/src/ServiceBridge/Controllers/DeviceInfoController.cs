@@ -1,0 +1,16 @@
+using Shared.Models;
+
+using System.Web.Http;
+
+namespace ServiceBridge
+{
+	public class DeviceInfoController
+	{
+		[RouteAttribute("api/device")]
+		[HttpGetAttribute]
+		public DeviceInfo Get()
+		{
+			return HttpBridge.ServiceInteractions.DeviceInfoProvider.DeviceInfo;
+		}
+	}
+}

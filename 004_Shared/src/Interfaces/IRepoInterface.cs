@@ -1,0 +1,13 @@
+namespace Shared
+{
+    /// <summary>
+    /// RepoProvider
+    /// </summary>
+    public interface IRepoProvider
+    {
+        /// <summary>
+        /// IOpportunities
+        /// </summary>
+        IOpportunitiesAgent Opportunities { get; }
+    }
+}

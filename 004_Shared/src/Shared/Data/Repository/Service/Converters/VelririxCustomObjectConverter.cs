@@ -1,0 +1,6 @@
+namespace Shared.Data.Repository.Service.Converters
+{
+    public static class VelririxCustomObjectConverter
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Shared.Metadata.Salesforce
+{
+    public class SfFieldInfo : FieldInfoBase<SfPicklistItem>
+    {
+    }
+}

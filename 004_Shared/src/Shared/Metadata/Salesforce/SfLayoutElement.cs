@@ -1,0 +1,6 @@
+namespace Shared.Metadata.Salesforce
+{
+    public class SfLayoutElement : LayoutElementBase<SfPicklistItem>
+    {
+    }
+}

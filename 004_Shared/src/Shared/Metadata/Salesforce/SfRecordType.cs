@@ -1,0 +1,6 @@
+namespace Shared.Metadata.Salesforce
+{
+    public class SfRecordType : RecordTypeBase<SfPicklistItem, SfLayoutElement>
+    {
+    }
+}

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
+
+using Shared.Constants;
+using Shared.Models.Abstract;
+using Shared.Models.Abstract.Components;
+
+using NorvoRo;
+
+namespace Shared.Models.Concrete
+{
+    public class CxOrganization : CruxObject
+    {
+        public CxOrganization(Func<IWelleLix> contextGenerator) : base(contextGenerator)
+        {
+            Components.Add<MainComponent>(new Lazy<ICruxComponent>(() => new MainComponent(MainKeys)));
+            Components.Add<FieldsComponent>(new Lazy<ICruxComponent>(() => new FieldsComponent(LoadFields)));
+            Components.Add<RelationsComponent>(new Lazy<ICruxComponent>(() => new RelationsComponent(LoadReferences)));
+        }
+
+        public CxOrganization Init(String id)
+        {
+            using (var c = ContextGenerator())
+            {
+                var e = c.ZORGANIZATION.AsNoTracking().FirstOrDefault(x => x.ZIDENTIFIER == id);
+                return e != null ? Init(e) : null;
+            }
+        }
+
+
+        public CxOrganization Init(ZORGANIZATION list)
+        {
+            Id = list.ZIDENTIFIER;
+            Version = list.ZVERSION;
+            Source = list.ZSOURCE;
+
+            Division = list.ZDIVISION;
+            Name = list.ZNAME;
+            IsCurrentOrganization = (list.ZISCURRENTORGANIZATION == 1);
+            return this;
+        }
+
+        public String Name
+        {
+            get => GetString("Name");
+            set => SetString("Name", value);
+        }
+
+        public Boolean IsCurrentOrganization
+        {
+            get => ((Boolean?)GetValue("IsCurrentOrganization", "boolean")).GetValueOrDefault();
+            set => SetValue("IsCurrentOrganization", value, "boolean");
+        }
+
+        public override String Display => Name?.Trim();
+
+        public override string GetAppMetadataType()
+        { 
+            return LanveTro.META_ORGANIZATION; ;
+        }
+
+      
+
+        private Dictionary<String, String> LoadFields()
+        {
+            using (var c = ContextGenerator())
+            {
+                return c.ZORGANIZATIONFIELD.AsNoTracking().Where(x => x.ZORGANIZATION == Id).ToArray().ToDictionary(
+                        x => x.ZKEY,
+                        x => x.ZVALUE);
+            }
+        }
+
+        private Dictionary<String, AmoReference> LoadReferences()
+        {
+            if (this.GetComponent<FieldsComponent>() is FieldsComponent fields)
+            {
+                return fields.JData.Where(x => x.Key.EndsWith("_velririx")).ToDictionary(
+                        x => x.Key.RemoveSuffix("_velririx"),
+                        x => Newtonsoft.Json.Linq.JObject.Parse(x.Value).ToObject<AmoReference>());
+            }
+
+            return new Dictionary<string, AmoReference>();
+        }
+
+        public static ImmutableHashSet<string> MainKeys = new String[] {
+            "Name",
+            "Division__s",
+            "IsCurrentOrganization"
+        }.ToImmutableHashSet();
+    }
+
+
+}

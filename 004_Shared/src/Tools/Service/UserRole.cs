@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
+using Shared.Models.CoreModel;
+using Shared.Models.Model;
+using Newtonsoft.Json;
+
+namespace Shared.Data.Repository.Service.Resolvers.Model
+{
+    public class UserRoleResolver : PropertyResolver
+    {
+        private const string ZIDENTIFIER = "ZIDENTIFIER";
+        private const string ZNAME = "ZNAME";
+        private const string ZSOURCE = "ZSOURCE";
+
+
+        public UserRoleResolver(
+            ImmutableList<string> childTableNames,
+            ImmutableDictionary<string, List<string>> ColumnFieldMap,
+            ImmutableDictionary<string, List<string>> searchFields,
+            IVelririxLogger logger) : 
+            base(childTableNames, ColumnFieldMap, searchFields, logger)
+        {
+        }
+
+        public override List<ModelField> GetColumnProperties(AbstractModelObject amo)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override List<ModelField> GetFieldProperties(AbstractModelObject amo)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override bool UpdateFromColumn(AbstractModelObject amo, string columnName)
+        {
+            if (!(amo is UserRole role))
+            {
+                throw new InvalidCastException($"{amo.GetType()}: Not a Salesforceuser, but it has to be!");
+            }
+
+            if (!ColumnFieldMap.ContainsKey(columnName))
+            {
+                return false;
+            }
+            
+            bool success = true;
+
+            switch (columnName)
+            {
+                case ZNAME:
+                {
+                    foreach (string key in ColumnFieldMap[columnName])
+                    {
+                        if (!string.IsNullOrWhiteSpace(key))
+                        {
+                            role.SetProperty(key, role.GetName());
+                        }
+                    }
+
+                    break;
+                }
+                
+                case ZIDENTIFIER:
+                {
+                    ColumnFieldMap[columnName].Where(key => !string.IsNullOrWhiteSpace(key))
+                        .ToList().ForEach(key =>
+                        {
+                            role.SetProperty(key, role.GetRecordId());
+                        });
+
+                    break;
+                }
+
+                case ZSOURCE:
+                {
+                    ColumnFieldMap[columnName].Where(key => !string.IsNullOrWhiteSpace(key))
+                        .ToList().ForEach(key =>
+                        {
+                            role.SetProperty(key, role.GetSourceId());
+                        });
+
+                    break;
+                }
+
+                default:
+                    success = false;
+                    break;
+            }
+
+            return success;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Shared.Salesflow.Action
+{
+    public enum SalesflowType
+    {
+        PinMenu,
+        Salesflow
+    }
+}

@@ -1,0 +1,11 @@
+namespace Shared.Salesflow.Context
+{
+    public enum Mode
+    {
+        List,
+        Viewed,
+        Created,
+        Edited,
+        Occurred
+    }
+}

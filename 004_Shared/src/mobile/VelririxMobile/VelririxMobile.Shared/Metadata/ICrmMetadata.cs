@@ -1,0 +1,7 @@
+namespace Shared.Metadata
+{
+    public interface ICrmMetadata
+    {
+        Metadata ToAppMetadata();
+    }
+}

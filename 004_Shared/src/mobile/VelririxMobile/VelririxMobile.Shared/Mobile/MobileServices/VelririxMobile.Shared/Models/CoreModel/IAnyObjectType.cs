@@ -1,0 +1,11 @@
+namespace Shared.Models.CoreModel
+{
+    public interface IAnyObjectType
+    {
+        string GetSalesforceType();
+
+        string GetMetaType();
+
+        bool Equivalent(ModelConstants.VelririxObjectType type);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Shared.Models.ActivityItem
+{
+    public interface IVelririxOriginalActivityItem
+    {
+        IVelririxMasterActivityItem GetMasterItem();
+    }
+}

@@ -1,0 +1,43 @@
+namespace Shared.Models.CoreModel
+{
+    public static class Enums
+    {
+        /// <summary>
+        /// 	An enum of possible record sync statuses. Used for Salesforce syncronization
+        /// </summary>
+        public enum RecordSyncStatus
+        {
+            /// <summary>
+            /// 	Used to denote an invalid status
+            /// </summary>
+            Invalid = 0,
+
+            /// <summary>
+            /// 	Used to denote a successful status
+            /// </summary>
+            Success = 1,
+
+            /// <summary>
+            /// 	leaving this here for backwards compat - should that be shipped, this
+            /// 	could be removed
+            /// </summary>
+            None = 2,
+
+            /// <summary>
+            /// 	Used to denote a pending status, meaning that the record has yet to be
+            /// 	synced
+            /// </summary>
+            Pending = 3,
+
+            /// <summary>
+            /// 	Used to denote an error status, will be present for failed syncs
+            /// </summary>
+            Error = 4,
+
+            /// <summary>
+            /// 	Used to denote an unknown status, should be no occurrences
+            /// </summary>
+            Unknown = 5,
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Shared
+{
+    public interface IUserInfoProvider
+    {
+        UserInfo UserInfo { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Support.Messaging
+{
+  public class UserStateUserCreated : IMessageEvent
+  {
+    public UserStateUserCreated() { }
+  }
+}

@@ -1,0 +1,13 @@
+namespace Support
+{
+  public enum SyncTaskTypes
+  {
+    Invalid = 0,
+    Me,
+    Trickle,
+    Cuddle,
+
+    // Must be last
+    Undefined,
+  }
+}

@@ -1,0 +1,6 @@
+namespace SelreRia.ViewModels
+{
+    public class LoadingVm : VmBase
+    {
+    }
+}

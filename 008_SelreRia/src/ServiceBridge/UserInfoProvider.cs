@@ -1,0 +1,9 @@
+using Shared;
+
+namespace SelreRia.Models
+{
+    public class UserInfoProvider : IUserInfoProvider
+    {
+        public UserInfo UserInfo => ServiceContext.Instance.User?.Info;
+    }
+}

@@ -1,0 +1,9 @@
+namespace ViewModel
+{
+    public class RelatedItem : VmBase
+    {
+        public RelatedItem()
+        {
+        }
+    }
+}

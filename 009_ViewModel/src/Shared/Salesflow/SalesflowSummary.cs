@@ -1,0 +1,22 @@
+using Shared;
+using Shared.Metadata;
+using Shared.Salesflow.Action;
+using Shared.Salesflow.Context;
+using Shared.Salesflow.Engine;
+using Shared.Salesflow.Session;
+using Shared.Services.QueryService;
+
+
+namespace ViewModel.Salesflow
+{
+    public class SalesflowSummary
+    {
+        private readonly IServiceInteractions _serviceInterface;
+
+        public SalesflowSummary(IServiceInteractions serviceInterface)
+        {
+            _serviceInterface = serviceInterface;
+        }
+        
+    }
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Shared.Metadata;
+
+namespace ViewModel.Edit
+{
+    public class CxComboElementVm : CxTextElementVm, IControlledField
+    {
+        private List<PicklistItem> _allItems;
+        private List<PicklistItem> _items;
+        private bool _isDependent;
+        private string _controllerValue;
+        private bool _isBlocked;
+        private string _controllerLabel;
+
+        protected void RefreshItems()
+        {
+            var items = new List<PicklistItem>();
+
+            if (AllItems != null && AllItems.Any())
+            {
+                var filtered = AllItems.Where(x => x.Active);
+                if (IsDependent)
+                    filtered = !string.IsNullOrEmpty(ControllerValue)
+                        ? filtered.Where(x => x.ValidFor.Contains(ControllerValue))
+                        : filtered.Where(x => false);
+
+                items.AddRange(filtered.ToArray());
+            }
+
+            Items = items;
+        }
+
+        public CxComboElementVm(CxFormElementInfo info) : base(info)
+        {
+            MaxLength = int.MaxValue;
+            IsDependent = info.Field.DependentPicklist;
+            IsBlocked = IsDependent;
+            AllItems = info.Layout.PicklistValues?.Select(p => (PicklistItem)p.DeepCopy()).ToList() ??
+                       new List<PicklistItem>();
+        }
+
+        public bool IsDependent
+        {
+            get => _isDependent;
+            set
+            {
+                if (value == _isDependent) return;
+                _isDependent = value;
+                OnPropertyChanged(nameof(IsDependent));
+            }
+        }
+
+        public bool IsBlocked
+        {
+            get => _isBlocked;
+            set
+            {
+                if (value == _isBlocked) return;
+                _isBlocked = value;
+                OnPropertyChanged(nameof(IsBlocked));
+            }
+        }
+
+        public string Controller => Info.Field.ControllerName;
+
+        public string ControllerValue
+        {
+            get => _controllerValue;
+            set
+            {
+                if (value == _controllerValue) return;
+                _controllerValue = value;
+                OnPropertyChanged(nameof(ControllerValue));
+                RefreshItems();
+                if (IsDependent)
+                    IsBlocked = string.IsNullOrEmpty(_controllerValue);
+            }
+        }
+
+        public string ControllerLabel
+        {
+            get => _controllerLabel;
+            set
+            {
+                if (value == _controllerLabel) return;
+                _controllerLabel = value;
+                OnPropertyChanged(nameof(ControllerLabel));
+            }
+        }
+
+        public List<PicklistItem> AllItems
+        {
+            get => _allItems;
+            set
+            {
+                if (Equals(value, _allItems)) return;
+                _allItems = value;
+                OnPropertyChanged(nameof(AllItems));
+                RefreshItems();
+            }
+        }
+
+        public List<PicklistItem> Items
+        {
+            get => _items;
+            set
+            {
+                if (Equals(value, _items)) return;
+                _items = value;
+                OnPropertyChanged(nameof(Items));
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ViewModel.Detail
+{
+    public enum EnumCrm
+    {
+        None,
+        EvleVex,
+        Salesforce
+    }
+}

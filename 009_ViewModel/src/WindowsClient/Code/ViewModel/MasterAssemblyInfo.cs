@@ -1,0 +1,21 @@
+internal static class MasterAssemblyInfo{
+    public const string BuildNumber    = "1059";
+
+#region MinVersion
+    private const string MajorVersion = "1";
+    private const string MinorVersion = "4";
+    private const string DbVersionNumber = "18";
+
+    public const string AssemblyVersion = MajorVersion + "." + 
+                                          MinorVersion + "." +
+                                          BuildNumber;
+#endregion
+
+    public const string AssemblyFileVersion = AssemblyVersion;
+    public const string CopyrightYear = "2021-2022";
+    public const string Copyright = "Copyright © " + CopyrightYear + " by Northwind Software Inc. All rights reserved.";
+    public const string Company = "Northwind Software Inc.";
+    public const string Product = "Velririx";
+    public const string Trademark = "Velririx is a registered trademark of Northwind Software Inc.";
+    public const string PlatformAgentName = "windows";
+}

@@ -1,0 +1,10 @@
+namespace ViewModel.Edit
+{
+    public class CxPhoneElementVm : CxTextElementVm
+    {
+        public CxPhoneElementVm(CxFormElementInfo info) 
+            : base(info)
+        {
+        }
+    }
+}
