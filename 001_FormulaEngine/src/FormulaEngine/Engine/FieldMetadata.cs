@@ -1,4 +1,3 @@
-using FormulaEngine.AntlrParser.Runtime.Misc;
 using FormulaEngine.Engine.Function;
 using System;
 

@@ -29,9 +29,9 @@ namespace FormulaEngine.Tests
                 {
                     _before = 0;
                 }
-                else if (value >= 9)
+                else if (value >= 18)
                 {
-                    _before = 9;
+                    _before = 18;
                 }
                 else
                 {

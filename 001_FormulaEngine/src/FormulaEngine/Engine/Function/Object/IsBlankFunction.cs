@@ -26,7 +26,7 @@ namespace FormulaEngine.Engine.Function.Object
                 case string str when metadata != null && metadata.Type == FormulaFieldType.PickList:
                     return Result.FromError("Incorrect argument type for function 'IsBlank()'.");
                 case string str:
-                    return Result.FromValue(string.IsNullOrWhiteSpace(str));
+                    return Result.FromValue(string.IsNullOrEmpty(str));
                 case System.DateTime _:
                     return Result.FromValue(false, FormulaFieldType.Boolean);
                 default:
