@@ -9,7 +9,7 @@ using System.Web.Http;
 namespace ServiceBridge
 {
 	
-	public class AssistanceController
+	public class AssistanceController : ApiController
 	{
 		
 		[RouteAttribute("api/assistant/history")]

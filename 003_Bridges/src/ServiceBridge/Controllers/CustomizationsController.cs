@@ -4,7 +4,7 @@ using System.Web.Http;
 
 namespace ServiceBridge
 {
-	public class CustomizationsController
+	public class CustomizationsController : ApiController
 	{
 		[RouteAttribute("api/customizations/")]
 		[HttpGetAttribute]

@@ -4,7 +4,7 @@ using System.Web.Http;
 
 namespace ServiceBridge
 {
-	public class DeviceInfoController
+	public class DeviceInfoController : ApiController
 	{
 		[RouteAttribute("api/device")]
 		[HttpGetAttribute]

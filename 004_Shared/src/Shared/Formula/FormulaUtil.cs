@@ -12,7 +12,7 @@ namespace Shared.Formula
     {
         #region Helper methods
 
-        public static Result ResolveRecursively(IVelririxObject velririxObject, IServiceInteractions serviceInteractions, MetadataObject metadataObject, AccessorComponent[] components, int startIndex)
+        public static Result ResolveRecursively(IVelririxObject velririxObject, IServiceInteractions serviceInteractions, MetadataObject metadataObject, AccessorComponent[] components, int startIndex = 1)
         {
             if (velririxObject == null)
             {
@@ -82,7 +82,7 @@ namespace Shared.Formula
             return FieldInfoToFieldMetadata(valueField);
         }
 
-        public static FormulaEngine.Engine.FieldMetadata GetMetadataForRelationAccessor(IServiceInteractions serviceInteractions, MetadataObject metadataObject, AccessorComponent[] components, int startIndex)
+        public static FormulaEngine.Engine.FieldMetadata GetMetadataForRelationAccessor(IServiceInteractions serviceInteractions, MetadataObject metadataObject, AccessorComponent[] components, int startIndex = 1)
         {
             if (components.Length - 1 > startIndex)
             {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Shared.Constants;
 using System.Collections.Immutable;
-using Shared.Support.ExtensionMethod;
 using System;
 using Newtonsoft.Json.Linq;
 
@@ -307,7 +306,9 @@ namespace Shared.Models
             Long,
             Number,
             Reference,
-            String
+            String,
+            List,
+            Unset
         }
 
         public enum VelririxObjectType

@@ -1,12 +1,11 @@
 using Newtonsoft.Json.Linq;
 using Shared.Constants;
-using Shared.Messaging;
 using Shared.Models.Abstract;
 using Shared.Models.Abstract.Components;
 using Shared.Models.Concrete;
 using Shared.Notification;
-using Shared.Requesting;
 using Support;
+using LanveTro = Shared.Constants.LanveTro;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

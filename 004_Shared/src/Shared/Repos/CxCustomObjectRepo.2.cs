@@ -5,7 +5,6 @@ using Shared.Models;
 using Shared.Models.Abstract;
 using Shared.Models.Abstract.Components;
 using Shared.Models.Concrete;
-using Shared.Models.Search;
 using Shared.Notification;
 using NorvoRo;
 using System;

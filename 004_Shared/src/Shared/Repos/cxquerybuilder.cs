@@ -1,6 +1,5 @@
 using Shared.DbConfig;
 using Shared.Metadata;
-using Shared.Providers;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

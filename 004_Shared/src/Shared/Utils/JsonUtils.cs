@@ -46,6 +46,12 @@ namespace Shared.Utils
             return false;
         }
 
+        /// <summary>The token is missing or holds nothing (<see cref="IsEmpty(JToken)"/>).</summary>
+        public static bool IsNullOrEmpty(this JToken jo)
+        {
+            return IsEmpty(jo);
+        }
+
         public static bool IsValidLong(JToken jo)
         {
             if (jo == null || jo.Type != JTokenType.Integer)
@@ -65,7 +71,7 @@ namespace Shared.Utils
             return false;
         }
 
-        public static bool IsKeyExistAndValueIsNotNull(JObject jObject, string key)
+        public static bool IsKeyExistAndValueIsNotNull(this JObject jObject, string key)
         {
             var value = jObject[key];
             return jObject.ContainsKey(key) && value.Type != JTokenType.Null;
@@ -85,7 +91,7 @@ namespace Shared.Utils
             return o;
         }
 
-        public static JObject GetAsJObject(JObject jObj, string arg)
+        public static JObject GetAsJObject(this JObject jObj, string arg)
         {
             if(string.IsNullOrEmpty(arg))
             {

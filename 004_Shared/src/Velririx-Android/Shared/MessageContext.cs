@@ -27,7 +27,9 @@ namespace Shared.Assistant
             Invalid,
             File,
             Text,
-            Undefined
+            Undefined,
+
+            Image = File
         }
 
         public static Origin OriginFromByte(byte value)

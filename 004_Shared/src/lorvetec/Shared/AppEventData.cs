@@ -81,7 +81,7 @@ namespace Shared
     public class DataModifiedEvent : AppEventData
     {
 
-        public DataModifiedEvent(ModifiedItem[] modifiedItems)
+        public DataModifiedEvent(params ModifiedItem[] modifiedItems)
         {
             ModifiedItems = modifiedItems;
             Event = AppEvent.DataModified;
@@ -104,7 +104,17 @@ namespace Shared
         {
             Create,
             Edit,
-            Delete
+            Delete,
+            IdChange,
+            Merged,
+            Reference,
+
+            Created = Create,
+            Insert = Create,
+            Modified = Edit,
+            Update = Edit,
+            Updated = Edit,
+            Deleted = Delete
         }
 
         public class ModifiedItem

@@ -1,6 +1,6 @@
 using Shared.Data.Repository.Interfaces;
 using Shared.Models.CoreModel;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;

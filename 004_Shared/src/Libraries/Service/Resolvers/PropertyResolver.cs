@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
+using Shared.Contact;
 using Shared.Data.Repository.Service.Resolvers.Interfaces;
 using Shared.Models.CoreModel;
 using Shared.Models.Model;
@@ -54,25 +55,25 @@ namespace Shared.Data.Repository.Service.Resolvers
                     }
                     break;
                 case "emails":
-                    foreach (var addressDb in amo.GetCopyOfChildTable<Address>(tableName))
+                    foreach (var addressDb in amo.GetCopyOfChildTable<Email>(tableName))
                     {
                         results.Add(addressDb.Clone<IRecordInChildTable>());
                     }
                     break;
                 case "phones":
-                    foreach (var addressDb in amo.GetCopyOfChildTable<Address>(tableName))
+                    foreach (var addressDb in amo.GetCopyOfChildTable<Phone>(tableName))
                     {
                         results.Add(addressDb.Clone<IRecordInChildTable>());
                     }
                     break;
                 case "relationships":
-                    foreach (var addressDb in amo.GetCopyOfChildTable<Address>(tableName))
+                    foreach (var addressDb in amo.GetCopyOfChildTable<ContactRelationship>(tableName))
                     {
                         results.Add(addressDb.Clone<IRecordInChildTable>());
                     }
                     break;
                 case "roles":
-                    foreach (var addressDb in amo.GetCopyOfChildTable<Address>(tableName))
+                    foreach (var addressDb in amo.GetCopyOfChildTable<OpportunityRole>(tableName))
                     {
                         results.Add(addressDb.Clone<IRecordInChildTable>());
                     }

@@ -1,29 +1,16 @@
 using Newtonsoft.Json;
-using Shared.Helper;
 using Shared.Models.Concrete;
 using System.Collections.Immutable;
 using System.Data;
 using System.Data.Entity;
 using System.Linq;
 using NorvoRo;
-using NorvoRo.DB;
-using Utils;
-using Shared.Extensions;
-using Shared.Reporting.Support;
-using Shared.Reporting;
-using Shared.Extensions.LINQ;
-using Shared.Models.Concrete.Lead;
-using Shared.Extensions.Comparers;
-using Shared.Messaging.Pushables;
-using Shared.Models.Concrete.Account;
-using Shared.Models.Concrete.Contact;
-using Shared.Engines;
 
 namespace Shared.Repos
 {
     public static class CxOpportunityRepoExtensions
     {
-        public static IQueryable<ZOPPORTUNITY> CreateListQuery(this IWelleLix dbContext, string division)
+        public static IQueryable<ZOPPORTUNITY> CreateListQuery(this IWelleLix dbContext, string division = null)
         {
             IQueryable<ZOPPORTUNITY> query = dbContext.ZOPPORTUNITY
                 .AsNoTracking()

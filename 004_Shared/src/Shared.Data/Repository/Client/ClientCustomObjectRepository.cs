@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Shared.Models.CoreModel;
 using NorvoRo;
-using Shared.Data.Service;
 
 namespace Shared.Data.Repository.Client
 {

@@ -80,7 +80,7 @@ namespace Shared.Data.Repository
             }.ToImmutableDictionary();
             
             Logger = LogFactory.Create(this);
-            Resolver = new OrganizationResolver(
+            Resolver = new ProfileResolver(
                 ChildTableNames,
                 ColumnFieldMap,
                 SearchFields,

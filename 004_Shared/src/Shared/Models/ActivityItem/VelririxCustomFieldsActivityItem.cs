@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ServiceInteractions;
 using Shared.Models.Abstract;
 using Shared.Models.Model;
 
@@ -208,7 +207,7 @@ namespace Shared.Models.ActivityItem
             {
                 if (IsSalesforce())  //if we're retrieving Salesforce data, we need the name of the Salesforce instance
                 {
-                    return SourcesProvider.CurrentCrmSource.SourceType;
+                    return SourceProvider.CurrentCrmSource.SourceType;
                 }
 
                 return GetSourceType(); //otherwhwise we will have it locally

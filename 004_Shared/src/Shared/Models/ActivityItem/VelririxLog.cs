@@ -3,7 +3,6 @@ using Shared.Constants;
 using Shared.Utils;
 using System;
 using System.Collections;
-using ServiceInteractions;
 using Shared.Models.Concrete;
 
 namespace Shared.Models.ActivityItem
@@ -160,7 +159,7 @@ namespace Shared.Models.ActivityItem
 
         public override bool IsActivity()
         {
-            CxUser currentUser = AmoRuntime.CurrentUser;
+            CxUser currentUser = ServiceInteractions.AmoRuntime.CurrentUser;
             if (currentUser == null)
             {
                 return false;

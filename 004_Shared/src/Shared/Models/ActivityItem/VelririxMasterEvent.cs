@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using ServiceInteractions;
 using Newtonsoft.Json.Linq;
 using Shared.Utils;
 

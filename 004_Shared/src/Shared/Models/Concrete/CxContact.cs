@@ -220,7 +220,7 @@ namespace Shared.Models.Concrete
                 if (root == null) return null;
 
                 var originals = dbContext
-                    .CreateListQuery(division: root.ZDIVISION)
+                    .CreateListQuery(division: root.ZDIVISION, type: null)
                     .Where(x => x.ZMERGEDCONTACT == root.ZRECORDID)
                     .ToArray()
                     .OrderBy(x => x.ZSOURCE != null ? CxContactRepo.SourcePriority.TryGetValue(x.ZSOURCE.Value, out var priority) ? priority : 100 : 100)

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Shared.Constants;
 using Shared.Models.CoreModel;
-using Shared.Models.SearchModel;
 using Shared.Utils;
 
 namespace Shared.Models.Model

@@ -1,14 +1,10 @@
 using System.Threading.Tasks;
-using Shared.BusinessLogic.Model;
 using Shared.Constants;
 using Shared.Models.CoreModel;
 using Shared.Utils;
 using System.Collections.Generic;
-using Shared.BusinessLogic.ContactsModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Shared.Models.SearchModel;
-using static Shared.Utils.SharedUtils;
 
 namespace Shared.Models.Model
 {
@@ -57,7 +53,7 @@ namespace Shared.Models.Model
             if (icompany != null)
             {
                 // Have a reference so return it
-                _companyObject = await GetByRecordId<Company>(icompany.GetRecordId(), true, true);
+                _companyObject = await ClientServiceProvider.GetParent().RepoFactory.GetContactRepository().GetByRecordId<Company>(icompany.GetRecordId(), true, true);
             }
             else
             {
@@ -69,7 +65,7 @@ namespace Shared.Models.Model
                 // Only grab the model if don't have yet
                 if (this._companyObject == null)
                 {
-                    _companyObject = await GetByRecordId<Company>(_companyId, false, true);
+                    _companyObject = await ClientServiceProvider.GetParent().RepoFactory.GetContactRepository().GetByRecordId<Company>(_companyId, false, true);
                 }
             }
             return _companyObject;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using NuGet.Packaging;
+using Shared.Utils;
 using Shared.Models;
 
 namespace Shared.Salesflow.Action

@@ -8,7 +8,6 @@ using Newtonsoft.Json.Linq;
 using Shared.Constants;
 using Shared.Data.Repository.Service.Converters;
 using Shared.Models.ActivityItem;
-using Shared.Models.ActivityItem.ParcelActivityItems;
 using Shared.Utils;
 using NorvoRo;
 

@@ -35,6 +35,18 @@ namespace Shared.Constants
         public const string FIELD_DELETED_IDENTIFIER = "deleted_identifier";
         public const string FIELD_DEPARTMENT = "Department";
         public const string FIELD_DESCRIPTION = "Description";
+        public const string FIELD_ACTIVITY_DATE = Shared.Models.ActivityItem.VelririxTaskConstants.DATA_ACTIVITY_DATE;
+        public const string DATA_DUE_DATE = Shared.Models.ActivityItem.VelririxTaskConstants.DATA_DUE_AT;
+        public const string DATA_STATUS = Shared.Models.ActivityItem.VelririxTaskConstants.DATA_STATUS;
+        public const string FIELD_SUBJECT_VELRIRIX = Shared.Models.ActivityItem.VelririxCommonEventConstants.SUBJECT_VELRIRIX;
+        public const string FIELD_DESCRIPTION_VELRIRIX = Shared.Models.ActivityItem.VelririxCommonEventConstants.DESCRIPTION_VELRIRIX;
+        public const string FIELD_STARTDATETIME = Shared.Models.ActivityItem.VelririxCommonEventConstants.START_AT_SF;
+        public const string FIELD_STARTDATETIME_VELRIRIX = Shared.Models.ActivityItem.VelririxCommonEventConstants.START_AT_VELRIRIX;
+        public const string FIELD_ENDDATETIME = Shared.Models.ActivityItem.VelririxCommonEventConstants.END_AT_SF;
+        public const string FIELD_ENDDATETIME_VELRIRIX = Shared.Models.ActivityItem.VelririxCommonEventConstants.END_AT_VELRIRIX;
+        public const string FIELD_IS_ALL_DAY_EVENT_VELRIRIX = Shared.Models.ActivityItem.VelririxCommonEventConstants.ALL_DAY_VELRIRIX;
+        public const string FIELD_LOCATION = Shared.Models.ActivityItem.VelririxCommonEventConstants.LOCATION_SF;
+        public const string FIELD_LOCATION_VELRIRIX = Shared.Models.ActivityItem.VelririxCommonEventConstants.LOCATION_VELRIRIX;
         public const string FIELD_DETACHED_FIELD_KEYS = "detached_fields";
         public const string FIELD_DUE_DATE = "Due Date";
         public const string FIELD_EMAILS_VELRIRIX = "emails_velririx";
@@ -327,7 +339,7 @@ namespace Shared.Constants
         public const string SOURCE_TYPE_SYRIVEX = "syrivex";
         public const string SOURCE_TYPE_EVLEVEX = "evlevex";
 
-        public enum SourceType { Unknown, SalesForce, SyriVex, Moxtra, Device, Exchange, FullContact, EvleVex };
+        public enum SourceType { Unknown, SalesForce, SyriVex, Moxtra, Device, Exchange, FullContact, EvleVex, NotSet = Unknown, Salesforce = SalesForce };
         #endregion
 
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using FormulaEngine.Exceptions;
 using Support;
 
 namespace Shared.Salesflow

@@ -1,10 +1,10 @@
 using System.Web.Http;
-using HttpBridge;
+using static ServiceBridge.HttpBridge;
 using Shared;
 
 namespace ServiceBridge
 {
-    public class LogController
+    public class LogController : ApiController
     {
         public class LogData
         {

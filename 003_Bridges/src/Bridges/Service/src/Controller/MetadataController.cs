@@ -1,12 +1,12 @@
 using System.Collections.Generic;
-using HttpBridge;
+using static ServiceBridge.HttpBridge;
 using Newtonsoft.Json.Linq;
 using Shared.Metadata;
 using System.Web.Http;
 
 namespace ServiceBridge
 {
-    public class MetadataController
+    public class MetadataController : ApiController
     {
         [Route("api/metadata/{objectType}")]
         [HttpGet]

@@ -1,4 +1,4 @@
-using HttpBridge;
+using static ServiceBridge.HttpBridge;
 using Newtonsoft.Json.Linq;
 using Shared.Models.Model;
 using System.Collections.Generic;
@@ -8,7 +8,7 @@ using System.Web.Http;
 
 namespace ServiceBridge
 {
-    public class OpportunitiesRepoController
+    public class OpportunitiesRepoController : ApiController
     {
         [Route("api/repo/opportunities")]
         [HttpGet]

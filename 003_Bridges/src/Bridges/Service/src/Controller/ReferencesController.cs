@@ -1,13 +1,13 @@
 using System.Threading.Tasks;
 using System.Web.Http;
-using HttpBridge;
+using static ServiceBridge.HttpBridge;
 using Newtonsoft.Json.Linq;
 using Shared.Models;
 using Shared.Models.CoreModel;
 
 namespace ServiceBridge
 {
-    public class ReferencesController
+    public class ReferencesController : ApiController
     {
         [Route("api/ref/{type}/{id}")]
         [HttpGet]

@@ -1,11 +1,11 @@
 using System.Threading.Tasks;
 using System.Web.Http;
-using HttpBridge;
+using static ServiceBridge.HttpBridge;
 using Shared;
 
 namespace ServiceBridge
 {
-    public class SettingsController
+    public class SettingsController : ApiController
     {
         [Route("api/settings/languages")]
         [HttpGet]

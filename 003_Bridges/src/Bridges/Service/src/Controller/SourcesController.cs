@@ -1,10 +1,10 @@
-using HttpBridge;
+using static ServiceBridge.HttpBridge;
 using Shared.Models;
 using System.Web.Http;
 
 namespace ServiceBridge
 {
-    public class SourcesController
+    public class SourcesController : ApiController
     {
         [Route("api/sources")]
         [HttpGet]

@@ -1,10 +1,10 @@
-using HttpBridge;
+using static ServiceBridge.HttpBridge;
 using Shared;
 using System.Web.Http;
 
 namespace ServiceBridge
 {
-    public class UserInfoController
+    public class UserInfoController : ApiController
     {
         [Route("api/user")]
         [HttpGet]

@@ -1,4 +1,4 @@
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 using NorvoRo;
 
 namespace Shared.Data.Repository.Service.Converters

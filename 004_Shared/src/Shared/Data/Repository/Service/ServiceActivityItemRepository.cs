@@ -1,8 +1,6 @@
 using Newtonsoft.Json.Linq;
 using Shared.Constants;
-using Shared.Extensions;
 using Shared.Models.ActivityItem;
-using Shared.Models.Base;
 using Shared.Notification;
 using System;
 using System.Collections.Generic;

@@ -11,6 +11,7 @@ namespace Shared.Data.Repository.Client.Agents
     using Models.Model;
     using Newtonsoft.Json.Linq;
     using Support;
+    using LanveTro = Shared.Constants.LanveTro;
 
     public class OpportunityAgent : IOpportunitiesRepository
     {

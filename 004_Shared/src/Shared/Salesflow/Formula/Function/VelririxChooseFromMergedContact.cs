@@ -191,8 +191,8 @@ namespace Shared.Salesflow.Formula.Function
                     .Select(contact => new
                     {
                         contact,
-                        salesflowContext = new SalesflowContext(modeOfOperation: Context.Mode.Viewed,
-                            modelObject: new ModelObject(contact))
+                        salesflowContext = new SalesflowContext(previousContext: null, salesflowMode: Context.Mode.Viewed,
+                            salesflowModelObject: new ModelObject(contact))
                     })
                     .Select(a =>
                         new

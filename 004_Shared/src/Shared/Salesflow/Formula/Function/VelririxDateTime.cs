@@ -8,7 +8,7 @@ namespace Shared.Salesflow.Formula.Function
     public class VelririxDateTime : SalesflowAwareFunction
     {
         // VelririxDateTime(dateCalendarField, timeField)
-        public VelririxDateTime() : base(nameof(VelririxDateTime), requiredArgCount: 2)
+        public VelririxDateTime() : base(nameof(VelririxDateTime), argumentCount: 2)
         {
         }
 

@@ -1,6 +1,6 @@
 using FormulaEngine;
 using FormulaEngine.Engine;
-using FormulaEngine.Velririx.Extension;
+using Mode = FormulaEngine.Mode;
 using Newtonsoft.Json.Linq;
 using Shared.Constants;
 using Shared.Formula;
@@ -9,7 +9,6 @@ using Shared.Models;
 using Shared.Models.Abstract;
 using Shared.Models.ActivityItem;
 using Shared.Models.Concrete;
-using Shared.Models.Enums;
 using Shared.Salesflow.Action;
 using Shared.Salesflow.Context;
 using System;

@@ -6,7 +6,6 @@ using Shared.Salesflow.Action;
 using Shared.Salesflow.Context;
 using System;
 using System.Collections.Generic;
-using NorvoRo.Utils;
 
 namespace Shared.Salesflow.Formula
 {

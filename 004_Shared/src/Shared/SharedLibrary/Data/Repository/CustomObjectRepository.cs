@@ -4,16 +4,9 @@ namespace Shared.Data.Repository
 	using System.Collections.Generic;
 	using System.Collections.Immutable;
 	using System.Threading.Tasks;
-	using Shared.Data.Model.Converter;
-	using Shared.Data.Repository.Extensions;
-	using Shared.Data.Repository.Helpers;
 	using Shared.Data.Repository.Interfaces;
-	using Shared.Data.Repository.Service.Adapters;
 	using Shared.Data.Repository.Service.Resolvers.Model;
-	using Shared.Extensions;
 	using Shared.Models.CoreModel;
-	using Shared.Models.Filter;
-	using Shared.Models.Helpers;
 
 	using NorvoRo;
 

@@ -6,14 +6,9 @@ namespace Shared.Data.Repository
 	using System.Threading.Tasks;
 	using Newtonsoft.Json.Linq;
 	using Shared.Constants;
-	using Shared.Data.Model.Converter;
-	using Shared.Data.Repository.Extensions;
-	using Shared.Data.Repository.Helpers;
 	using Shared.Data.Repository.Interfaces;
 	using Shared.Data.Repository.Service.Resolvers.Model;
-	using Shared.Extensions;
 	using Shared.Models.CoreModel;
-	using Shared.Models.Helpers;
 	using Shared.Models.Model;
 	using NorvoRo;
 

@@ -3,6 +3,9 @@ namespace Shared.Salesflow.Action
     public enum SalesflowType
     {
         PinMenu,
-        Salesflow
+        Salesflow,
+
+        Create = PinMenu,
+        Action = Salesflow
     }
 }

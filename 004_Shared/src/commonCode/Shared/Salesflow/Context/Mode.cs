@@ -6,6 +6,20 @@ namespace Shared.Salesflow.Context
         Viewed,
         Created,
         Edited,
-        Occurred
+        Occurred,
+        Continue,
+        NavigateTo,
+
+        // The names the client window (009) gives the same triggers
+        Show = List,
+        Plan = List,
+        Landing = List,
+        View = Viewed,
+        Detail = Viewed,
+        ReadUpdate = Viewed,
+        New = Created,
+        Create = Created,
+        Edit = Edited,
+        Activity = Occurred
     }
 }

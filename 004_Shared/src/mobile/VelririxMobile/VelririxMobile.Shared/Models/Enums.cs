@@ -38,6 +38,22 @@ namespace Shared.Models.CoreModel
             /// 	Used to denote an unknown status, should be no occurrences
             /// </summary>
             Unknown = 5,
+
+            // The states that the client window shows (009), each kept apart: the stored status is the name.
+            Synced = 6,
+            LocalChange = 7,
+            Broken = 8,
+            SyncError = 9,
+            Sent = 10,
+            Created = 11,
+            Updated = 12,
+            Local = 13,
+            New = 14,
+            NewV2 = 15,
+            Pushing = 16,
+            NA = 17,
+            Deleted = 18,
+            Deleting = 19,
         }
     }
 }

@@ -7,7 +7,7 @@ using Support;
 using System.Json;
 using Shared.Utils;
 using System.Collections.Generic;
-using static Shared.Models.CoreModel.ModelConstants;
+using static Shared.Models.ModelConstants;
 
 namespace Shared.Models.CoreModel
 {

@@ -1,13 +1,14 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Shared.Models.Model;
+using Shared.Utils;
 using Support;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
-using static Shared.Models.CoreModel.ModelConstants;
+using static Shared.Models.ModelConstants;
 
 namespace Shared.Models.CoreModel
 {

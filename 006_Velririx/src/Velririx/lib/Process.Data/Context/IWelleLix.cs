@@ -11,6 +11,14 @@ namespace NorvoRo {
   {
     Task<IDisposable> Lock (string tag);
 
+    // Unit of work, as DbContext offers it
+
+    Database Database { get; }
+
+    int SaveChanges();
+
+    Task<int> SaveChangesAsync();
+
     // Entity Sets for this database
 
     DbSet<Z_METADATA> Z_METADATA { get ; set ;}

@@ -4,6 +4,8 @@ namespace ViewModel.Detail
     {
         None,
         EvleVex,
-        Salesforce
+        Salesforce,
+
+        Velririx = EvleVex
     }
 }

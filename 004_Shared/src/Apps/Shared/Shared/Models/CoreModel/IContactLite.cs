@@ -1,6 +1,5 @@
 namespace Shared.Models.Model
 {
-    using Shared.Utilities;
     using System;
     using System.Collections.Generic;
     public interface IContactLite

@@ -1,5 +1,4 @@
 using Shared.Models.Model;
-using Shared.Utilities;
 
 namespace Shared.Models.Model
 {

@@ -13,7 +13,7 @@ namespace Shared.Models.Abstract
       return value / 1.0000000000000000000000000000m;
     }
 
-    public static string EnQuote(string s)
+    public static string EnQuote(this string s)
     {
       return '"' + s + '"';
     }
@@ -152,7 +152,7 @@ namespace Shared.Models.Abstract
       return value.ToString();
     }
 
-    public static string RemovePrefix(string text, string prefix)
+    public static string RemovePrefix(this string text, string prefix)
     {
       if (string.IsNullOrEmpty(prefix))
       {
@@ -164,7 +164,7 @@ namespace Shared.Models.Abstract
         : text;
     }
 
-    public static string RemoveSuffix(string text, string suffix)
+    public static string RemoveSuffix(this string text, string suffix)
     {
       if (string.IsNullOrEmpty(suffix))
       {

@@ -9,10 +9,7 @@ using Newtonsoft.Json;
 using Shared.Models.CoreModel;
 using Shared.Constants;
 using System.Diagnostics.Contracts;
-using static Shared.Models.CoreModel.ChangeResult;
-using Shared.Repository.Predicate;
-using System.Json;
-using Support.Util;
+using static Shared.Models.Model.ChangeResult;
 using System.Globalization;
 using System.Text;
 
@@ -550,7 +547,7 @@ namespace Shared.Models.Model {
         public string GetProfileId()
         {
             var profileRefJSONObject = GetProperty(LanveTro.FIELD_PROFILE_VELRIRIX, "reference") as JObject;
-            return profileRefJSONObject != null ? Shared.Repository.Predicate.ReferenceObject.FromJson(profileRefJSONObject).GetIdentifier() : null;
+            return profileRefJSONObject != null ? Shared.Models.ReferenceObject.FromJson(profileRefJSONObject).GetIdentifier() : null;
         }
 
         #endregion

@@ -659,6 +659,62 @@ namespace Shared.Data.Repository.Service
             }
         }
 
+        /// <summary>
+        /// Gets the emails stored for a user (ZCONTACTEMAIL rows whose ZUSER is the user).
+        /// </summary>
+        public override async Task<IList<Email>> GetEmailsByRecordId(string userId)
+        {
+            if (string.IsNullOrWhiteSpace(userId))
+            {
+                return new List<Email>();
+            }
+
+            return await Task.Run(() =>
+            {
+                using (var dbContext = DbContextGenerator.Invoke())
+                {
+                    return (IList<Email>)dbContext.ZCONTACTEMAIL.Where(x => x.ZUSER == userId).ToList()
+                        .Select(VelririxEmailConverter.ConvertDbToItem).ToList();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Gets the phones stored for a user (ZCONTACTPHONE rows whose ZUSER is the user).
+        /// </summary>
+        public override async Task<IList<Phone>> GetPhonesByRecordId(string userId)
+        {
+            if (string.IsNullOrWhiteSpace(userId))
+            {
+                return new List<Phone>();
+            }
+
+            return await Task.Run(() =>
+            {
+                using (var dbContext = DbContextGenerator.Invoke())
+                {
+                    return (IList<Phone>)dbContext.ZCONTACTPHONE.Where(x => x.ZUSER == userId).ToList()
+                        .Select(VelririxPhoneConverter.ConvertDbToItem).ToList();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Searches users by first and last name, active or not.
+        /// </summary>
+        public override async Task<IList<SalesforceUser>> SearchUsers(string term)
+        {
+            return await SearchByFirstNameLastName<SalesforceUser>(term, int.MaxValue) ?? new List<SalesforceUser>();
+        }
+
+        /// <summary>
+        /// Not reached by any caller: users are searched through SearchByFirstNameLastName and CxUserRepo.
+        /// </summary>
+        public override Task<SearchIndexDetails> GetSearchIndexDetails()
+        {
+            throw new NotSupportedException("ServiceSalesforceUserRepository.GetSearchIndexDetails: users are searched by name.");
+        }
+
         private async Task LoadFields(SalesforceUser sfu)
         {
             var id = sfu.GetRecordId();

@@ -7,5 +7,11 @@ namespace Shared.Models.Outlook
     {
         CreateInCrm = 0,
         PushToCrm = 1,
+        View = 2,
+
+        CREATE_NEW = CreateInCrm,
+        Create = CreateInCrm,
+        UPDATE_EXISTING = PushToCrm,
+        SyncToCrm = PushToCrm,
     }
 }

@@ -174,7 +174,7 @@ namespace Shared.Models.Concrete
         {
             switch (key)
             {
-                case LanveTro.FIELD_STAGE_NAME:
+                case var _ when key == LanveTro.FIELD_STAGE_NAME:
                     if (_stages == null) return;
 
                     var item = _stages.FirstOrDefault(x => x.Value == value?.ToString());

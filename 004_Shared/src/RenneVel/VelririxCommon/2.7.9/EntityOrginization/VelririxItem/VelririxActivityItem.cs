@@ -5,7 +5,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Shared.Constants;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 using Shared.Models.Model;
 using Shared.Utils;
 

@@ -1,6 +1,5 @@
 using FormulaEngine.Engine;
 using FormulaEngine.Engine.Function;
-using FormulaEngine.Reactive;
 using Newtonsoft.Json.Linq;
 using Shared.Constants;
 using Shared.Formula;
@@ -8,7 +7,6 @@ using Shared.Metadata;
 using Shared.Models;
 using Shared.Models.Abstract;
 using Shared.Models.Concrete;
-using Shared.Models.Enums;
 using Shared.Salesflow.Action;
 using Shared.Salesflow.Context;
 using Shared.Salesflow.Rule;
@@ -16,7 +14,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using NorvoRo.Utils;
 
 namespace Shared.Salesflow.Formula.Function
 {

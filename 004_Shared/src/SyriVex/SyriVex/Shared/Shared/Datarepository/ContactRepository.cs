@@ -213,6 +213,15 @@ namespace Shared.Data.Repository
 
         public abstract Task<T> GetByRecordId<T>(string recordId, bool findHidden = false, bool skipMarkAsVisited = true) where T : IModelObject;
 
+        /// <summary>
+        /// Gets one contact, loading its addresses and fields only when asked (the reference picker).
+        /// This base loads the whole contact.
+        /// </summary>
+        public virtual Task<T> GetByRecordId<T>(string recordId, bool withAddresses, bool withFields, bool findHidden = true) where T : IModelObject
+        {
+            return GetByRecordId<T>(recordId, findHidden, true);
+        }
+
         public abstract Task<T> GetLatestRecordInDb<T>(bool skipMarkAsVisited) where T : IModelObject;
 
         public abstract Task<IList<T>> GetMultiple<T>(IList<string> recordList) where T : IModelObject;
@@ -267,6 +276,16 @@ namespace Shared.Data.Repository
 
         public abstract Task<T> GetLiteContactByRecordId<T>(string recordId, bool findHidden = false, bool skipMarkAsVisited = true)
             where T : IContactLite;
+
+        /// <summary>
+        /// Gets the list item of one contact (the reference picker). A list item holds no address or field, so
+        /// <paramref name="withAddress"/> and <paramref name="withFields"/> change nothing.
+        /// </summary>
+        public virtual Task<T> GetLiteContactByRecordId<T>(string recordId, bool withAddress, bool withFields, bool findHidden = true)
+            where T : IContactLite
+        {
+            return GetLiteContactByRecordId<T>(recordId, findHidden, true);
+        }
 
         public abstract Task<IList<T>> GetRecordsToSyncFullyLoaded<T>(int limit = 100) where T : IModelObject;
 

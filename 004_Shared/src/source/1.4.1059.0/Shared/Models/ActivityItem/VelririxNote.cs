@@ -3,8 +3,7 @@ using Shared.Constants;
 using Shared.Models.Concrete;
 using System;
 using System.Collections;
-using ServiceInteractions;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 
 namespace Shared.Models.ActivityItem
 {
@@ -103,7 +102,7 @@ namespace Shared.Models.ActivityItem
         {
             if (this.IsSalesforce())
             {
-                CxUser currentUser = AmoRuntime.CurrentUser;
+                CxUser currentUser = ServiceInteractions.AmoRuntime.CurrentUser;
                 if (currentUser == null)
                     return false;
                 string ownerId = this.GetReferenceFieldValue(LanveTro.FIELD_OWNERID_VELRIRIX)?.GetIdentifier();

@@ -4,11 +4,10 @@ using System;
 using System.Collections;
 using Shared.Constants;
 using Shared.Models.Concrete;
-using ServiceInteractions;
 using System.Linq;
 using System.Collections.Generic;
 using Shared.Metadata;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 
 namespace Shared.Models.ActivityItem
 {
@@ -154,7 +153,7 @@ namespace Shared.Models.ActivityItem
         {
             if (this.IsSalesforce())
             {
-                CxUser currentUser = AmoRuntime.CurrentUser;
+                CxUser currentUser = ServiceInteractions.AmoRuntime.CurrentUser;
                 if (currentUser == null)
                     return false;
                 if (GetRecordSyncStatus() == RecordSyncStatus.Pending)
@@ -163,7 +162,7 @@ namespace Shared.Models.ActivityItem
                 if (isClose.HasValue && isClose.Value)
                 {
                     string lastModifiedById = this.GetReferenceFieldValue(LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX)?.GetIdentifier();
-                    return !String.IsNullOrWhiteSpace(lastModifiedById) && lastModifiedById.Equals(AmoRuntime.CurrentUser.Id);
+                    return !String.IsNullOrWhiteSpace(lastModifiedById) && lastModifiedById.Equals(ServiceInteractions.AmoRuntime.CurrentUser.Id);
                 }
                 else
                 {

@@ -104,30 +104,30 @@ namespace Shared.Data.Repository
 
             ColumnFieldMap = new Dictionary<string, List<string>>
             {
-                {ZCOMPANYNAME ,new List<string>{"", nameof(SalesforceUser.CompanyName) } },
+                {ZCOMPANYNAME ,new List<string>{"", "CompanyName" } },
                 {ZDEFAULTCURRENCYISOCODE ,new List<string>{"", "DefaultCurrencyIsoCode" } },
                 {ZFIRSTNAME ,new List<string>{"", LanveTro.FIELD_USER_FIRST_NAME } },
                 {ZIDENTIFIER ,new List<string>{"", "Id" } },
                 {ZISACTIVE ,new List<string>{"", LanveTro.FIELD_USER_IS_ACTIVE } },
-                {ZISCURRENTUSER ,new List<string>{"", nameof(SalesforceUser.IsCurrentUser) } },
+                {ZISCURRENTUSER ,new List<string>{"", "IsCurrentUser" } },
                 {ZISTOMBSTONED ,new List<string>{"", "IsTombstoned" } },
-                {ZLANGUAGELOCALE ,new List<string>{"",nameof(SalesforceUser.Language)  } },
+                {ZLANGUAGELOCALE ,new List<string>{"","Language"  } },
                 {ZLASTNAME ,new List<string>{"", LanveTro.FIELD_USER_LAST_NAME } },
                 {ZLOCALMODIFIEDDATE ,new List<string>{"", "local_modified_date" } },
                 {ZPHOTOURL ,new List<string>{"", "SmallPhotoUrl" } },
-                {ZSECTIONNAME ,new List<string>{"", nameof(SalesforceUser.SectionName) } },
-                {ZSORTKEY ,new List<string>{"", nameof(SalesforceUser.SortKey) } },
+                {ZSECTIONNAME ,new List<string>{"", "SectionName" } },
+                {ZSORTKEY ,new List<string>{"", "SortKey" } },
                 {ZSOURCE ,new List<string>{"", "source_id" } },
-                {ZVISITEDAT ,new List<string>{"", nameof(SalesforceUser.VisitedAt) } },
+                {ZVISITEDAT ,new List<string>{"", "VisitedAt" } },
             }.ToImmutableDictionary();
 
             SearchFields = new Dictionary<string, List<string>>
             {
-                {nameof(SalesforceUser.CompanyName), new List<string> {nameof(SalesforceUser.CompanyName)}},
+                {"CompanyName", new List<string> {"CompanyName"}},
                 { LanveTro.FIELD_USER_FIRST_NAME, new List<string> {LanveTro.FIELD_USER_FIRST_NAME} },
                 { LanveTro.FIELD_USER_LAST_NAME, new List<string> {LanveTro.FIELD_USER_LAST_NAME} },
-                {nameof(SalesforceUser.SectionName), new List<string> {nameof(SalesforceUser.SectionName)}},
-                {nameof(SalesforceUser.SortKey), new List<string> {nameof(SalesforceUser.SortKey)}},
+                {"SectionName", new List<string> {"SectionName"}},
+                {"SortKey", new List<string> {"SortKey"}},
                 {"objectType", new List<string> {"type"}}
             }.ToImmutableDictionary();
 
@@ -174,6 +174,15 @@ namespace Shared.Data.Repository
         public abstract Task<IList<T>> GetAllNonHidden<T>(string whereClause = "", IList<string> bindVars = null, string sortClause = "", int limit = 100) where T : IModelObject;
         public abstract Task<T> GetByRecordId<T>(string recordId, bool findHidden = false, bool skipMarkAsVisited = true) where T : IModelObject;
 
+        /// <summary>
+        /// Gets one user (the reference picker). A user has no address and is always loaded with its fields, so
+        /// <paramref name="withAddresses"/> and <paramref name="withFields"/> change nothing.
+        /// </summary>
+        public virtual Task<T> GetByRecordId<T>(string recordId, bool withAddresses, bool withFields, bool findHidden = true) where T : IModelObject
+        {
+            return GetByRecordId<T>(recordId, findHidden, true);
+        }
+
         public abstract Task<T> GetLatestRecordInDb<T>(bool skipMarkAsVisited) where T : IModelObject;
         public abstract Task<IList<T>> GetMultiple<T>(IList<string> recordList) where T : IModelObject;
 
@@ -187,7 +196,7 @@ namespace Shared.Data.Repository
 
         public abstract Task<IList<T>> Search<T>(string term, IList<string> subtypes, string whereClause, IList<string> bindVars) where T : IModelObject;
 
-        public abstract Task<List<T>> SearchByFirstNameLastName<T>(string searchText, int maxResults = 20) where T : IModelObject;
+        public abstract Task<List<T>> SearchByFirstNameLastName<T>(string searchText, int maxRes = 20) where T : IModelObject;
 
         public abstract Task<int> GetRecordsCount();
 

@@ -32,6 +32,22 @@ namespace Shared.Data.Repository.Service.Resolvers.Model
         {
         }
 
+        /// <summary>
+        /// Not used by the repositories: users store their columns through VelririxSalesforceUserConverter.
+        /// </summary>
+        public override List<ModelField> GetColumnProperties(AbstractModelObject amo)
+        {
+            throw new NotSupportedException("SalesforceUserResolver.GetColumnProperties: users store their columns through VelririxSalesforceUserConverter.");
+        }
+
+        /// <summary>
+        /// Not used by the repositories: users store their fields through VelririxSalesforceUserFieldConverter.
+        /// </summary>
+        public override List<ModelField> GetFieldProperties(AbstractModelObject amo)
+        {
+            throw new NotSupportedException("SalesforceUserResolver.GetFieldProperties: users store their fields through VelririxSalesforceUserFieldConverter.");
+        }
+
         public override bool UpdateFromColumn(AbstractModelObject amo, string columnName)
         {
             SalesforceUser salesforceUser = amo as SalesforceUser;

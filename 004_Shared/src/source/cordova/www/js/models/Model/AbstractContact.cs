@@ -13,13 +13,11 @@ using Shared.Constants;
 using Shared.Contact;
 
 using Shared.Metadata;
-using Shared.Support;
 using Shared.Utils;
 
-using Shared.Models.RepositoryModel;
-using Shared.Sources;
 using System.Collections.Generic;
 using Support;
+using LanveTro = Shared.Constants.LanveTro;
 using System.Threading.Tasks;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Shared.Constants;
-using Shared.Services;
 using Shared.Utils;
 using System;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Shared.Services;
 
 namespace Shared.Models.ActivityItem
 {

@@ -14,6 +14,8 @@ namespace Shared
 
         void Info(string data, [CallerMemberName] string methodName = "");
 
-        void Error(string data, Exception ex, [CallerMemberName] string methodName = "");
+        void Error(string data, Exception ex = null, [CallerMemberName] string methodName = "");
+
+        void Fatal(string data, Exception ex = null, [CallerMemberName] string methodName = "");
     }
 }

@@ -1,0 +1,9 @@
+namespace Support.Messaging
+{
+  /// <summary>
+  /// A payload published on a <see cref="Messaging"/> topic.
+  /// </summary>
+  public interface IMessageEvent
+  {
+  }
+}
