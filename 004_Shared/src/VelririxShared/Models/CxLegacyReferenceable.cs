@@ -9,12 +9,16 @@ namespace Shared.Models.Model
 
         public CxLegacyReferenceable(CruxObject amo)
         {
+            Record = amo;
             _recordId = amo.Id;
             _remoteId = amo.RemoteId;
             _type = amo.GetAppMetadataType();
             _display = amo.Display;
             _refObj = new ReferenceObject(_display, _type, _recordId);
         }
+
+        /// <summary>The record that this reference stands for.</summary>
+        public CruxObject Record { get; }
 
         public ReferenceObject AsReferenceObject()
         {

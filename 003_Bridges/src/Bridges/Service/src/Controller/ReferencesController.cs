@@ -15,7 +15,7 @@ namespace ServiceBridge
         {
             var reference = new ReferenceObject(type, id);
             reference.SetClientServiceCallbacks(ServiceInteractions.ClientServiceProvider);
-            return ((object)await reference.GetReference(true) as AbstractModelObject)?.ToJson();
+            return (await reference.GetReference(true) as Shared.Models.Model.CxLegacyReferenceable)?.Record.ToJson();
         }
     }
 }
