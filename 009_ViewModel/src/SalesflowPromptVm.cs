@@ -6,7 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using NuGet.Packaging;
+using Shared.Utils;
 using Shared.Salesflow;
 using Shared.Salesflow.Action;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using Shared;
-using Shared.Extensions;
 using Shared.Metadata;
 using Shared.Models.Abstract;
 using Shared.Models.ActivityItem;

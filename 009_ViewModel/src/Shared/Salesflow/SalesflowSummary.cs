@@ -2,9 +2,6 @@ using Shared;
 using Shared.Metadata;
 using Shared.Salesflow.Action;
 using Shared.Salesflow.Context;
-using Shared.Salesflow.Engine;
-using Shared.Salesflow.Session;
-using Shared.Services.QueryService;
 
 
 namespace ViewModel.Salesflow

@@ -1,5 +1,4 @@
 using FormulaEngine.Engine;
-using FormulaEngine.Lexer;
 
 using System;
 using System.Threading.Tasks;

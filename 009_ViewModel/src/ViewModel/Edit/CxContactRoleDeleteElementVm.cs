@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Input;
+using Shared.Metadata;
 
 namespace ViewModel.Edit
 {
@@ -9,6 +10,26 @@ namespace ViewModel.Edit
         private ICommand _cmdConfirmDelete;
         private ICommand _cmdCancelDelete;
         private ICommand _cmdDelete;
+
+        /// <summary>
+        /// Creates the delete button of a contact role editor: it asks for confirmation, then runs <paramref name="onDelete"/>.
+        /// </summary>
+        public CxContactRoleDeleteElementVm(Action onDelete)
+            : base(new CxFormElementInfo
+            {
+                Id = "DeleteContactRole",
+                Field = new FieldInfo { Name = "DeleteContactRole", DataType = "delete", Nillable = true },
+                Layout = new LayoutElement()
+            })
+        {
+            CmdDelete = new RelayCommand(x => ShowConfirmation = true);
+            CmdCancelDelete = new RelayCommand(x => ShowConfirmation = false);
+            CmdConfirmDelete = new RelayCommand(x =>
+            {
+                ShowConfirmation = false;
+                onDelete?.Invoke();
+            });
+        }
 
         public override void Load(object seed)
         {

@@ -2,6 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Subjects;
 using System.Windows;
+using System;
+using Shared;
+using Shared.Constants;
+using Shared.Formula;
 using Shared.Metadata;
 using Shared.Models.Abstract;
 using Shared.Models.Concrete;
@@ -101,6 +105,78 @@ namespace ViewModel.Edit
 
             IsValid = Items.All(x => x.IsValid);
             ErrorMessage = null;
+        }
+
+        /// <summary>
+        /// Creates the editor of one opportunity contact role: the contact, the role and whether the contact is primary.
+        /// </summary>
+        /// <param name="showTitle">Whether the element shows its title (inside an opportunity form).</param>
+        /// <param name="isContactReadOnly">Whether the contact is fixed, as for a new opportunity created from a contact.</param>
+        /// <param name="primaryContact">The opportunity's primary contact, if any: choosing it marks the role primary.</param>
+        /// <param name="serviceInteractions">The services, for the role metadata and the contact lookup.</param>
+        /// <param name="showPicker">Opens the reference picker for the contact.</param>
+        /// <param name="accessorResolver">The form, which resolves the fields the contact's lookup filter names.</param>
+        public CxContactRoleElementVm(bool showTitle, bool isContactReadOnly, string primaryContact, IServiceInteractions serviceInteractions,
+            Action<CxReferenceElementVm> showPicker, IAccessorResolver accessorResolver)
+            : base(new CxFormElementInfo
+            {
+                Id = "OpportunityContactRole",
+                Field = new FieldInfo { Name = "OpportunityContactRole", DataType = "contactrole", Nillable = true },
+                Layout = new LayoutElement { Label = Application.Current.Resources["Oppty_ContactRole"]?.ToString() }
+            })
+        {
+            ShowTitle = showTitle;
+            PrimaryContact = primaryContact;
+            Label = Info.Layout.Label;
+
+            var metadata = serviceInteractions.MetadataProvider.GetObjectMetadata("OpportunityContactRole");
+            FieldInfo MetadataField(string name, string dataType) =>
+                metadata?.Fields != null && metadata.Fields.TryGetValue(name, out var field) ? new FieldInfo(field) { Name = name } : new FieldInfo { Name = name, DataType = dataType };
+
+            var contactField = MetadataField(LanveTro.FIELD_CONTACT, "reference");
+            if (contactField.ReferenceTo == null || contactField.ReferenceTo.Count == 0)
+            {
+                contactField.ReferenceTo = new List<string> { "Contact" };
+            }
+
+            var roleField = MetadataField("Role", "picklist");
+
+            Contact = new CxReferenceElementVm(serviceInteractions, showPicker, new CxFormElementInfo
+            {
+                Id = "ContactId",
+                Field = contactField,
+                Layout = new LayoutElement { Label = Application.Current.Resources["Oppty_Contact"]?.ToString(), Editable = !isContactReadOnly, Required = true }
+            }, accessorResolver)
+            {
+                Required = true,
+                IsReadOnly = isContactReadOnly
+            };
+            Role = new CxPickElementVm(new CxFormElementInfo
+            {
+                Id = "Role",
+                Field = roleField,
+                Layout = new LayoutElement { Label = Application.Current.Resources["Oppty_Role"]?.ToString(), Editable = true, PicklistValues = roleField.PicklistValues }
+            });
+            IsPrimary = new CxBoolElementVm(new CxFormElementInfo
+            {
+                Id = "IsPrimary",
+                Field = MetadataField("IsPrimary", "boolean"),
+                Layout = new LayoutElement { Label = Application.Current.Resources["Oppty_PrimaryContact"]?.ToString(), Editable = true }
+            });
+
+            Contact.Label = Contact.Required ? $"{Contact.Info.Layout.Label} ({RequiredText})" : Contact.Info.Layout.Label;
+            Role.Label = Role.Info.Layout.Label;
+            IsPrimary.Label = IsPrimary.Info.Layout.Label;
+
+            Items = new CxFormElementVm[] { Contact, Role, IsPrimary };
+
+            InternalSink = new Subject<KeyValuePair<string, object>>();
+            InternalSink.Subscribe(x =>
+            {
+                OnInternalValueChanged(x);
+                if (ValueSink != null && !ValueSink.IsDisposed)
+                    ValueSink.OnNext(new KeyValuePair<string, object>(Id, RoleData));
+            });
         }
 
         public CxOpportunityRole RoleData { get; private set; }

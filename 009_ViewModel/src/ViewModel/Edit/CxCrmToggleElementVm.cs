@@ -1,4 +1,5 @@
 using System;
+using Shared.Metadata;
 
 namespace ViewModel.Edit
 {
@@ -6,6 +7,23 @@ namespace ViewModel.Edit
     {
         private bool _sendToCrm;
         private bool _canToggle;
+
+        /// <summary>
+        /// Creates the switch that chooses whether the record is sent to the CRM.
+        /// </summary>
+        /// <param name="onToggled">Called with the new choice.</param>
+        /// <param name="companyName">The CRM's name, shown in the label.</param>
+        public CxCrmToggleElementVm(Action<bool> onToggled, string companyName)
+            : base(new CxFormElementInfo
+            {
+                Id = "SendToCrm",
+                Field = new FieldInfo { Name = "SendToCrm", DataType = "crmtoggle", Nillable = true },
+                Layout = new LayoutElement { Label = companyName }
+            })
+        {
+            OnToggled = onToggled;
+            Label = companyName;
+        }
 
         public override void Load(object seed)
         {

@@ -1,7 +1,6 @@
 using Shared;
 using Shared.Formula;
 using Shared.Metadata;
-using Shared.ModelIds;
 using Shared.Models.Abstract;
 using System;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Data;
 using System.Windows.Input;
-using ViewModel.Exceptions;
 using ICollectionView = System.ComponentModel.ICollectionView;
 
 namespace ViewModel.Lists

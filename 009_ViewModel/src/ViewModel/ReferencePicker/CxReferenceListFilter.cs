@@ -1,11 +1,9 @@
-using Shared.Exceptions;
 using Shared.Models;
 using Shared.Models.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ViewModel.CxPickers.AmoEntityPickers;
 using ViewModel.Lists;
 using ViewModel.Lists.ListItems;
 
@@ -93,7 +91,7 @@ namespace ViewModel.ReferencePicker {
             var itemToSelect = SelectedIds;
 
             var items = await _loader();
-            foreach (var item in items) {
+            foreach (CxListItemVm item in items) {
                 _data.Add(item.Id, item);
                 if (itemToSelect.Contains(item.Id)) {
                     item.IsSelected = true;
@@ -162,7 +160,7 @@ namespace ViewModel.ReferencePicker {
 
         public async Task<CxReferenceListFilter> PerformSearch(string term) {
             var searchResults = await SearchFunc(term);
-            foreach (var result in searchResults) {
+            foreach (CxListItemVm result in searchResults) {
                 if (_selectedIds.Contains(result.Id)) {
                     result.IsSelected = true;
                 }

@@ -8,8 +8,8 @@ using Shared.Models;
 using Shared.Models.Abstract;
 using Shared.Models.CoreModel;
 using Shared.Models.Model;
-using Shared.Salesflow.Metadata;
 using ViewModel.Api;
+using DataTypeConverter = Shared.Models.DataTypeConverter;
 
 namespace ViewModel.Formula
 {

@@ -1,11 +1,7 @@
 using Shared;
 using Shared.Models;
 using Shared.Models.ActivityItem;
-using Shared.Models.Exceptions;
-using Shared.Models.Log;
 using Shared.Models.Model;
-using ViewModel.Models.LifetimeProvider;
-using ViewModel.Models.MetaData;
 
 namespace ViewModel
 {

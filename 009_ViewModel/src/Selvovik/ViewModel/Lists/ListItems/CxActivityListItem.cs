@@ -4,7 +4,6 @@ using Shared.Constants;
 using Shared.Models;
 using Shared.Models.ActivityItem;
 using Shared.Models.Concrete;
-using Shared.Resources;
 
 namespace ViewModel.Lists.ListItems
 {
@@ -13,6 +12,21 @@ namespace ViewModel.Lists.ListItems
         private readonly System.Action<VelririxActivityItem> _onEdit;
         private bool _isClosed;
         private bool _isTask;
+
+        /// <summary>
+        /// Creates the list entry of an activity (note, log, task or event) of a record.
+        /// </summary>
+        /// <param name="item">The activity.</param>
+        /// <param name="onSelect">Opens the activity.</param>
+        /// <param name="onEdit">Saves the activity after the user closed or reopened a task from the list.</param>
+        public CxActivityListItem(VelririxActivityItem item, System.Action<VelririxActivityItem> onSelect, System.Action<VelririxActivityItem> onEdit)
+            : base(item.GetIdentifier(), null, null)
+        {
+            Item = item;
+            _onEdit = onEdit;
+            IsTask = item is VelririxTask;
+            CmdSelect = new RelayCommand(x => onSelect?.Invoke(Item));
+        }
 
         public VelririxActivityItem Item { get; set; }
         private string _iconKey;

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Shared;
 using Shared.Models.Abstract;
 using Shared.Models.Concrete;
-using Shared.Resources;
 
 namespace ViewModel.Lists.ListItems
 {

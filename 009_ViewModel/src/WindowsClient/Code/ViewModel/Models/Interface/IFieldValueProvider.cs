@@ -1,10 +1,8 @@
 using System.Threading.Tasks;
-using ViewModel.Models.MetaData;
 using Shared;
 using Shared.Models;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 using Shared.Models.Model;
-using Shared.Models.SalesforceObject;
 
 namespace ViewModel.Models.Interface
 {
