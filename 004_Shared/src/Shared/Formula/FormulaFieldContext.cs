@@ -52,7 +52,7 @@ namespace Shared.Formula
         public bool IsValueChanged(string fieldName)
         {
             var previousValue = GetPreviousValue(fieldName);
-            return !ReferenceEquals(Resolve(new AccessorComponent(fieldName, null, false)).Value, previousValue);
+            return !Equals(Resolve(new AccessorComponent(fieldName, null, false)).Value, previousValue.Value);
         }
 
         public Result GetPreviousValue(string fieldName)

@@ -73,7 +73,7 @@ namespace Shared.Pioneer
                                 {
                                     return false;
                                 }
-                                var dataRef = data[filter.Field] is JToken jOb && jOb.Type == JTokenType.Object ? jOb.ToObject<AmoReference>() : null;
+                                var dataRef = data[field.Name] is JToken jOb && jOb.Type == JTokenType.Object ? jOb.ToObject<AmoReference>() : null;
                                 return dataRef != null ? strValue == dataRef.Identifier : false;
                             }
                         case "currency":

@@ -127,7 +127,7 @@ namespace SelreRia.ViewModels
                                         objectSetup.Remove("$Setup");
                                     }
 
-                                    var obj = new { setup = setupJObj, data = sourceToUse.FieldMetadataRaw, lastupdated = _sources.LastUpdated };
+                                    var obj = new { setup = setupJObj, objects = sourceToUse.FieldMetadataRaw, lastupdated = _sources.LastUpdated };
 
                                     var sfMetadata = JsonConvert.DeserializeObject<SfMetadata>(JObject.FromObject(obj).ToString());
                                     user.SaveMetadata(sfMetadata.ToAppMetadata());

@@ -10,7 +10,9 @@ namespace Shared.Metadata.Salesforce
     public class SfMetadata : ICrmMetadata
     {
         public string LastUpdated { get; set; }
+        [JsonProperty("setup")]
         public Dictionary<string, SfMetadataObject> SetupMetadata { get; set; }
+        [JsonProperty("objects")]
         public Dictionary<string, SfMetadataObject> FieldMetadata { get; set; }
 
         public Metadata ToAppMetadata()
@@ -44,6 +46,7 @@ namespace Shared.Metadata.Salesforce
                                 {
                                     sfFieldInfo.DependentPicklist = false;
                                     sfFieldInfo.Createable = !sfFieldInfo.Nillable;
+                                    field = JObject.FromObject(sfFieldInfo);
                                     field["picklistValues"] = RemoveValidFors(sfFieldInfo.PicklistValues);
                                 }
                             }

@@ -211,7 +211,7 @@ namespace Shared.Salesflow.Formula
                     var ops = new FormulaFieldContext(fieldInfo2, this);
                     var calculateFormula = VelririxFormula.From(fieldInfo2.CalculatedFormula);
                     var evaluate = calculateFormula.Evaluate(ops);
-                    return Result.FromValue(evaluate.IsNotNull() ? evaluate.Value : null, metadata);
+                    return Result.FromValue(evaluate.IsValidAndNotNull() ? evaluate.Value : null, metadata);
                 }
 
                 var fieldValue = SalesflowModelObject.GetValue(first.Accessor, fieldInfo2.DataType);
