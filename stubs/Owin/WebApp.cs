@@ -8,6 +8,8 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
+using System.Web.Http.Controllers;
+using System.Web.Http.Dispatcher;
 using Owin;
 
 namespace Microsoft.Owin.Hosting
@@ -29,6 +31,29 @@ namespace Microsoft.Owin.Hosting
             return new SelfHost(url, builder.WebApiConfiguration);
         }
 
+        /// <summary>
+        /// Web API's controller discovery, passing over the types that can't load: under Mono, those with a WPF field.
+        /// </summary>
+        private class LoadableControllerTypeResolver : DefaultHttpControllerTypeResolver
+        {
+            public LoadableControllerTypeResolver() : base(IsController)
+            {
+            }
+
+            private static bool IsController(Type type)
+            {
+                try
+                {
+                    return type != null && type.IsClass && type.IsVisible && !type.IsAbstract && typeof(IHttpController).IsAssignableFrom(type)
+                        && type.Name.EndsWith(DefaultHttpControllerSelector.ControllerSuffix, StringComparison.OrdinalIgnoreCase);
+                }
+                catch (TypeLoadException)
+                {
+                    return false;
+                }
+            }
+        }
+
         private class AppBuilder : IAppBuilder
         {
             public HttpConfiguration WebApiConfiguration { get; set; }
@@ -42,6 +67,7 @@ namespace Microsoft.Owin.Hosting
 
             public SelfHost(string url, HttpConfiguration configuration)
             {
+                configuration.Services.Replace(typeof(IHttpControllerTypeResolver), new LoadableControllerTypeResolver());
                 _server = new HttpServer(configuration);
                 _invoker = new HttpMessageInvoker(_server, false);
                 _listener.Prefixes.Add(url.EndsWith("/") ? url : url + "/");
