@@ -114,6 +114,32 @@ namespace Shared
         /// Software first run.
         /// </summary>
         SoftwareFirstRun,
+
+        /// <summary>
+        /// The user context is known (after login).
+        /// </summary>
+        ApplicationUserContext,
+
+        /// <summary>
+        /// Outlook add-in lifecycle events, which the Outlook link listens for.
+        /// </summary>
+        Startup,
+        ProfileSaveRequest,
+        SendWindowClosed,
+        Ready,
+
+        // What the program's other parts call the same events
+        Login = ApplicationUserContext,
+        LoggedOut = Logout,
+        OnExit = ApplicationClosing,
+        Shutdown = ApplicationClosing,
+        OnBoard = ApplicationOnBoarding,
+        ContentReady = ApplicationReady,
+        SettingsUpdate = SettingsChanged,
+        FormulaError = FormulaEvent,
+        SalesflowContextChanged = SalesflowEvent,
+        DataAvailable = SyncUpdate,
+        EventSyncStatus = SyncUpdate,
     }
 
     /// <summary>

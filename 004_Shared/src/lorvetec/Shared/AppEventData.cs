@@ -25,7 +25,19 @@ namespace Shared
             Notifications,
             Login,
             OutlookSyncToCrm,
-            CustomList
+            CustomList,
+            None,
+            WebLeft,
+
+            // What the program's other parts call the same targets
+            LoginPage = Login,
+            NotebookList = Notebook,
+            OppList = Opportunities,
+            Opportunity = Opportunities,
+            Sales = Opportunities,
+            OutlookSyncToCrmView = OutlookSyncToCrm,
+            EDIT_OUTLOOK_EVENT = OutlookSyncToCrm,
+            CustomListView = CustomList
         }
 
         public AppNavigateEventData(NavigationTarget target, object data = null)
@@ -57,7 +69,15 @@ namespace Shared
             Metadata,
             Customizations,
             Trickle,
-            Cudl
+            Cudl,
+
+            // What the syncs (008) and the client window (009) call the same updates
+            Customization = Customizations,
+            Read = Cudl,
+            AppData = Sources,
+            FULL_SYNC_COMPLETE = Trickle,
+            Completed = Trickle,
+            FinishSync = Trickle
         }
 
         public AppSyncEventData(UpdateType update)
