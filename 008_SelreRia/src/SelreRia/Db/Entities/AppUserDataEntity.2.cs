@@ -7,6 +7,7 @@ namespace SelreRia.Db.Entities
     public class AppUserDataEntity : KeyValueEntity
     {
         [Column("User")]
+        [MaxLength(100)]
         public string UserId { get; set; }
     }
 }
