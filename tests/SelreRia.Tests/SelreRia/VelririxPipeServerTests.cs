@@ -95,7 +95,7 @@ namespace SelreRia.Tests.SelreRia
         }
 
         [Fact]
-        public async Task SendButtonLabelComesBackInData()
+        public async Task SendButtonLabelComesBackInDataOnEachConnection()
         {
             _server.GetSendButtonLabel += () => new Response
             {
@@ -105,20 +105,32 @@ namespace SelreRia.Tests.SelreRia
             };
             _ = _server.StartAsync();
 
-            var response = await SendAsync(new Request { RequestType = RequestType.SendButtonLabel });
+            var first = await SendAsync(new Request { RequestType = RequestType.SendButtonLabel });
+            var second = await SendAsync(new Request { RequestType = RequestType.SendButtonLabel });
 
-            Assert.Equal("Send to Velririx", (string)response.Data["Data"]);
+            Assert.Equal("Send to Velririx", (string)first.Data["Data"]);
+            Assert.Equal("Send to Velririx", (string)second.Data["Data"]);
         }
 
-        [Fact]
-        public async Task RequestThatIsNotJsonIsRefused()
+        [Theory]
+        [InlineData("not json")]
+        [InlineData("{\"RequestType\":\"Event\",\"EventAction\":\"SendToCRM\"}")]
+        [InlineData("{\"RequestType\":\"Event\",\"EventAction\":\"Unknown\",\"Data\":{}}")]
+        public async Task RequestThatIsNotOneOfTheProtocolIsRefused(string line)
         {
+            var handled = false;
+            _server.OnEventReceive += (requestType, outlookEvent, actionId) =>
+            {
+                handled = true;
+                return new Response { Status = ResponseStatus.Success, ErrorCode = ErrorCode.Ok };
+            };
             _ = _server.StartAsync();
 
-            var response = JsonConvert.DeserializeObject<Response>(await ExchangeAsync("not json"));
+            var response = JsonConvert.DeserializeObject<Response>(await ExchangeAsync(line));
 
             Assert.Equal(ResponseStatus.Error, response.Status);
             Assert.Equal(ErrorCode.InvalidRequestProtocol, response.ErrorCode);
+            Assert.False(handled);
         }
 
         private async Task<Response> SendAsync(Request request)

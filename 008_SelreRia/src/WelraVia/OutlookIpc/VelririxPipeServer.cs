@@ -122,39 +122,24 @@ namespace WelraVia
 
         private Response Handle(string line)
         {
-            Request request;
             try
             {
-                request = JsonConvert.DeserializeObject<Request>(line);
+                var request = JsonConvert.DeserializeObject<Request>(line);
+                switch (request?.EventAction)
+                {
+                    case EventAction.SendToCRM when request.Data != null:
+                        return Answer(OnEventReceive?.Invoke(request.RequestType, request.Data.ToObject<OutlookEvent>(), request.ActionId));
+                    case EventAction.LogException when request.Data != null:
+                        return Answer(OnExceptionReceive?.Invoke(request.EventAction, request.Data.ToObject<OutlookExceptionData>()));
+                    case null when request?.RequestType == RequestType.SendButtonLabel:
+                        return Answer(GetSendButtonLabel?.Invoke());
+                    default:
+                        return Error(ErrorCode.InvalidRequestProtocol, "Not a request that the program handles");
+                }
             }
             catch (JsonException)
             {
-                request = null;
-            }
-
-            if (request == null)
-            {
-                return Error(ErrorCode.InvalidRequestProtocol, "The request is not a request object");
-            }
-
-            try
-            {
-                if (request.EventAction == EventAction.LogException)
-                {
-                    return Answer(OnExceptionReceive?.Invoke(request.EventAction, request.Data?.ToObject<OutlookExceptionData>()));
-                }
-
-                if (request.EventAction == EventAction.SendToCRM)
-                {
-                    return Answer(OnEventReceive?.Invoke(request.RequestType, request.Data?.ToObject<OutlookEvent>(), request.ActionId));
-                }
-
-                if (request.RequestType == RequestType.SendButtonLabel)
-                {
-                    return Answer(GetSendButtonLabel?.Invoke());
-                }
-
-                return Error(ErrorCode.InvalidRequestProtocol, $"{request.RequestType} {request.EventAction} is not supported");
+                return Error(ErrorCode.InvalidRequestProtocol, "The request is not valid JSON");
             }
             catch (Exception ex)
             {
