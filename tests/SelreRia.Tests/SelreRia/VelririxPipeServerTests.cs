@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
 using System.Threading.Tasks;
@@ -49,7 +50,7 @@ namespace SelreRia.Tests.SelreRia
                 Subject = "Quarterly review",
                 StartDateTime = 1700000000000,
                 EndDateTime = 1700003600000,
-                LocalInvitees = new System.Collections.Generic.List<LocalInvitee>
+                LocalInvitees = new List<LocalInvitee>
                 {
                     new LocalInvitee { Email = "organizer@example.com", IsOrganizer = true }
                 }
