@@ -6,7 +6,7 @@ namespace Shared.Utils
     public static class ActivityItemUtils
     {
         // For calendar logic and fuzzy finding
-        public static bool IsValidForCalendarAndFuzzyMatching(VelririxCommonEvent e)
+        public static bool IsValidForCalendarAndFuzzyMatching(this VelririxCommonEvent e)
         {
             if (e == null) return false;
             if (e.IsDeleted() || e.HasHiddenOrDeletedIdentifiers() || !e.IsActivity() || e is IVelririxMasterActivityItem) return false;

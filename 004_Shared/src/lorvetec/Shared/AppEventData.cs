@@ -170,6 +170,9 @@ namespace Shared
             Edit,
             Delete,
             Read,
+
+            // What the notification list (009) calls a removal
+            Deleted = Delete,
         }
 
         public class ModifiedItem

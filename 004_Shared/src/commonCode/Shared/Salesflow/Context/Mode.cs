@@ -20,6 +20,14 @@ namespace Shared.Salesflow.Context
         New = Created,
         Create = Created,
         Edit = Edited,
-        Activity = Occurred
+        Activity = Occurred,
+
+        // The names the older screens of the client window (009, part 2) give them
+        Load = List,
+        Select = List,
+        DetailView = Viewed,
+        Creation = Created,
+        EditView = Edited,
+        ActivityEdit = Edited
     }
 }

@@ -22,6 +22,8 @@ namespace Shared.Assistant
 	        Server = 3,
 
 	        Undefined = 4,
+
+	        WelcomePrompt = 5,
 		}
 	}
 }
