@@ -116,8 +116,8 @@ namespace ViewModel.Create
 
         protected override void SetFieldsValue()
         {
-            var eventStartDateField = AllField.FirstOrDefault(x => x.Name == nameof(_eventModel.StartDateTime)) ?? AllField.First(x => x.Name == nameof(_eventModel.VelririxStartDateTime));
-            var eventEndDateField = AllField.FirstOrDefault(x => x.Name == nameof(_eventModel.EndDateTime)) ?? AllField.First(x => x.Name == nameof(_eventModel.VelririxEndDateTime));
+            var eventStartDateField = AllField.FirstOrDefault(x => x.Name == nameof(_eventModel.StartDateTime)) ?? AllField.First(x => x.Name == "VelririxStartDateTime");
+            var eventEndDateField = AllField.FirstOrDefault(x => x.Name == nameof(_eventModel.EndDateTime)) ?? AllField.First(x => x.Name == "VelririxEndDateTime");
 
             if (IsCrmViewOverride)
             {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 
 namespace ViewModel.Detail
 {

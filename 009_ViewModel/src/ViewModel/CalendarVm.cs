@@ -10,12 +10,14 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
+using Context = Shared.Salesflow.Context;
 
 namespace ViewModel
 {

@@ -2,7 +2,6 @@ using FormulaEngine;
 using Shared;
 using Shared.Metadata;
 using Shared.Salesflow;
-using Shared.Services;
 using System;
 using System.ComponentModel;
 using System.Dynamic;

@@ -12,7 +12,7 @@ using Shared;
 using Shared.Constants;
 using Shared.Models.Abstract;
 using Shared.Models.Concrete;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 using Shared.Models.Model;
 using Shared.Salesflow;
 using ViewModel.Api;

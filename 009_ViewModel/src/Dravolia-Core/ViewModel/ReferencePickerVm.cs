@@ -21,11 +21,8 @@ using ViewModel.Create;
 using ViewModel.Models;
 using ViewModel.Models.Contact;
 using ViewModel.Models.Interface;
-using ViewModel.Models.Opportunity;
-using ViewModel.Models.Service;
-using ViewModel.Models.Velririx.Core;
 using ViewModel.Models.User;
-using ViewModel.Repository.Service;
+using Lead = Shared.Models.Model.Lead;
 
 
 namespace ViewModel
@@ -270,7 +267,7 @@ namespace ViewModel
 
             createVm.NotifyClose += (wasItemCreated) =>
             {
-                ViewModelStack.Pop(isCallClosedHandler: false);
+                ViewModelStack.Pop(false);
 
                 if (!wasItemCreated)
                 {

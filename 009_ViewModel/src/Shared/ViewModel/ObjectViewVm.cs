@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using System.Windows.Input;
 using FormulaEngine;
@@ -1116,7 +1117,7 @@ namespace ViewModel
 				var valueProvider = rootComponent.Value.Value as IFieldValueProvider;
 				if (valueProvider != null)
 				{
-					return FormulaUtils.ResolveRecursively(valueProvider, components, startAt: 1);
+					return FormulaUtils.ResolveRecursively(valueProvider, components, startIndex: 1);
 				}
 
 				return Result.FromValue(null);
@@ -1208,7 +1209,7 @@ namespace ViewModel
 			var resolvedReference = Task.Run(() => fieldValueProvider.GetResolvedReferenceAsync(fieldInfo.Name, ServiceInterface.ClientServiceProvider)).GetAwaiter().GetResult();
 			if (resolvedReference == null)
 			{
-				return Result.FromValue(null, FormulaUtils.GetMetadataForRelationAccessor(metadataObj, components));
+				return Result.FromValue(null, FormulaUtils.GetMetadataForRelationAccessor(metadataObj, components, 0));
 			}
 
 			if (components.Length == 1)
@@ -1233,10 +1234,10 @@ namespace ViewModel
 
 					var cruxRefTask = Task.Run(async () => await ServiceInterface.AmoRuntime.ResolveReference(resolveRef));
 					cruxRefTask.Wait();
-					return FormulaUtils.ResolveRecursively(cruxRefTask.Result, ServiceInterface, metadata, components, startAt: 1);
+					return FormulaUtils.ResolveRecursively(cruxRefTask.Result, ServiceInterface, metadata, components, startIndex: 1);
 				}
 
-				return FormulaUtils.ResolveRecursively(resolvedReference as AbstractModelObject, metadata, components, startAt: 1);
+				return FormulaUtils.ResolveRecursively(resolvedReference as AbstractModelObject, metadata, components, startIndex: 1);
 			}
 
 			return Result.FromValue(null, Shared.Formula.FormulaUtil.FieldInfoToFieldMetadata(fieldInfo));

@@ -6,6 +6,7 @@ using Shared.Constants;
 using Shared.Models;
 using Shared.Models.ActivityItem;
 using Shared.Models.Model;
+using Shared.Salesflow;
 using Shared.Salesflow.Context;
 using ViewModel.Create;
 using ViewModel.Models;
@@ -24,7 +25,7 @@ namespace ViewModel
 		public ViewModelMaker(
 			IServiceInteractions serviceInteractions,
 			IViewModelStack viewModelStack,
-			SalesflowContext currentContext)
+			SalesflowContext currentContext = null)
 		{
 			_serviceInteractions = serviceInteractions;
 			_viewModelStack = viewModelStack;
@@ -35,7 +36,7 @@ namespace ViewModel
 
 		public async Task<ActivityCreateVm> CreateActivityObjectVm(
 			string objectType, 
-			IList<KeyValuePair<string, object>> preFilledData,
+			IList<KeyValuePair<string, object>> preFilledData = null,
 			System.Func<Shared.Models.ActivityItem.VelririxMasterEvent> masterResolver = null)
 		{
 			var baseModel = await _modelHandler.CreateEmptyAsync(objectType);
@@ -66,7 +67,7 @@ namespace ViewModel
 			return new ActivityCreateVm(activityItem, _viewModelStack, _currentContext, _serviceInteractions, masterResolver);
 		}
 
-		public async Task<ContactCreateVm> CreateContactObjectVm(string objectType, IList<KeyValuePair<string, object>> preFilledData)
+		public async Task<ContactCreateVm> CreateContactObjectVm(string objectType, IList<KeyValuePair<string, object>> preFilledData = null)
 		{
 			var baseModel = await _modelHandler.CreateEmptyAsync(objectType);
 			var contactModel = _modelHandler.ConvertToLocalModel(baseModel) as IContactModel;
@@ -81,8 +82,8 @@ namespace ViewModel
 
 		public async Task<OpportunityCreateVm> CreateOpportunityObjectVm(
 			string objectType, 
-			IList<KeyValuePair<string, object>> preFilledData, 
-			IReferenceable contactRole)
+			IList<KeyValuePair<string, object>> preFilledData = null, 
+			IReferenceable contactRole = null)
 		{
 
 			var oppytLite = await _modelHandler.CreateEmptyAsync(objectType);

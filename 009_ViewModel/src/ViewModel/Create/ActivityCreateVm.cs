@@ -1,6 +1,5 @@
 using Shared;
 using Shared.Constants;
-using Shared.Contracts.Database;
 using Shared.Data;
 using Shared.Metadata;
 using Shared.Models;
@@ -11,6 +10,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using ViewModel.ActivityItems;
 using ViewModel.Models.ActivityItems;
@@ -32,11 +32,11 @@ namespace ViewModel.Create {
             return item is VelririxLog || item is VelririxCommonEvent;
         }
 
-        public override SalesflowContext CurrentSalesflowContext => new(PreviousSalesflowContext, Salesflow.Context.Mode.Create, new Salesflow.Context.ModelObject(_iActivityItem));
+        public override SalesflowContext CurrentSalesflowContext => new(PreviousSalesflowContext, Shared.Salesflow.Context.Mode.Create, new Shared.Salesflow.Context.ModelObject(_iActivityItem));
 
         public ActivityCreateVm(IActivityItem iActivityItem, IViewModelStack viewModelStack,
             SalesflowContext previousContext, IServiceInteractions serviceInteractions,
-            Func<VelririxMasterEvent> masterResolver)
+            Func<VelririxMasterEvent> masterResolver = null)
             : base(iActivityItem, viewModelStack, previousContext, serviceInteractions) {
             _iActivityItem = iActivityItem;
 

@@ -1,29 +1,27 @@
 using Newtonsoft.Json.Linq;
 using Shared;
 using Shared.Constants;
-using Shared.Data.Constants;
 using Shared.Data.Repository;
 using Shared.Models;
 using Shared.Models.ActivityItem;
 using Shared.Models.Model;
 using Shared.Salesflow;
 using Shared.Salesflow.Context;
-using Shared.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ViewModel.Detail.DetailModalVm;
 using ViewModel.Edit;
-using ViewModel.Edit.EditModelObj;
 using ViewModel.Models.MetaData;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
 using Task = System.Threading.Tasks.Task;
 using ViewModel.Models.Contact;
 using ViewModel.Models.ActivityItems;
+using Context = Shared.Salesflow.Context;
+using Lead = Shared.Models.Model.Lead;
 
 namespace ViewModel.Detail
 {
@@ -612,7 +610,7 @@ namespace ViewModel.Detail
             if (activity != null)
             {
                 ActivityDetailVm activityDetailVm = activity is Event
-                    ? new EventDetailVm(activity, ViewModelStack, CurrentSalesflowContext, ServiceInterface, isCalendarView: false)
+                    ? new EventDetailVm(activity, ViewModelStack, CurrentSalesflowContext, ServiceInterface, false)
                     : new ActivityDetailVm(activity, ViewModelStack, CurrentSalesflowContext, ServiceInterface);
 
                 activityDetailVm.CreateView(null);
@@ -683,7 +681,7 @@ namespace ViewModel.Detail
 
             if (relatedContact.IsContact())
             {
-                var person = await contactRepository.GetByRecordId<Person>(relatedContact.RecordId, preview:false, refreshCache:true);
+                var person = await contactRepository.GetByRecordId<Person>(relatedContact.RecordId, withAddresses: true, withFields: true);
                 if (person is null)
                 {
                     return;
@@ -817,23 +815,23 @@ namespace ViewModel.Detail
                 if (contact.IsLead())
                 {
                     loadedContact =
-                        await contactRepository.GetByRecordId<Lead>(contact.GetRecordId(), preview: false, refreshCache: true);
+                        await contactRepository.GetByRecordId<Lead>(contact.GetRecordId(), withAddresses: true, withFields: true);
                     loadedInitialContact =
-                        await contactRepository.GetByRecordId<Lead>(contact.GetRecordId(), preview: false, refreshCache: true);
+                        await contactRepository.GetByRecordId<Lead>(contact.GetRecordId(), withAddresses: true, withFields: true);
                 }
                 else if (contact.IsCompany())
                 {
                     loadedContact =
-                        await contactRepository.GetByRecordId<Company>(contact.GetRecordId(), preview: false, refreshCache: true);
+                        await contactRepository.GetByRecordId<Company>(contact.GetRecordId(), withAddresses: true, withFields: true);
                     loadedInitialContact =
-                        await contactRepository.GetByRecordId<Company>(contact.GetRecordId(), preview: false, refreshCache: true);
+                        await contactRepository.GetByRecordId<Company>(contact.GetRecordId(), withAddresses: true, withFields: true);
                 }
                 else if (contact.IsPerson())
                 {
                     loadedContact =
-                        await contactRepository.GetByRecordId<Person>(contact.GetRecordId(), preview: false, refreshCache: true);
+                        await contactRepository.GetByRecordId<Person>(contact.GetRecordId(), withAddresses: true, withFields: true);
                     loadedInitialContact =
-                        await contactRepository.GetByRecordId<Person>(contact.GetRecordId(), preview: false, refreshCache: true);
+                        await contactRepository.GetByRecordId<Person>(contact.GetRecordId(), withAddresses: true, withFields: true);
                 }
             });
 

@@ -4,14 +4,14 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
+using Shared;
 using Shared.Constants;
-using Shared.Data.Metadata;
 using Shared.Models;
-using Shared.Models.EventObserver;
 using Shared.Salesflow;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
 using EnumFieldType = ViewModel.Models.MetaData.EnumFieldType;
+using Context = Shared.Salesflow.Context;
 
 namespace ViewModel.Edit
 {

@@ -16,25 +16,13 @@ using Shared.DbConfig;
 using Shared.Salesflow;
 using Shared.Salesflow.Context;
 using ViewModel.Salesflow.Action;
-using ViewModel.Salesflow.Builders;
-using ViewModel.Salesflow.Command;
-using ViewModel.Salesflow.Context;
-using ViewModel.Salesflow.SalesflowNav;
-using ViewModel.Search;
 using Shared.Models;
 using Shared.Models.ActivityItem;
-using Shared.Models.Connection;
 using Shared.Models.Outlook;
-using Shared.Product_Aspect;
 using Shared.Salesflow.Action;
 using ViewModel.Models;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Edit;
-using ViewModel.Models.ItemBase;
-using ViewModel.ObjPick;
-using ViewModel.ViewModelsSF;
-using ViewModel.Salesflow.Context.Contexts;
-using ViewModel.Salesflow.Context.Style;
 using System.Collections.Generic;
 
 namespace ViewModel

@@ -8,15 +8,7 @@ using System.Windows.Threading;
 using Shared;
 using Shared.Assistant;
 using Shared.Models;
-using ViewModel.Enums;
 using ViewModel.Models;
-using ViewModel.Salesflow.Context;
-using ViewModel.Salesflow.Context.Loaders;
-using ViewModel.Salesflow.Context.Style;
-using ViewModel.Salesflow.ListView;
-using ViewModel.Salesflow.SalesflowNav;
-using ViewModel.Search;
-using ViewModel.Utilities;
 
 namespace ViewModel
 {

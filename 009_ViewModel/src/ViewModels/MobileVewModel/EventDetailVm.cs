@@ -15,9 +15,9 @@ using Shared.Salesflow.Context;
 using ViewModel.Edit;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
-using ViewModel.Models.RecordBooks.ActivityItems;
-using ViewModel.Salesflow.Action;
 using Event = ViewModel.Models.ActivityItems.Event;
+using ViewModel.Salesflow.Action;
+using Context = Shared.Salesflow.Context;
 
 // ReSharper disable once CheckNamespace
 
@@ -195,7 +195,7 @@ namespace ViewModel
             bool velririxIgnoresSyriVex;
             bool isSalesforceOrEvleVex;
 
-            velririxIgnoresSyriVex = fieldValueProvider.GetVelririxActivityItem().GetProperty("VelririxIgnoresSyriVexComponent") is bool && (bool)fieldValueProvider
+            velririxIgnoresSyriVex = activityItem.GetVelririxActivityItem().GetProperty("VelririxIgnoresSyriVexComponent") is bool && (bool)activityItem
                                      .GetVelririxActivityItem().GetProperty("VelririxIgnoresSyriVexComponent");
             isSalesforceOrEvleVex = eventSourceType == "salesforce" || eventSourceType == "evlevex";
 
@@ -231,8 +231,8 @@ namespace ViewModel
             }
 
             var velririxIgnoresSyriVex =
-                fieldValueProvider.GetVelririxActivityItem().GetProperty("VelririxIgnoresSyriVexComponent") is bool &&
-                (bool)fieldValueProvider.GetVelririxActivityItem().GetProperty("VelririxIgnoresSyriVexComponent");
+                activityItem.GetVelririxActivityItem().GetProperty("VelririxIgnoresSyriVexComponent") is bool &&
+                (bool)activityItem.GetVelririxActivityItem().GetProperty("VelririxIgnoresSyriVexComponent");
             if (!_crmViewOverride && !velririxIgnoresSyriVex)
             {
                 var salesforceRecordTypeId = CurrentCrmSource.IsSalesforce()
@@ -321,7 +321,7 @@ namespace ViewModel
         {
             RelatedActivitiesVm = new MasterEventActivitiesViewVm(
                 Application.Current.Resources["Act_RelatedActivities"]?.ToString(),   
-                VelririxActivityItemType.MasterEvent,
+                2,
                 new RelayCommand(itemView =>
                 {
                     if (itemView is MasterEventActivitiesViewVm viewVm)

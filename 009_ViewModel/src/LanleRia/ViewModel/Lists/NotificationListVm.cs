@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
 using Shared;
-using Shared.ErrorHandling;
 using Shared.Models.Abstract;
 using Shared.Models.ActivityItem;
 using Shared.Models.Concrete;

@@ -1,16 +1,11 @@
-using NuGet;
 using Shared;
 using Shared.Constants;
-using Shared.Data.Collection;
 using Shared.Data.Repository;
-using Shared.IOC;
 using Shared.Models;
 using Shared.Models.ActivityItem;
-using Shared.Models.AreaManager.SMT;
 using Shared.Models.CoreModel;
 using Shared.Models.Model;
 using Shared.Salesflow;
-using Shared.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,11 +13,11 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
-using ViewModel.ClientServices;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
 using ViewModel.Models.User;
 using ViewModel.ReferencePicker;
+using Task = System.Threading.Tasks.Task;
 
 namespace ViewModel
 {

@@ -15,6 +15,7 @@ using Shared.Models.Abstract;
 using Shared.Models.CoreModel;
 using Shared.Models.Model;
 using ViewModel.Validation;
+using Constants = Shared.Constants;
 
 namespace ViewModel.Models.MetaData
 {

@@ -14,19 +14,12 @@ using ViewModel.Models;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
 using ViewModel.Salesflow;
-using LocalizedResources.Properties;
 using Shared;
 using Shared.Data;
 using Shared.Data.Repository.Interfaces;
-using Shared.Extensions;
 using Shared.Models.Abstract;
 using Shared.Models.ActivityItem;
-using Shared.Models.Attributes;
-using Shared.Models.Attributes.Velririx;
-using Shared.Models.CoreModel.Enums;
-using Shared.Models.Cruxes;
-using Shared.Models.CruxLink;
-using Shared.Models.MetadataObjects;
+using static Shared.Models.CoreModel.Enums;
 using Shared.Salesflow;
 using Shared.Salesflow.Action;
 using Shared.Salesflow.Context;
@@ -294,25 +287,25 @@ namespace ViewModel
             switch (velririxActivityItem)
             {
                 case VelririxNote velririxNote:
-                    Header = Application.Current.Resources[nameof(Resources.Act_Note)]?.ToString();
+                    Header = Application.Current.Resources["Act_Note"]?.ToString();
                     Subject = velririxNote.GetSubject();
                     DateInfo = velririxNote.GetTimestamp()?.ToString("MMMM d, yyyy");
                     break;
 
                 case VelririxLog velririxLog:
-                    Header = Application.Current.Resources[nameof(Resources.Act_Log)]?.ToString();
+                    Header = Application.Current.Resources["Act_Log"]?.ToString();
                     Subject = velririxLog.GetSubject();
                     DateInfo = velririxLog.GetTimestamp()?.ToString("MMMM d, yyyy");
                     break;
 
                 case VelririxOriginalEvent velririxOriginalEvent:
-                    Header = Application.Current.Resources[nameof(Resources.Act_Event)]?.ToString();
+                    Header = Application.Current.Resources["Act_Event"]?.ToString();
                     Subject = velririxOriginalEvent.GetSubject();
                     DateInfo = GetFriendlyDateString(velririxOriginalEvent.GetTimestamp(), true);
                     break;
 
                 case VelririxTask velririxTask:
-                    Header = Application.Current.Resources[nameof(Resources.Act_Task)]?.ToString();
+                    Header = Application.Current.Resources["Act_Task"]?.ToString();
                     IsTask = true;
                     Subject = velririxTask.GetSubject();
                     IsTaskComplete = velririxTask.IsClose().HasValue && velririxTask.IsClose().Value;
@@ -338,7 +331,7 @@ namespace ViewModel
         protected virtual void CreateMasterEventActivitySection()
         {
             RelatedActivitiesVm = new
-                MasterEventActivitiesViewVm(Application.Current.Resources[nameof(Resources.Act_MasterEventHeading)]?.ToString(), 1, 
+                MasterEventActivitiesViewVm(Application.Current.Resources["Act_MasterEventHeading"]?.ToString(), 1, 
                     new RelayCommand(o => { }), "", RelatedActivityItemSelected);
         }
 
@@ -556,7 +549,7 @@ namespace ViewModel
 
             if (!string.IsNullOrWhiteSpace(taItem.GetSalesforceErrorCode()))
             {
-                SyncTitle = string.Format(Application.Current.Resources[nameof(Resources.StrSyncToSfFailed)]?.ToString(), CompanyName);
+                SyncTitle = string.Format(Application.Current.Resources["StrSyncToSfFailed"]?.ToString(), CompanyName);
                 SyncErrorMessage = SyncStatusHelper.ReBuildSyncErrorMessage(taItem.GetSalesforceErrorCode(), taItem.GetSalesforceErrorMessage(),
                   taItem.GetSalesforceErrorFields(), metadataObj, CompanyName);
                 ShowSyncError = true;
@@ -574,7 +567,7 @@ namespace ViewModel
                     }
 
                     ChildWithSyncError = childWithSyncError.Id;
-                    SyncTitle = string.Format(Application.Current.Resources[nameof(Resources.StrSyncToSfFailed)]?.ToString(), CompanyName);
+                    SyncTitle = string.Format(Application.Current.Resources["StrSyncToSfFailed"]?.ToString(), CompanyName);
                     SyncErrorMessage = SyncStatusHelper.GenerateSyncErrorMessage(childWithSyncError);
                     CmdResolve = new RelayCommand(async x =>
                     {

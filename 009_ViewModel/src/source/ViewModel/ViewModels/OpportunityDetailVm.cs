@@ -14,7 +14,6 @@ using Newtonsoft.Json.Linq;
 using Shared;
 using Shared.Constants;
 using Shared.Data.Repository;
-using Shared.Extensions;
 using Shared.Models;
 using Shared.Models.Model;
 using Shared.Models.ActivityItem;

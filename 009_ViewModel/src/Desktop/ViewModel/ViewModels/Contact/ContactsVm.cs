@@ -10,20 +10,13 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
 using Shared;
-using Shared.Analytics;
 using Shared.Data.Repository;
-using Shared.Models.Activity;
 using Shared.Models.Model;
-using Shared.Models.Query;
-using Shared.Models.Query.Filter;
 using Shared.Salesflow;
-using Shared.Util;
 using ViewModel.Api;
 using ViewModel.Create;
 using ViewModel.Detail;
-using ViewModel.Maker.Activity;
 using ViewModel.Models.Contact;
-using ViewModel.Models.SalesflowView;
 using ViewModel.Util;
 
 namespace ViewModel
@@ -228,9 +221,9 @@ namespace ViewModel
         public override SalesflowContext CurrentSalesflowContext => new SalesflowContext
         (
             previousContext: PreviousSalesflowContext,
-            mode: Shared.Salesflow.Context.Mode.Select,
-            filteringClasses: new List<string> { "Contact", "Lead", "Account" },
-            filteringParameters: null
+            salesflowMode: Shared.Salesflow.Context.Mode.Select,
+            modelObjects: new List<string> { "Contact", "Lead", "Account" },
+            auxiliaryValues: null
         );
 
         public ContactsVm(IServiceInteractions serviceInterface, IDialogService dialogService,

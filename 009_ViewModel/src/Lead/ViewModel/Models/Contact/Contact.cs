@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using Shared.Data.Repository.Interfaces;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 using Shared.Models.Model;
 
 namespace ViewModel.Models.Contact

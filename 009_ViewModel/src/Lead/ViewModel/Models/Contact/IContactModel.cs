@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Shared;
-using Shared.Helpers;
 using Shared.Models;
 using Shared.Models.ActivityItem;
 using Shared.Models.CoreModel;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 using Shared.Models.Model;
-using ViewModel.Models.Credentials;
-using ViewModel.Models.ViewModelObject;
-using IViewModelObject = ViewModel.Models.ViewModelObject.IViewModelObject;
 
 namespace ViewModel.Models.Contact
 {

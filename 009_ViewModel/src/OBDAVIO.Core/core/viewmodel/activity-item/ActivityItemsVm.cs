@@ -22,7 +22,6 @@ using ViewModel.Models;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
 using ViewModel.Salesflow;
-using ActivityItem = ViewModel.Models.ActivityItems.ActivityItem;
 using Task = System.Threading.Tasks.Task;
 
 namespace ViewModel

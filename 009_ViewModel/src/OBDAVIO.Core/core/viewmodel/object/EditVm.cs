@@ -1,8 +1,8 @@
+using Shared;
 using Shared.Constants;
 using Shared.Models;
 using Shared.Models.CoreModel;
-using Shared.Models.CoreModel.Enums;
-using Shared.Models.MetaData.MetaDataUtil;
+using static Shared.Models.CoreModel.Enums;
 using Shared.Salesflow;
 using System;
 using System.Collections.Generic;
@@ -16,7 +16,6 @@ using ViewModel.Models.Interface;
 using ViewModel.Models.MetaData;
 using ViewModel.Salesflow;
 using System.Linq;
-using ViewModel.Models.MetaData.ObjectMetaData;
 using FormulaEngine;
 using FormulaEngine.Engine;
 

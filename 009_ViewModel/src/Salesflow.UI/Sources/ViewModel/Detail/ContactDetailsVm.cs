@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Shared;
 using Shared.Models.Model;
-using Shared.Models.Repository;
 using Shared.Salesflow;
 using ViewModel.Models.Contact;
 

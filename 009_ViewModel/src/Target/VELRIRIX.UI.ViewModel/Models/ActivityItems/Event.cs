@@ -5,7 +5,7 @@ using Shared.Data.Repository;
 using Shared.Models;
 using System;
 using Shared.Models.ActivityItem;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Shared.Models;
 using Shared.Models.ActivityItem;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 using Shared.Models.Model;
 using System.Threading.Tasks;
-using ViewModel.Converters;
 using ViewModel.Models.Interface;
 
 namespace ViewModel.Models.ActivityItems
@@ -18,6 +17,8 @@ namespace ViewModel.Models.ActivityItems
         public bool IsSyncPending => GetVelririxActivityItem().GetNeedSync() ?? false;
 
         public string ModelType => MetaDataTypeName;
+
+        public string SearchBasedOn => GetVelririxActivityItem().GetSubject();
 
         public bool IsRemoved
         {

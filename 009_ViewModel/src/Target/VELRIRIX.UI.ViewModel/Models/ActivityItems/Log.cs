@@ -9,7 +9,7 @@ using Shared.Models;
 using Shared.Data.Repository;
 using Shared.Models.CoreModel;
 using Shared.Models.ActivityItem;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 using System.Threading.Tasks;
 
 namespace ViewModel.Models.ActivityItems

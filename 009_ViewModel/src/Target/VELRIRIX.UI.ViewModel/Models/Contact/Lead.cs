@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Shared.Data.Repository.Interfaces;
 using Shared.Models.Model;
 using Shared.Models.CoreModel;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 
 namespace ViewModel.Models.Contact
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using Shared;
 using Shared.Constants;
@@ -12,16 +13,13 @@ using Shared.Data.Repository;
 using Shared.Metadata;
 using Shared.Models;
 using Shared.Models.ActivityItem;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 using Shared.Salesflow.Context;
-using ViewModel.Actions;
 using ViewModel.ActivityItems;
 using ViewModel.Api;
-using ViewModel.Common;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
 using ViewModel.Salesflow;
-using ViewModel.Utilities;
 
 namespace ViewModel.Edit
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using Shared.Constants;
 using Shared.Models.ActivityItem;
 using Shared.Models.Model;

@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using Shared;
 using Shared.Constants;
 using Shared.Models;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 using Shared.Models.Model;
 using ViewModel.Models.Interface;
 
