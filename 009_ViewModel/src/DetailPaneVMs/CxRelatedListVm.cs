@@ -6,7 +6,6 @@ using Shared.Models.Abstract;
 using Shared.Salesflow;
 using Shared.Salesflow.Action;
 using Shared.Salesflow.Context;
-using ViewModel.Activity;
 using ViewModel.Lists.ListItems;
 using ViewModel.Salesflow;
 

@@ -9,7 +9,6 @@ using Shared.Salesflow.Action;
 using Shared.Salesflow.Context;
 using ViewModel.Salesflow;
 using ViewModel.Salesflow.Action;
-using ViewModel.Salesflow.SalesflowMenu;
 
 namespace ViewModel
 {

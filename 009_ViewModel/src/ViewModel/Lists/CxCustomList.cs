@@ -8,24 +8,16 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Data;
 using System.Windows.Threading;
-using ModelInterface.Amp;
-using ModelInterface.Amp.Repos;
-using NuGet.Packaging;
+using Shared.Utils;
 using Shared;
 using Shared.DbConfig;
-using Shared.Exceptions;
-using Shared.Extensions;
 using Shared.Metadata;
 using Shared.Models.Abstract;
 using Shared.Models.Concrete;
-using Shared.Models.Excel;
 using Shared.Salesflow.Action;
-using ViewModel.Automation;
-using ViewModel.DataDiff;
 using ViewModel.Lists;
 using ViewModel.Lists.ListItems;
 using ViewModel.Models;
-using ViewModel.MsWord;
 namespace ViewModel.Lists
 {
     public class CxCustomListVm : CxListVm<CxCustomListItemVm, CxCustomObject>

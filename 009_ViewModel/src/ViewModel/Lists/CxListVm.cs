@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
 using Shared;
-using Shared.Exceptions;
 using Shared.Metadata;
 using Shared.Models.Abstract;
 using Shared.Salesflow;
@@ -16,7 +15,6 @@ using Shared.Salesflow.Action;
 using ViewModel.Lists.ListItems;
 using ViewModel.Models;
 using ViewModel.Salesflow;
-using ViewModel.Salesflow.Hotbox;
 
 namespace ViewModel.Lists
 {

@@ -13,13 +13,8 @@ using Shared.Models.Concrete;
 using Shared.Notification;
 using Shared.Salesflow;
 using Shared.Salesflow.Context;
-using Shared.Salesflow.DocComponents.Templatebuilder.Lists;
-using Shared.Salesflow.Filter;
 using Shared.Utils;
-using ViewModel.EditItemSheet;
 using ViewModel.Lists.ListItems;
-using ViewModel.Lists.ListItems.Builders;
-using ViewModel.Notification;
 
 namespace ViewModel.Lists
 {

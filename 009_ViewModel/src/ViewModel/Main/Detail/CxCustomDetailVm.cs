@@ -6,7 +6,7 @@ using System.Windows;
 using Newtonsoft.Json.Linq;
 using Shared;
 using Shared.DbConfig;
-using Shared.DbConfig.DetailViewSections;
+using static Shared.DbConfig.DetailViewSections;
 using Shared.Metadata;
 using Shared.Models.Abstract;
 using Shared.Models.ActivityItem;
