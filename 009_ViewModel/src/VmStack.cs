@@ -6,6 +6,7 @@ using System.Windows;
 using Microsoft.Expression.Interactivity.Core;
 using Shared;
 using Shared.Salesflow;
+using Shared.Salesflow.Action;
 using Shared.Salesflow.Context;
 using ViewModel.Salesflow;
 

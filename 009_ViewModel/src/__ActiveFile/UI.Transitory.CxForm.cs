@@ -11,6 +11,7 @@ using FormulaEngine;
 using FormulaEngine.Engine;
 using Shared;
 using Shared.Constants;
+using Constants = Shared.Constants;
 using Shared.DbConfig;
 using Shared.Formula;
 using Shared.Metadata;
@@ -206,7 +207,7 @@ namespace ViewModel.Edit
 
             var typeName = Amo.GetAppMetadataType();
 
-            var canCreateCrm = ServiceInterface.CustomizationsProvider.CanCreateStandardObject(typeName);
+            var canCreateCrm = ServiceInterface.CustomizationsProvider.CanCreateStandardObject(typeName, false);
             if (Amo is CxCustomObject)
             {
                 CrmOnlyTypes.Add(typeName);
@@ -244,7 +245,7 @@ namespace ViewModel.Edit
 
             var typeName = Amo.GetAppMetadataType();
 
-            var canCreateCrm = ServiceInterface.CustomizationsProvider.CanCreateStandardObject(typeName);
+            var canCreateCrm = ServiceInterface.CustomizationsProvider.CanCreateStandardObject(typeName, false);
             if (Amo is CxCustomObject)
             {
                 CrmOnlyTypes.Add(typeName);
@@ -278,7 +279,7 @@ namespace ViewModel.Edit
 
             const string typeName = "OpportunityContactRole";
 
-            var canCreateCrm = ServiceInterface.CustomizationsProvider.CanCreateStandardObject(typeName);
+            var canCreateCrm = ServiceInterface.CustomizationsProvider.CanCreateStandardObject(typeName, false);
             
             IsNew = isNew;
             PreFilled = new HashSet<string>();
@@ -952,7 +953,7 @@ namespace ViewModel.Edit
             Amo.StampModification(date, user);
             if (SendToCrm) Amo.PushToSourceIds = new[] { CurrentCrmSource.Id };
 
-            await ServiceInterface.AmoRuntime.Save(Amo);
+            await ServiceInterface.AmoRuntime.Save(Amo, SendToCrm);
 
             NotifyClose?.Invoke(true);
         }

@@ -289,7 +289,7 @@ namespace ViewModel.Detail
               ShowEditor(cx.Amo.ToAmoReference());
               return;
             }
-            var relatedContactsVm = new CxRelatedListVm(ServiceInterface, ViewModelStack, CurrentSalesflowContext, GetLocalizedStr("StrMergedContacts"), itemTypes: new[] { "Contact" })
+            var relatedContactsVm = new CxRelatedListVm(ServiceInterface, ViewModelStack, CurrentSalesflowContext, GetLocalizedStr("StrMergedContacts"), addLabel: null, relatedObjectTypes: new[] { "Contact" })
             { Items = items };
             ViewModelStack.Push(relatedContactsVm);
             return;
@@ -469,7 +469,7 @@ namespace ViewModel.Detail
           // Display message on detail view, open list view to view all original contacts.
           var vmStack = ViewModelStack;
           var itemTypes = new[] { "Contact" };
-          var relatedContactsVm = new CxRelatedListVm(ServiceInterface, vmStack, CurrentSalesflowContext, GetLocalizedStr("StrMergedContacts"), itemTypes: itemTypes)
+          var relatedContactsVm = new CxRelatedListVm(ServiceInterface, vmStack, CurrentSalesflowContext, GetLocalizedStr("StrMergedContacts"), addLabel: null, relatedObjectTypes: itemTypes)
           { Items = origContacts.Select(x => new CxContactListItemVm(x, ServiceInterface, GetMetadata, ResolveReference, async r => { NavigateToDetailView(await ResolveReference(r)); })).ToArray() };
 
           Data.Insert(0, new CxRelatedPreviewVm(relatedContactsVm, 2, vmStack));
@@ -529,7 +529,7 @@ namespace ViewModel.Detail
 
     private void CreateRelatedContacts()
     {
-      var Vm = new CxRelatedListVm(ServiceInterface, ViewModelStack, CurrentSalesflowContext, GetLocalizedStr("StrContacts"), itemTypes: new[] { "Contact" });
+      var Vm = new CxRelatedListVm(ServiceInterface, ViewModelStack, CurrentSalesflowContext, GetLocalizedStr("StrContacts"), addLabel: null, relatedObjectTypes: new[] { "Contact" });
       _relatedContactPreviewVm = new CxRelatedPreviewVm(Vm, 2, ViewModelStack)
       { NoItemText = GetLocalizedStr("StrNoContacts") };
       Data.Insert(0, _relatedContactPreviewVm);
@@ -550,7 +550,7 @@ namespace ViewModel.Detail
     {
       // Add button is not visible if Opportunity can't be added.
       var createTitle = CreateEditViewAction.IsCreatable("Opportunity", true, ServiceInterface.CustomizationsProvider, ServiceInterface.DbConfigProvider) ? GetLocalizedStr("StrAddRelatedOpportunity") : null;
-      var Vm = new CxRelatedListVm(ServiceInterface, ViewModelStack, CurrentSalesflowContext, GetLocalizedStr("Oppty_Opportunities"), createTitle, itemTypes: new[] { "Opportunity" })
+      var Vm = new CxRelatedListVm(ServiceInterface, ViewModelStack, CurrentSalesflowContext, GetLocalizedStr("Oppty_Opportunities"), createTitle, relatedObjectTypes: new[] { "Opportunity" })
       {
         CmdAdd = new RelayCommand((x) =>
              {
@@ -612,7 +612,7 @@ namespace ViewModel.Detail
         if (masterOpptys?.Any() == true)
         {
           var title = GetLocalizedStr("Oppty_AcrossHoneywell");
-          var Vm = new CxRelatedListVm(ServiceInterface, ViewModelStack, CurrentSalesflowContext, title, itemTypes: new[] { "Opportunity" })
+          var Vm = new CxRelatedListVm(ServiceInterface, ViewModelStack, CurrentSalesflowContext, title, addLabel: null, relatedObjectTypes: new[] { "Opportunity" })
           {
             Items = MapListItems(masterOpptys.Select(x => (Shared.Models.Abstract.CruxObject)x).ToArray())
           };

@@ -318,12 +318,12 @@ namespace ViewModel.Detail
             {
                 if (this._recentTaskPreviewVm != null)
                 {
-                    this._recentTaskPreviewVm.SourceVm.Items = (ListItemVmBase[]) this.MapListItems(recentTask);
+                    this._recentTaskPreviewVm.SourceVm.Items = this.MapListItems(recentTask);
                     this._recentTaskPreviewVm.Refresh();
                 }
                 if (this._recentActivityPreviewVm == null)
                     return;
-                this._recentActivityPreviewVm.SourceVm.Items = (ListItemVmBase[]) this.MapListItems(recentActivity);
+                this._recentActivityPreviewVm.SourceVm.Items = this.MapListItems(recentActivity);
                 this._recentActivityPreviewVm.Refresh();
             });
         }
@@ -337,12 +337,12 @@ namespace ViewModel.Detail
                 if (this.Amo.GetAppMetadataType() != "Contact")
                 {
                     CxRelatedListVm relatedListVm = new CxRelatedListVm(this.ServiceInterface, this.ViewModelStack, this.CurrentSalesflowContext, this.GetLocalizedStr("StrTasks"), header, values){ CmdAdd = new RelayCommand((Action<object>) (x => this.CreateRelatedObject("Task")))};
-                    this._recentTaskPreviewVm = new CxRelatedPreviewVm((CxListVm)relatedListVm, 2, this.ViewModelStack);
+                    this._recentTaskPreviewVm = new CxRelatedPreviewVm(relatedListVm, 2, this.ViewModelStack);
                 }
                 else
                 {
                     CxRelatedListVm relatedListVm = new CxRelatedListVm(this.ServiceInterface, this.ViewModelStack, this.CurrentSalesflowContext, this.GetLocalizedStr("StrTasks"), (string) null, values);
-                    this._recentTaskPreviewVm = new CxRelatedPreviewVm((CxListVm) relatedListVm, 2, this.ViewModelStack){ NoItemText = this.GetLocalizedStr("StrNoConversation")};
+                    this._recentTaskPreviewVm = new CxRelatedPreviewVm(relatedListVm, 2, this.ViewModelStack){ NoItemText = this.GetLocalizedStr("StrNoConversation")};
                 }
                 this.Data.Insert(0, (DetailItem) this._recentTaskPreviewVm);
             }
@@ -350,7 +350,7 @@ namespace ViewModel.Detail
                 return;
             string[] values1 = new string[3] { "Log", "Note", "Event" };
             CxRelatedListVm relatedListVm1 = new CxRelatedListVm(this.ServiceInterface, this.ViewModelStack, this.CurrentSalesflowContext, this.GetLocalizedStr("StrRecentActivity"), (string) null, values1);
-            this._recentActivityPreviewVm = new CxRelatedPreviewVm((CxListVm) relatedListVm1, 2, this.ViewModelStack){ NoItemText = this.GetLocalizedStr("StrNoConversation")};
+            this._recentActivityPreviewVm = new CxRelatedPreviewVm(relatedListVm1, 2, this.ViewModelStack){ NoItemText = this.GetLocalizedStr("StrNoConversation")};
             this.Data.Insert(0, (DetailItem) this._recentActivityPreviewVm);
         }
 
@@ -563,12 +563,12 @@ namespace ViewModel.Detail
                 case "Lead":
                     CxContactDetailVm contactDetailVm = new CxContactDetailVm(amo as CxContact, this.ServiceInterface, this.VmMaker, this.ViewModelStack, this.CurrentSalesflowContext);
                     contactDetailVm.Init();
-                    this.ViewModelStack.Push((ViewModelBase)contactDetailVm);
+                    this.ViewModelStack.Push(contactDetailVm);
                     break;
                 case "Opportunity":
                     CxOpportunityDetailVm opportunityVm = new CxOpportunityDetailVm(amo as CxOpportunity, this.ServiceInterface, this.VmMaker, this.ViewModelStack, this.CurrentSalesflowContext);
                     opportunityVm.Init();
-                    this.ViewModelStack.Push((ViewModelBase)opportunityVm);
+                    this.ViewModelStack.Push(opportunityVm);
                     break;
                 default:
                     if (!(amo is CxCustomObject cxCustomObject))
@@ -587,23 +587,23 @@ namespace ViewModel.Detail
             switch (activity)
             {
                 case VelririxNote note:
-                    vm = new ActivityDetailVm((ViewModel.Models.ActivityItems.ActivityItemVM) new ViewModel.Models.ActivityItems.Note(note, repo), this.ViewModelStack, this.CurrentSalesflowContext, this.ServiceInterface);
+                    vm = new ActivityDetailVm((ViewModel.Models.ActivityItems.IActivityItem) new ViewModel.Models.ActivityItems.Note(note, repo), this.ViewModelStack, this.CurrentSalesflowContext, this.ServiceInterface);
                     break;
                 case VelririxTask task:
-                    vm = new ActivityDetailVm((ViewModel.Models.ActivityItems.ActivityItemVM) new ViewModel.Models.ActivityItems.Task(task, this.ServiceInterface.RepoFactory), this.ViewModelStack, this.CurrentSalesflowContext, this.ServiceInterface);
+                    vm = new ActivityDetailVm((ViewModel.Models.ActivityItems.IActivityItem) new ViewModel.Models.ActivityItems.Task(task, this.ServiceInterface.RepoFactory), this.ViewModelStack, this.CurrentSalesflowContext, this.ServiceInterface);
                     break;
                 case VelririxLog log:
-                    vm = new ActivityDetailVm((ViewModel.Models.ActivityItems.ActivityItemVM) new ViewModel.Models.ActivityItems.Log(log, repo), this.ViewModelStack, this.CurrentSalesflowContext, this.ServiceInterface);
+                    vm = new ActivityDetailVm((ViewModel.Models.ActivityItems.IActivityItem) new ViewModel.Models.ActivityItems.Log(log, repo), this.ViewModelStack, this.CurrentSalesflowContext, this.ServiceInterface);
                     break;
                 case VelririxOriginalEvent original:
-                    vm = (ActivityDetailVm) new EventDetailVm((ViewModel.Models.ActivityItems.ActivityItemVM) new ViewModel.Models.ActivityItems.Event(original, repo), this.ViewModelStack, this.CurrentSalesflowContext, this.ServiceInterface, false);
+                    vm = (ActivityDetailVm) new EventDetailVm((ViewModel.Models.ActivityItems.IActivityItem) new ViewModel.Models.ActivityItems.Event(original, repo), this.ViewModelStack, this.CurrentSalesflowContext, this.ServiceInterface, false);
                     break;
             }
             if (vm == null)
                 return;
             vm.CreateView();
             vm.NotifyClose += (Action<bool>) (b => this.ViewModelStack.Pop(b));
-            this.ViewModelStack.Push((ViewModelBase) vm);
+            this.ViewModelStack.Push(vm);
         }
 
         protected async void ShowEditor(AmoReference reference, bool isShareWithSalesforce = false)
@@ -760,7 +760,7 @@ namespace ViewModel.Detail
             this.ActivityQueue = this.ServiceInterface.RepoFactory.GetActivityItemQueue();
             this.referenceIds = new HashSet<string>();
             this._metadataCache = new Dictionary<string, MetadataObject>();
-            this._logger = this.ServiceInterface.LogFactory.Create<CxDetailVm<TAmo,THeader>>((object)this);
+            this._logger = this.ServiceInterface.LogFactory.Create<CxDetailVm<TAmo,THeader>>(this);
             this.SalesflowPrompt = new SalesflowPromptVm((Action<IVelririxAction, SalesflowContext>)((action, context) => this.ExecuteAction(action, context)));
             this.Snackbar = new SnackbarVm();
             if (!this.ServiceInterface.SourcesProvider.CurrentCrmSource.IsEvleVex())

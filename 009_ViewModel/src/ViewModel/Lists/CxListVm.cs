@@ -133,7 +133,7 @@ namespace ViewModel.Lists
             Shared.Salesflow.SalesflowContext previousContext) : base(serviceInteractions, vmStack, previousContext)
         {
             this.VmStack = vmStack;
-            VmMaker = new ViewModelMaker(serviceInteractions, vmStack);
+            VmMaker = new ViewModelMaker(serviceInteractions, vmStack, PreviousSalesflowContext);
             this._metadataCache = new Dictionary<string, MetadataObject>();
             Division = ServiceInterface.UserInfoProvider.UserInfo.Division;
             Search = new SearchVm() {Placeholder = GetLocalizedString("StrSearch")};
@@ -261,7 +261,7 @@ namespace ViewModel.Lists
             }
 
             this._dataObserver?.Dispose();
-            this._dataObserver = this.ServiceInterface.AppEvents.Subscribe(e =>
+            this._dataObserver = this.ServiceInterface.AppEvents.Subscribe(System.Reactive.Observer.Create<AppEventData>(e =>
             {
                 switch (e)
                 {
@@ -275,7 +275,7 @@ namespace ViewModel.Lists
                         RecordViewed(evt);
                         break;
                 }
-            });
+            }));
         }
 
         public virtual void DataModified(DataModifiedEvent modifiedEvent)

@@ -21,7 +21,7 @@ namespace ViewModel.Formula
             {"RemoteId", "remote_id"}
         };
 
-        public static Result ResolveRecursively(ViewModel.Models.Interface.IFieldValueProvider fieldValueProvider, AccessorComponent[] components, int startIndex)
+        public static Result ResolveRecursively(this ViewModel.Models.Interface.IFieldValueProvider fieldValueProvider, AccessorComponent[] components, int startIndex)
         {
             return Result.FromValue(fieldValueProvider.GetValue(components[startIndex].Accessor));
         }
@@ -59,7 +59,7 @@ namespace ViewModel.Formula
 
         }
 
-        public static Result ResolveRecursively(CruxObject amo, IServiceInteractions serviceInteractions, MetadataObject metadataObject, AccessorComponent[] components, int startIndex)
+        public static Result ResolveRecursively(this CruxObject amo, IServiceInteractions serviceInteractions, MetadataObject metadataObject, AccessorComponent[] components, int startIndex)
         {
             if (amo == null)
             {
@@ -123,7 +123,7 @@ namespace ViewModel.Formula
             return FieldInfoToFieldMetadata(metadataObject.GetFieldDef(accessor) ?? metadataObject.GetFieldDef(accessor+"_velririx"));
         }
 
-        public static FieldMetadata GetMetadataForRelationAccessor(MetadataObject metadataObject, AccessorComponent[] components, int startIndex)
+        public static FieldMetadata GetMetadataForRelationAccessor(this MetadataObject metadataObject, AccessorComponent[] components, int startIndex)
         {
             if (components.Length - 1 > startIndex)
             {
@@ -137,7 +137,7 @@ namespace ViewModel.Formula
             return FieldInfoToFieldMetadata(metadataObject.GetFieldDef(accessor) ?? metadataObject.GetFieldDef(accessor+"_velririx"));
         }
 
-        public static Result GetSetupFieldValue(FieldInfo fieldInfo)
+        public static Result GetSetupFieldValue(this FieldInfo fieldInfo)
         {
             var key = fieldInfo.Name;
             var value = fieldInfo.Value;

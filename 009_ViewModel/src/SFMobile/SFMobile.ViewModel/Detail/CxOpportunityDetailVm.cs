@@ -94,7 +94,7 @@ namespace ViewModel.Detail
                 return true;
             }
 
-            return ServiceInterface.CustomizationsProvider.CanEditStandardObject(Amo.GetAppMetadataType());
+            return ServiceInterface.CustomizationsProvider.CanEditStandardObject(Amo.GetAppMetadataType(), false);
         }
 
         protected override CrmLinkVm GetCrmLink()

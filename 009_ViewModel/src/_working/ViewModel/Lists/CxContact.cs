@@ -55,11 +55,11 @@ namespace ViewModel.Lists
 
         private CxContactListItemVm Map(CxContact amo)
             => new CxContactListItemVm(
-                amo: amo,
-                serviceInterface: this.ServiceInterface,
-                getMetadata: GetMetadata,
-                resolveReference: (r) => QueueResolver(r),
-                navigateToDetail: async (r) => NavigateToDetail(await ResolveReference(r))
+                data: amo,
+                serviceInteractions: this.ServiceInterface,
+                metadataProvider: GetMetadata,
+                loader: (r) => QueueResolver(r),
+                onSelect: async (r) => NavigateToDetail(await ResolveReference(r))
             );
 
         private CxContactListItemVm MapSearch(CxContact amo)
