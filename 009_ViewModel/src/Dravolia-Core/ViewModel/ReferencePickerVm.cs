@@ -26,6 +26,7 @@ using ViewModel.Models.Service;
 using ViewModel.Models.Velririx.Core;
 using ViewModel.Models.User;
 using ViewModel.Repository.Service;
+using Lead = Shared.Models.Model.Lead;
 
 
 namespace ViewModel

@@ -31,6 +31,7 @@ using ViewModel.Models.MetaData;
 using ViewModel.ReferencePicker;
 using ViewModel.Validation;
 using ValidationRule = ViewModel.Validation.ValidationRule;
+using Task = System.Threading.Tasks.Task;
 
 namespace ViewModel
 {

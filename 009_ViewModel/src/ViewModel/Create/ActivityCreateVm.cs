@@ -15,6 +15,7 @@ using System.Windows;
 using ViewModel.ActivityItems;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
+using Task = System.Threading.Tasks.Task;
 
 namespace ViewModel.Create {
     public class ActivityCreateVm : CreateObjectVm {
@@ -32,7 +33,7 @@ namespace ViewModel.Create {
             return item is VelririxLog || item is VelririxCommonEvent;
         }
 
-        public override SalesflowContext CurrentSalesflowContext => new(PreviousSalesflowContext, Salesflow.Context.Mode.Create, new Salesflow.Context.ModelObject(_iActivityItem));
+        public override SalesflowContext CurrentSalesflowContext => new(PreviousSalesflowContext, Shared.Salesflow.Context.Mode.Create, new Shared.Salesflow.Context.ModelObject(_iActivityItem));
 
         public ActivityCreateVm(IActivityItem iActivityItem, IViewModelStack viewModelStack,
             SalesflowContext previousContext, IServiceInteractions serviceInteractions,

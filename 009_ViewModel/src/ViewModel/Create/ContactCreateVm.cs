@@ -12,6 +12,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using ViewModel.Models.Contact;
 using ViewModel.Models.MetaData;
+using Lead = ViewModel.Models.Contact.Lead;
+using Account = ViewModel.Models.Contact.Account;
 
 namespace ViewModel.Create {
     public class ContactCreateVm : CreateObjectVm {
@@ -19,7 +21,7 @@ namespace ViewModel.Create {
         private readonly IContactModel _iContact;
         private readonly ContactRepository _contactRepository;
 
-        public override SalesflowContext CurrentSalesflowContext => new(PreviousSalesflowContext, Salesflow.Context.Mode.Create, new Salesflow.Context.ModelObject(_iContact));
+        public override SalesflowContext CurrentSalesflowContext => new(PreviousSalesflowContext, Shared.Salesflow.Context.Mode.Create, new Shared.Salesflow.Context.ModelObject(_iContact));
 
         public ContactCreateVm(IContactModel iContact, IViewModelStack viewModelStack,
             SalesflowContext previousContext, IServiceInteractions serviceInteractions)

@@ -24,7 +24,7 @@ namespace ViewModel.Create {
             }
         }
 
-        public override SalesflowContext CurrentSalesflowContext => new(PreviousSalesflowContext, Salesflow.Context.Mode.Create, new Salesflow.Context.ModelObject(_baseOpportunity));
+        public override SalesflowContext CurrentSalesflowContext => new(PreviousSalesflowContext, Shared.Salesflow.Context.Mode.Create, new Shared.Salesflow.Context.ModelObject(_baseOpportunity));
 
         public OpportunityCreateVm(OpportunityLite baseOpportunity,
             IViewModelStack viewModelStack, SalesflowContext previousContext,

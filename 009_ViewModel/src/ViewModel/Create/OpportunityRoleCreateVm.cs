@@ -68,7 +68,7 @@ namespace ViewModel.Create {
         
         public OpportunityRoleLite Base { get; }
 
-        public override SalesflowContext CurrentSalesflowContext => new(PreviousSalesflowContext, Salesflow.Context.Mode.Create, new Salesflow.Context.ModelObject(Base));
+        public override SalesflowContext CurrentSalesflowContext => new(PreviousSalesflowContext, Shared.Salesflow.Context.Mode.Create, new Shared.Salesflow.Context.ModelObject(Base));
         public string Name => (fieldValueProvider as OpportunityRoleModel)?.Name;
 
         public OpportunityRoleCreateVm(string division, OpportunityRoleLite role, string name, string primaryContact, bool isNew, IViewModelStack viewModelStack, SalesflowContext previousContext, IServiceInteractions serviceProvider) : base(new OpportunityRoleModel(role, name, primaryContact), viewModelStack, previousContext, serviceProvider) {

@@ -24,6 +24,8 @@ using MessageBox = System.Windows.MessageBox;
 using Task = System.Threading.Tasks.Task;
 using ViewModel.Models.Contact;
 using ViewModel.Models.ActivityItems;
+using Lead = Shared.Models.Model.Lead;
+using Context = Shared.Salesflow.Context;
 
 namespace ViewModel.Detail
 {

@@ -12,6 +12,7 @@ using Shared.Salesflow;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
 using EnumFieldType = ViewModel.Models.MetaData.EnumFieldType;
+using Context = Shared.Salesflow.Context;
 
 namespace ViewModel.Edit
 {

@@ -18,6 +18,7 @@ using ViewModel.Models.MetaData;
 using ViewModel.Models.RecordBooks.ActivityItems;
 using ViewModel.Salesflow.Action;
 using Event = ViewModel.Models.ActivityItems.Event;
+using Context = Shared.Salesflow.Context;
 
 // ReSharper disable once CheckNamespace
 

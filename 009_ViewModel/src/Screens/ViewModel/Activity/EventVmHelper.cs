@@ -23,6 +23,7 @@ using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
 using ViewModel.Models.User;
 using ViewModel.ReferencePicker;
+using Task = System.Threading.Tasks.Task;
 
 namespace ViewModel
 {

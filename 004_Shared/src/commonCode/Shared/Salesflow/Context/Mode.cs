@@ -19,10 +19,14 @@ namespace Shared.Salesflow.Context
         Default = List,
         View = Viewed,
         Detail = Viewed,
+        DetailView = Viewed,
         ReadUpdate = Viewed,
         New = Created,
         Create = Created,
+        Creation = Created,
         Edit = Edited,
+        EditView = Edited,
+        ActivityEdit = Edited,
         Activity = Occurred
     }
 }

@@ -19,6 +19,8 @@ namespace ViewModel.Models.ActivityItems
 
         public string ModelType => MetaDataTypeName;
 
+        public string SearchBasedOn => GetVelririxActivityItem()?.GetSubject();
+
         public bool IsRemoved
         {
             get => _isRemoved;

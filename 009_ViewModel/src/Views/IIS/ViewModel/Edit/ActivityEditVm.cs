@@ -22,6 +22,7 @@ using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
 using ViewModel.Salesflow;
 using ViewModel.Utilities;
+using Task = System.Threading.Tasks.Task;
 
 namespace ViewModel.Edit
 {

@@ -7,6 +7,7 @@ using Shared.Models.Model;
 using ViewModel.Api;
 using ViewModel.Models.Contact;
 using ViewModel.Salesflow;
+using Lead = ViewModel.Models.Contact.Lead;
 
 namespace ViewModel.Edit
 {

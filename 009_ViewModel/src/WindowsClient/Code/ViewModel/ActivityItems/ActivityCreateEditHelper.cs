@@ -8,6 +8,7 @@ using Shared.Models.ActivityItem;
 using Shared.Models.Model;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
+using Task = System.Threading.Tasks.Task;
 
 namespace ViewModel.ActivityItems
 {

@@ -10,6 +10,7 @@ using Application = System.Windows.Application;
 using ViewModel.Api;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.Interface;
+using Task = System.Threading.Tasks.Task;
 #pragma warning disable 4014
 
 namespace ViewModel.Models
