@@ -170,13 +170,9 @@ namespace ViewModel.Edit
 
             Items = new CxFormElementVm[] { Contact, Role, IsPrimary };
 
+            // The role is changed in place (the opportunity's role, or the role being edited): nothing goes to the form's sink.
             InternalSink = new Subject<KeyValuePair<string, object>>();
-            InternalSink.Subscribe(x =>
-            {
-                OnInternalValueChanged(x);
-                if (ValueSink != null && !ValueSink.IsDisposed)
-                    ValueSink.OnNext(new KeyValuePair<string, object>(Id, RoleData));
-            });
+            InternalSink.Subscribe(OnInternalValueChanged);
         }
 
         public CxOpportunityRole RoleData { get; private set; }
