@@ -14,20 +14,21 @@ namespace Shared.Salesflow.Context
         Show = List,
         Plan = List,
         Landing = List,
+        Browse = List,
+        Unspecified = List,
+        Default = List,
+        Load = List,
+        Select = List,
         View = Viewed,
         Detail = Viewed,
+        DetailView = Viewed,
         ReadUpdate = Viewed,
         New = Created,
         Create = Created,
-        Edit = Edited,
-        Activity = Occurred,
-
-        // The names the older screens of the client window (009, part 2) give them
-        Load = List,
-        Select = List,
-        DetailView = Viewed,
         Creation = Created,
+        Edit = Edited,
         EditView = Edited,
-        ActivityEdit = Edited
+        ActivityEdit = Edited,
+        Activity = Occurred
     }
 }

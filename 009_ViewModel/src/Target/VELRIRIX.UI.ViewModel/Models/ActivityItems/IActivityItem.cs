@@ -18,7 +18,7 @@ namespace ViewModel.Models.ActivityItems
 
         public string ModelType => MetaDataTypeName;
 
-        public string SearchBasedOn => GetVelririxActivityItem().GetSubject();
+        public string SearchBasedOn => GetVelririxActivityItem()?.GetSubject();
 
         public bool IsRemoved
         {
