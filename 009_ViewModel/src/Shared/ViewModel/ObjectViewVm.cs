@@ -1338,7 +1338,7 @@ namespace ViewModel
 			var filter = formulaContext != null ? field.ReferenceFilterCondition : null;
 			if (curValue == null || (curValue is JToken jToken && jToken.Type == JTokenType.Null))
 			{
-				var pickerVm = new CxReferencePickerVm(this.DivisionContext, this.ServiceInterface, this.ViewModelStack, this.CurrentSalesflowContext, referenceTo, field.LabelText, filter, formulaContext);
+				var pickerVm = new CxReferencePickerVm(this.DivisionContext, this.ServiceInterface, this.ViewModelStack, this.CurrentSalesflowContext, referenceTo, field.LabelText, filter, formulaContext, null);
 				pickerVm.NotifyClose += (bundle) =>
 				{
 					ViewModelStack.Pop(false);

@@ -57,6 +57,9 @@ namespace ViewModel
 		public SyriVexVm(IServiceInteractions serviceInteractions, IDialogService dialogService) : base(serviceInteractions)
 		{
 			var service = dialogService;
+			Api.DataApi.Instance.DataProvider = serviceInteractions.RepoFactory;
+			Api.DataApi.Instance.ClientServiceProvider = serviceInteractions.ClientServiceProvider;
+			Api.MetaDataApi.Instance.MetaDataProvider = serviceInteractions.MetadataProvider;
 			
 			VmStack = new VmStack(serviceInteractions);
 			BedRock = new BedRockVm(ServiceInterface, service, _vmStack);
