@@ -356,7 +356,7 @@ namespace Shared.Repos
                 return _mainTable; // key is source field (e.g. AccountType or Direction)
             }
 
-            if (_metadata.GetRelationFieldDef(key) != null)
+            if (_relationsTable != null && _metadata.GetRelationFieldDef(key) != null)
             {
                 return _relationsTable; // key is a relation (e.g. ownerUserid)
             }

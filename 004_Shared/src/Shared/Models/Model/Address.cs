@@ -240,6 +240,11 @@ public class Address : IRecordInChildTable, IModelField, IParentIdInChildObject,
 
     }
 
+    [JsonConstructor]
+    private Address()
+    {
+    }
+
     public Address(string value)
     {
         AddressContactID = value;

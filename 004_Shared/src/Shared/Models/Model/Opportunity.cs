@@ -93,13 +93,13 @@ namespace Shared.Models.Model
 
         public decimal? Amount
         {
-            get => (decimal?)GetProperty("Amount", "double");
+            get => GetProperty("Amount", "double") is double amount ? (decimal?)amount : null;
             set => SetProperty("Amount", value);
         }
 
         public decimal? ExpectedRevenue
         {
-            get => (decimal?)GetProperty("ExpectedRevenue", "double");
+            get => GetProperty("ExpectedRevenue", "double") is double revenue ? (decimal?)revenue : null;
             set => SetProperty("ExpectedRevenue", value);
         }
 
@@ -301,7 +301,7 @@ namespace Shared.Models.Model
 
         public DateTime? VisitedAt
         {
-            get => DateUtils.UnixTimeSecondsToDateTime(GetProperty("VisitedAt", "date") as long?);
+            get => GetProperty("VisitedAt", "date") as DateTime?;
             set => SetProperty("VisitedAt", DateUtils.DateTimeToUnixTimeSeconds(value));
         }
 

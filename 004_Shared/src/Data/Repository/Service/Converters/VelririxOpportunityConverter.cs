@@ -172,6 +172,7 @@ namespace Shared.Data.Repository.Service.Converters
             output.SetSourceId(oppty.ZSOURCE);
             output.SetRecordId(oppty.ZIDENTIFIER, false);
             output.SetRecordTypeId(oppty.ZRECORDTYPEID);
+            output.SetVersion(oppty.ZVERSION);
             output.SetTombstoned(IntToBool(oppty.ZISTOMBSTONED));
             output.SetLastModifiedDate(DateUtils.UnixTimeSecondsToDateTime(oppty.ZLOCALMODIFIEDDATE));
             output.SetNeedsSync(IntToBool(oppty.ZNEEDSYNC));

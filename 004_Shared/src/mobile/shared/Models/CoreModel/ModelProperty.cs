@@ -340,6 +340,8 @@ namespace Shared.Models.CoreModel
                     return new JProperty(_key, by);
                 if (value is double d)
                     return new JProperty(_key, d);
+                if (value is decimal m)
+                    return new JProperty(_key, m);
                 if (value is float f)
                     return new JProperty(_key, f);
                 if (value is DateTime dt)
@@ -386,6 +388,8 @@ namespace Shared.Models.CoreModel
                     return new JProperty(_key, by);
                 if (value is double d)
                     return new JProperty(_key, d);
+                if (value is decimal m)
+                    return new JProperty(_key, m);
                 if (value is float f)
                     return new JProperty(_key, f);
                 if (value is DateTime dt)

@@ -785,7 +785,7 @@ namespace Shared.Models.CoreModel
         /// <returns>the field names, or null.</returns>
         public List<string> GetSyncErrorFields()
         {
-            return _syncErrorFields;
+            return _syncErrorFields ?? new List<string>();
         }
 
         /// <summary>
