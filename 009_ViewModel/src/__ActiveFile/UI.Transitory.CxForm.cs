@@ -11,8 +11,8 @@ using FormulaEngine;
 using FormulaEngine.Engine;
 using Shared;
 using Shared.Constants;
+using Constants = Shared.Constants;
 using Shared.DbConfig;
-using Shared.Extensions;
 using Shared.Formula;
 using Shared.Metadata;
 using Shared.Models;
@@ -20,7 +20,6 @@ using Shared.Models.Abstract;
 using Shared.Models.Concrete;
 using Shared.Salesflow;
 using Shared.Salesflow.Context;
-using ViewModel.Anonymous;
 using ViewModel.Formula;
 using ViewModel.Models.Interface;
 using ViewModel.ReferencePicker;
@@ -208,7 +207,7 @@ namespace ViewModel.Edit
 
             var typeName = Amo.GetAppMetadataType();
 
-            var canCreateCrm = ServiceInterface.CustomizationsProvider.CanCreateStandardObject(typeName);
+            var canCreateCrm = ServiceInterface.CustomizationsProvider.CanCreateStandardObject(typeName, false);
             if (Amo is CxCustomObject)
             {
                 CrmOnlyTypes.Add(typeName);
@@ -246,7 +245,7 @@ namespace ViewModel.Edit
 
             var typeName = Amo.GetAppMetadataType();
 
-            var canCreateCrm = ServiceInterface.CustomizationsProvider.CanCreateStandardObject(typeName);
+            var canCreateCrm = ServiceInterface.CustomizationsProvider.CanCreateStandardObject(typeName, false);
             if (Amo is CxCustomObject)
             {
                 CrmOnlyTypes.Add(typeName);
@@ -280,7 +279,7 @@ namespace ViewModel.Edit
 
             const string typeName = "OpportunityContactRole";
 
-            var canCreateCrm = ServiceInterface.CustomizationsProvider.CanCreateStandardObject(typeName);
+            var canCreateCrm = ServiceInterface.CustomizationsProvider.CanCreateStandardObject(typeName, false);
             
             IsNew = isNew;
             PreFilled = new HashSet<string>();
@@ -954,7 +953,7 @@ namespace ViewModel.Edit
             Amo.StampModification(date, user);
             if (SendToCrm) Amo.PushToSourceIds = new[] { CurrentCrmSource.Id };
 
-            await ServiceInterface.AmoRuntime.Save(Amo);
+            await ServiceInterface.AmoRuntime.Save(Amo, SendToCrm);
 
             NotifyClose?.Invoke(true);
         }

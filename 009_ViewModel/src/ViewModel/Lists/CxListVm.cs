@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
 using Shared;
-using Shared.Exceptions;
 using Shared.Metadata;
 using Shared.Models.Abstract;
 using Shared.Salesflow;
@@ -16,7 +15,6 @@ using Shared.Salesflow.Action;
 using ViewModel.Lists.ListItems;
 using ViewModel.Models;
 using ViewModel.Salesflow;
-using ViewModel.Salesflow.Hotbox;
 
 namespace ViewModel.Lists
 {
@@ -135,7 +133,7 @@ namespace ViewModel.Lists
             Shared.Salesflow.SalesflowContext previousContext) : base(serviceInteractions, vmStack, previousContext)
         {
             this.VmStack = vmStack;
-            VmMaker = new ViewModelMaker(serviceInteractions, vmStack);
+            VmMaker = new ViewModelMaker(serviceInteractions, vmStack, PreviousSalesflowContext);
             this._metadataCache = new Dictionary<string, MetadataObject>();
             Division = ServiceInterface.UserInfoProvider.UserInfo.Division;
             Search = new SearchVm() {Placeholder = GetLocalizedString("StrSearch")};
@@ -263,7 +261,7 @@ namespace ViewModel.Lists
             }
 
             this._dataObserver?.Dispose();
-            this._dataObserver = this.ServiceInterface.AppEvents.Subscribe(e =>
+            this._dataObserver = this.ServiceInterface.AppEvents.Subscribe(System.Reactive.Observer.Create<AppEventData>(e =>
             {
                 switch (e)
                 {
@@ -277,7 +275,7 @@ namespace ViewModel.Lists
                         RecordViewed(evt);
                         break;
                 }
-            });
+            }));
         }
 
         public virtual void DataModified(DataModifiedEvent modifiedEvent)

@@ -14,12 +14,19 @@ namespace Shared.Salesflow.Context
         Show = List,
         Plan = List,
         Landing = List,
+        Browse = List,
+        Unspecified = List,
+        Default = List,
         View = Viewed,
         Detail = Viewed,
+        DetailView = Viewed,
         ReadUpdate = Viewed,
         New = Created,
         Create = Created,
+        Creation = Created,
         Edit = Edited,
+        EditView = Edited,
+        ActivityEdit = Edited,
         Activity = Occurred
     }
 }
