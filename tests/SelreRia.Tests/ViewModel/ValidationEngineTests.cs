@@ -9,7 +9,7 @@ namespace SelreRia.Tests.ViewModel
     {
         private static ValidationRule Rule(string name, string formula, string message, string displayField)
         {
-            return ValidationRule.From(new Shared.Metadata.ValidationRule
+            return ValidationRule.From(new global::Shared.Metadata.ValidationRule
             {
                 Name = name,
                 ErrorConditionFormula = formula,
