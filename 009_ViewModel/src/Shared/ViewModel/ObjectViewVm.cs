@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using System.Windows.Input;
 using FormulaEngine;
@@ -31,7 +32,6 @@ using ViewModel.Models.MetaData;
 using ViewModel.ReferencePicker;
 using ViewModel.Validation;
 using ValidationRule = ViewModel.Validation.ValidationRule;
-using Task = System.Threading.Tasks.Task;
 
 namespace ViewModel
 {
@@ -1117,7 +1117,7 @@ namespace ViewModel
 				var valueProvider = rootComponent.Value.Value as IFieldValueProvider;
 				if (valueProvider != null)
 				{
-					return FormulaUtils.ResolveRecursively(valueProvider, components, startAt: 1);
+					return FormulaUtils.ResolveRecursively(valueProvider, components, startIndex: 1);
 				}
 
 				return Result.FromValue(null);
@@ -1209,7 +1209,7 @@ namespace ViewModel
 			var resolvedReference = Task.Run(() => fieldValueProvider.GetResolvedReferenceAsync(fieldInfo.Name, ServiceInterface.ClientServiceProvider)).GetAwaiter().GetResult();
 			if (resolvedReference == null)
 			{
-				return Result.FromValue(null, FormulaUtils.GetMetadataForRelationAccessor(metadataObj, components));
+				return Result.FromValue(null, FormulaUtils.GetMetadataForRelationAccessor(metadataObj, components, 0));
 			}
 
 			if (components.Length == 1)
@@ -1234,10 +1234,10 @@ namespace ViewModel
 
 					var cruxRefTask = Task.Run(async () => await ServiceInterface.AmoRuntime.ResolveReference(resolveRef));
 					cruxRefTask.Wait();
-					return FormulaUtils.ResolveRecursively(cruxRefTask.Result, ServiceInterface, metadata, components, startAt: 1);
+					return FormulaUtils.ResolveRecursively(cruxRefTask.Result, ServiceInterface, metadata, components, startIndex: 1);
 				}
 
-				return FormulaUtils.ResolveRecursively(resolvedReference as AbstractModelObject, metadata, components, startAt: 1);
+				return FormulaUtils.ResolveRecursively(resolvedReference as AbstractModelObject, metadata, components, startIndex: 1);
 			}
 
 			return Result.FromValue(null, Shared.Formula.FormulaUtil.FieldInfoToFieldMetadata(fieldInfo));
@@ -1338,7 +1338,7 @@ namespace ViewModel
 			var filter = formulaContext != null ? field.ReferenceFilterCondition : null;
 			if (curValue == null || (curValue is JToken jToken && jToken.Type == JTokenType.Null))
 			{
-				var pickerVm = new CxReferencePickerVm(this.DivisionContext, this.ServiceInterface, this.ViewModelStack, this.CurrentSalesflowContext, referenceTo, field.LabelText, filter, formulaContext);
+				var pickerVm = new CxReferencePickerVm(this.DivisionContext, this.ServiceInterface, this.ViewModelStack, this.CurrentSalesflowContext, referenceTo, field.LabelText, filter, formulaContext, null);
 				pickerVm.NotifyClose += (bundle) =>
 				{
 					ViewModelStack.Pop(false);

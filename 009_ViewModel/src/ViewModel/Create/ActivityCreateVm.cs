@@ -1,6 +1,5 @@
 using Shared;
 using Shared.Constants;
-using Shared.Contracts.Database;
 using Shared.Data;
 using Shared.Metadata;
 using Shared.Models;
@@ -11,11 +10,11 @@ using System.Collections;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using ViewModel.ActivityItems;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
-using Task = System.Threading.Tasks.Task;
 
 namespace ViewModel.Create {
     public class ActivityCreateVm : CreateObjectVm {
@@ -37,7 +36,7 @@ namespace ViewModel.Create {
 
         public ActivityCreateVm(IActivityItem iActivityItem, IViewModelStack viewModelStack,
             SalesflowContext previousContext, IServiceInteractions serviceInteractions,
-            Func<VelririxMasterEvent> masterResolver)
+            Func<VelririxMasterEvent> masterResolver = null)
             : base(iActivityItem, viewModelStack, previousContext, serviceInteractions) {
             _iActivityItem = iActivityItem;
 

@@ -1,6 +1,5 @@
 using Shared;
 using Shared.Constants;
-using Shared.Contracts.Repository;
 using Shared.Data;
 using Shared.Data.Repository;
 using Shared.Metadata;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Input;
 using Shared;
 using Shared.Constants;
-using Shared.Contracts.Slot;
 using Shared.Metadata;
 using Shared.Models;
 using Shared.Models.Model;

@@ -17,6 +17,8 @@ namespace Shared.Salesflow.Context
         Browse = List,
         Unspecified = List,
         Default = List,
+        Load = List,
+        Select = List,
         View = Viewed,
         Detail = Viewed,
         DetailView = Viewed,

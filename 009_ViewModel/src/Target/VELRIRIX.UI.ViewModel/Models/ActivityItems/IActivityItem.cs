@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Shared.Models;
 using Shared.Models.ActivityItem;
-using Shared.Models.CoreModel.Enums;
+using static Shared.Models.CoreModel.Enums;
 using Shared.Models.Model;
 using System.Threading.Tasks;
-using ViewModel.Converters;
 using ViewModel.Models.Interface;
 
 namespace ViewModel.Models.ActivityItems

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using Shared.Constants;
 using Shared.Models.ActivityItem;
 using Shared.Models.Model;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
-using Task = System.Threading.Tasks.Task;
 
 namespace ViewModel.ActivityItems
 {
