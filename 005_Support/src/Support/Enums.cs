@@ -16,6 +16,20 @@ namespace Support
     Idle,
     Dormant,
     Shutdown,
+    Landed,
+    Default,
+    SessionUserAgreement,
+    SessionInactive,
+    SessionNew,
+    SessionHistory,
+    SessionNewMuted,
+    SessionActive,
+    SessionReview,
+    SessionThanks,
+    UserSubscriptionValid,
+    UserSubscriptionInvalid,
+    UserSubscriptionDelayed,
+    PersonaSelect,
     Undefined,
   }
 
@@ -51,6 +65,8 @@ namespace Support
     Track,
     Warning,
     Error,
+    Fatal,
+    MethodEntryExit,
 
     // Must be last
     Undefined,

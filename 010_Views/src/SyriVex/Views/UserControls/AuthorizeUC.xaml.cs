@@ -19,7 +19,7 @@ namespace Views.UserControls
         public AuthorizeUC()
         {
             InitializeComponent();
-            _log = Support.Logging.Instance.Log;
+            _log = Support.Logging.Logging.Instance.Log;
         }
 
         public AuthorizeDialogState State

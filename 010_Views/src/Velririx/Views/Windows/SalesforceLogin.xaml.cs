@@ -38,7 +38,7 @@ namespace Views.Windows
 
         public SalesforceLogin(bool isSandbox = false)
         {
-            _log = Support.Logging.Instance.Log;
+            _log = Support.Logging.Logging.Instance.Log;
             _authState = CurrentAuthenticationState.Instance;
             _appState = CurrentApplicationState.Instance;
             _loginLinkDictionary = new Dictionary<string, string>();
