@@ -9,15 +9,6 @@ namespace Views.Field.Group
 {
     public partial class EmailGroupItem
     {
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal EmailGroupItem root;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal ComboBox CmBox;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal TextBox EmailTextBox;
-
         public EmailGroupItem()
         {
             InitializeComponent();

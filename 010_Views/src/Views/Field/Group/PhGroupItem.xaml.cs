@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ViewModel;
-using ViewModel.ToolTipModels;
 using ViewModel.Validation;
 using Views.DataTemplates;
 using Validation = System.Windows.Controls.Validation;
