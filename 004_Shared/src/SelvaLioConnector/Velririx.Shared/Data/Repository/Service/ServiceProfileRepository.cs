@@ -99,101 +99,22 @@ namespace Shared.Data.Repository.Service
         // RepoFactory reads only the current profile through this repository (GetCurrentProfile); the sync merges profiles
         // through the Cx repositories. The members below are reached by no caller.
 
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<bool> Create<T>(T amo)
-        {
-            throw NotReached(nameof(Create));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<bool> Delete<T>(T amo)
-        {
-            throw NotReached(nameof(Delete));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<IList<T>> GetAll<T>(string whereClause = "", IList<string> bindVars = null, bool findHidden = true, string sortClause = "", int limit = 100)
-        {
-            throw NotReached(nameof(GetAll));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<IList<T>> GetAllNonHidden<T>(string whereClause = "", IList<string> bindVars = null, string sortClause = "", int limit = 100)
-        {
-            throw NotReached(nameof(GetAllNonHidden));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<T> GetByRecordId<T>(string recordId, bool findHidden = false, bool skipMarkAsVisited = true)
-        {
-            throw NotReached(nameof(GetByRecordId));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<T> GetLatestRecordInDb<T>(bool skipMarkAsVisited)
-        {
-            throw NotReached(nameof(GetLatestRecordInDb));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<IList<T>> GetMultiple<T>(IList<string> recordList)
-        {
-            throw NotReached(nameof(GetMultiple));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<IList<T>> GetRecentRecordsNonHidden<T>(string whereClause, IList<string> bindVars, int limit = 100)
-        {
-            throw NotReached(nameof(GetRecentRecordsNonHidden));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<int> GetRecordsCount()
-        {
-            throw NotReached(nameof(GetRecordsCount));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<IList<T>> GetRecordsToSyncFullyLoaded<T>(int limit = 100)
-        {
-            throw NotReached(nameof(GetRecordsToSyncFullyLoaded));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<SearchIndexDetails> GetSearchIndexDetails()
-        {
-            throw NotReached(nameof(GetSearchIndexDetails));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<bool> MergeToDb<T>(IList<T> amo)
-        {
-            throw NotReached(nameof(MergeToDb));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<IList<T>> Search<T>(string term, IList<string> subtypes, string whereClause, IList<string> bindVars)
-        {
-            throw NotReached(nameof(Search));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<List<T>> SearchByFirstNameLastName<T>(string searchText, int maxResults = 20)
-        {
-            throw NotReached(nameof(SearchByFirstNameLastName));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<bool> Update<T>(T modelObject)
-        {
-            throw NotReached(nameof(Update));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task UpdateRecordsAsSynced(Dictionary<string, long> recordIdToLocalModifiedDateMap)
-        {
-            throw NotReached(nameof(UpdateRecordsAsSynced));
-        }
+        public override Task<bool> Create<T>(T amo) => throw NotReached(nameof(Create));
+        public override Task<bool> Delete<T>(T amo) => throw NotReached(nameof(Delete));
+        public override Task<IList<T>> GetAll<T>(string whereClause = "", IList<string> bindVars = null, bool findHidden = true, string sortClause = "", int limit = 100) => throw NotReached(nameof(GetAll));
+        public override Task<IList<T>> GetAllNonHidden<T>(string whereClause = "", IList<string> bindVars = null, string sortClause = "", int limit = 100) => throw NotReached(nameof(GetAllNonHidden));
+        public override Task<T> GetByRecordId<T>(string recordId, bool findHidden = false, bool skipMarkAsVisited = true) => throw NotReached(nameof(GetByRecordId));
+        public override Task<T> GetLatestRecordInDb<T>(bool skipMarkAsVisited) => throw NotReached(nameof(GetLatestRecordInDb));
+        public override Task<IList<T>> GetMultiple<T>(IList<string> recordList) => throw NotReached(nameof(GetMultiple));
+        public override Task<IList<T>> GetRecentRecordsNonHidden<T>(string whereClause, IList<string> bindVars, int limit = 100) => throw NotReached(nameof(GetRecentRecordsNonHidden));
+        public override Task<int> GetRecordsCount() => throw NotReached(nameof(GetRecordsCount));
+        public override Task<IList<T>> GetRecordsToSyncFullyLoaded<T>(int limit = 100) => throw NotReached(nameof(GetRecordsToSyncFullyLoaded));
+        public override Task<SearchIndexDetails> GetSearchIndexDetails() => throw NotReached(nameof(GetSearchIndexDetails));
+        public override Task<bool> MergeToDb<T>(IList<T> amo) => throw NotReached(nameof(MergeToDb));
+        public override Task<IList<T>> Search<T>(string term, IList<string> subtypes, string whereClause, IList<string> bindVars) => throw NotReached(nameof(Search));
+        public override Task<List<T>> SearchByFirstNameLastName<T>(string searchText, int maxResults = 20) => throw NotReached(nameof(SearchByFirstNameLastName));
+        public override Task<bool> Update<T>(T modelObject) => throw NotReached(nameof(Update));
+        public override Task UpdateRecordsAsSynced(Dictionary<string, long> recordIdToLocalModifiedDateMap) => throw NotReached(nameof(UpdateRecordsAsSynced));
 
         private static NotSupportedException NotReached(string member)
         {

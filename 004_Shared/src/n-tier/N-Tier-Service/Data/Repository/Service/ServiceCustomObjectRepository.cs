@@ -30,101 +30,22 @@ namespace Shared.Data.Repository.Service
         // No caller takes this repository from RepoFactory.GetCustomObjectRepository(): custom objects are read,
         // searched and merged through the Cx repositories (AmoRuntime.CustomObjectRepo). The members below throw.
 
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<bool> Create<T>(T amo)
-        {
-            throw NotReached(nameof(Create));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<bool> Delete<T>(T amo)
-        {
-            throw NotReached(nameof(Delete));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<IList<T>> GetAll<T>()
-        {
-            throw NotReached(nameof(GetAll));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<IList<T>> GetAll<T>(string whereClause, IList<string> bindVars, bool findHidden, string sortClause, int limit)
-        {
-            throw NotReached(nameof(GetAll));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<IList<T>> GetAllNonHidden<T>(string whereClause, IList<string> bindVars, string sortClause, int limit)
-        {
-            throw NotReached(nameof(GetAllNonHidden));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<T> GetByRecordId<T>(string recordId)
-        {
-            throw NotReached(nameof(GetByRecordId));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<T> GetByRecordId<T>(string recordId, bool findHidden, bool skipMarkAsVisited)
-        {
-            throw NotReached(nameof(GetByRecordId));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<T> GetLatestRecordInDb<T>(bool skipMarkAsVisited)
-        {
-            throw NotReached(nameof(GetLatestRecordInDb));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<IList<T>> GetMultiple<T>(IList<string> recordList)
-        {
-            throw NotReached(nameof(GetMultiple));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<IList<T>> GetRecentRecordsNonHidden<T>(string whereClause, IList<string> bindVars, int limit)
-        {
-            throw NotReached(nameof(GetRecentRecordsNonHidden));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<IList<T>> GetRecordsToSyncFullyLoaded<T>(int limit)
-        {
-            throw NotReached(nameof(GetRecordsToSyncFullyLoaded));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<SearchIndexDetails> GetSearchIndexDetails()
-        {
-            throw NotReached(nameof(GetSearchIndexDetails));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<IList<T>> Search<T>(string term, IList<string> subtypes, string whereClause, IList<string> bindVars)
-        {
-            throw NotReached(nameof(Search));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<bool> Update<T>(T amo)
-        {
-            throw NotReached(nameof(Update));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task<bool> MergeToDb<T>(IList<T> amo)
-        {
-            throw NotReached(nameof(MergeToDb));
-        }
-
-        /// <summary>Not reached by any caller: throws <see cref="NotSupportedException"/>.</summary>
-        public override Task UpdateRecordsAsSynced(Dictionary<string, long> recordIdToLocalModifiedDateMap)
-        {
-            throw NotReached(nameof(UpdateRecordsAsSynced));
-        }
+        public override Task<bool> Create<T>(T amo) => throw NotReached(nameof(Create));
+        public override Task<bool> Delete<T>(T amo) => throw NotReached(nameof(Delete));
+        public override Task<IList<T>> GetAll<T>() => throw NotReached(nameof(GetAll));
+        public override Task<IList<T>> GetAll<T>(string whereClause, IList<string> bindVars, bool findHidden, string sortClause, int limit) => throw NotReached(nameof(GetAll));
+        public override Task<IList<T>> GetAllNonHidden<T>(string whereClause, IList<string> bindVars, string sortClause, int limit) => throw NotReached(nameof(GetAllNonHidden));
+        public override Task<T> GetByRecordId<T>(string recordId) => throw NotReached(nameof(GetByRecordId));
+        public override Task<T> GetByRecordId<T>(string recordId, bool findHidden, bool skipMarkAsVisited) => throw NotReached(nameof(GetByRecordId));
+        public override Task<T> GetLatestRecordInDb<T>(bool skipMarkAsVisited) => throw NotReached(nameof(GetLatestRecordInDb));
+        public override Task<IList<T>> GetMultiple<T>(IList<string> recordList) => throw NotReached(nameof(GetMultiple));
+        public override Task<IList<T>> GetRecentRecordsNonHidden<T>(string whereClause, IList<string> bindVars, int limit) => throw NotReached(nameof(GetRecentRecordsNonHidden));
+        public override Task<IList<T>> GetRecordsToSyncFullyLoaded<T>(int limit) => throw NotReached(nameof(GetRecordsToSyncFullyLoaded));
+        public override Task<SearchIndexDetails> GetSearchIndexDetails() => throw NotReached(nameof(GetSearchIndexDetails));
+        public override Task<IList<T>> Search<T>(string term, IList<string> subtypes, string whereClause, IList<string> bindVars) => throw NotReached(nameof(Search));
+        public override Task<bool> Update<T>(T amo) => throw NotReached(nameof(Update));
+        public override Task<bool> MergeToDb<T>(IList<T> amo) => throw NotReached(nameof(MergeToDb));
+        public override Task UpdateRecordsAsSynced(Dictionary<string, long> recordIdToLocalModifiedDateMap) => throw NotReached(nameof(UpdateRecordsAsSynced));
 
         private static NotSupportedException NotReached(string member)
         {
