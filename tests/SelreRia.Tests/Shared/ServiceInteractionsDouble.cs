@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reactive.Subjects;
 using Shared;
 using Shared.Data.Repository;
 using Shared.Metadata;
@@ -10,11 +11,12 @@ namespace SelreRia.Tests.Shared
 {
     /// <summary>
     /// The host's side of the contract, with only what the salesflow and formula paths read:
-    /// metadata by object name, the custom actions store and an event sink.
+    /// metadata by object name, the custom actions store, an event sink its subscribers hear and a settable notification store.
     /// </summary>
     internal sealed class ServiceInteractionsDouble : IServiceInteractions, IMetadataProvider, IAppEvents
     {
         private readonly Dictionary<string, MetadataObject> _metadata;
+        private readonly Subject<AppEventData> _subscribers = new Subject<AppEventData>();
 
         public ServiceInteractionsDouble(Dictionary<string, MetadataObject> metadata = null)
         {
@@ -39,9 +41,10 @@ namespace SelreRia.Tests.Shared
         public void NotifyEvent(AppEventData e)
         {
             Events.Add(e);
+            _subscribers.OnNext(e);
         }
 
-        public IDisposable Subscribe(IObserver<AppEventData> subscriber) => throw new NotSupportedException();
+        public IDisposable Subscribe(IObserver<AppEventData> subscriber) => _subscribers.Subscribe(subscriber);
 
         public ISourcesProvider SourcesProvider => null;
         public IDeviceInfoProvider DeviceInfoProvider => null;
@@ -58,7 +61,7 @@ namespace SelreRia.Tests.Shared
         public IDbConfigProvider DbConfigProvider => null;
         public ICustomizationsProvider CustomizationsProvider => null;
         public IInstallerProvider InstallerProvider => null;
-        public INotificationProvider NotificationProvider => null;
+        public INotificationProvider NotificationProvider { get; set; }
         public IDevDebugInfo DevDebugInfoProvider => null;
         public IVelririxLogger GetHttpLogger(string domain, string name) => throw new NotSupportedException();
         public void ReloadMetadata() => throw new NotSupportedException();
