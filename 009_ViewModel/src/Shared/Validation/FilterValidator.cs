@@ -112,7 +112,12 @@ namespace ViewModel.Validation
             return ToIdentifier(record.GetValue(key));
         }
 
-        private static object ToIdentifier(object value)
+        /// <summary>
+        /// The identifier a record or reference value names; other values as they are.
+        /// </summary>
+        /// <param name="value">a field or formula value.</param>
+        /// <returns>the identifier, or the value.</returns>
+        internal static object ToIdentifier(object value)
         {
             switch (value)
             {
