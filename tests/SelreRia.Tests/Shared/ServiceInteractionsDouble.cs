@@ -11,7 +11,7 @@ namespace SelreRia.Tests.Shared
 {
     /// <summary>
     /// The host's side of the contract, with only what the salesflow and formula paths read:
-    /// metadata by object name, the custom actions store, an event sink its subscribers hear and a settable notification store.
+    /// metadata by object name, the custom actions store, an event sink its subscribers hear, a settable notification store and log factory.
     /// </summary>
     internal sealed class ServiceInteractionsDouble : IServiceInteractions, IMetadataProvider, IAppEvents
     {
@@ -54,7 +54,7 @@ namespace SelreRia.Tests.Shared
         public SalesflowManager SalesflowManager => null;
         public IUserInfoProvider UserInfoProvider => null;
         public IAssistanceProvider AssistanceProvider => null;
-        public IVelririxLogFactory LogFactory => null;
+        public IVelririxLogFactory LogFactory { get; set; }
         public IReferenceProvider ReferenceProvider => null;
         public IRepoProvider RepoProvider => null;
         public IClientServiceProvider ClientServiceProvider => null;
