@@ -10,7 +10,7 @@ namespace Views.UserControls.AssistantChat
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if ((MessageContext.Type)values[0] != MessageContext.Type.Bot)
+            if ((MessageContext.Origin)values[0] != MessageContext.Origin.Bot)
             {
                 return null;
             }
