@@ -380,6 +380,25 @@ namespace ViewModel.Salesflow.Action
             }
 
             ServiceInteractions.AppEvents.NotifyEvent(new AppNavigateEventData(AppNavigateEventData.NavigationTarget.Assistant, command));
+            HandOver(command);
+        }
+
+        /// <summary>
+        /// Hands the command to the assistant screen, which the root screen host shows on its dispatcher turn: the command follows it.
+        /// </summary>
+        private void HandOver(AssistantCommand command)
+        {
+            Application.Current.Dispatcher.InvokeAsync(() =>
+            {
+                if (ViewModelStack.Top is BedRockVm { Current: AssistantVm assistant })
+                {
+                    assistant.HandleRequest(command);
+                }
+                else
+                {
+                    _logger.Info($"The assistant is not shown: intent {command.Intent} dropped");
+                }
+            });
         }
 
         private static JToken ToJson(object value) =>
