@@ -468,7 +468,7 @@ namespace ViewModel.Edit
                 return;
             }
 
-            PreFilled.TryGetValue("Division__s", out var division);
+            var division = PreFilled.Contains("Division__s") ? Amo.Division : null;
 
             DivisionContext = !SendToCrm ? null : division?.ToString()
                                                   ?? Amo.Division

@@ -273,7 +273,7 @@ namespace ViewModel.Salesflow.Action
             }
 
             SetValues(amo, values);
-            OpenForm(new CxForm(amo, true, ViewModelStack, context, ServiceInteractions, new HashSet<string>(values.Keys)),
+            OpenForm(new CxForm(amo, true, ViewModelStack, context, ServiceInteractions, new HashSet<string>(action.CustomValues.Keys)),
                 GetTitle(action), notify);
         }
 
