@@ -3,10 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Task = System.Threading.Tasks.Task;
+using FormulaEngine.Engine;
 using Shared;
+using Shared.Metadata;
 using Shared.Models;
 using Shared.Salesflow;
 using Shared.Salesflow.Action;
+using Shared.Salesflow.Context;
+using Shared.Salesflow.Formula;
 using ViewModel.Create;
 using ViewModel.Models.ActivityItems;
 
@@ -48,7 +52,8 @@ namespace ViewModel.Salesflow.Action
         public HashSet<string> IgnoreFields { get; set; } = new HashSet<string>();
 
         /// <summary>
-        /// Gets or sets a value indicating whether an edit applies the action's formula values as a create does.
+        /// Gets or sets a value indicating whether an edit fills the event's empty fields with their default values and
+        /// default value formulas, as a create does.
         /// </summary>
         public bool ApplyDvDvfInEdit { get; set; }
 
@@ -64,7 +69,12 @@ namespace ViewModel.Salesflow.Action
                 return;
             }
 
-            ApplyFormulaValues(action, context, CreateObject);
+            foreach (var pair in EvaluateFormulaValues(action, context, CreateObject).Where(p => !IgnoreFields.Contains(p.Key)))
+            {
+                CreateObject.SetValue(pair.Key, pair.Value);
+            }
+
+            ApplyFieldDefaults(CreateObject, context);
             Open(VmCreator?.Invoke(CreateObject, context)
                  ?? new EventCreateVm(CreateObject as Event, ViewModelStack, context, ServiceInteractions), null, notify);
         }
@@ -74,7 +84,7 @@ namespace ViewModel.Salesflow.Action
         {
             if (ApplyDvDvfInEdit)
             {
-                ApplyFormulaValues(action, context, item);
+                ApplyFieldDefaults(item, context);
             }
 
             if (VmCreator == null)
@@ -86,11 +96,30 @@ namespace ViewModel.Salesflow.Action
             Open(VmCreator(item, context), null, notify);
         }
 
-        private void ApplyFormulaValues(IVelririxAction action, SalesflowContext context, IVelririxObject target)
+        /// <summary>
+        /// Fills the empty fields that Outlook did not fill with their default value formula, or else their default value.
+        /// </summary>
+        /// <param name="record">the event.</param>
+        /// <param name="context">the salesflow context the event's own context follows.</param>
+        private void ApplyFieldDefaults(IVelririxObject record, SalesflowContext context)
         {
-            foreach (var pair in EvaluateFormulaValues(action, context, target).Where(p => !IgnoreFields.Contains(p.Key)))
+            var fields = ServiceInteractions.MetadataProvider.GetObjectMetadata(record.ModelType)?.Fields?.Values;
+            var recordContext = new SalesflowContext(context, Mode.Edit, new ModelObject(record));
+            foreach (var field in fields?.Where(f => !f.Calculated && !IgnoreFields.Contains(f.Name) && record.GetValue(f.Name) == null)
+                                  ?? Enumerable.Empty<FieldInfo>())
             {
-                target.SetValue(pair.Key, pair.Value);
+                var value = field.DefaultValue;
+                if (field.DefaultValueFormula != null)
+                {
+                    var result = VelririxFormula.From(field.DefaultValueFormula)
+                        .Evaluate(SalesflowFormulaContext.From(recordContext, ServiceInteractions, null, field));
+                    value = result.IsValidAndNotNull() ? result.Value : null;
+                }
+
+                if (value != null)
+                {
+                    record.SetValue(field.Name, value);
+                }
             }
         }
     }
