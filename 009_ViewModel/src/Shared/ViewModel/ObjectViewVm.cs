@@ -1448,7 +1448,7 @@ namespace ViewModel
 
 		protected virtual void HandleSalesforceObjectChanged(Field field)
 		{
-			if(!bool.TryParse(field.FieldValue as string, out var isAssociateSfObject))
+			if(!bool.TryParse(field.FieldValue?.ToString(), out var isAssociateSfObject))
 			{
 				return;
 			}
