@@ -539,6 +539,14 @@ namespace Shared.Constants
         public const string RECORD_TYPE_ID = "RecordTypeId";
         public static string TYPE_USER { get; private set; }
         public const string TYPE_ACTIVITY = "Activity";
+        public const string TYPE_EVENT = "Event";
+
+        // Keys of an activity item's properties (its meta data), as VelririxActivityItem and VelririxOriginalEvent read them
+        public const string PROPERTY_KEY_PUSH_TO_SOURCE_IDS = "push_to_source_ids";
+        public const string PROPERTY_KEY_PUSHED_SOURCE_IDS = "pushed_source_ids";
+        public const string PROPERTY_KEY_CONTACT_IDS = "contact_ids";
+        public const string PROPERTY_KEY_OPPORTUNITY_ID = "opportunity_id";
+        public const string PROPERTY_KEY_DETACHED_FIELDS = "detached_fields";
 
         public static string TYPE_ORGANIZATION { get; private set; }
 
