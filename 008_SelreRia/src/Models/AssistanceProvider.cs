@@ -1,7 +1,5 @@
 using Newtonsoft.Json.Linq;
 using Shared.Assistant;
-using Shared.Logging;
-using Shared.Service;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

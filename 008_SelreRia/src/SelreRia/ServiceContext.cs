@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using SelreRia.Db.Contexts;
-using SelreRia.Db.DbHelper;
+using static SelreRia.Db.DbHelper;
 using SelreRia.Models;
 using SelreRia.Models.Sync;
 using SelreRia.Utilities;
@@ -571,7 +571,6 @@ namespace SelreRia
                             break;
 
                         case State.ContentReady:
-                        case State.Idle:
                             EventBus.NotifyEvent(new AppNavigateEventData(AppNavigateEventData.NavigationTarget.WebLeft, null));
                             break;
 
@@ -799,6 +798,17 @@ namespace SelreRia
         /// </summary>
         public void LaunchDebugConsole()
         {
+            Dispatcher.InvokeAsync(() =>
+            {
+                if (DebugConsole == null)
+                {
+                    DebugConsole = new DevConsole(this);
+                    DebugConsole.Closed += (sender, args) => DebugConsole = null;
+                }
+
+                DebugConsole.Show();
+                DebugConsole.Activate();
+            });
         }
 
         /// <summary>

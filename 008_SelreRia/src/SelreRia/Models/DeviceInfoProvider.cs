@@ -1,4 +1,5 @@
 using System;
+using Shared;
 using Shared.Models;
 using SelreRia.Utilities;
 

@@ -57,10 +57,10 @@ namespace SelreRia.Models {
             set {
                 _authContext = value;
                 if (_authContext != null) {
-                    Create(Target.Api);
-                    Create(Target.Assistant);
-                    Create(Target.Generic);
-                    Create(Target.Auth);
+                    _clients[Target.Api] = Create(Target.Api);
+                    _clients[Target.Assistant] = Create(Target.Assistant);
+                    _clients[Target.Generic] = Create(Target.Generic);
+                    _clients[Target.Auth] = Create(Target.Auth);
                 }
                 else {
                     Clean(Target.Api);

@@ -38,6 +38,8 @@ namespace SelreRia
         public ServiceInteractions()
         {
             ClientServiceProvider = new ClientServiceProvider(this);
+            ReferenceProvider = new ReferenceProvider(this);
+            RepoProvider = new RepoProvider(this);
             RepoFactory = new RepoFactory(() =>
             {
                 var serviceContext = ServiceContext.Instance;
@@ -82,8 +84,8 @@ namespace SelreRia
             ServiceContext.Instance.LaunchDebugConsole();
         }
 
-        public IReferenceProvider ReferenceProvider => null;
-        public IRepoProvider RepoProvider => null;
+        public IReferenceProvider ReferenceProvider { get; }
+        public IRepoProvider RepoProvider { get; }
         public INotificationProvider NotificationProvider { get; }
         public IDevDebugInfo DevDebugInfoProvider { get; }
 

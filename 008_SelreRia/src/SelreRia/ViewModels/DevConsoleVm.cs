@@ -47,6 +47,48 @@ namespace SelreRia.ViewModels
         private DevSalesflowVm _salesflowVm;
         private DevSkipValidationVm _skipValidationVmConfig;
 
+        /// <summary>
+        /// The console's pages, the values of <see cref="Mode"/>.
+        /// </summary>
+        public static class ModeOptions
+        {
+            /// <summary>The application information page.</summary>
+            public const int AppInfo = 0;
+
+            /// <summary>The app events page.</summary>
+            public const int Events = 1;
+
+            /// <summary>The logs page.</summary>
+            public const int Logs = 2;
+
+            /// <summary>The sync history page.</summary>
+            public const int SyncHistory = 3;
+
+            /// <summary>The databases page.</summary>
+            public const int Database = 4;
+
+            /// <summary>The assistant chat page.</summary>
+            public const int VelririxAssistant = 5;
+
+            /// <summary>The live updates page.</summary>
+            public const int LiveUpdates = 6;
+
+            /// <summary>The record replication page.</summary>
+            public const int Replicate = 7;
+
+            /// <summary>The test data page.</summary>
+            public const int Tests = 8;
+
+            /// <summary>The formulas page.</summary>
+            public const int Formulas = 9;
+
+            /// <summary>The salesflow contexts page.</summary>
+            public const int Salesflow = 10;
+
+            /// <summary>The skipped validations page.</summary>
+            public const int SkipValidation = 11;
+        }
+
         public int Mode
         {
             get { return _mode; }

@@ -20,6 +20,7 @@ namespace SelreRia.ViewModels
 {
     public class OnBoardVm : VmBase
     {
+        private readonly Logger _logger;
         private SourcesResponse _sources;
         private bool _offline;
 

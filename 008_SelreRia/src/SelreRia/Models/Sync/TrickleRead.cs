@@ -9,11 +9,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SyncServer;
+using static SelreRia.Models.Sync.SyncServer;
 using NorvoRo;
 using SelreRia.Db.Contexts;
 using SelreRia.Utilities;
-using static SyncServer.TrickleReadSyncStatus;
+using static SelreRia.Models.Sync.SyncServer.TrickleReadSyncStatus;
 
 namespace SelreRia.Models.Sync
 {

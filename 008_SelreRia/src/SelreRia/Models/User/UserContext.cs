@@ -502,7 +502,7 @@ namespace SelreRia.Models
             {
                 var ks = ServiceContext.Instance.KeyStore;
 
-                if (ks.ContainsKey("TOKENS"))
+                if (!ks.ContainsKey("TOKENS"))
                 {
                     ks.Add("TOKENS", Guid.NewGuid().ToString());
                 }

@@ -7,8 +7,6 @@ using Newtonsoft.Json.Linq;
 using Shared;
 using Shared.Data;
 using Shared.Data.Repository.Service.Converters;
-using Shared.Exceptions;
-using Shared.Requests;
 using System.Threading.Tasks;
 using SelreRia.Utilities;
 
@@ -170,7 +168,7 @@ namespace SelreRia.Models.Sync
                     _logger.Info($"{_syncName}::ProcessInitialActivities - No json file found. Skipping initial activities", "ProcessInitialActivities");
                     return;
                 }
-                var response = JsonConvert.DeserializeObject<Shared.Requests.SyncServer.CudlReadSyncStatus>(System.IO.File.ReadAllText(filePath));
+                var response = JsonConvert.DeserializeObject<SyncServer.CudlReadSyncStatus>(System.IO.File.ReadAllText(filePath));
 
                 _logger.Info($"{_syncName}::ProcessInitialActivities - {response.Objects?.Count}", "ProcessInitialActivities");
                 var objects = response?.Objects;

@@ -1,7 +1,6 @@
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json.Linq;
 using Shared.Data;
-using Shared.Requests;
 using System;
 using System.Collections.Generic;
 using System.Linq;

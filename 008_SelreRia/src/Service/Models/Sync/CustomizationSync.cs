@@ -1,6 +1,5 @@
 using Microsoft.AppCenter.Crashes;
 using Shared;
-using Shared.Requests;
 using System;
 using System.Threading.Tasks;
 using SelreRia.Utilities;

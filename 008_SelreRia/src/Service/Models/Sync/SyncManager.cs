@@ -5,8 +5,6 @@ using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using SelreRia.Db.Contexts;
-using SelreRia.Db.Extensions;
-using SelreRia.Db.Models;
 using SelreRia.Utilities;
 
 namespace SelreRia.Models.Sync
@@ -27,7 +25,7 @@ namespace SelreRia.Models.Sync
         }
         public enum SyncState
         {
-            Started, Composed, Exchanged, Completed, Faulted
+            Started, Composed, Exchanged, Completed, Faulted, Running = Started, Failed = Faulted
         }
 
         private readonly CancellationTokenSource _abortToken;

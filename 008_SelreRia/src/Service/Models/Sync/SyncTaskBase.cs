@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using SelreRia.Db;
-using SelreRia.Db.Extensions;
 using SelreRia.Utilities;
 
 namespace SelreRia.Models.Sync
