@@ -16,6 +16,12 @@ namespace SelreRia.Db
     {
         private const string TAG = "DbHelper";
 
+        /// <summary>
+        /// Whether the SQLite build can encrypt (Password=, ChangePassword: SQLite's paid SEE). No served build can, so
+        /// the keys are made and kept but the databases open and stay without a password.
+        /// </summary>
+        private static readonly bool EncryptionAvailable = false;
+
         public class DbLockContainer : IDisposable
         {
             private Action _releaseAction = null;
@@ -73,7 +79,7 @@ namespace SelreRia.Db
             var storeKey = ServiceContext.Instance.KeyStore.GetKey("DB");
             var hash = BitConverter.ToString(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(storeKey + "::" + Path.GetFileName(dbFile)))).Replace("-", "");
 
-            return "Data Source=" + dbFile + ";DateTimeKind=Utc;Password=" + hash;
+            return "Data Source=" + dbFile + ";DateTimeKind=Utc" + (EncryptionAvailable ? ";Password=" + hash : string.Empty);
         }
 
         /// <summary>
@@ -86,7 +92,7 @@ namespace SelreRia.Db
         {
             var hash = BitConverter.ToString(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(dbKey + "::" + Path.GetFileName(dbFile)))).Replace("-", "");
 
-            return "Data Source=" + dbFile + ";DateTimeKind=Utc;Password=" + hash;
+            return "Data Source=" + dbFile + ";DateTimeKind=Utc" + (EncryptionAvailable ? ";Password=" + hash : string.Empty);
         }
 
         private static void EncryptDatabaseFile(string file, string password)
@@ -94,7 +100,10 @@ namespace SelreRia.Db
             using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + file + ";DateTimeKind=Utc"))
             {
                 connection.Open();
-                connection.ChangePassword(password);
+                if (EncryptionAvailable)
+                {
+                    connection.ChangePassword(password);
+                }
                 connection.Close();
             }
         }
