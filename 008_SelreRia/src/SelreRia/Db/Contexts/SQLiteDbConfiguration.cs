@@ -1,5 +1,7 @@
+using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.Core.Common;
+using System.Data.Entity.Infrastructure;
 using System.Data.SQLite;
 using System.Data.SQLite.EF6;
 
@@ -24,11 +26,30 @@ namespace SelreRia.Db.Contexts
             SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
             SetProviderServices("System.Data.SQLite", providerServices);
             SetProviderServices("System.Data.SQLite.EF6", providerServices);
+            SetProviderFactoryResolver(new SQLiteProviderFactoryResolver());
 
             SetDatabaseInitializer<BaseDbContext>(null);
             SetDatabaseInitializer<AppDbContext>(null);
             SetDatabaseInitializer<AssistantDbContext>(null);
             SetDatabaseInitializer<ContentDbContext>(null);
+        }
+
+        /// <summary>
+        /// Tells EF the factory of a SQLite connection: the served System.Data.SQLite is its .NET Standard build, whose
+        /// connections don't name their factory.
+        /// </summary>
+        private class SQLiteProviderFactoryResolver : IDbProviderFactoryResolver
+        {
+            /// <inheritdoc />
+            public DbProviderFactory ResolveProviderFactory(DbConnection connection)
+            {
+                if (connection is SQLiteConnection)
+                {
+                    return SQLiteFactory.Instance;
+                }
+
+                return DbProviderFactories.GetFactory(connection);
+            }
         }
     }
 }
