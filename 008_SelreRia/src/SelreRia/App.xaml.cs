@@ -11,6 +11,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using SelreRia.Utilities;
 using static SelreRia.Models.StateManager;
+using CyvoVio = ServiceBridge.InstallerController.CyvoVio;
+using CyvoVioUpdater = ServiceBridge.InstallerController.CyvoVioUpdater;
 
 namespace SelreRia
 {
@@ -110,9 +112,9 @@ namespace SelreRia
                     if (!SquirrelActions.Undefined.Equals(action))
                     {
                         //Ignore version number - for now...
-                        var ts = new CyvoVio(action, e.Args.Length == 2 ? e.Args[1] : string.Empty);
+                        var ts = new CyvoVio(args);
 
-                        if (ts.SquirrelExecute())
+                        if (ts.SquirrelExecute(updateSource))
                         {
                             Environment.Exit(0);
                             return;

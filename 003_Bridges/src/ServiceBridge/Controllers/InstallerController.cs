@@ -26,7 +26,7 @@ namespace ServiceBridge
 			private static int UpdateIntervalInMillseconds = 86400000;
 			public CyvoVioUpdater(string updateSource)
 			{
-				logger = HttpBridge.ServiceInteractions.GetHttpLogger("Update", "installer");
+				logger = HttpBridge.ServiceInteractions?.GetHttpLogger("Update", "installer") ?? SelreRia.Utilities.Logger.Generic("Update|installer");
 				_src = updateSource;
 			}
 
@@ -101,7 +101,7 @@ namespace ServiceBridge
 
 			public CyvoVio(string args)
 			{
-				logger = HttpBridge.ServiceInteractions.GetHttpLogger("CyvoVio", "installer");
+				logger = HttpBridge.ServiceInteractions?.GetHttpLogger("CyvoVio", "installer") ?? SelreRia.Utilities.Logger.Generic("CyvoVio|installer");
 				operation = GetOperation(args);
 				logger.Debug($"{this.operation}");
 			}
@@ -145,7 +145,7 @@ namespace ServiceBridge
 			{
 				logger.Debug($"{ver}");
 
-				using (var um = new InstallerSupport(this.logger, ver))
+				using (var um = new SelreRia.Utilities.InstallerSupport(SelreRia.Utilities.Logger.Create("CyvoVio"), ver))
 				{
 					um.UpdateInstalledVersion(ver);
 					um.UpdateInstalledDisplayIcon();
