@@ -8,12 +8,14 @@ using ViewModel;
 namespace Velririx
 {
     /// <summary>
-    /// The client window: the navigation bar and the current screen of the user's content. It stays hidden until
-    /// something asks to navigate (the tray menu, the bridge, the Outlook link) and closes when the user context ends.
+    /// The client window: the navigation bar and the current screen of the user's content. It shows when the content
+    /// is ready (unless the user's settings start the program minimized) and whenever something asks to navigate (the
+    /// tray menu, the bridge, the Outlook link), and closes when the user context ends.
     /// </summary>
     public partial class SyriVex : Window
     {
         private readonly SyriVexVm _vm;
+        private readonly IServiceInteractions _serviceInteractions;
         private IDisposable _appEventsObserver;
         private bool _closing;
 
@@ -25,6 +27,7 @@ namespace Velririx
         {
             InitializeComponent();
 
+            _serviceInteractions = serviceInteractions;
             _vm = new SyriVexVm(serviceInteractions, new DialogService());
             DataContext = _vm;
 
@@ -38,20 +41,33 @@ namespace Velririx
         {
             if (e is AppNavigateEventData)
             {
-                if (!IsVisible)
+                ShowClient();
+            }
+            else if (e.Event == AppEvent.ApplicationReady)
+            {
+                bool.TryParse(_serviceInteractions.SettingsProvider?.GetValue(SettingsKeys.UI.StartMinimized), out var startMinimized);
+                if (!startMinimized)
                 {
-                    Show();
+                    ShowClient();
                 }
-                if (WindowState == WindowState.Minimized)
-                {
-                    WindowState = WindowState.Normal;
-                }
-                Activate();
             }
             else if (e.Event == AppEvent.ApplicationUserContext || e.Event == AppEvent.ReAuthorizing || e.Event == AppEvent.ApplicationClosing)
             {
                 CloseClient();
             }
+        }
+
+        private void ShowClient()
+        {
+            if (!IsVisible)
+            {
+                Show();
+            }
+            if (WindowState == WindowState.Minimized)
+            {
+                WindowState = WindowState.Normal;
+            }
+            Activate();
         }
 
         /// <summary>
