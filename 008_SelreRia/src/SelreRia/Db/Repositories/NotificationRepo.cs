@@ -2,24 +2,31 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using System.Reactive;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Shared;
 using Shared.Notification;
 using SelreRia.Db.Contexts;
 using SelreRia.Db.Entities;
+using SelreRia.Utilities;
 
 namespace SelreRia.Models
 {
     /// <summary>
     /// The user's notifications, kept in the ZNOTIFICATION table of the assistant database (Messages.db): the records
     /// that failed to sync (activities, contacts, opportunities, custom objects), with whether the user has read them.
-    /// Times are Unix milliseconds (UTC); ZCREATIONDAY is the Unix day of the creation.
+    /// Times are Unix milliseconds (UTC); ZCREATIONDAY is the Unix day of the creation. The table follows the syncs:
+    /// after each CUDL read it is brought up to date again, until the user context it belongs to ends.
     /// </summary>
     public class NotificationRepo : INotificationProvider
     {
         private readonly IServiceInteractions _serviceInteractions;
         private readonly Func<AssistantDbContext> _dbContextGenerator;
+        private readonly Logger _logger;
+        private IDisposable _appEventsObserver;
+        private int _refreshing;
 
         /// <summary>
         /// Creates the notification store.
@@ -30,6 +37,8 @@ namespace SelreRia.Models
         {
             _serviceInteractions = serviceInteractions;
             _dbContextGenerator = dbContextGenerator;
+            _logger = Logger.Create(this);
+            _appEventsObserver = serviceInteractions.AppEvents?.Subscribe(Observer.Create<AppEventData>(OnAppEvent));
         }
 
         /// <summary>
@@ -173,6 +182,48 @@ namespace SelreRia.Models
             {
                 return await ctx.NotificationItems.CountAsync(x => !x.ZISREAD && !x.ZISDISMISSED);
             }
+        }
+
+        private void OnAppEvent(AppEventData e)
+        {
+            switch (e.Event)
+            {
+                case AppEvent.SyncUpdate when e is AppSyncEventData sync && sync.Update == AppSyncEventData.UpdateType.Cudl:
+                    Refresh();
+                    break;
+                case AppEvent.ApplicationUserContext:
+                case AppEvent.Logout:
+                case AppEvent.ReAuthorizing:
+                case AppEvent.ApplicationClosing:
+                    // The user context these service interactions belong to ends.
+                    _appEventsObserver?.Dispose();
+                    _appEventsObserver = null;
+                    break;
+            }
+        }
+
+        private void Refresh()
+        {
+            if (Interlocked.Exchange(ref _refreshing, 1) == 1)
+            {
+                return;
+            }
+
+            Task.Run(async () =>
+            {
+                try
+                {
+                    await Init();
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error("Failed to bring the notifications up to date", ex, nameof(Refresh));
+                }
+                finally
+                {
+                    Interlocked.Exchange(ref _refreshing, 0);
+                }
+            });
         }
 
         private async Task<List<SyncErrorItem>> ListSyncErrors()
