@@ -39,6 +39,11 @@ namespace Velririx
 
         private void OnAppEvent(AppEventData e)
         {
+            if (_closing)
+            {
+                return;
+            }
+
             if (e is AppNavigateEventData)
             {
                 ShowClient();
@@ -51,7 +56,8 @@ namespace Velririx
                     ShowClient();
                 }
             }
-            else if (e.Event == AppEvent.ApplicationUserContext || e.Event == AppEvent.ReAuthorizing || e.Event == AppEvent.ApplicationClosing)
+            else if (e.Event == AppEvent.ApplicationUserContext || e.Event == AppEvent.Logout
+                || e.Event == AppEvent.ReAuthorizing || e.Event == AppEvent.ApplicationClosing)
             {
                 CloseClient();
             }
