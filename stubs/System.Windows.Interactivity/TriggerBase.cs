@@ -3,7 +3,6 @@
 // the same object and invokes when it fires.
 using System.Windows;
 using System.Windows.Markup;
-using System.Windows.Media.Animation;
 
 namespace System.Windows.Interactivity
 {
@@ -12,7 +11,7 @@ namespace System.Windows.Interactivity
     /// <see cref="Actions"/>.
     /// </summary>
     [ContentProperty("Actions")]
-    public abstract class TriggerBase : Animatable, IAttachedObject
+    public abstract class TriggerBase : AttachedObject
     {
         private static readonly DependencyPropertyKey ActionsPropertyKey = DependencyProperty.RegisterReadOnly(
             "Actions", typeof(TriggerActionCollection), typeof(TriggerBase), new FrameworkPropertyMetadata());
@@ -20,66 +19,27 @@ namespace System.Windows.Interactivity
         /// <summary>The <see cref="Actions"/> dependency property.</summary>
         public static readonly DependencyProperty ActionsProperty = ActionsPropertyKey.DependencyProperty;
 
-        private readonly Type _associatedObjectTypeConstraint;
-        private DependencyObject _associatedObject;
-
         /// <summary>
         /// Creates a trigger for objects of <paramref name="associatedObjectTypeConstraint"/>.
         /// </summary>
         internal TriggerBase(Type associatedObjectTypeConstraint)
+            : base(associatedObjectTypeConstraint)
         {
-            _associatedObjectTypeConstraint = associatedObjectTypeConstraint;
             SetValue(ActionsPropertyKey, new TriggerActionCollection());
         }
 
         /// <summary>The actions it invokes.</summary>
         public TriggerActionCollection Actions => (TriggerActionCollection)GetValue(ActionsProperty);
 
-        /// <summary>The type of object it can be attached to.</summary>
-        protected virtual Type AssociatedObjectTypeConstraint => _associatedObjectTypeConstraint;
-
-        /// <summary>The object it is attached to, or null.</summary>
-        protected DependencyObject AssociatedObject => _associatedObject;
-
-        DependencyObject IAttachedObject.AssociatedObject => _associatedObject;
-
-        /// <summary>
-        /// Attaches the trigger and its actions to <paramref name="dependencyObject"/> and calls <see cref="OnAttached"/>.
-        /// </summary>
-        public void Attach(DependencyObject dependencyObject)
+        /// <summary>Attaches its actions to its object.</summary>
+        internal override void AttachParts(DependencyObject dependencyObject)
         {
-            if (dependencyObject == _associatedObject)
-            {
-                return;
-            }
-
-            if (_associatedObject != null)
-            {
-                throw new InvalidOperationException("The trigger is already attached to another object.");
-            }
-
-            if (dependencyObject != null && !AssociatedObjectTypeConstraint.IsInstanceOfType(dependencyObject))
-            {
-                throw new InvalidOperationException(
-                    $"{GetType().Name} can't be attached to a {dependencyObject.GetType().Name}; it needs a {AssociatedObjectTypeConstraint.Name}.");
-            }
-
-            WritePreamble();
-            _associatedObject = dependencyObject;
-            WritePostscript();
             Actions.Attach(dependencyObject);
-            OnAttached();
         }
 
-        /// <summary>
-        /// Calls <see cref="OnDetaching"/> and detaches the trigger and its actions from its object.
-        /// </summary>
-        public void Detach()
+        /// <summary>Detaches its actions.</summary>
+        internal override void DetachParts()
         {
-            OnDetaching();
-            WritePreamble();
-            _associatedObject = null;
-            WritePostscript();
             Actions.Detach();
         }
 
@@ -92,22 +52,6 @@ namespace System.Windows.Interactivity
             {
                 action.CallInvoke(parameter);
             }
-        }
-
-        /// <summary>Called after the trigger is attached.</summary>
-        protected virtual void OnAttached()
-        {
-        }
-
-        /// <summary>Called before the trigger is detached.</summary>
-        protected virtual void OnDetaching()
-        {
-        }
-
-        /// <inheritdoc />
-        protected override Freezable CreateInstanceCore()
-        {
-            return (Freezable)Activator.CreateInstance(GetType());
         }
     }
 }
