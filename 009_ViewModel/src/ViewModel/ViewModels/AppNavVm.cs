@@ -417,7 +417,7 @@ namespace ViewModel
                 System.Windows.Media.Imaging.BitmapImage bitmapImage = new System.Windows.Media.Imaging.BitmapImage();
                 bitmapImage.BeginInit();
                 bitmapImage.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
-                bitmapImage.UriSource = new Uri("pack://application:,,,/SyriVex;component/Assets/PregenIcons/placeholder@2x.png");
+                bitmapImage.UriSource = new Uri("pack://application:,,,/SelreRia;component/Assets/PregenIcons/placeholder@2x.png");
                 bitmapImage.EndInit();
                 return bitmapImage;
             }
