@@ -14,6 +14,7 @@ using ViewModel.Models;
 using ViewModel.Models.ActivityItems;
 using ViewModel.Models.MetaData;
 using ViewModel.Salesflow;
+using LocalizedResources.Properties;
 using Shared;
 using Shared.Data;
 using Shared.Data.Repository.Interfaces;
@@ -287,25 +288,25 @@ namespace ViewModel
             switch (velririxActivityItem)
             {
                 case VelririxNote velririxNote:
-                    Header = Application.Current.Resources["Act_Note"]?.ToString();
+                    Header = Application.Current.Resources[nameof(Resources.Act_Note)]?.ToString();
                     Subject = velririxNote.GetSubject();
                     DateInfo = velririxNote.GetTimestamp()?.ToString("MMMM d, yyyy");
                     break;
 
                 case VelririxLog velririxLog:
-                    Header = Application.Current.Resources["Act_Log"]?.ToString();
+                    Header = Application.Current.Resources[nameof(Resources.Act_Log)]?.ToString();
                     Subject = velririxLog.GetSubject();
                     DateInfo = velririxLog.GetTimestamp()?.ToString("MMMM d, yyyy");
                     break;
 
                 case VelririxOriginalEvent velririxOriginalEvent:
-                    Header = Application.Current.Resources["Act_Event"]?.ToString();
+                    Header = Application.Current.Resources[nameof(Resources.Act_Event)]?.ToString();
                     Subject = velririxOriginalEvent.GetSubject();
                     DateInfo = GetFriendlyDateString(velririxOriginalEvent.GetTimestamp(), true);
                     break;
 
                 case VelririxTask velririxTask:
-                    Header = Application.Current.Resources["Act_Task"]?.ToString();
+                    Header = Application.Current.Resources[nameof(Resources.Act_Task)]?.ToString();
                     IsTask = true;
                     Subject = velririxTask.GetSubject();
                     IsTaskComplete = velririxTask.IsClose().HasValue && velririxTask.IsClose().Value;
@@ -331,7 +332,7 @@ namespace ViewModel
         protected virtual void CreateMasterEventActivitySection()
         {
             RelatedActivitiesVm = new
-                MasterEventActivitiesViewVm(Application.Current.Resources["Act_MasterEventHeading"]?.ToString(), 1, 
+                MasterEventActivitiesViewVm(Application.Current.Resources[nameof(Resources.Act_MasterEventHeading)]?.ToString(), 1, 
                     new RelayCommand(o => { }), "", RelatedActivityItemSelected);
         }
 
@@ -549,7 +550,7 @@ namespace ViewModel
 
             if (!string.IsNullOrWhiteSpace(taItem.GetSalesforceErrorCode()))
             {
-                SyncTitle = string.Format(Application.Current.Resources["StrSyncToSfFailed"]?.ToString(), CompanyName);
+                SyncTitle = string.Format(Application.Current.Resources[nameof(Resources.StrSyncToSfFailed)]?.ToString(), CompanyName);
                 SyncErrorMessage = SyncStatusHelper.ReBuildSyncErrorMessage(taItem.GetSalesforceErrorCode(), taItem.GetSalesforceErrorMessage(),
                   taItem.GetSalesforceErrorFields(), metadataObj, CompanyName);
                 ShowSyncError = true;
@@ -567,7 +568,7 @@ namespace ViewModel
                     }
 
                     ChildWithSyncError = childWithSyncError.Id;
-                    SyncTitle = string.Format(Application.Current.Resources["StrSyncToSfFailed"]?.ToString(), CompanyName);
+                    SyncTitle = string.Format(Application.Current.Resources[nameof(Resources.StrSyncToSfFailed)]?.ToString(), CompanyName);
                     SyncErrorMessage = SyncStatusHelper.GenerateSyncErrorMessage(childWithSyncError);
                     CmdResolve = new RelayCommand(async x =>
                     {
