@@ -321,7 +321,6 @@ namespace Shared.Repos
                           .Where(x => "Error" == x.ZSYNCSTATUS)
                           .Where(x => !string.IsNullOrEmpty(x.ZRECORDID))
                           .OrderBy(x => x.ZSORTKEY.ToUpper())
-                          .SelectList()
                           .ToArray();
             var mergedIds = new HashSet<string>(data.Where(x => !string.IsNullOrEmpty(x.ZMERGEDCONTACT)).Select(x => x.ZMERGEDCONTACT).Distinct());
 

@@ -224,7 +224,6 @@ namespace Shared.Repos
                 var list = dbContext.CreateListQuery(division)
                     .Where(x => "Error" == x.ZSYNCSTATUS)
                     .OrderBy(x => x.ZCLOSEDATE)
-                    .SelectList()
                     .ToArray();
 
                 return list

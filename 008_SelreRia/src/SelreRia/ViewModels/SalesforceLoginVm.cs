@@ -1,8 +1,10 @@
 using System;
+using System.Reactive;
 using System.Threading.Tasks;
 using System.Web;
 using SelreRia.Models;
 using SelreRia.Utilities;
+using Shared;
 using Support;
 
 namespace SelreRia.ViewModels
@@ -18,6 +20,7 @@ namespace SelreRia.ViewModels
 
         private readonly Logger _logger;
         private readonly bool _reAuthorize;
+        private IDisposable _authCallbackObserver;
 
         /// <summary>
         /// Creates the login page's view model.
@@ -39,7 +42,14 @@ namespace SelreRia.ViewModels
             }
 
             Url = url;
+            _authCallbackObserver = svc.EventBus.Subscribe(Observer.Create<AppEventData>(OnAppEvent));
         }
+
+        /// <summary>
+        /// Raised once with the sign-in callback that a second instance handed over through the bridge (api/ext/auth)
+        /// while this page is shown: the access code, the error code and the error description.
+        /// </summary>
+        public event Action<string, string, string> AuthCallback;
 
         /// <summary>
         /// The login domain the page signs in to, or null for the default one.
@@ -98,6 +108,21 @@ namespace SelreRia.ViewModels
             svc.User.SaveDomain(Domain ?? svc.User.Domain);
             _logger.Info("Signed in again", nameof(Authenticate));
             svc.StateManager.Fire(StateManager.Triggers.AppInitializedWithUser);
+        }
+
+        private void OnAppEvent(AppEventData e)
+        {
+            if (!(e is AppAuthCallbackEventData callback))
+            {
+                return;
+            }
+
+            _authCallbackObserver?.Dispose();
+            _authCallbackObserver = null;
+            if (ServiceContext.Instance.AppViewModel.ContentVm == this)
+            {
+                AuthCallback?.Invoke((string)callback.Data?["accessCode"], (string)callback.Data?["errorCode"], (string)callback.Data?["errorDescription"]);
+            }
         }
     }
 }

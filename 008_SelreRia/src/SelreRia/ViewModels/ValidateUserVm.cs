@@ -43,7 +43,7 @@ namespace SelreRia.ViewModels
 
             try
             {
-                if (tokens.TokenExpiry <= DateTime.UtcNow)
+                if (tokens.TokenExpiry.ToUniversalTime() <= DateTime.UtcNow)
                 {
                     _logger.Info("The access token expired: refreshing it", nameof(Validate));
                     var newTokens = await new OAuth().RefreshToken(tokens.RefreshToken, user.Domain);

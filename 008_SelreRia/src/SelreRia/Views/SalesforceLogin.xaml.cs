@@ -25,6 +25,11 @@ namespace SelreRia.Views
             {
                 _logger.Info("Loaded(View == SalesforceLogin)");
                 webView.Navigate(((dynamic)DataContext).Url);
+                if (DataContext is SalesforceLoginVm vm)
+                {
+                    vm.AuthCallback -= OnAuthCallback;
+                    vm.AuthCallback += OnAuthCallback;
+                }
             };
 
             Unloaded += (sender, args) =>
@@ -49,8 +54,13 @@ namespace SelreRia.Views
                 var accessCode = args["code"];
                 var errorCode = args["error"];
                 var errorDescription = args["error_description"];
-                Dispatcher?.InvokeAsync(() => ProcessCallback(accessCode, errorCode, errorDescription));
+                OnAuthCallback(accessCode, errorCode, errorDescription);
             }
+        }
+
+        private void OnAuthCallback(string accessCode, string errorCode, string errorDescription)
+        {
+            Dispatcher?.InvokeAsync(() => ProcessCallback(accessCode, errorCode, errorDescription));
         }
 
         public async void ProcessCallback(string accessCode, string errorCode, string errorDescription)

@@ -883,7 +883,8 @@ namespace Shared.Data.Repository.Service
         }
 
         /// <summary>
-        /// The list query: contacts not tombstoned (and not hidden unless <paramref name="findHidden"/>), ordered by
+        /// The list query: contacts not tombstoned, not the originals of a merged contact (and not hidden unless
+        /// <paramref name="findHidden"/>), ordered by
         /// <paramref name="sortClause"/> or the sort key, narrowed by the SQL <paramref name="whereClause"/>.
         /// </summary>
         private static IQueryable<ZCONTACT> ListQuery(IWelleLix dbContext, string whereClause, IList<string> bindVars, bool findHidden, string sortClause)
@@ -902,7 +903,8 @@ namespace Shared.Data.Repository.Service
                 query = dbContext.ZCONTACT.SqlQuery(sql, parameters).AsNoTracking().ToList().AsQueryable();
             }
 
-            query = query.Where(x => x.ZISTOMBSTONED == null || x.ZISTOMBSTONED == 0);
+            query = query.Where(x => (x.ZISTOMBSTONED == null || x.ZISTOMBSTONED == 0)
+                && (string.IsNullOrEmpty(x.ZMERGEDCONTACT) || x.ZMERGEDCONTACT == x.ZRECORDID));
             return findHidden ? query : query.Where(x => x.ZISHIDDEN == null || x.ZISHIDDEN == 0);
         }
 
