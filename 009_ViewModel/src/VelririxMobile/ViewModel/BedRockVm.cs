@@ -87,10 +87,10 @@ namespace ViewModel
             var screen = CreateScreen(target, objectType);
             if (screen == null) return;
 
-            _vmStack.Clear();
             _currentTarget = target;
             _currentObjectType = objectType;
             Current = screen;
+            _vmStack.Clear();
 
             _vmStack.CurrentSalesflowContext = (screen as ISalesflowProvider)?.CurrentSalesflowContext;
             _vmStack.ActionSalesflowContext = null;

@@ -52,7 +52,7 @@ namespace ViewModel.Edit
             }
             else
             {
-                Label = null;
+                Display = null;
                 Icon = null;
             }
         }
