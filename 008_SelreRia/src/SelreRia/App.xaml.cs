@@ -137,6 +137,7 @@ namespace SelreRia
             autoUpdateAbort = new CancellationTokenSource();
             CyvoVioUpdater squirrelUpdater = new CyvoVioUpdater(updateSource);
             _autoUpdateTask = squirrelUpdater.CreateUpdateThread(autoUpdateAbort.Token);
+            _autoUpdateTask.Start();
 
             logger.Info("SelreRia is starting up");
 
