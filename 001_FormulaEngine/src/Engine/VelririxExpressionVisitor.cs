@@ -48,7 +48,7 @@ namespace FormulaEngine.Engine
                                 return Result.FromError("Number too large.");
                             }
 
-                            int intValue = Convert.ToInt32(value);
+                            int intValue = value >= int.MinValue && value <= int.MaxValue ? Convert.ToInt32(value) : 0;
                             if (value.Equals(intValue))
                             {
                                 return Result.FromValue(intValue);
@@ -795,6 +795,10 @@ namespace FormulaEngine.Engine
                                     }
 
                                     double result = Math.Pow(Convert.ToDouble(left), numberAsLong);
+                                    if (double.IsNaN(result) || Math.Abs(result) >= (double)decimal.MaxValue)
+                                    {
+                                        return Result.FromError("Number too large.");
+                                    }
 
                                     return Result.FromValue(Convert.ToDecimal(result));
                                 }
@@ -964,6 +968,12 @@ namespace FormulaEngine.Engine
 
             var componentObjects = components.ToArray();
             var resolveAccessorResult = FormulaContext.Resolve(componentObjects);
+            if (resolveAccessorResult == null)
+            {
+                return Result.FromError("Invalid value received for : " + componentObjects);
+            }
+
+            if (!resolveAccessorResult.IsValidAndNotNull()) { return resolveAccessorResult; }
             var resolvedAccessor = Transform(resolveAccessorResult.Value);
             return Result.FromValue(resolvedAccessor, resolveAccessorResult.Metadata);
         }
