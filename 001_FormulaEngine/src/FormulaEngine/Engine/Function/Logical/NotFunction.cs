@@ -14,7 +14,7 @@ namespace FormulaEngine.Engine.Function.Logical
             {
                 case Result.Null nullResult:
                     return nullResult.BooleanValue != null
-                        ? Result.FromValue(nullResult.BooleanValue, FormulaFieldType.Boolean)
+                        ? Result.FromValue(!nullResult.BooleanValue, FormulaFieldType.Boolean)
                         : Result.FromValue(false, FormulaFieldType.Boolean);
                 case bool boolResult:
                     return Result.FromValue(!boolResult, FormulaFieldType.Boolean);
