@@ -14,7 +14,7 @@ namespace FormulaEngine.Engine.Function.Math
 
             switch (left)
             {
-                case decimal num1 when right is decimal num2:
+                case decimal num1 when right is decimal num2 && num2 != 0:
                     return Result.FromValue(num1 % num2, FormulaFieldType.Number);
                 default:
                     return Result.FromError("Invalid arguments for MOD function : " + context.GetText());
