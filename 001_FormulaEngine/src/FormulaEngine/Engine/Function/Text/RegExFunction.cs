@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Antlr4.Runtime;
@@ -12,6 +13,11 @@ namespace FormulaEngine.Engine.Function.Text
         {
             var left = results[0];
             var right = results[1];
+            if (!left.IsValid() || !right.IsValid())
+            {
+                outResult = left.IsValid() ? right : left;
+                return false;
+            }
             if (left.IsValid() && right.IsValid())
             {
                 if(left.Value.GetType() == typeof(Result.Null) || right.Value.GetType() == typeof(Result.Null))
@@ -29,7 +35,15 @@ namespace FormulaEngine.Engine.Function.Text
             var input = results[0].Value.ToString();
             var pattern = results[1].Value.ToString();
 
-            var regex = new Regex(pattern);
+            Regex regex;
+            try
+            {
+                regex = new Regex(pattern);
+            }
+            catch (ArgumentException)
+            {
+                return Result.FromError("Invalid pattern for function 'REGEX()'");
+            }
             var match = regex.Match(input);
 
             return Result.FromValue(match.Success && match.Value.Length == input.Length);
