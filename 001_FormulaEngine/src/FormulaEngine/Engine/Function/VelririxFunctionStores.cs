@@ -123,7 +123,7 @@ namespace FormulaEngine.Engine.Function
 
             public Builder Add(VelririxFunction function)
             {
-                _functions.Add(function.FunctionName.ToLower(), function);
+                _functions[function.FunctionName.ToLower()] = function;
                 return this;
             }
 
