@@ -15,10 +15,11 @@ namespace FormulaEngine.Engine
         private VelririxFormula(string formula, bool errorLoggingEnabled)
         {
             _formula = formula;
-            _velririxGrammarParser = BuildParser(formula, errorLoggingEnabled);
+            _errorLoggingEnabled = errorLoggingEnabled;
         }
 
-        private readonly VelririxGrammarParser _velririxGrammarParser;
+        private readonly bool _errorLoggingEnabled;
+
         private readonly string _formula;
 
         public Result Evaluate(IFormulaContext formulaContext)
@@ -28,8 +29,9 @@ namespace FormulaEngine.Engine
                 return Result.FromValue("");
             }
             var parseErrorListener = new VelririxParseErrorListener();
-            _velririxGrammarParser.AddErrorListener(parseErrorListener);
-            VelririxGrammarParser.EvaluateContext evaluateContext = _velririxGrammarParser.evaluate();
+            var velririxGrammarParser = BuildParser(_formula, _errorLoggingEnabled);
+            velririxGrammarParser.AddErrorListener(parseErrorListener);
+            VelririxGrammarParser.EvaluateContext evaluateContext = velririxGrammarParser.evaluate();
             if (parseErrorListener.HasErrors())
             {
                 return Result.FromError(new InvalidFormulaError(parseErrorListener.Errors));
