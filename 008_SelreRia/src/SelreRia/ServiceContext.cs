@@ -326,7 +326,14 @@ namespace SelreRia
             _httpBridge =
                 new ServiceBridge.HttpBridge("http://localhost:9000");
 
-            _httpBridge.Start();
+            try
+            {
+                _httpBridge.Start();
+            }
+            catch (Exception ex)
+            {
+                _logger.Error("HTTP bridge failed to start", ex);
+            }
 
             //create and assign service interactions
             ServiceBridge.HttpBridge.ServiceInteractions = new ServiceInteractions();

@@ -22,13 +22,18 @@ namespace ServiceBridge
 		public void Start()
 		{
 			_abort = new CancellationTokenSource();
+			var started = new TaskCompletionSource<bool>();
 			_webTask = Task.Factory.StartNew(() =>
 			{
 				using(WebApp.Start<StartupConfig>(_baseAddress))
 				{
+					started.SetResult(true);
 					_abort.Token.WaitHandle.WaitOne();
 				}
 			}, TaskCreationOptions.LongRunning);
+			Task.WaitAny(started.Task, _webTask);
+			if (_webTask.IsFaulted)
+				_webTask.GetAwaiter().GetResult();
 		}
 
 		public void Stop()
