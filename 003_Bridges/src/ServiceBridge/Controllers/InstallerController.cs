@@ -53,7 +53,7 @@ namespace ServiceBridge
 			{
 				try
 				{
-					var updateSource = "file:\\\\C:\\Users\\Public\\Downloads\\Velririx\\Update";
+					var updateSource = _src;
 
 					using (var mgr = new UpdateManager(updateSource))
 					{
