@@ -221,7 +221,7 @@ namespace Shared.Models
 
         public bool IsCustomObject()
         {
-            return _csp.GetParent().DbConfigProvider.IsSupportedCustomObjectType(_type);
+            return _csp != null && _csp.GetParent().DbConfigProvider.IsSupportedCustomObjectType(_type);
         }
 
         public enum NotSyncedObjectType
