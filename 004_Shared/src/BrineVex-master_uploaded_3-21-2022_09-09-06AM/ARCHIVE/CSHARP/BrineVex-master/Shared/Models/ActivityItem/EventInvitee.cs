@@ -32,6 +32,7 @@ namespace Shared.Models.ActivityItem
                 jout["Email"] = email;
             jout["Status"] = status.ToString();
             jout["SourceIdBean"] = sourceId;
+            jout["IsOrganizer"] = isOrganizer;
 
             InitWithJson(jout);
         }
@@ -106,7 +107,7 @@ namespace Shared.Models.ActivityItem
         public override bool IsEquivalent(VelririxActivityArrayItem item)
         {
             EventInvitee inviteeItem = item as EventInvitee;
-            return inviteeItem != null && inviteeItem.GetEmail().Equals(GetEmail());
+            return inviteeItem != null && inviteeItem.GetEmail() != null && inviteeItem.GetEmail().Equals(GetEmail());
         }
 
     }
