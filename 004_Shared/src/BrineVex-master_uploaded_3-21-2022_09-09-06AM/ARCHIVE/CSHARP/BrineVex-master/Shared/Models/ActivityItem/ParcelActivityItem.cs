@@ -101,7 +101,8 @@ namespace Shared.Models.ActivityItem
 
             activityItem.InitWithJson(JObject.Parse(parcelItem.JsonString));
             activityItem.BeginChangeTracking();
-            activityItem.SetPropertyChanges(new HashSet<string>(parcelItem.PropertyChanges));
+            if (parcelItem.PropertyChanges != null)
+                activityItem.SetPropertyChanges(new HashSet<string>(parcelItem.PropertyChanges));
 
             Dictionary<string, VelririxActivityArrayItemChanges> dictionary = new Dictionary<string, VelririxActivityArrayItemChanges>();
             foreach (KeyValuePair<string, JObject> jArrayContainer in parcelItem.ArrayPropertyChanges)
@@ -119,8 +120,10 @@ namespace Shared.Models.ActivityItem
             VelririxCustomFieldsActivityItem customFieldsActivityItem = activityItem as VelririxCustomFieldsActivityItem;
             if (customFieldsActivityItem != null)
             {
-                customFieldsActivityItem.SetFieldPropertyChanges(new HashSet<string>(parcelItem.FieldPropertyChanges));
-                customFieldsActivityItem.SetReferenceFieldPropertyChanges(new HashSet<string>(parcelItem.ReferenceFieldPropertyChanges));
+                if (parcelItem.FieldPropertyChanges != null)
+                    customFieldsActivityItem.SetFieldPropertyChanges(new HashSet<string>(parcelItem.FieldPropertyChanges));
+                if (parcelItem.ReferenceFieldPropertyChanges != null)
+                    customFieldsActivityItem.SetReferenceFieldPropertyChanges(new HashSet<string>(parcelItem.ReferenceFieldPropertyChanges));
             }
 
             return activityItem;
