@@ -20,7 +20,9 @@ namespace Shared.Models.Abstract
 
     public static string DeQuote(string s)
     {
-      return s.Trim('"');
+      return s.Length >= 2 && s[0] == '"' && s[s.Length - 1] == '"'
+        ? s.Substring(1, s.Length - 2)
+        : s.Trim('"');
     }
 
     public static object Parse(string s, string dataType)
@@ -46,7 +48,7 @@ namespace Shared.Models.Abstract
               return s;
             }
 
-            return Regex.Unescape(DeQuote(s));
+            return DeQuote(s);
           }
 
         case "date":
