@@ -67,7 +67,10 @@ namespace Shared.Data.Repository.Service
                 }
 
                 // add stuff in child tables
-                await SaveChildTablesFully(sfu);
+                if (ok)
+                {
+                    await SaveChildTablesFully(sfu);
+                }
                 return ok;
             });
         }
@@ -155,7 +158,7 @@ namespace Shared.Data.Repository.Service
                         var found = dbContext.ZSALESFORCEUSER.ToList()
                             .Select(VelririxSalesforceUserConverter.ConvertDbToItem)
                             .Where(x => false == string.IsNullOrWhiteSpace(x.GetRecordId()) &&
-                            true == x.IsActive() && false == x.IsHidden())
+                            true == x.IsActive() && (findHidden || false == x.IsHidden()))
                             .Take(limit).ToList();
 
                         foreach (var item in found)
