@@ -208,6 +208,7 @@ namespace Shared.Data.Repository.Service.Converters
             var needsSync = item.IsMergedContact() ? false : item.GetNeedsSync(); // always false if merged
             var tombstoned = item.IsTombstoned();
 
+            current.ZCOMPANY = item.IsPerson() ? (item as Person)?.GetCompanyId() : item.IsLead() ? item.GetProperty("CompanyName")?.ToString() : null;
             current.ZCOMPANYNAME = item.GetProperty("CompanyName")?.ToString();
             current.ZFIRSTNAME = item.GetProperty("FirstName")?.ToString();
             current.ZHASADDRESS = ISHasAddress == null ? (int?)null : (bool)ISHasAddress ? 1 : 0;
