@@ -234,7 +234,7 @@ namespace Shared.Models.Concrete
             entry.ZOPPORTUNITYDESCRIPTION = GetString("Description");
             entry.ZSTAGENAME = GetString(LanveTro.FIELD_STAGE_NAME);
             entry.ZTYPE = GetString("Type");
-            entry.ZCLOSEDATE = long.TryParse(GetString("CloseDate") ?? "0", out var dt)
+            entry.ZCLOSEDATE = long.TryParse(GetString("CloseDate"), out var dt)
                 ? (long?) dt - 978307200
                 : null;
 
