@@ -432,8 +432,8 @@ namespace Shared.Models.ActivityItem
 		{
 			object otherValue = targetItem.GetValue(propertyKey);
 
-			if (ArrayPropertiesToTrack.Keys.Contains(propertyKey))
-				return CheckIdenticalList(selfValue, otherValue);
+			if (ArrayPropertiesToTrack.Keys.Contains(propertyKey) && CheckIdenticalList(selfValue, otherValue))
+				return false;
 			if ((selfValue == null && otherValue == null) || (selfValue != null && selfValue.Equals(otherValue)))
 				return false;
 
@@ -492,11 +492,11 @@ namespace Shared.Models.ActivityItem
 
 		protected virtual void BuildArrayPropertiesToTrack()
 		{
-			ArrayPropertiesToTrack.Add("push_to_source_ids", typeof(string));
-			ArrayPropertiesToTrack.Add("pushed_source_ids", typeof(string));
-			ArrayPropertiesToTrack.Add("unpush_from_source_ids", typeof(string));
-			ArrayPropertiesToTrack.Add("contact_ids", typeof(string));
-			ArrayPropertiesToTrack.Add("salesforce_error_fields", typeof(string));
+			ArrayPropertiesToTrack["push_to_source_ids"] = typeof(string);
+			ArrayPropertiesToTrack["pushed_source_ids"] = typeof(string);
+			ArrayPropertiesToTrack["unpush_from_source_ids"] = typeof(string);
+			ArrayPropertiesToTrack["contact_ids"] = typeof(string);
+			ArrayPropertiesToTrack["salesforce_error_fields"] = typeof(string);
 		}
 
 		public List<int> SentSourceIds()
@@ -651,7 +651,7 @@ namespace Shared.Models.ActivityItem
 
 		public bool IsDevice()
 		{
-			return "device".Equals(GetProperty("source_type").ToString());
+			return "device".Equals(GetProperty("source_type")?.ToString());
 		}
 
 		public void SetIsDevice()
@@ -749,7 +749,7 @@ namespace Shared.Models.ActivityItem
 		/// </summary>
 		private bool CheckIdenticalList(object object1, object object2)
 		{
-			if (object1 is ArrayList array1 && object2 is ArrayList array2)
+			if (object1 is IList array1 && object2 is IList array2)
 			{
 				if (array1 == null && array2 == null) return true;
 				if (array1 == null || array2 == null) return false;
@@ -791,7 +791,7 @@ namespace Shared.Models.ActivityItem
 
 		public DateTime GetModifiedTimestamp()
 		{
-			return (DateTime)GetProperty("modified_at");
+			return (DateTime)(GetProperty("modified_at") ?? GetProperty("updated_at"));
 		}
 
 		public void SetCreatedAt(DateTime createdAt)
