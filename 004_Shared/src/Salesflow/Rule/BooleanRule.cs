@@ -45,7 +45,7 @@ namespace Shared.Salesflow.Rule
             {
                 if (deepestMatching != null && IsChildOf(matchingContext, deepestMatching))
                 {
-                    deepestMatching = matchingContext;
+                    continue;
                 }
                 else
                 {
