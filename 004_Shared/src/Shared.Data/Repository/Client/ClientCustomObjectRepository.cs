@@ -135,6 +135,7 @@ namespace Shared.Data.Repository.Client
                 catch (Exception exc)
                 {
                     Logger.Fatal("[Exception][" + exc.Message + "]");
+                    throw;
                 }
 
                 return false;
@@ -155,6 +156,7 @@ namespace Shared.Data.Repository.Client
                 catch (Exception exc)
                 {
                     Logger.Fatal("[Exception][" + exc.Message + "]");
+                    throw;
                 }
                 return false;
 
@@ -183,6 +185,7 @@ namespace Shared.Data.Repository.Client
                 catch (Exception exc)
                 {
                     Logger.Fatal("[Exception][" + exc.Message + "]");
+                    throw;
                 }
                 return default(T);
             }
@@ -198,6 +201,7 @@ namespace Shared.Data.Repository.Client
                 catch (Exception exc)
                 {
                     Logger.Fatal("[Exception][" + exc.Message + "]");
+                    throw;
                 }
                 return default(T);
             }
@@ -252,6 +256,7 @@ namespace Shared.Data.Repository.Client
                 catch (Exception exc)
                 {
                     Logger.Fatal("[Exception][" + exc.Message + "]");
+                    throw;
                 }
                 return default(SearchIndexDetails);
             }
@@ -267,6 +272,7 @@ namespace Shared.Data.Repository.Client
                 catch (Exception exc)
                 {
                     Logger.Fatal("[Exception][" + exc.Message + "]");
+                    throw;
                 }
                 return false;
             }
@@ -299,6 +305,7 @@ namespace Shared.Data.Repository.Client
                 catch (Exception exc)
                 {
                     Logger.Fatal("[Exception][" + exc.Message + "]");
+                    throw;
                 }
                 return false;
             }
