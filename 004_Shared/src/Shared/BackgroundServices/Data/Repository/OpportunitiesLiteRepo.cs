@@ -12,6 +12,7 @@ using Shared.Constants;
 
 using Shared.Models;
 using Shared.Models.Model;
+using Shared.Models.Abstract;
 using Shared.Utils;
 using Shared.Metadata;
 
@@ -902,6 +903,7 @@ namespace Shared.Data.Repository
                         e.StackTrace),
                         e, "Update"
                     );
+                    throw;
                 }
             });
         }
@@ -1100,6 +1102,10 @@ namespace Shared.Data.Repository
 
         private T CreateField<T>(string raw)
         {
+            if (typeof(T) == typeof(string))
+            {
+                return (T)(object)DataUtils.DeQuote(raw);
+            }
             raw = raw.Replace("\r", string.Empty).Replace("\n", string.Empty);
             return JToken.Parse(raw).ToObject<T>();
         }
@@ -1182,7 +1188,7 @@ namespace Shared.Data.Repository
                     //
                     //  Unknown type
                     //
-                    dict[field.ZKEY] = JToken.Parse(field.ZVALUE);
+                    dict[field.ZKEY] = field.ZVALUE.StartsWith("\"") ? DataUtils.DeQuote(field.ZVALUE) : JToken.Parse(field.ZVALUE);
                     loadedUnknowns.Add(field.ZKEY);
                 }
             }
