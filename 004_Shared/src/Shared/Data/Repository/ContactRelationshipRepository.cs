@@ -51,22 +51,22 @@ namespace Shared.Data.Repository
 
         public IList<T> GetAll<T>()
         {
-            return _GetAll<T>().Result;
+            return Task.Run(() => _GetAll<T>()).Result;
         }
 
         public IList<T> GetAllByContact<T>(string contactId)
         {
-            return _GetAllByContact<T>(contactId).Result;
+            return Task.Run(() => _GetAllByContact<T>(contactId)).Result;
         }
 
         public IList<ContactRelationship> GetAllByKey(string key)
         {
-            return _GetAllByKey(key).Result;
+            return Task.Run(() => _GetAllByKey(key)).Result;
         }
 
         public IList<ContactRelationship> GetAllByType(string type)
         {
-            return _GetAllByType(type).Result;
+            return Task.Run(() => _GetAllByType(type)).Result;
         }
 
         private async Task<List<T>> _GetAll<T>(bool isClient = true)
