@@ -34,6 +34,7 @@ namespace Shared.Data.Repository.Service
 
             return await Task.Run(async () =>
             {
+                var created = false;
                 using (var dbContext = DbContextGenerator())
                 {
                     var ctx = (DbContext)dbContext;
@@ -46,9 +47,14 @@ namespace Shared.Data.Repository.Service
                             ctx.SaveChanges();
                             Logger.Debug("Oppty::" + amo.GetRecordId() + " added to DB");
                         }
-                        return result == null;
+                        created = result == null;
                     }
                 }
+                if (created)
+                {
+                    await SaveFully(oppty);
+                }
+                return created;
             });
         }
 
@@ -467,7 +473,7 @@ namespace Shared.Data.Repository.Service
 
         async Task SaveFields(Opportunity oppty)
         {
-            if (oppty == null || 1 > oppty.FieldCollection.Count)
+            if (oppty == null)
             {
                 return;
             }
@@ -506,7 +512,7 @@ namespace Shared.Data.Repository.Service
                 return;
             }
             var rolesToSave = oppty.GetCopyOfChildTable<OpportunityRole>("roles");
-            if (1 > rolesToSave.Count)
+            if (rolesToSave == null)
             {
                 return;
             }
