@@ -75,7 +75,7 @@ namespace Shared.Data.Repository.Service.Resolvers.Model
             {
                 if (!string.IsNullOrWhiteSpace(ColumnFieldMap[f].First()))
                 {
-                    ret.Add(new ModelField(oppty.GetRecordId(), 0, f, JsonConvert.SerializeObject(
+                    ret.Add(new ModelField(oppty.GetRecordId(), 0, ColumnFieldMap[f].First(), JsonConvert.SerializeObject(
                     GetColumnValue(amo, f), Formatting.None)));
                 }
             }
