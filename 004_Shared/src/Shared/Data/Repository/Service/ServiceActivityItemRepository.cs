@@ -86,7 +86,7 @@ namespace Shared.Data.Repository.Service
 
                     try
                     {
-                        var allFrozenActivityItems = dbContext.ZFROZENACTIVITYITEM.AsNoTracking().Where(item => (item.ZISTOMBSTONED != 1) && ("Error".Equals(item.ZSYNCSTATUS, StringComparison.InvariantCultureIgnoreCase))).ToArray();
+                        var allFrozenActivityItems = dbContext.ZFROZENACTIVITYITEM.AsNoTracking().Where(item => item.ZISTOMBSTONED != 1).ToArray().Where(item => "Error".Equals(item.ZSYNCSTATUS, StringComparison.InvariantCultureIgnoreCase)).ToArray();
                         SyncErrorItem[] errorItems = allFrozenActivityItems.ToArray()
                             .Select(item => ConvertDbToItem(item, SourcesProvider, MetadataProvider, ServiceProvider.GetParent()))
                             .Select(x => new SyncErrorItem().Init(x)).ToArray();
