@@ -218,7 +218,7 @@ namespace Shared.Data.Repository.Service
             var removed = new List<string>();
             await Write(dbContext =>
             {
-                var used = dbContext.ZCONTACT.Where(x => ids.Contains(x.ZMERGEDCONTACT)).Select(x => x.ZMERGEDCONTACT).Distinct().ToList();
+                var used = dbContext.ZCONTACT.Where(x => ids.Contains(x.ZMERGEDCONTACT) && x.ZRECORDID != x.ZMERGEDCONTACT).Select(x => x.ZMERGEDCONTACT).Distinct().ToList();
                 foreach (var row in dbContext.ZCONTACT.Where(x => ids.Contains(x.ZRECORDID)).ToList())
                 {
                     if (used.Contains(row.ZRECORDID))
@@ -1143,6 +1143,7 @@ namespace Shared.Data.Repository.Service
             catch (Exception e)
             {
                 Logger.Error($"Child tables not loaded: {e.Message}", e);
+                throw;
             }
 
             var ids = new HashSet<string>(contacts.Select(x => x.GetRecordId()));
