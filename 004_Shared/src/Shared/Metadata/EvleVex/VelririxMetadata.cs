@@ -92,7 +92,7 @@ namespace Shared.Metadata.EvleVex
                         layoutElements = objectMetadata.Fields.ToDictionary(x => x.FieldName, fy => {
                             return new LayoutElement
                             {
-                                Label = fy.FieldName,
+                                Label = fy.Label,
                                 Required = fy.Required,
                                 SectionOrder = 1,
                                 DefaultValue = fy.DefaultValue,
