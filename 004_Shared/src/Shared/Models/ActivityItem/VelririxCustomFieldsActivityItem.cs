@@ -188,7 +188,7 @@ namespace Shared.Models.ActivityItem
         /// <returns>Value to set the reference field to</returns>
         public ReferenceObject GetReferenceFieldValue(string key)
         {
-            if (ReferenceFieldCollection.ContainsKey(key) && ReferenceFieldCollection[key] != null)
+            if (ReferenceFieldCollection.ContainsKey(key))
             {
                 return ReferenceFieldCollection[key];
             }
@@ -375,7 +375,7 @@ namespace Shared.Models.ActivityItem
                 }
             }
 
-            if (OriginalJson != null)
+            if (OriginalJson != null && OriginalJson["data"] != null)
             {
                 foreach (KeyValuePair<string, JToken> property in (JObject)OriginalJson["data"])
                 {
@@ -411,7 +411,7 @@ namespace Shared.Models.ActivityItem
         {
             Dictionary<string, ReferenceObject> ids = new Dictionary<string, ReferenceObject>(ReferenceFieldCollection);
 
-            if (OriginalJson != null)
+            if (OriginalJson != null && OriginalJson["data"] != null)
             {
                 foreach (KeyValuePair<string, JToken> property in (JObject)OriginalJson["data"])
                 {
@@ -435,7 +435,7 @@ namespace Shared.Models.ActivityItem
                 }
             }
 
-            return ids.Values.ToList();
+            return ids.Values.Where(x => x != null).ToList();
         }
     }
 }
