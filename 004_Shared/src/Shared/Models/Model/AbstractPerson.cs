@@ -78,7 +78,7 @@ namespace Shared.Models.Model
                 return;
             }
             string upperName = fullName.ToString().ToUpperInvariant();
-            string sectionName = !char.IsLetter(upperName, 0) ? upperName.Substring(0, 1) : "_";
+            string sectionName = char.IsLetter(upperName, 0) ? upperName.Substring(0, 1) : "_";
             string sortKey = sectionName + upperName;
             SetProperty("SectionName", sectionName);
             SetProperty("SortKey", sortKey);
