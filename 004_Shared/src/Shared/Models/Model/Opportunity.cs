@@ -77,7 +77,7 @@ namespace Shared.Models.Model
         {
             get
             {
-                return GetProperty("Id", "string").ToString();
+                return GetProperty("Id", "string")?.ToString();
             }
             set
             {
