@@ -177,8 +177,7 @@ namespace Shared.Models.Model
 
         public void SetValue(string value)
         {
-            JsonConvert.DeserializeObject<OpportunityRole>(JsonConvert.SerializeObject(value,
-                Formatting.None));
+            JsonConvert.PopulateObject(value, this);
         }
     }
 }
