@@ -62,8 +62,11 @@ namespace Shared.Models.Model
 
         public T Clone<T>() where T : IRecordInChildTable
         {
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(
+            var clone = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(
                 Newtonsoft.Json.JsonConvert.SerializeObject(this, Formatting.None));
+            if (clone is Phone clonedPhone)
+                clonedPhone.CopyFrom(this);
+            return clone;
         }
 
         public void CopyFrom<T>(T item) where T : IRecordInChildTable
@@ -131,7 +134,7 @@ namespace Shared.Models.Model
 
         public void SetParentRecordId(string parentRecordId)
         {
-            SetPhoneUserId(parentRecordId);
+            SetPhoneContactId(parentRecordId);
         }
 
         public int GetMergedId()
