@@ -7,7 +7,7 @@ namespace Shared.Models
 {
     public static class ModelHelper
     {
-        private static readonly Regex VirtualIdRegex = new Regex(@"^\d+:.+$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private static readonly Regex VirtualIdRegex = new Regex(@"^\d*:.+$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         public static bool ContainsUnicodeCharacter(string input)
         {
