@@ -592,14 +592,14 @@ namespace Shared.Repos
                             {
                                 string fn = c.ZFIRSTNAME;
                                 string ln = c.ZLASTNAME;
-                                char first = (ln ?? fn ?? "-")[0];
+                                char first = (!string.IsNullOrEmpty(ln) ? ln : !string.IsNullOrEmpty(fn) ? fn : "-")[0];
                                 string prefix = first.ToString().ToUpperInvariant();
                                 c.ZSECTIONNAME = prefix;
                                 c.ZSORTKEY     = $"{prefix}{ln} {fn}".ToUpperInvariant();
                             }
                             else
                             {
-                                char first = (c.ZNAME)[0];
+                                char first = (string.IsNullOrEmpty(c.ZNAME) ? "-" : c.ZNAME)[0];
                                 string prefix = first.ToString().ToUpperInvariant();
                                 c.ZSECTIONNAME = prefix;
                                 c.ZSORTKEY     = $"{prefix}{c.ZNAME}".ToUpperInvariant();
@@ -816,6 +816,8 @@ namespace Shared.Repos
                         var contact    = p ?? new ZCONTACT();
                         string childId = item.Value.FirstOrDefault();
                         var    child   = dbContext.ZCONTACT.FirstOrDefault(x => x.ZRECORDID == childId);
+                        if (child == null)
+                            continue;
 
                         contact.ZRECORDID   = item.Key;
                         contact.ZSOURCE     = ServiceInteractions.SourcesProvider.SyriVexSource.Id;
