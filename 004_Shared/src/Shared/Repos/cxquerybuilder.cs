@@ -285,6 +285,7 @@ namespace Shared.Repos
                 WHERE   
                         (ZISTOMBSTONED = 0 OR ZISTOMBSTONED IS NULL)                        
                         AND  ZIDENTIFIER IN (" + sql + @") 
+                        AND  ZTYPE = '" + _dbType + @"'
                 ORDER BY " + clmn;
         }
 
