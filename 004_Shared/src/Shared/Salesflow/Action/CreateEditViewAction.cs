@@ -243,7 +243,7 @@ namespace Shared.Salesflow.Action
 						}
 
 						source = SourcesProvider.GetSourceById(contact.Source);
-						if ((contact.IsCompany || contact.IsPerson) && source.IsDevice() && !DeviceInfoProvider.IsCurrentDevice(source))
+						if ((contact.IsCompany || contact.IsPerson) && source != null && source.IsDevice() && !DeviceInfoProvider.IsCurrentDevice(source))
 						{
 							return false;
 						}
