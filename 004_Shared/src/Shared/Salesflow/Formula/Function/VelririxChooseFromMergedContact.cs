@@ -139,7 +139,7 @@ namespace Shared.Salesflow.Formula.Function
             if (!contact.IsMerged)
             {
                 return Result.FromValue(
-                    sourceProvider
+                    string.IsNullOrWhiteSpace(syncToSourceType) || sourceProvider
                         .GetSourceById(contact.Source)
                         .SourceType
                         .Equals(syncToSourceType) ? contact : null);
@@ -184,7 +184,7 @@ namespace Shared.Salesflow.Formula.Function
             var serviceInteractions = formulaContext.ServiceInteractions;
             var sortModels = new List<SortModel>();
 
-            foreach (var (sortFormula, sortOrder) in sortParams)
+            foreach (var (sortFormula, sortOrder) in Enumerable.Reverse(sortParams))
             {
                 sortModels.Clear();
                 sortModels.AddRange(filteredContacts
@@ -212,9 +212,9 @@ namespace Shared.Salesflow.Formula.Function
                         })
                     .Where(a => a.result.IsValidAndNotNull())
                     .Select(a => new SortModel(a.contact, a.result.Value, sortOrder)));
-                sortModels.Sort();
+                var stableSorted = sortModels.OrderBy(s => s).ToList();
                 filteredContacts.Clear();
-                filteredContacts.AddRange(sortModels.Select(s => s.Contact));
+                filteredContacts.AddRange(stableSorted.Select(s => s.Contact));
             }
 
             return filteredContacts;
