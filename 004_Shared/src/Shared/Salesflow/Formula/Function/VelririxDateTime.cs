@@ -22,7 +22,7 @@ namespace Shared.Salesflow.Formula.Function
                     finalDate = date.Date;
                     break;
                 case long unixTimeMilliseconds:
-                    finalDate = new DateTime(unixTimeMilliseconds);
+                    finalDate = DateTimeOffset.FromUnixTimeMilliseconds(unixTimeMilliseconds).UtcDateTime;
                     break;
                 default:
                     return Result.FromError($"Unsupported date component in function: {FunctionName}");
@@ -31,7 +31,7 @@ namespace Shared.Salesflow.Formula.Function
 
             var timeString = results[1].Value as String;
             if (timeString != null &&
-                DateTime.TryParseExact(timeString, "hh:mm", CultureInfo.InvariantCulture, DateTimeStyles.None,
+                DateTime.TryParseExact(timeString, "HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None,
                     out var time))
             {
                 var finalTime = new DateTime(finalDate.Year, finalDate.Month, finalDate.Day, time.Hour, time.Minute, 0);
