@@ -57,7 +57,7 @@ namespace Shared.Salesflow.Formula
                     return GetViewedCalenderDateTime();
 
                 default:
-                    return _formulaVariables[key];
+                    return _formulaVariables.TryGetValue(key, out var value) ? value : null;
             }
         }
         private IVelririxObject GetRootMatchedSalesflowObject(SalesflowContext salesflowContext)
