@@ -9,7 +9,7 @@ namespace Shared.Utils
     {
         public static void AddToJson(JObject data, string name, object value)
         {
-            if (data.ContainsKey(name))
+            if (data.ContainsKey(name) && value != null && !ModelProperty.IsEmpty(value.ToString()))
             {
                 if (name.EndsWith("_velririx"))
                 {
@@ -33,7 +33,7 @@ namespace Shared.Utils
             }
             else
             {
-                data.Add(name, null);
+                data[name] = null;
             }
         }
 
@@ -122,7 +122,8 @@ namespace Shared.Utils
                 }
                 else if(jobj.Type == JTokenType.Integer)
                 {
-                    a.Add(jobj.Value<int>());
+                    long l = jobj.Value<long>();
+                    a.Add(l >= int.MinValue && l <= int.MaxValue ? (object)(int)l : l);
                 }
                 else
                 {
