@@ -36,17 +36,17 @@ namespace Shared.Models.ActivityItem
       base.UpdateFromDataJson(dataJson);
 
       var whoId = dataJson[LanveTro.FIELD_DATA_WHOID_VELRIRIX];
-      if (whoId == null || whoId.Type != JTokenType.Null)
+      if (whoId != null)
       {
         this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX,
-          ReferenceObject.FromJson((JObject)whoId));
+          whoId.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whoId));
       }
 
       var whatId = dataJson[LanveTro.FIELD_DATA_WHATID_VELRIRIX];
-      if (whatId == null || whatId.Type != JTokenType.Null)
+      if (whatId != null)
       {
         this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX,
-          ReferenceObject.FromJson((JObject)whatId));
+          whatId.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whatId));
       }
 
       //
@@ -978,9 +978,9 @@ namespace Shared.Models.ActivityItem
       {
         foreach (EventRelation relation in currentRelations)
         {
-          if (!relation.IsParent())
+          if (relation.IsAttendee())
           {
-            theRelations[relation.GetIdentifier()] = relation;
+            theRelations[relation.GetIdentifier()] = relation.RelationBySettingIsParent(false);
           }
         }
       }
@@ -1140,7 +1140,7 @@ namespace Shared.Models.ActivityItem
         {
           return;
         }
-        for (var i = 0; i < ((myRelations.Count > maxAllowed) ? (maxAllowed - 1) : (myRelations.Count)); i++)
+        for (var i = 0; i < maxAllowed - 1; i++)
         {  // trim off any excess
           newRelations.Add(myRelations[i]);
         }
