@@ -182,7 +182,7 @@ namespace Shared.Data.Repository
                                                    string sortClause = "",
                                                    int limit = 100) where T : IModelObject
         {
-            return (await GetAll<T>(bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
+            return (await GetAll<T>(whereClause: whereClause, bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
                 .Where(c => "Lead".Equals(c.GetSalesforceType())).ToList();
         }
 
@@ -192,7 +192,7 @@ namespace Shared.Data.Repository
                                                      string sortClause = "",
                                                      int limit = 100) where T : IModelObject
         {
-            return (await GetAll<T>(bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
+            return (await GetAll<T>(whereClause: whereClause, bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
                 .Where(c => "Contact".Equals(c.GetSalesforceType())).ToList();
         }
 
@@ -202,7 +202,7 @@ namespace Shared.Data.Repository
                                                        string sortClause = "",
                                                        int limit = 100) where T : IModelObject
         {
-            return (await GetAll<T>(bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit)).
+            return (await GetAll<T>(whereClause: whereClause, bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit)).
                 Where(c => "Account".Equals(c.GetSalesforceType())).ToList();
         }
 
@@ -250,7 +250,7 @@ namespace Shared.Data.Repository
                                                     string sortClause = "",
                                                     int limit = 100) where T : IContactLite
         {
-            return (IList<T>)(await GetAllLite<IContactLite>(bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
+            return (IList<T>)(await GetAllLite<T>(whereClause: whereClause, bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
                 .Where(c => "Lead".Equals(c.ContactType)).ToList();
         }
 
@@ -260,7 +260,7 @@ namespace Shared.Data.Repository
                                                       string sortClause = "",
                                                       int limit = 100) where T : IContactLite
         {
-            return (IList<T>)(await GetAllLite<IContactLite>(bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
+            return (IList<T>)(await GetAllLite<T>(whereClause: whereClause, bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
                 .Where(c => "Person".Equals(c.ContactType)).ToList();
         }
 
@@ -270,7 +270,7 @@ namespace Shared.Data.Repository
                                                         string sortClause = "",
                                                         int limit = 100) where T : IContactLite
         {
-            return (IList<T>)(await GetAllLite<IContactLite>(bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
+            return (IList<T>)(await GetAllLite<T>(whereClause: whereClause, bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
                 .Where(c => "Company".Equals(c.ContactType)).ToList();
         }
 
