@@ -40,6 +40,8 @@ namespace Shared.Assistant
                     return Origin.Bot;
                 case 2:
                     return Origin.User;
+                case 3:
+                    return Origin.External;
                 default:
                     return Origin.Invalid;
             }
