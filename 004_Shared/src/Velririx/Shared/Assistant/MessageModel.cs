@@ -126,11 +126,25 @@ namespace Shared.Assistant
 
         public int CompareTo(object obj)
         {
-            if (!Equals(obj))
+            var other = obj as MessageModel;
+            if (other == null)
             {
                 return 1;
             }
-            return 0;
+            if (Equals(other))
+            {
+                return 0;
+            }
+            var result = Timestamp.CompareTo(other.Timestamp);
+            if (result == 0)
+            {
+                result = SequenceNumber.CompareTo(other.SequenceNumber);
+            }
+            if (result == 0)
+            {
+                result = Id.CompareTo(other.Id);
+            }
+            return result;
         }
 
         public override int GetHashCode()
