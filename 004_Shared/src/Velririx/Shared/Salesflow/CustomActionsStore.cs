@@ -20,6 +20,7 @@ namespace Shared.Salesflow
             {
                 if (_currentActions != null)
                 {
+                    _currentActions = null;
                     Clear();
                 }
 
