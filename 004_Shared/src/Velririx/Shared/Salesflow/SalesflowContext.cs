@@ -12,7 +12,7 @@ namespace Shared.Salesflow
         public readonly Context.ModelObject SalesflowModelObject;
         public readonly List<string> ModelObjects;
 
-        private static readonly Dictionary<string, object> AuxiliaryValues = new Dictionary<string, object>();
+        private readonly Dictionary<string, object> AuxiliaryValues = new Dictionary<string, object>();
 
         public SalesflowContext
         (
@@ -49,7 +49,7 @@ namespace Shared.Salesflow
             ValidateContext();
         }
 
-        private static void AppendAuxiliaryValues(Dictionary<string, object> auxiliaryValues)
+        private void AppendAuxiliaryValues(Dictionary<string, object> auxiliaryValues)
         {
             if (auxiliaryValues == null || !auxiliaryValues.Any())
             {
@@ -64,7 +64,7 @@ namespace Shared.Salesflow
 
         public object GetAuxiliaryValues(string key)
         {
-            return AuxiliaryValues.ContainsKey(key) ? AuxiliaryValues[key] : null;
+            return AuxiliaryValues.ContainsKey(key) ? AuxiliaryValues[key] : PreviousContext?.GetAuxiliaryValues(key);
         }
 
         private void ValidateContext()
