@@ -152,7 +152,7 @@ namespace Shared.Models.CoreModel
                     // remove quotes
                     value = jsonPrimitive.ToString().Replace("\"", "");
                 else if (jsonPrimitive.JsonType == JsonType.Number)
-                    value = new DateTime(long.Parse((string) jsonPrimitive));
+                    value = (string) jsonPrimitive;
             }
 
             long? valueNumber = null;
