@@ -38,8 +38,11 @@ namespace Shared.Models.CoreModel
 
         public T Clone<T>() where T : IRecordInChildTable
         {
-            var jsonString = JsonConvert.SerializeObject(this).Replace("\r", string.Empty).Replace("\n", string.Empty);
-            return JsonConvert.DeserializeObject<T>(jsonString);
+            var clone = new ModelProperty(_key);
+            clone._property = _property == null ? null : new JProperty(_property);
+            clone._jsonString = _jsonString;
+            clone._parentId = _parentId;
+            return (T)(object)clone;
         }
 
         public void CopyFrom<T>(T item) where T : IRecordInChildTable
@@ -314,6 +317,9 @@ namespace Shared.Models.CoreModel
                 return false;
             }
 
+            if (updateValue == null)
+                return false;
+
             _property = updateValue;
             _jsonString = updateValueString;
             return true;
@@ -365,7 +371,7 @@ namespace Shared.Models.CoreModel
                     var jarray = new List<JObject>();
                     foreach (var jsonObject in jsonObjectList)
                     {
-                        jarray.Add(new JObject(JsonConvert.SerializeObject(jsonObject)));
+                        jarray.Add(JObject.FromObject(jsonObject));
                     }
 
                     return new JProperty(_key, jarray);
@@ -413,7 +419,7 @@ namespace Shared.Models.CoreModel
                     var jarray = new List<JObject>();
                     foreach (var jsonObject in jsonObjectList)
                     {
-                        jarray.Add(new JObject(JsonConvert.SerializeObject(jsonObject)));
+                        jarray.Add(JObject.FromObject(jsonObject));
                     }
 
                     return new JProperty(_key, jarray);
