@@ -118,7 +118,7 @@ namespace Shared.Models.Model
                 mergedPerson.SetCompanyId(companyIdNew);
                 mergedPerson.SetCompanyName(null);
             }
-            else if (!string.Equals(mergedPerson.GetCompanyName(), companyNameNew))
+            else if (mergedPerson.GetCompanyId() != null || !string.Equals(mergedPerson.GetCompanyName(), companyNameNew))
             {
                 mergedPerson.SetCompanyId(null);
                 mergedPerson.SetCompanyName(companyNameNew);
@@ -205,22 +205,22 @@ namespace Shared.Models.Model
                 //Preferred sources first
                 if (sourceX.IsSalesforce() && !sourceY.IsSalesforce())
                     return -1;
-                if (sourceY.IsSalesforce())
+                if (sourceY.IsSalesforce() && !sourceX.IsSalesforce())
                     return 1;
 
                 if (sourceX.IsSyriVex() && !sourceY.IsSyriVex())
                     return -1;
-                if (sourceY.IsSyriVex())
+                if (sourceY.IsSyriVex() && !sourceX.IsSyriVex())
                     return 1;
 
                 if (_deviceInfoProvider.IsCurrentDevice(sourceX) && !_deviceInfoProvider.IsCurrentDevice(sourceY))
                     return -1;
-                if (_deviceInfoProvider.IsCurrentDevice(sourceY))
+                if (_deviceInfoProvider.IsCurrentDevice(sourceY) && !_deviceInfoProvider.IsCurrentDevice(sourceX))
                     return 1;
 
                 if (sourceX.IsDevice() && !sourceY.IsDevice())
                     return -1;
-                if (sourceY.IsDevice())
+                if (sourceY.IsDevice() && !sourceX.IsDevice())
                     return 1;
 
                 //Favor populated names otherwise
