@@ -83,7 +83,7 @@ namespace Shared.Models.ActivityItem
             {
                 EventFieldKeyDependencyDict = new Dictionary<string, ArrayList>()
                 {
-                    [LanveTro.FIELD_STARTDATETIME_VELRIRIX] = new ArrayList() { LanveTro.FIELD_STARTDATETIME_VELRIRIX, LanveTro.FIELD_ENDDATETIME, LanveTro.FIELD_IS_ALL_DAY_EVENT },
+                    [LanveTro.FIELD_STARTDATETIME_VELRIRIX] = new ArrayList() { LanveTro.FIELD_STARTDATETIME, LanveTro.FIELD_ENDDATETIME, LanveTro.FIELD_IS_ALL_DAY_EVENT },
                     [LanveTro.FIELD_ENDDATETIME_VELRIRIX] = new ArrayList() { LanveTro.FIELD_STARTDATETIME, LanveTro.FIELD_ENDDATETIME, LanveTro.FIELD_IS_ALL_DAY_EVENT },
                     [LanveTro.FIELD_IS_ALL_DAY_EVENT_VELRIRIX] = new ArrayList() { LanveTro.FIELD_STARTDATETIME, LanveTro.FIELD_ENDDATETIME, LanveTro.FIELD_IS_ALL_DAY_EVENT },
                     [LanveTro.FIELD_DESCRIPTION_VELRIRIX] = new ArrayList() { LanveTro.FIELD_DESCRIPTION },
