@@ -29,12 +29,12 @@ namespace Shared.Models.ActivityItem
             base.UpdateFromDataJson(dataJson);
 
             JToken whoIdToken = dataJson[LanveTro.FIELD_DATA_WHOID_VELRIRIX];
-            if (whoIdToken == null || whoIdToken.Type != JTokenType.Null)
-                this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX, ReferenceObject.FromJson((JObject)whoIdToken));
+            if (whoIdToken != null)
+                this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX, whoIdToken.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whoIdToken));
 
             JToken whatIdToken = dataJson[LanveTro.FIELD_DATA_WHATID_VELRIRIX];
-            if (whatIdToken == null || whatIdToken.Type != JTokenType.Null)
-                this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX, ReferenceObject.FromJson((JObject)whatIdToken));
+            if (whatIdToken != null)
+                this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX, whatIdToken.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whatIdToken));
 
             JToken priorityToken = dataJson["priority"];
             if (priorityToken != null && priorityToken.Type != JTokenType.Null)
@@ -113,7 +113,7 @@ namespace Shared.Models.ActivityItem
                     string recordId = GetValue("RecordTypeId", "string")?.ToString();
                     KeyValuePair<string, RecordType> recordType = new KeyValuePair<string, RecordType>(null, null);
                     if (!String.IsNullOrWhiteSpace(recordId))
-                        recordType = MetadataProvider.GetObjectMetadata(SalesforceObjectTypes.Task).RecordTypes.First(x => x.Key == recordId);
+                        recordType = MetadataProvider.GetObjectMetadata(SalesforceObjectTypes.Task).RecordTypes.FirstOrDefault(x => x.Key == recordId);
                     if (recordType.Key == null)
                         recordType = MetadataProvider.GetObjectMetadata(SalesforceObjectTypes.Task).RecordTypes.First(x => x.Value.IsDefault);
                     KeyValuePair<string, LayoutElement> statusElement = recordType.Value.Layout.First(x => x.Key == SalesforceFieldConstants.Task.StatusKey);
