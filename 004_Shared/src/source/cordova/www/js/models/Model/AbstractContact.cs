@@ -421,7 +421,7 @@ namespace Shared.Models.Model
             }
         }
 
-        public new async void FromJson(JObject record)
+        public new void FromJson(JObject record)
         {
             base.FromJson(record);
             JObject data = JsonUtils.GetAsJObject(record, "data");
@@ -507,7 +507,7 @@ namespace Shared.Models.Model
                 var value = data[LanveTro.FIELD_OWNERID_VELRIRIX];
                 if (value != null && value.IsNullOrEmpty())
                 {
-                    await SetReference(LanveTro.FIELD_OWNERID_VELRIRIX, null);
+                    SetReference(LanveTro.FIELD_OWNERID_VELRIRIX, null).GetAwaiter().GetResult();
                 }
             }
 
@@ -522,7 +522,7 @@ namespace Shared.Models.Model
                     else
                     {
                         var valTimeStamp = data[LanveTro.FIELD_CREATED_DATE];
-                        var serverModifiedTimeUnitDate = new DateTime((long)valTimeStamp * 1000);
+                        var serverModifiedTimeUnitDate = DateUtils.UnixTimeSecondsToDateTime((long)valTimeStamp);
                         SetProperty(LanveTro.FIELD_CREATED_DATE, serverModifiedTimeUnitDate);
                     }
                 }
