@@ -21,7 +21,8 @@ namespace Support
     /// <summary>The time alone for today, the day and time otherwise.</summary>
     public static string FriendlyDateTimeFormat(DateTime dateTime)
     {
-      var format = dateTime.Date == DateTime.Today ? "t" : dateTime.Year == DateTime.Today.Year ? "MMM d, t" : "MMM d yyyy, t";
+      var shortTime = CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern;
+      var format = dateTime.Date == DateTime.Today ? "t" : dateTime.Year == DateTime.Today.Year ? "MMM d, " + shortTime : "MMM d yyyy, " + shortTime;
       return dateTime.ToString(format, CultureInfo.CurrentCulture);
     }
   }
