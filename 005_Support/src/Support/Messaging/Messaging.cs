@@ -9,6 +9,8 @@ namespace Support.Messaging
     private static readonly Dictionary<string, Dictionary<Action<IMessageEvent>, Dispatcher>>
       topicToSubscribers = new Dictionary<string, Dictionary<Action<IMessageEvent>, Dispatcher>>();
 
+    private static readonly object syncRoot = new object();
+
     public const string TOPIC_APPLICATION_STATE_CHANGE = "TOPIC_APPLICATION_STATE_CHANGE";
     public const string TOPIC_APPLICATION_VERSION_CHANGE = "TOPIC_APPLICATION_VERSION_CHANGE";
     public const string TOPIC_AUTH_STATE_CHANGE = "TOPIC_AUTH_STATE_CHANGED";
@@ -28,10 +30,16 @@ namespace Support.Messaging
       if (string.IsNullOrWhiteSpace(topic))
         return;
 
-      if (!topicToSubscribers.ContainsKey(topic))
-        return;
+      List<KeyValuePair<Action<IMessageEvent>, Dispatcher>> subscribers;
+      lock (syncRoot)
+      {
+        if (!topicToSubscribers.ContainsKey(topic))
+          return;
 
-      foreach (var value in topicToSubscribers[topic])
+        subscribers = new List<KeyValuePair<Action<IMessageEvent>, Dispatcher>>(topicToSubscribers[topic]);
+      }
+
+      foreach (var value in subscribers)
       {
         var dispatcher = value.Value;
         var callback = value.Key;
@@ -50,10 +58,13 @@ namespace Support.Messaging
       if (callback == null)
         throw new ArgumentNullException(nameof(callback));
 
-      if (!topicToSubscribers.ContainsKey(topic))
-        topicToSubscribers.Add(topic, new Dictionary<Action<IMessageEvent>, Dispatcher>());
+      lock (syncRoot)
+      {
+        if (!topicToSubscribers.ContainsKey(topic))
+          topicToSubscribers.Add(topic, new Dictionary<Action<IMessageEvent>, Dispatcher>());
 
-      topicToSubscribers[topic][callback] = Dispatcher.CurrentDispatcher;
+        topicToSubscribers[topic][callback] = Dispatcher.CurrentDispatcher;
+      }
     }
 
     public static void UnSubscribe(string topic, Action<IMessageEvent> callback)
@@ -64,13 +75,16 @@ namespace Support.Messaging
       if (callback == null)
         return;
 
-      if (!topicToSubscribers.ContainsKey(topic))
-        return;
+      lock (syncRoot)
+      {
+        if (!topicToSubscribers.ContainsKey(topic))
+          return;
 
-      if (!topicToSubscribers[topic].ContainsKey(callback))
-        return;
+        if (!topicToSubscribers[topic].ContainsKey(callback))
+          return;
 
-      _ = topicToSubscribers[topic].Remove(callback);
+        _ = topicToSubscribers[topic].Remove(callback);
+      }
     }
   }
 }
