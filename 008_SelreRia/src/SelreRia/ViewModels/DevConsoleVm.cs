@@ -1781,7 +1781,7 @@ namespace SelreRia.ViewModels
                             SalesflowContext.Add(new DevSalesflowContextItem
                             {
                                 ContextType = sfContext.SalesflowMode.ToString(),
-                                ModelTypes = sfContext.ModelObjects.Any() ? $"[ {String.Join(", ", sfContext.ModelObjects)} ]" : $"[ {sfContext.SalesflowModelObject.ModelType} ]", 
+                                ModelTypes = sfContext.ModelObjects.Any() ? $"[ {String.Join(", ", sfContext.ModelObjects)} ]" : $"[ {sfContext.SalesflowModelObject?.ModelType} ]", 
                                 ReferenceObject =  sfContext.SalesflowModelObject != null ? sfContext.SalesflowModelObject.ToString() : "[ - : - ]"
                             });
 
@@ -1804,7 +1804,7 @@ namespace SelreRia.ViewModels
                             ActionContext.Add(new DevSalesflowContextItem
                             {
                                 ContextType = aContext.SalesflowMode.ToString(),
-                                ModelTypes = aContext.ModelObjects.Any() ? $"[ {String.Join(", ", aContext.ModelObjects)} ]" : $"[ {aContext.SalesflowModelObject.ModelType} ]", 
+                                ModelTypes = aContext.ModelObjects.Any() ? $"[ {String.Join(", ", aContext.ModelObjects)} ]" : $"[ {aContext.SalesflowModelObject?.ModelType} ]", 
                                 ReferenceObject =  aContext.SalesflowModelObject != null ? aContext.SalesflowModelObject.ToString() : "[ - : - ]"
                             });
 
