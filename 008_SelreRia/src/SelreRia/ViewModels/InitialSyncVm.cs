@@ -58,7 +58,7 @@ namespace SelreRia.ViewModels
         public async Task Run(AuthToken tokens)
         {
             // Let it RUN IN BACKGROUND
-            await Task.Factory.StartNew(async () =>
+            await Task.Run(async () =>
             {
                 var logger = Logger.Create<InitialSyncVm>(this);
                 var server = new VelririxServer();
@@ -98,6 +98,20 @@ namespace SelreRia.ViewModels
                             Error.Show = true;
                         });
                     }
+
+                    return;
+                }
+                catch (Exception ex)
+                {
+                    logger.Error("Exception during initial sync", ex);
+
+                    ServiceContext.Instance.Dispatcher.InvokeAsync(() =>
+                    {
+                        Error.Title = Application.Current.Resources["SvcTxtThereIsProblem"]?.ToString();
+
+                        Error.Message = Application.Current.Resources["SvcTxtErrorDownloading"]?.ToString();
+                        Error.Show = true;
+                    });
 
                     return;
                 }
