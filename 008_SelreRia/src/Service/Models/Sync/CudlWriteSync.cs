@@ -142,6 +142,8 @@ namespace SelreRia.Models.Sync
                             break;
                         }
                     }
+                    if (!completed)
+                        _faulted = true;
                 }, _cancellationToken);
 
             }
