@@ -72,9 +72,12 @@ namespace SelreRia.Utilities
         public bool DeleteDataDirectory()
         {
             logger.Debug("", "DeleteDataDirectory");
-            Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Tact", true);
-            Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Example_Vendor", true);
-            Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\TactApp", true);
+            if (Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Tact"))
+                Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Tact", true);
+            if (Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Example_Vendor"))
+                Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Example_Vendor", true);
+            if (Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\TactApp"))
+                Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\TactApp", true);
 
             return true;
         }
@@ -159,7 +162,7 @@ namespace SelreRia.Utilities
                     Microsoft.Win32.Registry.CurrentUser
                         ?.OpenSubKey(@"SOFTWARE")
                         ?.OpenSubKey("Classes", true)
-                        ?.DeleteSubKeyTree("velririx");
+                        ?.DeleteSubKeyTree("https://assistant.example/app");
                 }
                 catch (Exception ex)
                 {
