@@ -31,6 +31,8 @@ namespace SelreRia.Views
 			Loaded += async (sender, args) =>
 			{
 				if (!(this.DataContext is LogoutVm vm)) return;
+				_cleared = false;
+				_taskEvent.Reset();
 
 				Task.Run(async () =>
 				{
@@ -49,7 +51,7 @@ namespace SelreRia.Views
 						_logger.Debug("Logout web-action didn't complete ⚠️");
 					}
 					Dispatcher.Invoke(vm.OnComplete);
-					_taskEvent.Dispose();
+					_taskEvent.Reset();
 					vm = null;
 				});
 			};
