@@ -38,6 +38,7 @@ namespace ViewModel
                 if (_relatedItems != null)
                 {
                     _relatedItems.CollectionChanged += RelatedItemsOnCollectionChanged;
+                    SetData();
                 }
 
                 OnPropertyChanged(nameof(RelatedItems));
