@@ -45,6 +45,7 @@ namespace ViewModel
         private ICommand _cmdCancel;
         private ICommand _cmdCreateClicked;
         private IDisposable _searchListener;
+        private IDisposable _stringSearchListener;
 
         public Action<ReferenceObject> NotifyClose;
 
@@ -175,7 +176,7 @@ namespace ViewModel
             Search = new SearchVm();
 
             //This applies to String Search
-            Search.SearchChange
+            _stringSearchListener = Search.SearchChange
                 .Throttle(TimeSpan.FromSeconds(0.5))
                 .ObserveOnDispatcher()
                 .Subscribe(txt => {
@@ -221,6 +222,8 @@ namespace ViewModel
             Search.SearchChange.Dispose();
             _searchListener.Dispose();
             _searchListener = null;
+            _stringSearchListener?.Dispose();
+            _stringSearchListener = null;
             foreach (var tabVm in Items)
             {
                 tabVm.Unlink();
@@ -536,7 +539,7 @@ namespace ViewModel
 
                 IEnumerable<IListViewItem> users =
                     (await _salesforceUserRepository.SearchByFirstNameLastName<SalesforceUser>(searchTerm, maxRes: _maxDbSearchResults))
-                    .Where(x => noDivision || x.GetDivision() == filterDivision)
+                    .Where(x => noDivision || string.IsNullOrEmpty(x.GetDivision()) || x.GetDivision() == filterDivision)
                     .Select(x => ModelHandler.ConvertToListViewItemModel(x, new List<ReferenceObject>(CurrentlySelected)));
 
                 var listViewItemsObservable = new ObservableCollection<IListViewItem>();
