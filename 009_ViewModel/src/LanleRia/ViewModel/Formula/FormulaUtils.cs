@@ -39,9 +39,9 @@ namespace ViewModel.Formula
                 var modelType = components[startIndex].ModelType;
                 var referenceFieldInfo = metadataObject.GetRelationFieldDef(accessor);
                 var relationAmo = amo.GetReference(referenceFieldInfo.Name).GetAwaiter().GetResult();
-                if (relationAmo == null || typeof(AbstractModelObject) != relationAmo.GetType())
+                if (!(relationAmo is AbstractModelObject))
                 {
-                    var metadata = GetMetadataForGlobalAccessor(metadataObject, components, 0);
+                    var metadata = GetMetadataForGlobalAccessor(metadataObject, components, startIndex);
                     return Result.FromValue(null, metadata);
                 }
                 var modelName = modelType ?? referenceFieldInfo.ReferenceTo.First();
@@ -81,7 +81,7 @@ namespace ViewModel.Formula
 
                 if (relationAmo == null)
                 {
-                    var metadata = GetMetadataForGlobalAccessor(metadataObject, components, 0);
+                    var metadata = GetMetadataForGlobalAccessor(metadataObject, components, startIndex);
                     return Result.FromValue(null, metadata);
                 }
                 var modelName = modelType ?? referenceFieldInfo.ReferenceTo.First();
@@ -100,7 +100,7 @@ namespace ViewModel.Formula
                         var reference = amo.GetValue(fieldInfo.Name, "reference") as AmoReference;
                         relationAmo = await serviceInteractions.AmoRuntime.ResolveReference(reference);
                     }).Wait();
-                    var fieldMetadata = GetMetadataForGlobalAccessor(metadataObject, components, 0);
+                    var fieldMetadata = GetMetadataForGlobalAccessor(metadataObject, components, startIndex);
                     return Result.FromValue(relationAmo?.Id, fieldMetadata);
                 }
                 var key = AccessorMapping.ContainsKey(fieldName) ? AccessorMapping[fieldName] : fieldName;
