@@ -58,7 +58,7 @@ namespace ViewModel.Lists
         {
             Logger = ServiceInterface.LogFactory.Create(this);
 
-            await Application.Current.Dispatcher.InvokeAsync(async () =>
+            await await Application.Current.Dispatcher.InvokeAsync(async () =>
             {
                 Items = await LoadItems();
 
@@ -201,6 +201,7 @@ namespace ViewModel.Lists
 
         public void Dispose()
         {
+            Observe(false);
         }
 
         public void Observe(bool observe)
