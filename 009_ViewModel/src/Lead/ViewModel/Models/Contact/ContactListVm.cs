@@ -135,7 +135,8 @@ namespace ViewModel.Models.Contact
         public void UpdateGroup(ContactListItem item)
         {
             if (!Items.Contains(item)) return;
-            Remove(item);
+            Items.Remove(item);
+            RemoveExtraGroupHeaders();
             Add(item);
         }
     }
