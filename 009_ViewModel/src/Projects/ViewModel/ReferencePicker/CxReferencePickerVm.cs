@@ -181,7 +181,7 @@ namespace ViewModel.ReferencePicker
 
             ResolverTasks = new Subject<Task>();
             ResolverTasks
-                .SubscribeOn(TaskPoolScheduler.Default)
+                .ObserveOn(TaskPoolScheduler.Default)
                 .Subscribe(x => {
                     x.Start(TaskScheduler.Default);
                     x.Wait();
@@ -538,9 +538,13 @@ namespace ViewModel.ReferencePicker
         protected Task<CruxObject> QueueResolver(AmoReference reference) {
             TaskCompletionSource<CruxObject> completer = new TaskCompletionSource<CruxObject>();
 
-            Task task = new Task(async () => {
-                CruxObject result = await ResolveReference(reference);
-                completer.SetResult(result);
+            Task task = new Task(() => {
+                try {
+                    CruxObject result = ResolveReference(reference).GetAwaiter().GetResult();
+                    completer.SetResult(result);
+                } catch (Exception ex) {
+                    completer.SetException(ex);
+                }
             });
 
             ResolverTasks.OnNext(task);
