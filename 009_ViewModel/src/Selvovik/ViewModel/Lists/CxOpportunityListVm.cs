@@ -115,7 +115,7 @@ namespace ViewModel.Lists
 
                     Dispatcher.InvokeAsync(async () =>
                     {
-                        var deletions = modifiedEvent.ModifiedItems.Where(x => x.Modification != DataModifiedEvent.ModificationType.Update)
+                        var deletions = modifiedEvent.ModifiedItems
                             .Select(x => x.Id).Distinct().ToHashSet();
 
                         foreach (CxObservableList<CxOpportunityListItemVm> list in Store)
