@@ -345,13 +345,16 @@ namespace ViewModel.Salesflow.Action
 
         private void OpenForm(CxForm form, string title, System.Action<bool> notify)
         {
-            form.Init(title);
-            form.NotifyClose += saved =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
-                ViewModelStack.Pop(saved);
-                notify?.Invoke(saved);
-            };
-            ViewModelStack.Push(form);
+                form.Init(title);
+                form.NotifyClose += saved =>
+                {
+                    ViewModelStack.Pop(saved);
+                    notify?.Invoke(saved);
+                };
+                ViewModelStack.Push(form);
+            });
         }
 
         private void PunchOut(IVelririxAction action)
