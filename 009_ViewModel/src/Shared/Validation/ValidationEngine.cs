@@ -51,6 +51,12 @@ namespace ViewModel.Validation
         /// <returns>Whether a rule is broken.</returns>
         public async Task<bool> HasErrors(bool includeTopErrors = true)
         {
+            if (!Enabled)
+            {
+                Errors = new KeyValuePair<string, string>[] { };
+                return false;
+            }
+
             var errors = new List<KeyValuePair<string, string>>();
             var context = new ValidationFormulaContext(_accessorResolver);
 
