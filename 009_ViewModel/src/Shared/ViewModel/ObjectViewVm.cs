@@ -1630,7 +1630,7 @@ namespace ViewModel
 			_fieldChangeSubject = new Subject<string>();
 			_validationSubscription = _fieldChangeSubject.Throttle(TimeSpan.FromMilliseconds(1000)).Subscribe(x =>
 			{
-				ValidateRules(showTopErrors: false);
+				Application.Current.Dispatcher?.InvokeAsync(() => { ValidateRules(showTopErrors: false); });
 			});
 		}
 		
