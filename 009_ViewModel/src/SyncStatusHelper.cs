@@ -159,7 +159,7 @@ namespace ViewModel.Detail
                     { "REQUEST_LIMIT_EXCEEDED", company + " API limit exceeded. Please try again later" },
                 }.ToImmutableDictionary();
 
-                if (!customMsgErrCodes.ContainsKey(errorCode))
+                if (errorCode == null || !customMsgErrCodes.ContainsKey(errorCode))
                 {
                     errorMsg = DecodeCrmSpecialCharacters(errorMsg);
 
