@@ -54,7 +54,7 @@ namespace ViewModel.Models.ActivityItems
         public override bool IsSalesforceEditable => _baseLog.IsSalesforceEditable();
 
         public string Name => _baseLog.GetValue("CreatedById") as string;
-        public string CreatedDate => ((DateTime)_baseLog.GetValue("ActivityDate", "date")).ToUniversalTime().ToShortDateString();
+        public string CreatedDate => (_baseLog.GetValue("ActivityDate", "date") as DateTime?)?.ToUniversalTime().ToShortDateString() ?? string.Empty;
 
         public override DateTime? Timestamp => _baseLog.GetTimestamp();
 
