@@ -185,7 +185,8 @@ namespace ViewModel
 			}
 			else
 			{
-				view.Filter = item => _typeFilter(item) && filter(item);
+				var typeFilter = _typeFilter;
+				view.Filter = item => typeFilter(item) && filter(item);
 			}
 
 			Items = view;
