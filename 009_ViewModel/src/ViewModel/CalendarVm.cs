@@ -191,7 +191,7 @@ namespace ViewModel
                 }
                 else
                 {
-                    compareResult = (xCreatedDate.Value > yCreatedDate.Value) ? -1 : 1;
+                    compareResult = (xCreatedDate.Value > yCreatedDate.Value) ? -1 : (xCreatedDate.Value < yCreatedDate.Value) ? 1 : 0;
                 }
 
                 return compareResult;
@@ -375,6 +375,8 @@ namespace ViewModel
         {
             base.Dispose(disposing);
             Microsoft.Win32.SystemEvents.TimeChanged -= UserModifiedSystemTime;
+            _dailyTimer.Stop();
+            _dailyTimer.Tick -= DailyUiRefresh_Tick;
         }
 
         public class CalendarTabItemVm : TabItemVm<IActivityItem>
