@@ -226,7 +226,7 @@ namespace ViewModel.Detail
           return false;
         }
 
-        if (orgSources.Any(x => x.IsSyriVex() || x.IsDevice()))
+        if (orgSources.Any(x => x != null && (x.IsSyriVex() || x.IsDevice())))
         {
           return true;
         }
@@ -236,6 +236,10 @@ namespace ViewModel.Detail
       if (Amo.IsCompany || Amo.IsPerson)
       {
         var source = ServiceInterface.SourcesProvider.GetSourceById(Amo.Source);
+        if (source == null)
+        {
+          return false;
+        }
         if (source.IsDevice() && !devices.IsCurrentDevice(source))
         {
           return false;
@@ -314,7 +318,7 @@ namespace ViewModel.Detail
         {
           if (Amo.IsMerged && Amo.OriginalContacts != null)
           {
-            allowSharingWithSalesforce = Amo.OriginalContacts.All(x => { var org = ServiceInterface.SourcesProvider.GetSourceById(x.Source); return org != null && org.IsSyriVex() && x.SyncStatus.Equals("Success"); });
+            allowSharingWithSalesforce = Amo.OriginalContacts.All(x => { var org = ServiceInterface.SourcesProvider.GetSourceById(x.Source); return org != null && org.IsSyriVex() && x.SyncStatus == "Success"; });
           }
           else
           {
