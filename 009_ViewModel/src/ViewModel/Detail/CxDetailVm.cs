@@ -538,8 +538,11 @@ namespace ViewModel.Detail
             {
                 CruxObject cruxObject = await this.ResolveReference(item.Reference);
                 CruxObject obj = cruxObject;
-                this.referenceIds.Add(obj?.Id);
-                await System.Windows.Application.Current.Dispatcher.InvokeAsync(async () => item.Amo = obj);
+                await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
+                {
+                    this.referenceIds.Add(obj?.Id);
+                    item.Amo = obj;
+                });
             });
             return item;
         }
