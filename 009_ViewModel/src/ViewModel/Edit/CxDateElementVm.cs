@@ -46,7 +46,7 @@ namespace ViewModel.Edit
         protected override DateTime? ValueToUi(DateTime? value)
         {
             if (!value.HasValue) return null;
-            return value.Value.Kind != DateTimeKind.Utc ? value : DateTime.SpecifyKind(value.Value, DateTimeKind.Local);
+            return value.Value.Kind != DateTimeKind.Utc ? value : value.Value.ToLocalTime();
         }
 
         public CxDateTimeElementVm(CxFormElementInfo info) : base(info)
