@@ -157,7 +157,8 @@ namespace ViewModel.Edit
                 
                 if (!string.IsNullOrEmpty(_uiValue))
                 {
-                    UiValue = ValueToUi(_uiValue);
+                    ValueToUi(_uiValue);
+                    ReCompute();
                 }
                 
                 Required = (_items?.Any(x => !string.IsNullOrEmpty(x.Value)) ?? false) && Info.Layout.Required;
