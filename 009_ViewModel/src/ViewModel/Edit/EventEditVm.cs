@@ -40,7 +40,7 @@ namespace ViewModel.Edit
                 var detachedFields = @event.GetValue("detached_fields") as ArrayList;
                 if (detachedFields == null || !detachedFields.Contains("Description"))
                 {
-                    var fields = new ArrayList { "Description" };
+                    var fields = new ArrayList(detachedFields ?? new ArrayList()) { "Description" };
                     @event.SetValue("detached_fields", fields);
                 }
             }
