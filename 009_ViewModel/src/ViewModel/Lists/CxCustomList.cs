@@ -87,7 +87,7 @@ namespace ViewModel.Lists
             IComparer<CxCustomListItemVm> hop = !IsAlphabetical
                 ? (IComparer<CxCustomListItemVm>) new CxCustomNumComparer()
                 : new CxCustomAlphaComparer();
-            Comparer = !ObjectConfig.List.Sorting.IsAscending ? new ReverseComparer(hop) : hop;
+            Comparer = !(ObjectConfig?.List.Sorting.IsAscending ?? true) ? new ReverseComparer(hop) : hop;
         }
 
         public IComparer<CxCustomListItemVm> Comparer { get; }
