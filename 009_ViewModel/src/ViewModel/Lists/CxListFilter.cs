@@ -138,7 +138,10 @@ namespace ViewModel.Lists
             var view = _view.View;
 
             view.Filter = Filter;
-            view.GroupDescriptions.Add(Grouping);
+            if (Grouping != null)
+            {
+                view.GroupDescriptions.Add(Grouping);
+            }
 
             Items = view;
 
