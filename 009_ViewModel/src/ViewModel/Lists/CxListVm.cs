@@ -29,6 +29,7 @@ namespace ViewModel.Lists
         private readonly Dictionary<string, MetadataObject> _metadataCache;
         private IDisposable _dataObserver;
         private SnackbarVm _snackbar;
+        private volatile string _searchTerm;
         protected abstract Shared.IVelririxLogger CreateLogger();
 
         protected abstract Task<object[]> LoadItems();
@@ -63,6 +64,7 @@ namespace ViewModel.Lists
 
         protected async void PerformSearch(string term)
         {
+            this._searchTerm = term;
             if (string.IsNullOrWhiteSpace(term))
             {
                 SearchResults = null;
@@ -74,25 +76,36 @@ namespace ViewModel.Lists
             if (searchResult != null)
             {
                 var groups = searchResult.GroupBy(x => x.SearchGroup).ToArray();
-                observableList.AddRange(groups.FirstOrDefault(x => x.Key != "Others")?.ToArray(), false);
+                observableList.AddRange(groups.Where(x => x.Key != "Others").SelectMany(x => x).ToArray(), false);
                 observableList.AddRange(groups.FirstOrDefault(x => x.Key == "Others")?.ToArray(), false);
             }
 
-            this.SearchResults = new CxListFilter
+            Dispatcher.Invoke(() =>
             {
-                Data = observableList, Grouping = new PropertyGroupDescription("SearchGroup"),
-                NoItemText = this.GetLocalizedString("StrNoResults")
-            };
-            this.SearchResults.Init(x => { });
+                if (term != this._searchTerm) return;
+                this.SearchResults = new CxListFilter
+                {
+                    Data = observableList, Grouping = new PropertyGroupDescription("SearchGroup"),
+                    NoItemText = this.GetLocalizedString("StrNoResults")
+                };
+                this.SearchResults.Init(x => { });
+            });
         }
 
         protected Task<CruxObject> QueueResolver(AmoReference reference)
         {
             var completer = new TaskCompletionSource<CruxObject>();
-            Task task = new Task(async () =>
+            Task task = new Task(() =>
             {
-                CruxObject r = await ResolveReference(reference);
-                completer.SetResult(r);
+                try
+                {
+                    CruxObject r = ResolveReference(reference).GetAwaiter().GetResult();
+                    completer.SetResult(r);
+                }
+                catch (Exception e)
+                {
+                    completer.SetException(e);
+                }
             });
             this.ResolverTasks.OnNext(task);
             return completer.Task;
@@ -143,7 +156,7 @@ namespace ViewModel.Lists
             SalesflowPrompt = new SalesflowPromptVm((action, context) => { ExecuteAction(action, context); });
             Snackbar = new SnackbarVm();
             ResolverTasks = new Subject<Task>();
-            ResolverTasks.SubscribeOn(System.Reactive.Concurrency.TaskPoolScheduler.Default)
+            ResolverTasks.ObserveOn(System.Reactive.Concurrency.TaskPoolScheduler.Default)
                 .Subscribe(x =>
                 {
                     x.Start(TaskScheduler.Default);
@@ -240,7 +253,7 @@ namespace ViewModel.Lists
         public async Task Init()
         {
             Logger = CreateLogger();
-            await Application.Current.Dispatcher.InvokeAsync(
+            await await Application.Current.Dispatcher.InvokeAsync(
                 async delegate
                 {
                     Store = await LoadItems();
