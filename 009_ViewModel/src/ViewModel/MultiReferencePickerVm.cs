@@ -54,6 +54,10 @@ namespace ViewModel
             else
             {
                 concreteItem.IsSelected = false;
+                if (selectedItem == null)
+                {
+                    return;
+                }
                 
                 var toRemove = CurrentlySelected.FirstOrDefault(x => x.GetReferenceObjectType() == selectedItem.GetReferenceObjectType() && x.GetIdentifier() == selectedItem.GetIdentifier());
                 if (toRemove == null)
