@@ -207,7 +207,15 @@ namespace ViewModel
             Loading = true;
             Task.Run(async () =>
             {
-                await LoadOpportunitiesAsync();
+                try
+                {
+                    await LoadOpportunitiesAsync();
+                }
+                catch (Exception ex)
+                {
+                    Debug.WriteLine(ex);
+                    Application.Current.Dispatcher?.Invoke(() => Loading = false);
+                }
             }).ContinueWith(x => Observe(true));
             Search = new SearchVm { Placeholder = Application.Current.Resources["Oppty_SearchOpportunities"]?.ToString() };
             Search.SearchChange.Throttle(TimeSpan.FromSeconds(0.5)).ObserveOnDispatcher().Subscribe((txt) => {
