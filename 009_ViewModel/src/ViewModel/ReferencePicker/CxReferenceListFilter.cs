@@ -126,8 +126,10 @@ namespace ViewModel.ReferencePicker {
 
         protected void PutSelectedItemsOnTop(CxObservableList<CxListItemVm> items) {
             foreach (var selectedId in SelectedIds) {
-                items.Remove(_data[selectedId]);
-                items.Insert(0, _data[selectedId]);
+                CxListItemVm selectedItem;
+                if (!_data.TryGetValue(selectedId, out selectedItem)) continue;
+                items.Remove(selectedItem);
+                items.Insert(0, selectedItem);
             }
         }
 
