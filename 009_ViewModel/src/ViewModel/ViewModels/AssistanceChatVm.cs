@@ -168,8 +168,15 @@ namespace ViewModel
 
         private async void AppendMessageToChatAndStorage(MessageModel newMessage)
         {
-            await _assistanceProvider.SaveMessageAsync(newMessage);
             AppendMessageToChat(newMessage);
+            try
+            {
+                await _assistanceProvider.SaveMessageAsync(newMessage);
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
         }
 
         private void AppendMessageToChat(MessageModel newMessage)
