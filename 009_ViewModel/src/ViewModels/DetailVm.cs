@@ -43,7 +43,7 @@ namespace ViewModel
       public ICommand CmdEmailClicked { get =>_cmdEmailClicked; set { if (Equals(value, _cmdEmailClicked)) return; _cmdEmailClicked = value; OnPropertyChanged(); } }
       public ICommand CmdAddressClicked { get =>_cmdAddressClicked; set { if (Equals(value, _cmdAddressClicked)) return; _cmdAddressClicked = value; OnPropertyChanged(); } }
 
-      private readonly string SystemEmailUrl = "mailto://";
+      private readonly string SystemEmailUrl = "mailto:";
 
       private readonly string MapSearchUrl = "https://www.google.com/maps/search/";
 
