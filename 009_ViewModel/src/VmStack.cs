@@ -250,7 +250,7 @@ namespace ViewModel
                 _viewModels.Remove(remove);
             }
 
-            CurrentSalesflowContext = (Top as ISalesflowProvider)?.CurrentSalesflowContext;
+            CurrentSalesflowContext = (((Top as BedRockVm)?.Current as ISalesflowProvider) ?? (Top as ISalesflowProvider))?.CurrentSalesflowContext;
             ActionSalesflowContext = null;
 
             NotifySalesflowContextChanged();
