@@ -98,7 +98,7 @@ namespace ViewModel.ActivityItems
 
             await updateReferenceFieldValue(whatIdField, referenceObject);
 
-            _preFilledValues.Add(whatIdField.Name, referenceObject);
+            _preFilledValues[whatIdField.Name] = referenceObject;
         }
 
         public async Task SetReferenceFieldValueAsync(Field field, ObservableCollection<Field> allField, Func<Field, Shared.Models.ReferenceObject, Task> updateReferenceFieldValue)
