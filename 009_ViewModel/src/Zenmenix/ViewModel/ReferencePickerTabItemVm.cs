@@ -95,7 +95,7 @@ namespace ViewModel
         {
             var searchResults = await (_dbSearch?.Invoke(searchKey, ReferenceType) ?? Task.FromResult(null as ObservableCollection<T>));
 
-            if (searchResults.Any())
+            if (searchResults != null && searchResults.Any())
                 ReplaceCollection(searchResults, item => IsSearchResult(item, searchKey));
         }
 
