@@ -259,8 +259,8 @@ namespace ViewModel.Edit
             PushedToCrm = false;
             CanToggleCrm = false;
 
-            //In edit mode, Allow to enable and disable sf push toggle based on metadata availability
-            SendToCrm = canCreateCrm;
+            //In edit mode, Allow to enable and disable sf push toggle based on metadata availability and the share option
+            SendToCrm = canCreateCrm && isShareWithSalesforce;
             
             Title = GetLocalizedString("StrEdit") + " " +
                     System.Globalization.CultureInfo.InvariantCulture.TextInfo.ToTitleCase(Utils.MetadataTypeToLabel(typeName, ServiceInterface));
@@ -847,7 +847,7 @@ namespace ViewModel.Edit
 
         protected void OnRecordTypeChanged(string id)
         {
-            RecordType = Metadata.RecordTypes.TryGetValue(id, out var type) ? type : null;
+            RecordType = id != null && Metadata.RecordTypes.TryGetValue(id, out var type) ? type : null;
             Init();
         }
 
