@@ -141,11 +141,13 @@ namespace ViewModel.Lists
         public void Remove(object value)
         {
             ((IList)_items).Remove(value);
+            OnCollectionChanged();
         }
 
         public void RemoveAt(int index)
         {
             _items.RemoveAt(index);
+            OnCollectionChanged();
         }
 
         public void Remove(Func<T, bool> finder)
