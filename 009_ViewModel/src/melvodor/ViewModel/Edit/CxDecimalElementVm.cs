@@ -42,7 +42,7 @@ namespace ViewModel.Edit
             if (decimal.TryParse(_uiValue, out var d))
             {
                 var parts = d.ToString(CultureInfo.InvariantCulture).Split('.');
-                CurrentPrecision = parts.Sum(x => x.TrimStart('-').Length);
+                CurrentPrecision = parts[0].TrimStart('-').TrimStart('0').Length + (parts.Length == 2 ? parts[1].Length : 0);
                 CurrentScale = 0;
                 if (parts.Length == 2)
                 {
