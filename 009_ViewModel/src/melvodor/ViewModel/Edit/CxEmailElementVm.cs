@@ -21,7 +21,7 @@ namespace ViewModel.Edit
         public override void Validate()
         {
             base.Validate();
-            if (IsValid && !string.IsNullOrEmpty(_uiValue) && !IsEmailAddress(_uiValue.Trim()))
+            if (IsValid && !string.IsNullOrWhiteSpace(_uiValue) && !IsEmailAddress(_uiValue.Trim()))
             {
                 IsValid = false;
                 ErrorMessage = "Not a valid email address";
