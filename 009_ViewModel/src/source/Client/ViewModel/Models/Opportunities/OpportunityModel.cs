@@ -202,7 +202,7 @@ namespace ViewModel.Models.Opportunities
                     return;
 
                 case DateTime dt:
-                    _baseOpportunity.SetData(key, new DateTimeOffset(dt).ToUnixTimeSeconds());
+                    _baseOpportunity.SetData(key, fieldInfo.DataType == "date" ? new DateTimeOffset(DateTime.SpecifyKind(dt.Date, DateTimeKind.Utc)).ToUnixTimeSeconds() : new DateTimeOffset(dt).ToUnixTimeSeconds());
                     break;
 
                 case DateTimeOffset dto:
