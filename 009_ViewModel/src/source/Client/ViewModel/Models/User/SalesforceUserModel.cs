@@ -1,3 +1,4 @@
+using System;
 using Shared.Models;
 using Shared.Models.CoreModel;
 using Shared.Models.Model;
@@ -27,7 +28,7 @@ namespace ViewModel.Models.User
                 string intialFN = string.IsNullOrWhiteSpace(firstName) ? string.Empty : firstName.Substring(0, 1);
                 string initialLN = string.IsNullOrWhiteSpace(lastName)
                     ? string.Empty
-                    : lastName.Substring(0, intialFN.Length == 1 ? 1 : 2);
+                    : lastName.Substring(0, Math.Min(lastName.Length, intialFN.Length == 1 ? 1 : 2));
                 
                 return intialFN + initialLN;
             }                
