@@ -7,11 +7,20 @@ namespace Views.UserControls
     {
         public static readonly DependencyProperty AppendGroupStyleProperty =
                 DependencyProperty.Register("AppendGroupStyle", typeof(GroupStyleCollection), typeof(ScrollableListWithCounter),
-                                            new PropertyMetadata(new GroupStyleCollection(), OnGroupStyleAdded));
+                                            new PropertyMetadata(null, OnGroupStyleAdded));
 
         public ScrollableListWithCounter()
         {
             InitializeComponent();
+            SetValue(AppendGroupStyleProperty, new GroupStyleCollection());
+            Loaded += (s, e) =>
+            {
+                foreach (var item in AppendGroupStyle)
+                {
+                    if (!ItemsContainer.GroupStyle.Contains(item))
+                        ItemsContainer.GroupStyle.Add(item);
+                }
+            };
         }
 
         public GroupStyleCollection AppendGroupStyle
