@@ -87,7 +87,7 @@ namespace Views.Field
             if (d2 == null)
                 return;
 
-            if (d2.DateTimeValue == null)
+            if (d2.DateTimeValue == null || d2.DateValue == null)
                 d2.DateTimeValue = d2.DateValue;
             else
             {
@@ -119,8 +119,8 @@ namespace Views.Field
                 return;
             
             if (d2.DateTimeValue == null)
-                d2.DateTimeValue = d2.DateValue;
-            else
+                d2.DateTimeValue = d2.TimeValue;
+            else if (d2.TimeValue != null)
             {
                 var newTime = d2.TimeValue.Value;
                 var oldDateTime = d2.DateTimeValue.Value;
