@@ -43,7 +43,7 @@ namespace Views
                     }
 
                     var currentDate= localTime.Date;
-                    var todayDate = DateTime.UtcNow.Date;
+                    var todayDate = DateTime.Now.Date;
                     if (currentDate == todayDate.AddDays(-1))
                         return Application.Current.Resources["Yesterday"];
                     if (currentDate == todayDate)
