@@ -41,7 +41,11 @@ namespace Views.UserControls.AssistantChat
                         {
                             item.Command = new RelayCommand(a =>
                             {
-                                Process.Start(new ProcessStartInfo(a?.ToString()));
+                                if (Uri.TryCreate(a?.ToString(), UriKind.Absolute, out Uri uri)
+                                    && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+                                {
+                                    Process.Start(new ProcessStartInfo(a?.ToString()));
+                                }
                             });
                         }
 
