@@ -28,7 +28,7 @@ namespace Views.Field.Group
 		{
 			SourceFieldList.Clear();
 
-			foreach( var field in FieldList )
+			foreach( var field in FieldList ?? Enumerable.Empty< Field >() )
 			{
 				field.PropertyChanged -= PropertyChanged;
 				field.PropertyChanged += PropertyChanged;
