@@ -10,7 +10,8 @@ namespace Views.UserControls.AssistantChat
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if ((MessageContext.Origin)values[0] != MessageContext.Origin.Bot)
+            if (values.Length > 0 &&
+                !(values[0] is MessageContext.Origin && (MessageContext.Origin)values[0] == MessageContext.Origin.Bot))
             {
                 return null;
             }
