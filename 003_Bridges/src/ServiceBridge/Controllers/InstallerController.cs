@@ -379,7 +379,7 @@ namespace ServiceBridge
 				{
 					try
 					{
-						Registry.CurrentUser?.OpenSubKey(REGISTRY_SCHEME_ROOT, true)?.DeleteSubKeyTree("velririx");
+						Registry.CurrentUser?.OpenSubKey(REGISTRY_SCHEME_ROOT, true)?.DeleteSubKeyTree("https://app.vendor.example/app");
 					}
 					catch (Exception e)
 					{
