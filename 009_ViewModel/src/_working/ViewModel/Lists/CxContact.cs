@@ -23,7 +23,7 @@ namespace ViewModel.Lists
         {
             if (string.IsNullOrEmpty(x?.Amo?.SortKey))
             {
-                return -1;
+                return string.IsNullOrEmpty(y?.Amo?.SortKey) ? 0 : -1;
             }
             if (string.IsNullOrEmpty(y?.Amo?.SortKey))
             {
