@@ -15,7 +15,7 @@ namespace ViewModel.Lists
             }
             if (x?.CloseDateNumber.HasValue != true)
             {
-                return -1;
+                return y?.CloseDateNumber.HasValue != true ? 0 : -1;
             }
             if (y?.CloseDateNumber.HasValue != true)
             {
