@@ -450,7 +450,7 @@ namespace ViewModel.Edit
                 .Subscribe(keyValue =>
                 {
                     if (keyValue.Key == "RecordTypeId") { return; }
-                    ValidateRules(false);
+                    System.Windows.Application.Current.Dispatcher?.InvokeAsync(() => { ValidateRules(false); });
                 });
         }
 
