@@ -26,7 +26,7 @@ namespace Shared.Formula
                 var modelType = components[startIndex].ModelType;
                 var relationFieldInfo = metadataObject.GetRelationFieldDef(accessor) ?? metadataObject.GetFieldDef(accessor + "_velririx");
                 if (relationFieldInfo == null)
-                    return Result.FromValue(null, GetMetadataForRelationAccessor(serviceInteractions, metadataObject, components, 0));
+                    return Result.FromValue(null, GetMetadataForRelationAccessor(serviceInteractions, metadataObject, components, startIndex));
 
                 var value = velririxObject.GetValue(relationFieldInfo.Name, relationFieldInfo.DataType);
                 if (value is AmoReference engineRef)
