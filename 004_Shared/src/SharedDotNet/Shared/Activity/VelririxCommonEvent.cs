@@ -24,9 +24,9 @@ namespace Shared.Models.ActivityItem
     protected override void BuildArrayPropertiesToTrack()
     {
       base.BuildArrayPropertiesToTrack();
-      ArrayPropertiesToTrack.Add("WhoRelations", typeof(EventRelation));
-      ArrayPropertiesToTrack.Add("LocalInvitees", typeof(EventInvitee));
-      ArrayPropertiesToTrack.Add("VelririxInvitees", typeof(EventRelation));
+      ArrayPropertiesToTrack["WhoRelations"] = typeof(EventRelation);
+      ArrayPropertiesToTrack["LocalInvitees"] = typeof(EventInvitee);
+      ArrayPropertiesToTrack["VelririxInvitees"] = typeof(EventRelation);
 
       ArrayPropertiesToTrack.Remove("contact_ids");
     }

@@ -21,7 +21,7 @@ namespace Shared.Models.ActivityItem
         protected override void BuildArrayPropertiesToTrack()
         {
             base.BuildArrayPropertiesToTrack();
-            this.ArrayPropertiesToTrack.Add("detached_fields", typeof(string));
+            this.ArrayPropertiesToTrack["detached_fields"] = typeof(string);
         }
 
         protected override void UpdateFromDataJson(JObject dataJson)
