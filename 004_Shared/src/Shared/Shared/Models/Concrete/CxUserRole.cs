@@ -68,7 +68,7 @@ namespace Shared.Models.Concrete
         {
             if (this.GetComponent<FieldsComponent>() is FieldsComponent fields)
             {
-                return fields.JData.Where(x => x.Key.EndsWith("_velririx")).ToDictionary(
+                return fields.JData.Where(x => x.Key.EndsWith("_velririx") && !String.IsNullOrWhiteSpace(x.Value)).ToDictionary(
                         x => x.Key.RemoveSuffix("_velririx"),
                         x => Newtonsoft.Json.Linq.JObject.Parse(x.Value).ToObject<AmoReference>());
             }
