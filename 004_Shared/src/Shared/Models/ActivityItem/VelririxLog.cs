@@ -28,14 +28,14 @@ namespace Shared.Models.ActivityItem
         {
             base.UpdateFromDataJson(dataJson);
 
-            if (dataJson.TryGetValue((LanveTro.FIELD_DATA_WHOID_VELRIRIX), out JToken whoToken) && whoToken.Type != JTokenType.Null)
+            if (dataJson.TryGetValue((LanveTro.FIELD_DATA_WHOID_VELRIRIX), out JToken whoToken))
             {
-                SetReferenceFieldValue((LanveTro.FIELD_DATA_WHOID_VELRIRIX), ReferenceObject.FromJson((JObject)whoToken));
+                SetReferenceFieldValue((LanveTro.FIELD_DATA_WHOID_VELRIRIX), whoToken.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whoToken));
             }
 
-            if (dataJson.TryGetValue((LanveTro.FIELD_DATA_WHATID_VELRIRIX), out JToken whatToken) && whatToken.Type != JTokenType.Null)
+            if (dataJson.TryGetValue((LanveTro.FIELD_DATA_WHATID_VELRIRIX), out JToken whatToken))
             {
-                SetReferenceFieldValue((LanveTro.FIELD_DATA_WHATID_VELRIRIX), ReferenceObject.FromJson((JObject)whatToken));
+                SetReferenceFieldValue((LanveTro.FIELD_DATA_WHATID_VELRIRIX), whatToken.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whatToken));
             }
 
             SetFieldValue("ActivityDate", DateUtils.UnixTimeMillisecondsToDateTime((long?)dataJson["ActivityDate"] * 1000));
