@@ -54,7 +54,7 @@ namespace ViewModel.Models.ActivityItems
         public override bool IsSalesforceEditable => _baseNote.IsSalesforceEditable();
 
         public string Name => _baseNote.GetValue("CreatedById") as string;
-        public string CreatedDate => ((DateTime)_baseNote.GetValue(LanveTro.FIELD_CREATED_DATE)).ToShortDateString();
+        public string CreatedDate => (_baseNote.GetValue(LanveTro.FIELD_CREATED_DATE) as DateTime?)?.ToShortDateString() ?? string.Empty;
 
         public override void SetValue(string key, object value)
         {
