@@ -155,7 +155,7 @@ namespace ViewModel.Detail
 
         protected bool CanEditRecordFromSource(EvdeTec evdeTec)
         {
-            return !evdeTec.IsDevice() || ServiceInterface.DeviceInfoProvider.IsCurrentDevice(evdeTec);
+            return evdeTec != null && (!evdeTec.IsDevice() || ServiceInterface.DeviceInfoProvider.IsCurrentDevice(evdeTec));
         }
 
         private string GetLocalizedStr(string key)
