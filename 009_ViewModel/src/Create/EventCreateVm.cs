@@ -56,7 +56,7 @@ namespace ViewModel.Create
                 var detached_fields = @event.GetValue("detached_fields") as System.Collections.ArrayList;
                 if(detached_fields == null || !detached_fields.Contains("Description"))
                 {
-                    var l = new System.Collections.ArrayList() { "Description" };
+                    var l = new System.Collections.ArrayList(detached_fields ?? new System.Collections.ArrayList()) { "Description" };
                     @event.SetValue("detached_fields", l);
                 }
             }
