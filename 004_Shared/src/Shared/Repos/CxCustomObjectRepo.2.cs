@@ -92,7 +92,7 @@ namespace Shared.Repos
             using (IWelleLix dbContext = DbContextGenerator())
             {
                 IQueryable<ZCUSTOMOBJECT> candiList = dbContext.CreateCustomObjectListQuery(type, division);
-                var result = (await candiList.OrderResults(IsAlphabetical(config), config.List.Sorting.IsAscending).ToArrayAsync())
+                var result = (await candiList.OrderResults(IsAlphabetical(config), config?.List.Sorting.IsAscending ?? true).ToArrayAsync())
                     .Select(x =>
                     {
                         return new CxCustomObject(DbContextGenerator).Configure(config).Init(x);
@@ -153,7 +153,7 @@ namespace Shared.Repos
                         DbFunctions.Like(x.ZPROPERTY9, like) ||
                         DbFunctions.Like(x.ZPROPERTY10, like)
                     )
-                    .OrderResults(this.IsAlphabetical(config), config.List.Sorting.IsAscending);
+                    .OrderResults(this.IsAlphabetical(config), config?.List.Sorting.IsAscending ?? true);
                 var results = q.ToArray();
                 return results
                 .Select(x => new CxCustomObject(DbContextGenerator).Configure(config).Init(x))
@@ -180,7 +180,7 @@ namespace Shared.Repos
                         .Where(x => x.ZISTOMBSTONED != 1)
                         .Where(x => x.ZTYPE == targetModel)
                         .Where(x => ids.Contains(x.ZIDENTIFIER))
-                        .OrderResults(IsAlphabetical(config), config.List.Sorting.IsAscending)
+                        .OrderResults(IsAlphabetical(config), config?.List.Sorting.IsAscending ?? true)
                         .ToArrayAsync()
                     )
                     .Select(x => new CxCustomObject(DbContextGenerator).Configure(config).Init(x))
