@@ -240,7 +240,18 @@ namespace ViewModel
             RecentLiteContacts = new ObservableQueue<ContactListItem>(MAX_RECENT_CONTACT);
 
                 Loading = true;
-                Task.Run(async () => await LoadAllContactsAsync());
+                Task.Run(async () =>
+                {
+                    try
+                    {
+                        await LoadAllContactsAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Debug.WriteLine(ex);
+                        Application.Current.Dispatcher?.Invoke(() => Loading = false);
+                    }
+                });
 
             _recentTabIndex = 5;
 
