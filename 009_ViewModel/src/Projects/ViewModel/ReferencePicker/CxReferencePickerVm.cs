@@ -176,7 +176,7 @@ namespace ViewModel.ReferencePicker
             Search = new SearchVm { Placeholder = GetLocalizedString("StrSearch") };
             Search.SearchChange
                 .Throttle(TimeSpan.FromMilliseconds(200))
-                .SubscribeOn(TaskPoolScheduler.Default)
+                .ObserveOnDispatcher()
                 .Subscribe(PerformSearch);
 
             ResolverTasks = new Subject<Task>();
