@@ -14,8 +14,9 @@ namespace Views.Field
             Unloaded += (sender, args) =>
             {
                 CmBox.InputBindings.Clear();
-                SelectionChanged = null;
+                SetCurrentValue(SelectionChangedProperty, null);
             };
+            Loaded += (sender, args) => { GetBindingExpression(SelectionChangedProperty)?.UpdateTarget(); };
         }
 
         /// <summary>

@@ -24,7 +24,8 @@ namespace Views.Field
         public CheckBoxUC()
         {
             InitializeComponent();
-            Unloaded += (sender, args) => { CheckedChanged = null; };
+            Unloaded += (sender, args) => { SetCurrentValue(CheckedChangedProperty, null); };
+            Loaded += (sender, args) => { GetBindingExpression(CheckedChangedProperty)?.UpdateTarget(); };
         }
 
         public bool IsReadOnlyView
