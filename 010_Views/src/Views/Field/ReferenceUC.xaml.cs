@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using ViewModel.Validation;
 using Views.DataTemplates;
 
@@ -56,8 +57,25 @@ namespace Views.Field
         public ReferenceUC()
         {
             InitializeComponent();
+            InputBinding[] savedBindings = null;
+            var wasClickable = false;
+            Loaded += (sender, args) =>
+            {
+                if (savedBindings == null)
+                    return;
+                foreach (var binding in savedBindings)
+                    gg.InputBindings.Add(binding);
+                IsReferenceClickable = wasClickable;
+                savedBindings = null;
+            };
             Unloaded += (sender, args) =>
             {
+                if (savedBindings == null)
+                {
+                    savedBindings = new InputBinding[gg.InputBindings.Count];
+                    gg.InputBindings.CopyTo(savedBindings, 0);
+                    wasClickable = IsReferenceClickable;
+                }
                 gg.InputBindings.Clear();
                 IsReferenceClickable = false;
             };
