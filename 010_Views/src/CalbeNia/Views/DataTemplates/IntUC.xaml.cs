@@ -38,7 +38,7 @@ namespace Views.Field
         public IntUC()
         {
             InitializeComponent();
-             DataObject.AddPastingHandler(IntTextBox, OnPaste);
+            Loaded += (sender, args) => DataObject.AddPastingHandler(IntTextBox, OnPaste);
             Unloaded += (sender, args) =>
                 {
                     IntTextBox.Triggers.Clear();
