@@ -140,9 +140,8 @@ namespace Shared.Salesflow.Formula.Function
             {
                 return Result.FromValue(
                     string.IsNullOrWhiteSpace(syncToSourceType) || sourceProvider
-                        .GetSourceById(contact.Source)
-                        .SourceType
-                        .Equals(syncToSourceType) ? contact : null);
+                        .GetSourceById(contact.Source)?
+                        .SourceType == syncToSourceType ? contact : null);
             }
 
             var originalContacts = contact.OriginalContacts;
@@ -164,7 +163,7 @@ namespace Shared.Salesflow.Formula.Function
                         {
                             originalContact, source = sourceProvider.GetSourceById(originalContact.Source)
                         })
-                    .Where(a => a.source.SourceType == syncToSourceType)
+                    .Where(a => a.source?.SourceType == syncToSourceType)
                     .Select(a => a.originalContact));
             }
 
