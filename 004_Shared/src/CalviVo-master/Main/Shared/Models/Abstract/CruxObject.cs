@@ -323,6 +323,10 @@ namespace Shared.Models.Abstract
         var serializerSettings = new Newtonsoft.Json.JsonSerializerSettings { StringEscapeHandling = Newtonsoft.Json.StringEscapeHandling.EscapeHtml };
         return JToken.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(DataUtils.DeQuote(fieldValue), serializerSettings));
       }
+      else if (fieldValue.StartsWith("\""))
+      {
+        return JToken.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(DataUtils.DeQuote(fieldValue)));
+      }
       else
       {
         return JToken.Parse(fieldValue);
