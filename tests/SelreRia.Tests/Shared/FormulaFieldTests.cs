@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using FormulaEngine.Engine;
@@ -49,6 +50,15 @@ namespace SelreRia.Tests.Shared
             var result = VelririxFormula.From("ISBLANK(Broken__c)").Evaluate(_resolver);
 
             Assert.Equal(true, result.Value);
+        }
+
+        [Fact]
+        public void VelririxDateTimeSetsTheTimeOnTheDate()
+        {
+            new SalesflowManager(new ServiceInteractionsDouble()); // registers VelririxDateTime, as the program does
+            var result = VelririxFormula.From("VelririxDateTime(DATE(2024, 5, 6), \"13:30\")").Evaluate(_resolver);
+
+            Assert.Equal(new DateTime(2024, 5, 6, 13, 30, 0), result.Value);
         }
 
         [Theory]

@@ -22,5 +22,13 @@ namespace FormulaEngine.Tests.Windows.DataTypes
 			var result = Evaluate(formula);
 			Assert.Equal(expected, result);
 		}
+
+		[Fact]
+		void ValueAboveIntRangeIsLong()
+		{
+			FormulaContext.NumberOfDigitsBeforeDecimal = 16;
+			var result = Evaluate("30000000");
+			Assert.Equal(3000000000L, result);
+		}
 	}
 }

@@ -90,5 +90,12 @@ namespace FormulaEngine.Tests.Windows.Functions
       var result = Evaluate(formula);
       Assert.Equal(expected, result);
     }
+
+    [Fact]
+    void MalformedPatternIsError()
+    {
+      var result = GetResult("REGEX(\"x\", \"[\")");
+      Assert.False(result.IsValid());
+    }
   }
 }

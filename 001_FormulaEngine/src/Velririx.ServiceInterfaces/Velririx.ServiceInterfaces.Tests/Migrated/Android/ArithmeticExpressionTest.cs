@@ -176,5 +176,22 @@ namespace FormulaEngine.Tests.Migrated.Android
             Result actual = GetResult(formula);
             Assert.False(actual.IsValid());
         }
+
+        [Theory]
+        [InlineData("10 ^ 40")]
+        [InlineData("MOD(5, 0)")]
+        private void TestOutOfRangeIsError(string formula)
+        {
+            Result actual = GetResult(formula);
+            Assert.False(actual.IsValid());
+        }
+
+        [Fact]
+        private void TestEvaluateTwice()
+        {
+            var formula = VelririxFormula.From("2 * (3 ^ 3)");
+            Assert.Equal(54.0, formula.Evaluate(FormulaContext).Value);
+            Assert.Equal(54.0, formula.Evaluate(FormulaContext).Value);
+        }
     }
 }

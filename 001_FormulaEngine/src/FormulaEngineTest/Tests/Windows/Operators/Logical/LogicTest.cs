@@ -37,6 +37,13 @@ namespace FormulaEngine.Tests.Windows.Operators.Logical
             Assert.Equal(expected, actual);
         }
 
+        [Fact]
+        private void NotOfBlankComparisonIsTrue()
+        {
+            object actual = Evaluate("NOT(null = 1)");
+            Assert.Equal(true, actual);
+        }
+
         [Theory]
         [InlineData("true && true || false", true)]
         [InlineData("true || true && false", false)]
