@@ -272,6 +272,14 @@ namespace SelreRia.Tests.Bridge
             Assert.Contains("\"version\": \"1.2.3\"", line.Data);
         }
 
+        [Fact]
+        public void Start_OnAPortAlreadyServed_Throws()
+        {
+            var second = new HttpBridge(_client.BaseAddress.GetLeftPart(UriPartial.Authority));
+
+            Assert.ThrowsAny<HttpListenerException>(() => second.Start());
+        }
+
         private async Task<string> GetAsync(string path)
         {
             using (var answer = await _client.GetAsync(path))

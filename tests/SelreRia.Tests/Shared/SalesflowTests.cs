@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -5,6 +6,7 @@ using Shared.Metadata;
 using Shared.Models.Model;
 using Shared.Salesflow;
 using Shared.Salesflow.Action;
+using Shared.Salesflow.Formula;
 using Shared.Salesflow.Rule;
 using Xunit;
 using Mode = Shared.Salesflow.Context.Mode;
@@ -65,6 +67,17 @@ namespace SelreRia.Tests.Shared
             Assert.Equal(new[] { "pinned" }, manager.GetActions(SalesflowType.PinMenu, _viewed).Select(a => a.Id));
         }
 
+        [Fact]
+        public void ActionsComeBackWhenTheCustomizationsReturnAfterBeingCleared()
+        {
+            var actions = JObject.Parse("{'pin_menu':[{'id':'pinned','type':'view','label':'Pinned','modelType':'Opportunity'}]}");
+            _services.CustomActionsStore.Update(actions);
+            _services.CustomActionsStore.Update(null);
+            _services.CustomActionsStore.Update(actions);
+
+            Assert.Equal(new[] { "pinned" }, new SalesflowManager(_services).GetActions(SalesflowType.PinMenu, _viewed).Select(a => a.Id));
+        }
+
         [Theory]
         [InlineData(ViewedOpportunity + "}", true)]
         [InlineData(ViewedOpportunity + ",'minCount':2}", false)]
@@ -79,12 +92,33 @@ namespace SelreRia.Tests.Shared
         [InlineData("{'type':'or','childRules':[{'type':'basic','modes':['created'],'modelTypes':{'mode':'whitelist','list':['Opportunity']}}]}", false)]
         [InlineData("{'type':'not','childRules':[{'type':'basic','modes':['viewed'],'modelTypes':{'mode':'whitelist','list':['Account']}}]}", true)]
         [InlineData("{'type':'sequential','childRules':[" + ViewedOpportunity + ",'minCount':1},{'type':'basic','minCount':1,'modes':['list'],'modelTypes':{'mode':'whitelist','list':['Opportunity']}}]}", false)]
+        [InlineData(ViewedOpportunity + ",'formula':'ISBLANK($Velririx.Unknown)'}", true)]
         [InlineData("{'type':'xor','childRules':[" + ViewedOpportunity + "}]}", false)]
         public void RuleMatchesTheContextChain(string rule, bool expected)
         {
             var matched = SalesflowRule.From(JObject.Parse(rule), _services).Evaluate(_viewed);
 
             Assert.Equal(expected, matched.Item2);
+        }
+
+        [Fact]
+        public void OrRuleAnswersTheDeepestMatchingContext()
+        {
+            var rule = "{'type':'or','childRules':[" + ViewedOpportunity + "},{'type':'basic','modes':['viewed','list'],'modelTypes':{'mode':'whitelist','list':['Opportunity']}}]}";
+
+            Assert.Same(_viewed, SalesflowRule.From(JObject.Parse(rule), _services).Evaluate(_viewed).Item1);
+        }
+
+        [Fact]
+        public void ViewedCalendarDateIsSeenOnlyFromItsContextChain()
+        {
+            var rule = SalesflowRule.From(JObject.Parse("{'type':'basic','modes':['list'],'modelTypes':{'mode':'whitelist','list':['Event']},'formula':'$Velririx.ViewedCalendarDate = DATE(2024, 5, 1)'}"), _services);
+            var calendar = new SalesflowContext(null, Mode.List, new List<string> { "Event" },
+                new Dictionary<string, object> { [VelririxRepository.ViewedCalendarDate] = new DateTime(2024, 5, 1, 9, 30, 0) });
+
+            Assert.True(rule.Evaluate(calendar).Item2);
+            Assert.True(rule.Evaluate(new SalesflowContext(calendar, Mode.List, new List<string> { "Event" })).Item2);
+            Assert.False(rule.Evaluate(new SalesflowContext(null, Mode.List, new List<string> { "Event" })).Item2);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using global::ViewModel.Detail;
 using global::ViewModel.Validation;
 using Xunit;
 
@@ -63,6 +64,14 @@ namespace SelreRia.Tests.ViewModel
             Assert.False(await engine.HasErrors(false));
             Assert.True(await engine.HasErrors(true));
             Assert.Equal(new[] { new KeyValuePair<string, string>(string.Empty, "Too much") }, engine.Errors);
+        }
+
+        [Fact]
+        public void SyncErrorWithoutCodeKeepsTheServerMessage()
+        {
+            var metadata = new global::Shared.Metadata.MetadataObject { Fields = new Dictionary<string, global::Shared.Metadata.FieldInfo>() };
+
+            Assert.Equal("Amount < 0", SyncStatusHelper.ReBuildSyncErrorMessage(null, "Amount &lt; 0", new[] { "Amount__c" }, metadata, "Salesforce"));
         }
     }
 }
