@@ -57,6 +57,19 @@ namespace SelreRia.Tests.Data
             var storedAddress = VelririxAddressConverter.ConvertItemToDb(model.GetCopyOfAddressList().Single());
             storedAddress.ZCONTACT = id;
             AssertSameColumns(address, storedAddress);
+
+            // Stored again over its row, as ServiceContactRepository updates it, after the person moved to another company.
+            model.SetCompanyId("001B");
+            VelririxContactConverter.UpdateItem(contact, model);
+            Assert.Equal("001B", contact.ZCOMPANY);
+        }
+
+        [Fact]
+        public void ContactRowWithoutASourceInItsIdIsNoMergedContact()
+        {
+            var row = new ZCONTACT { ZRECORDID = ModelHelper.GenerateRecordId(null, "003A"), ZTYPE = "Person", ZFIRSTNAME = "Ada", ZLASTNAME = "Lovelace" };
+
+            Assert.IsType<Person>(VelririxContactConverter.ConvertDbToItem(row));
         }
 
         [Theory]

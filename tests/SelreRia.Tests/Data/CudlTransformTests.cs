@@ -72,6 +72,32 @@ namespace SelreRia.Tests.Data
             Assert.Equal(expected == null ? null : type, item?.GetActivityItemType());
         }
 
+        [Theory]
+        [InlineData("Task")]
+        [InlineData("Event")]
+        public void ChangeTrackingCanBeginAgainOnAServerItem(string type)
+        {
+            var record = JObject.Parse("{ 'id': 'X-1', 'source_id': 2, 'source_type': 'syrivex', 'timestamp': 1700000000000, 'metadata': { }, 'data': { 'subject': 'S' } }");
+            record["metadata"]["type"] = type;
+            var item = VelririxActivityItemConverter.TransformActivityItemFromJObject(record, _host, _host, _host);
+
+            item.BeginChangeTracking();
+            item.BeginChangeTracking();
+
+            Assert.True(item.IsChangeTrackingEnabled());
+        }
+
+        [Fact]
+        public void ChoosingALeadClearsTheTasksWhatReference()
+        {
+            var task = (VelririxTask)VelririxActivityItemConverter.TransformActivityItemFromJObject(ServerTask(), _host, _host, _host);
+
+            task.SetValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX, new ReferenceObject("Lead", "L1"));
+
+            Assert.Null(task.GetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX));
+            Assert.Equal(new[] { "L1" }, task.GetAllRelatedReferenceObjects().Select(r => r.GetIdentifier()));
+        }
+
         [Fact]
         public void ServerContactRecordReadsIntoAPerson()
         {

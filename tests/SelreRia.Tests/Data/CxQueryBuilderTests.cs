@@ -96,6 +96,9 @@ namespace SelreRia.Tests.Data
             Assert.Contains("ZIDENTIFIER IN (SELECT * FROM (SELECT DISTINCT ZIDENTIFIER FROM ZCUSTOMOBJECT WHERE ZTYPE = 'Widget__c' AND ( (ZPROPERTY1 LIKE '%blue%') OR", sql);
             Assert.Contains("INTERSECT SELECT DISTINCT ZIDENTIFIER FROM ZCUSTOMOBJECT WHERE ZTYPE = 'Widget__c' AND (ZPROPERTY2 LIKE '\"bl%\"')))", sql);
             Assert.EndsWith("ORDER BY ZSORTSTRING DESC", sql);
+
+            // A negated filter selects from every custom object, so the final query keeps to the type.
+            Assert.EndsWith("AND ZTYPE = 'Widget__c' ORDER BY ZSORTSTRING DESC", Generate("Widget__c", Node("NOT", Leaf("BEGINSWITH", "Color__c", "bl"))));
         }
 
         private string Generate(string objectType, ReferenceFilterNode tree)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
+using Shared.Models.Concrete;
 using Shared.Models.Model;
 using Xunit;
 
@@ -61,6 +62,16 @@ namespace SelreRia.Tests.Shared
             profile.FromJson(record);
 
             Assert.True(JToken.DeepEquals(record, profile.ToJson()), profile.ToJson().ToString());
+        }
+
+        [Theory]
+        [InlineData(@"C:\temp\new")]
+        [InlineData("\"Ada\"")]
+        public void ContactTextKeepsItsBackslashesAndQuotes(string name)
+        {
+            var contact = new CxContact(null) { Name = name };
+
+            Assert.Equal(name, contact.Name);
         }
 
         [Theory]
