@@ -11,8 +11,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using SelreRia.Utilities;
 using static SelreRia.Models.StateManager;
-using CyvoVio = ServiceBridge.InstallerController.CyvoVio;
-using CyvoVioUpdater = ServiceBridge.InstallerController.CyvoVioUpdater;
+using SquirrelEventHandler = ServiceBridge.InstallerController.SquirrelEventHandler;
+using SquirrelUpdater = ServiceBridge.InstallerController.SquirrelUpdater;
 
 namespace SelreRia
 {
@@ -112,9 +112,9 @@ namespace SelreRia
                     if (!SquirrelActions.Undefined.Equals(action))
                     {
                         //Ignore version number - for now...
-                        var ts = new CyvoVio(args);
+                        var squirrelEventHandler = new SquirrelEventHandler(args);
 
-                        if (ts.SquirrelExecute(updateSource))
+                        if (squirrelEventHandler.SquirrelExecute(updateSource))
                         {
                             Environment.Exit(0);
                             return;
@@ -135,7 +135,7 @@ namespace SelreRia
 
             logger.Info("Checking for available updates...");
             autoUpdateAbort = new CancellationTokenSource();
-            CyvoVioUpdater squirrelUpdater = new CyvoVioUpdater(updateSource);
+            SquirrelUpdater squirrelUpdater = new SquirrelUpdater(updateSource);
             _autoUpdateTask = squirrelUpdater.CreateUpdateThread(autoUpdateAbort.Token);
             _autoUpdateTask.Start();
 

@@ -18,16 +18,16 @@ namespace ServiceBridge
 			Obsolete = 0, Install, Uninstall, FirstRun, Updated, Undefined
 		}
 
-		internal class CyvoVioUpdater
+		internal class SquirrelUpdater
 		{
 			IVelririxLogger logger;
 
-			private readonly string _src;
+			private readonly string _updateSource;
 			private static int UpdateIntervalInMillseconds = 86400000;
-			public CyvoVioUpdater(string updateSource)
+			public SquirrelUpdater(string updateSource)
 			{
 				logger = HttpBridge.ServiceInteractions?.GetHttpLogger("Update", "installer") ?? SelreRia.Utilities.Logger.Generic("Update|installer");
-				_src = updateSource;
+				_updateSource = updateSource;
 			}
 
 			public Task CreateUpdateThread(CancellationToken token)
@@ -53,9 +53,7 @@ namespace ServiceBridge
 			{
 				try
 				{
-					var updateSource = _src;
-
-					using (var mgr = new UpdateManager(updateSource))
+					using (var mgr = new UpdateManager(_updateSource))
 					{
 						var updateInfo = await mgr.CheckForUpdate();
 
@@ -93,15 +91,15 @@ namespace ServiceBridge
 
 		}
 
-		public class CyvoVio
+		public class SquirrelEventHandler
 		{
 			internal IVelririxLogger logger;
 			private SquirrelActions operation;
 			public bool ShouldExit { get; private set; }
 
-			public CyvoVio(string args)
+			public SquirrelEventHandler(string args)
 			{
-				logger = HttpBridge.ServiceInteractions?.GetHttpLogger("CyvoVio", "installer") ?? SelreRia.Utilities.Logger.Generic("CyvoVio|installer");
+				logger = HttpBridge.ServiceInteractions?.GetHttpLogger("SquirrelEventHandler", "installer") ?? SelreRia.Utilities.Logger.Generic("SquirrelEventHandler|installer");
 				operation = GetOperation(args);
 				logger.Debug($"{this.operation}");
 			}
@@ -145,10 +143,10 @@ namespace ServiceBridge
 			{
 				logger.Debug($"{ver}");
 
-				using (var um = new SelreRia.Utilities.InstallerSupport(SelreRia.Utilities.Logger.Create("CyvoVio"), ver))
+				using (var installerSupport = new SelreRia.Utilities.InstallerSupport(SelreRia.Utilities.Logger.Create("SquirrelEventHandler"), ver))
 				{
-					um.UpdateInstalledVersion(ver);
-					um.UpdateInstalledDisplayIcon();
+					installerSupport.UpdateInstalledVersion(ver);
+					installerSupport.UpdateInstalledDisplayIcon();
 				}
 			}
 			void FirstRun()
