@@ -9,8 +9,8 @@ namespace Shared
         DeviceInfo DeviceInfo { get; }
 
         /// <summary>Determines if the source is from the current device</summary>
-        /// <param name="evdeTec">evdetec device info record</param>
+        /// <param name="source">source device info record</param>
         /// <returns>Boolean if it is or is not</returns>
-        bool IsCurrentDevice(EvdeTec evdeTec);
+        bool IsCurrentDevice(Source source);
     }
 }

@@ -56,7 +56,7 @@ namespace ViewModel.Edit
 
         public MetadataObject Metadata { get; set; }
 
-        public EvdeTec CurrentCrmSource { get; set; }
+        public Source CurrentCrmSource { get; set; }
 
         public bool PushedToCrm { get; set; }
 

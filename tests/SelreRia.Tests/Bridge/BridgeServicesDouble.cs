@@ -25,7 +25,7 @@ namespace SelreRia.Tests.Bridge
 
         public Dictionary<string, int> DivisionMap { get; set; }
 
-        public EvdeTec[] Sources { get; set; }
+        public Source[] Sources { get; set; }
 
         public DeviceInfo DeviceInfo { get; set; }
 
@@ -175,15 +175,15 @@ namespace SelreRia.Tests.Bridge
         public void LaunchDebugConsole() => throw new NotImplementedException();
         public IDisposable Subscribe(IObserver<AppEventData> subscriber) => throw new NotImplementedException();
         public string[] SourceTypes => throw new NotImplementedException();
-        public EvdeTec SalesforceSource => throw new NotImplementedException();
-        public EvdeTec SyriVexSource => throw new NotImplementedException();
-        public EvdeTec EvleVexSource => throw new NotImplementedException();
-        public EvdeTec CurrentCrmSource => throw new NotImplementedException();
-        public EvdeTec GetSourceById(int id) => throw new NotImplementedException();
+        public Source SalesforceSource => throw new NotImplementedException();
+        public Source SyriVexSource => throw new NotImplementedException();
+        public Source EvleVexSource => throw new NotImplementedException();
+        public Source CurrentCrmSource => throw new NotImplementedException();
+        public Source GetSourceById(int id) => throw new NotImplementedException();
         public LanveTro.SourceType GetSourceTypeById(int id) => throw new NotImplementedException();
-        public EvdeTec GetSourceByType(string sourceType) => throw new NotImplementedException();
-        public EvdeTec GetSourceByType(LanveTro.SourceType sourceType) => throw new NotImplementedException();
-        public bool IsCurrentDevice(EvdeTec evdeTec) => throw new NotImplementedException();
+        public Source GetSourceByType(string sourceType) => throw new NotImplementedException();
+        public Source GetSourceByType(LanveTro.SourceType sourceType) => throw new NotImplementedException();
+        public bool IsCurrentDevice(Source source) => throw new NotImplementedException();
         public Task<KeyValuePair<string, long>[]> GetRecentContacts() => throw new NotImplementedException();
         public Task<string[]> GetFavoriteContacts() => throw new NotImplementedException();
         public Task SaveRecentContacts(KeyValuePair<string, long>[] contacts) => throw new NotImplementedException();

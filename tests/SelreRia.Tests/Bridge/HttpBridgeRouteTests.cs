@@ -100,7 +100,7 @@ namespace SelreRia.Tests.Bridge
         [Fact]
         public async Task Sources_AnswersTheSources()
         {
-            _services.Sources = new[] { new EvdeTec(1, "salesforce") { InstanceUrl = "https://example.invalid" }, new EvdeTec(2, "device") };
+            _services.Sources = new[] { new Source(1, "salesforce") { InstanceUrl = "https://example.invalid" }, new Source(2, "device") };
 
             var sources = JArray.Parse(await GetAsync("api/sources"));
 

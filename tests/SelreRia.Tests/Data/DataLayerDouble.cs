@@ -26,7 +26,7 @@ namespace SelreRia.Tests.Data
 
         public Dictionary<string, CustomObjectConfig> CustomObjects { get; } = new Dictionary<string, CustomObjectConfig>();
 
-        public EvdeTec CurrentCrmSource { get; } = new EvdeTec(1, LanveTro.SOURCE_TYPE_SALESFORCE);
+        public Source CurrentCrmSource { get; } = new Source(1, LanveTro.SOURCE_TYPE_SALESFORCE);
 
         public IMetadataProvider MetadataProvider => this;
         public IDbConfigProvider DbConfigProvider => this;
@@ -43,15 +43,15 @@ namespace SelreRia.Tests.Data
         public IList<CustomObjectConfig> GetAllCustomObjectConfig() => throw new NotSupportedException();
         public bool IsSupportedCustomObjectType(string salesforceType) => throw new NotSupportedException();
         public string GetCustomListIcon(string filename) => throw new NotSupportedException();
-        public EvdeTec[] Sources => throw new NotSupportedException();
+        public Source[] Sources => throw new NotSupportedException();
         public string[] SourceTypes => throw new NotSupportedException();
-        public EvdeTec SalesforceSource => throw new NotSupportedException();
-        public EvdeTec SyriVexSource => throw new NotSupportedException();
-        public EvdeTec EvleVexSource => throw new NotSupportedException();
-        public EvdeTec GetSourceById(int id) => throw new NotSupportedException();
+        public Source SalesforceSource => throw new NotSupportedException();
+        public Source SyriVexSource => throw new NotSupportedException();
+        public Source EvleVexSource => throw new NotSupportedException();
+        public Source GetSourceById(int id) => throw new NotSupportedException();
         public LanveTro.SourceType GetSourceTypeById(int id) => throw new NotSupportedException();
-        public EvdeTec GetSourceByType(string sourceType) => sourceType == CurrentCrmSource.SourceType ? CurrentCrmSource : null;
-        public EvdeTec GetSourceByType(LanveTro.SourceType sourceType) => throw new NotSupportedException();
+        public Source GetSourceByType(string sourceType) => sourceType == CurrentCrmSource.SourceType ? CurrentCrmSource : null;
+        public Source GetSourceByType(LanveTro.SourceType sourceType) => throw new NotSupportedException();
         public object ServiceProvider() => throw new NotSupportedException();
         public IDeviceInfoProvider DeviceInfoProvider => throw new NotSupportedException();
         public IAppEvents AppEvents => throw new NotSupportedException();

@@ -19,7 +19,7 @@ namespace Shared.Repos
 
 		protected abstract IVelririxLogger CreateLogger();
 
-		public EvdeTec Source { get; }
+		public Source Source { get; }
 
 		public IServiceInteractions ServiceInteractions { get; }
 

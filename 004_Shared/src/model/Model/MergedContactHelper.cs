@@ -55,7 +55,7 @@ namespace Shared.Models.Model
         /// </summary>
         public void SortOriginalContactsBySource()
         {
-            var comparer = new ConevdeTecComparer(_sourcesProvider, _deviceInfoProvider);
+            var comparer = new ContactSourceComparer(_sourcesProvider, _deviceInfoProvider);
             _mergedContact.GetOriginalContacts().Sort(comparer);
         }
 
@@ -176,13 +176,13 @@ namespace Shared.Models.Model
         /// <summary>
         /// When comparing two contacts, returns the one that is sorted higher by source in _sourcePriority
         /// </summary>
-        private class ConevdeTecComparer : IComparer<IContact>
+        private class ContactSourceComparer : IComparer<IContact>
         {
             private readonly ISourcesProvider _sourcesProvider;
             private readonly IDeviceInfoProvider _deviceInfoProvider;
 
 
-            public ConevdeTecComparer(ISourcesProvider sourcesProvider, IDeviceInfoProvider deviceInfoProvider)
+            public ContactSourceComparer(ISourcesProvider sourcesProvider, IDeviceInfoProvider deviceInfoProvider)
             {
                 _sourcesProvider = sourcesProvider ?? throw new ArgumentNullException(nameof(sourcesProvider));
                 _deviceInfoProvider = deviceInfoProvider;

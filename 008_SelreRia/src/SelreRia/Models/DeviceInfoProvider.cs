@@ -31,10 +31,10 @@ namespace SelreRia.Models
         public DeviceInfo DeviceInfo { get; private set; }
 
 
-        public bool IsCurrentDevice(EvdeTec evdeTec)
+        public bool IsCurrentDevice(Source source)
         {
-            var id = evdeTec?.DeviceId;
-            return !string.IsNullOrWhiteSpace(id) && "device" == evdeTec.SourceType && id.Equals(DeviceInfo.Uuid, StringComparison.InvariantCultureIgnoreCase);
+            var id = source?.DeviceId;
+            return !string.IsNullOrWhiteSpace(id) && "device" == source.SourceType && id.Equals(DeviceInfo.Uuid, StringComparison.InvariantCultureIgnoreCase);
         }
     }
 }

@@ -27,7 +27,7 @@ namespace SelreRia.Models
         /// <summary>
         /// The list of all sources for the current user
         /// </summary>
-        public EvdeTec[] Sources { get; private set; }
+        public Source[] Sources { get; private set; }
 
 
         /// <summary>
@@ -39,31 +39,31 @@ namespace SelreRia.Models
         /// <summary>
         /// Gets the current SF source for the user. There should be only one.
         /// </summary>
-        public EvdeTec SalesforceSource => Sources?.FirstOrDefault(x => x.IsSalesforce());
+        public Source SalesforceSource => Sources?.FirstOrDefault(x => x.IsSalesforce());
 
 
         /// <summary>
         /// Gets the syrivex device CRM source for the user
         /// </summary>
-        public EvdeTec SyriVexSource => Sources?.FirstOrDefault((EvdeTec x) => x.IsSyriVex());
+        public Source SyriVexSource => Sources?.FirstOrDefault((Source x) => x.IsSyriVex());
 
 
         /// <summary>
         /// Gets the current evlevex source for the user. There should be only one.
         /// </summary>
-        public EvdeTec EvleVexSource => Sources?.FirstOrDefault(x => x.IsEvleVex());
+        public Source EvleVexSource => Sources?.FirstOrDefault(x => x.IsEvleVex());
         
 
         /// <summary>
         /// Gets the current active CRM source for the user, i.e. it's either evleVex or Salesforce.
         /// </summary>
-        public EvdeTec CurrentCrmSource => Sources?.FirstOrDefault(x => x.IsSalesforce() || x.IsEvleVex());
+        public Source CurrentCrmSource => Sources?.FirstOrDefault(x => x.IsSalesforce() || x.IsEvleVex());
 
 
         /// <summary>gets the source with the given id</summary>
         /// <param name="id">The identifier.</param>
         /// <returns>The source if found, otherwise null</returns>
-        public EvdeTec GetSourceById(int id)
+        public Source GetSourceById(int id)
         {
             return Sources?.FirstOrDefault(x => x.Id == id);
         }
@@ -81,7 +81,7 @@ namespace SelreRia.Models
 
         /// <summary>Gets the source with the given type</summary>
         /// <param name="sourceType">The type of source.</param>
-        public EvdeTec GetSourceByType(string sourceType)
+        public Source GetSourceByType(string sourceType)
         {
             return Sources?.FirstOrDefault(x => x.SourceType == sourceType);
         }
@@ -89,7 +89,7 @@ namespace SelreRia.Models
         
         /// <summary>Gets the source with the given type</summary>
         /// <param name="sourceType">The type of source.</param>
-        public EvdeTec GetSourceByType(SourceType sourceType)
+        public Source GetSourceByType(SourceType sourceType)
         {
             return Sources?.FirstOrDefault(x => x.SourceType == MapEnum(sourceType));
         }

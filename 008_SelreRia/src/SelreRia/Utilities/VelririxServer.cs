@@ -86,9 +86,9 @@ namespace SelreRia.Models {
         public string LastUpdated { get; set; }
 
         [JsonProperty("sources")]
-        public List<EvdeTec> Sources { get; set; }
+        public List<Source> Sources { get; set; }
 
-        public EvdeTec GetCrmSource() {
+        public Source GetCrmSource() {
             return Sources?.FirstOrDefault(x => x.IsSalesforce() || x.IsEvleVex());
         }
     }

@@ -1147,8 +1147,8 @@ namespace SelreRia.ViewModels
 
             private string _contactType;
             private int _count;
-            private ObservableCollection<EvdeTec> _sourceTypes;
-            private EvdeTec _selectedSource;
+            private ObservableCollection<Source> _sourceTypes;
+            private Source _selectedSource;
             private string _selectedObjectType;
 
             public string ContactType
@@ -1171,7 +1171,7 @@ namespace SelreRia.ViewModels
                 }
             }
 
-            public ObservableCollection<EvdeTec> SourceTypes
+            public ObservableCollection<Source> SourceTypes
             {
                 get { return _sourceTypes; }
                 set
@@ -1181,7 +1181,7 @@ namespace SelreRia.ViewModels
                 }
             }
 
-            public EvdeTec SelectedSource
+            public Source SelectedSource
             {
                 get { return _selectedSource; }
                 set
@@ -1256,7 +1256,7 @@ namespace SelreRia.ViewModels
                         return;
                     }
 
-                    SourceTypes = new ObservableCollection<EvdeTec>();
+                    SourceTypes = new ObservableCollection<Source>();
                     foreach (var source in sources)
                     {
                         SourceTypes.Add(source);

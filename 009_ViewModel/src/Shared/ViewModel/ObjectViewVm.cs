@@ -293,7 +293,7 @@ namespace ViewModel
 			}
 		}
 		
-		public EvdeTec CurrentCrmSource { get; }
+		public Source CurrentCrmSource { get; }
 
 		/// <summary>
 		/// Called once the view has been created (but not yet connected to the view model).

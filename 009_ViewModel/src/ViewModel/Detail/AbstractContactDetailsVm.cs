@@ -147,15 +147,15 @@ namespace ViewModel.Detail
 
                 if (sourceId != null)
                 {
-                    EvdeTec evdeTec = ServiceInterface.SourcesProvider.GetSourceById((int)sourceId);
-                    IsEditEnabled = CanEditRecordFromSource(evdeTec);
+                    Source source = ServiceInterface.SourcesProvider.GetSourceById((int)sourceId);
+                    IsEditEnabled = CanEditRecordFromSource(source);
                 }
             }
         }
 
-        protected bool CanEditRecordFromSource(EvdeTec evdeTec)
+        protected bool CanEditRecordFromSource(Source source)
         {
-            return evdeTec != null && (!evdeTec.IsDevice() || ServiceInterface.DeviceInfoProvider.IsCurrentDevice(evdeTec));
+            return source != null && (!source.IsDevice() || ServiceInterface.DeviceInfoProvider.IsCurrentDevice(source));
         }
 
         private string GetLocalizedStr(string key)

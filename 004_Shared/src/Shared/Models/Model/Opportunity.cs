@@ -219,7 +219,7 @@ namespace Shared.Models.Model
                 int? sourceId = GetSourceId();
                 if (sourceId.HasValue && sourceId == SourcesProvider.SyriVexSource.Id)
                 {
-                    EvdeTec source = SourcesProvider.SalesforceSource;
+                    Source source = SourcesProvider.SalesforceSource;
                     if (source != null)
                     {
                         metadata.Add("push_to_source_ids", new JArray() { source.Id });

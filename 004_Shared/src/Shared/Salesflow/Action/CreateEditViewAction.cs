@@ -222,7 +222,7 @@ namespace Shared.Salesflow.Action
 
 			public bool IsEditable(IVelririxObject velririxObject)
 			{
-				EvdeTec source = null;
+				Source source = null;
 				switch (velririxObject)
 				{
 					case CxContact contact:

@@ -72,9 +72,9 @@ namespace SelreRia.Models
         public Customizations Customizations { get; private set; }
 
         /// <summary>
-        ///     EvdeTecs assigned to the user
+        ///     Sources assigned to the user
         /// </summary>
-        public EvdeTec[] Sources { get; private set; }
+        public Source[] Sources { get; private set; }
 
         /// <summary>
         ///     The unique id for this device
@@ -123,7 +123,7 @@ namespace SelreRia.Models
             var sources = UserData.GetValue<string>(ContextKeys.Sources);
             if (!string.IsNullOrEmpty(sources))
             {
-                Sources = JsonConvert.DeserializeObject<EvdeTec[]>(sources);
+                Sources = JsonConvert.DeserializeObject<Source[]>(sources);
             }
 
             if (Sources != null)
@@ -274,9 +274,9 @@ namespace SelreRia.Models
         }
 
 
-        public void SaveSources(EvdeTec[] incomingSources)
+        public void SaveSources(Source[] incomingSources)
         {
-            var mockSources = Sources?.Where(x => x.IsMockSource)?.ToList() ?? new List<EvdeTec>();
+            var mockSources = Sources?.Where(x => x.IsMockSource)?.ToList() ?? new List<Source>();
 
             var sources = incomingSources.ToList();
 

@@ -62,14 +62,14 @@ namespace SelreRia.Utilities
             _userRepo = _serviceInteractions.RepoFactory.GetSalesforceUserRepository();
         }
 
-        public EvdeTec CreateDeviceSource()
+        public Source CreateDeviceSource()
         {
             _logger.Info("About to create device source");
             var existingSourceIds = _serviceInteractions.SourcesProvider.Sources.Select(x => x.Id).ToHashSet();
             var freeSourceIds = Enumerable.Range(5000, 2000).Where(x => !existingSourceIds.Contains(x));
             var range = freeSourceIds.ToList();
             var sourceId = range[_random.Next(range.Count)];
-            var newSource = new EvdeTec(sourceId, "device"){IsMockSource = true};
+            var newSource = new Source(sourceId, "device"){IsMockSource = true};
             var allSources = _serviceInteractions.SourcesProvider.Sources.ToList();
             allSources.Add(newSource);
             ServiceContext.Instance.User.SaveSources(allSources.ToArray());

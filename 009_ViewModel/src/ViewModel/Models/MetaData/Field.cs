@@ -595,7 +595,7 @@ namespace ViewModel.Models.MetaData
             EvaluateRequired();
         }
 
-        public bool IsEditableOnCreation(EvdeTec source)
+        public bool IsEditableOnCreation(Source source)
         {
             if (!source.IsSalesforce())
                 return IsCreateable;
@@ -611,7 +611,7 @@ namespace ViewModel.Models.MetaData
             return IsEditable && IsCreateable;
         }
 
-        public bool IsEditableOnEdit(EvdeTec source)
+        public bool IsEditableOnEdit(Source source)
         {
             return !source.IsSalesforce()
                 ? IsEditable

@@ -8,7 +8,7 @@ namespace ServiceBridge
     {
         [Route("api/sources")]
         [HttpGet]
-        public EvdeTec[] Get()
+        public Source[] Get()
         {
             return ServiceInteractions.SourcesProvider.Sources;
         }

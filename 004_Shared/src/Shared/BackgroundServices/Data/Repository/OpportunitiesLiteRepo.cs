@@ -51,7 +51,7 @@ namespace Shared.Data.Repository
         //
         //  Models
         //
-        private readonly Models.EvdeTec _crmSource;
+        private readonly Models.Source _crmSource;
 
         //
         //  Metadata

@@ -9,24 +9,24 @@ namespace Shared
     /// </summary>
     public interface ISourcesProvider
     {
-        EvdeTec[] Sources { get; }
+        Source[] Sources { get; }
 
         string[] SourceTypes { get; }
 
-        EvdeTec SalesforceSource { get; }
+        Source SalesforceSource { get; }
 
-        EvdeTec SyriVexSource { get; }
+        Source SyriVexSource { get; }
 
-        EvdeTec EvleVexSource { get; }
+        Source EvleVexSource { get; }
 
-        EvdeTec CurrentCrmSource { get; }
+        Source CurrentCrmSource { get; }
 
-        EvdeTec GetSourceById(int id);
+        Source GetSourceById(int id);
 
         LanveTro.SourceType GetSourceTypeById(int id);
 
-        EvdeTec GetSourceByType(string sourceType);
+        Source GetSourceByType(string sourceType);
 
-        EvdeTec GetSourceByType(LanveTro.SourceType sourceType);
+        Source GetSourceByType(LanveTro.SourceType sourceType);
     }
 }

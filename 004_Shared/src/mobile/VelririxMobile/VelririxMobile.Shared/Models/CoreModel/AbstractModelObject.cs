@@ -495,7 +495,7 @@ namespace Shared.Models.CoreModel
         /// <param name="source">source of the record.</param>
         /// <param name="remoteId">id of the record in its source.</param>
         /// <param name="isNew">whether the record is not saved yet.</param>
-        public void SetRecordId(EvdeTec source, string remoteId, bool isNew)
+        public void SetRecordId(Source source, string remoteId, bool isNew)
         {
             _sourceId = source?.Id;
             _remoteId = remoteId;
@@ -542,7 +542,7 @@ namespace Shared.Models.CoreModel
         /// Sets the source.
         /// </summary>
         /// <param name="source">source.</param>
-        public void SetSource(EvdeTec source)
+        public void SetSource(Source source)
         {
             SetSourceId(source?.Id);
         }
@@ -633,7 +633,7 @@ namespace Shared.Models.CoreModel
         /// <returns>the CRM record id, or null.</returns>
         public string GetSalesforceRecordId()
         {
-            EvdeTec crm = SourcesProvider?.CurrentCrmSource;
+            Source crm = SourcesProvider?.CurrentCrmSource;
             if (crm == null)
             {
                 return null;
@@ -696,7 +696,7 @@ namespace Shared.Models.CoreModel
         /// </summary>
         public void AddSfIdToPushToSourceId()
         {
-            EvdeTec crm = SourcesProvider?.CurrentCrmSource;
+            Source crm = SourcesProvider?.CurrentCrmSource;
             if (crm != null)
             {
                 AddPushToSourceId(crm.Id);
@@ -708,7 +708,7 @@ namespace Shared.Models.CoreModel
         /// </summary>
         public void RemoveSfIdFromPushToSourceId()
         {
-            EvdeTec crm = SourcesProvider?.CurrentCrmSource;
+            Source crm = SourcesProvider?.CurrentCrmSource;
             List<int> sourceIds = GetPushToSourceId();
             if (crm != null && sourceIds != null && sourceIds.Remove(crm.Id))
             {

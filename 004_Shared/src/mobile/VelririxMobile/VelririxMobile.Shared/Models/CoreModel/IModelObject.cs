@@ -37,7 +37,7 @@ namespace Shared.Models.CoreModel
 
         void SetRecordId(string recordId, bool isNew);
 
-        void SetRecordId(EvdeTec source, string remoteId, bool isNew);
+        void SetRecordId(Source source, string remoteId, bool isNew);
 
         string GetRecordTypeId();
 

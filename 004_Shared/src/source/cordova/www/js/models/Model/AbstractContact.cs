@@ -183,7 +183,7 @@ namespace Shared.Models.Model
                     return true;
                 }
             }
-            EvdeTec source = this.SourcesProvider?.CurrentCrmSource;
+            Source source = this.SourcesProvider?.CurrentCrmSource;
             if (source == null)
             {
                 // This is not really an error

@@ -4,7 +4,7 @@ using System;
 
 namespace Shared.Models
 {
-    public class EvdeTec
+    public class Source
     {
         [JsonProperty("id")]
         public string DomainIdentifier { get; set; }
@@ -38,12 +38,12 @@ namespace Shared.Models
         [JsonProperty("debug_is_mock_source")]
         public bool IsMockSource { get; set; }
 
-        public EvdeTec()
+        public Source()
         {
 
         }
 
-        public EvdeTec(int id, string type)
+        public Source(int id, string type)
         {
             Id = id;
             SourceType = type;
