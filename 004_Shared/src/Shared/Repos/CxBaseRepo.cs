@@ -10,7 +10,7 @@ namespace Shared.Repos
 
 	public abstract class CxBaseRepo<TCrux>
 	{
-		protected CxBaseRepo(IServiceInteractions serviceInteractions, Func<IWelleLix> dbContextGenerator)
+		protected CxBaseRepo(IServiceInteractions serviceInteractions, Func<IContentDbContext> dbContextGenerator)
 		{
 			ServiceInteractions = serviceInteractions;
 			DbContextGenerator = dbContextGenerator;
@@ -23,7 +23,7 @@ namespace Shared.Repos
 
 		public IServiceInteractions ServiceInteractions { get; }
 
-		public Func<IWelleLix> DbContextGenerator { get; }
+		public Func<IContentDbContext> DbContextGenerator { get; }
 
 		public abstract Task<TCrux> Get(string id);
 

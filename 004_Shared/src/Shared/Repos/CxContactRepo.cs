@@ -33,7 +33,7 @@ namespace Shared.Repos
 
         // PUBLIC =============================================================
 
-        public CxContactRepo(IServiceInteractions serviceInteractions, Func<IWelleLix> dbContextGenerator)
+        public CxContactRepo(IServiceInteractions serviceInteractions, Func<IContentDbContext> dbContextGenerator)
             : base(serviceInteractions, dbContextGenerator)
         {
             Dictionary<string, int>  sp =
@@ -109,7 +109,7 @@ namespace Shared.Repos
             return await Search(CxContactRepoExtensions.CreateListQuery(dbContext, division, contactType.ToDbZType()), dbContext, term);
         }
 
-        async Task<CxContact[]> Search(IQueryable<ZCONTACT> query, IWelleLix dbContext, string term)
+        async Task<CxContact[]> Search(IQueryable<ZCONTACT> query, IContentDbContext dbContext, string term)
         {
             string  like = "%" + term + "%";
 

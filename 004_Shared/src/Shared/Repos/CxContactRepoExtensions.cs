@@ -8,7 +8,7 @@ namespace Shared.Repos
 
 	public static class CxContactRepoExtensions
 	{
-		public static IQueryable<ZCONTACT> CreateListQuery(this IWelleLix dbContext, string division, string type)
+		public static IQueryable<ZCONTACT> CreateListQuery(this IContentDbContext dbContext, string division, string type)
 		{
 			var query = dbContext.ZCONTACT
 				.AsNoTracking()

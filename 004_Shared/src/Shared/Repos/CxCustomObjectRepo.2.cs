@@ -31,13 +31,13 @@ namespace Shared.Repos
             return ServiceInteractions.LogFactory.Create<CxCustomObjectRepo>(this);
         }
 
-        public CxCustomObjectRepo(IServiceInteractions serviceInteractions, Func<IWelleLix> dbContextGenerator) : base(serviceInteractions, dbContextGenerator)
+        public CxCustomObjectRepo(IServiceInteractions serviceInteractions, Func<IContentDbContext> dbContextGenerator) : base(serviceInteractions, dbContextGenerator)
         {
         }
 
         public override async Task<CxCustomObject> Get(string id)
         {
-            using (IWelleLix dbContext = DbContextGenerator())
+            using (IContentDbContext dbContext = DbContextGenerator())
             {
                 ZCUSTOMOBJECT zcustomObject = dbContext.ZCUSTOMOBJECT.FirstOrDefault(x=>x.ZIDENTIFIER == id);
                 if (zcustomObject == null)
@@ -61,7 +61,7 @@ namespace Shared.Repos
             try
             {
                 cfg = GetConfig(type);
-                using (IWelleLix dbContext = DbContextGenerator())
+                using (IContentDbContext dbContext = DbContextGenerator())
                 {
                     CxQueryBuilder builder = new CxQueryBuilder(ServiceInteractions);
                     string sql = builder.ForObject(type).Generate(node);
@@ -89,7 +89,7 @@ namespace Shared.Repos
                 throw new InvalidOperationException("Custom objects need to be listed based on object type");
             }
             CustomObjectConfig config = this.GetConfig(type);
-            using (IWelleLix dbContext = DbContextGenerator())
+            using (IContentDbContext dbContext = DbContextGenerator())
             {
                 IQueryable<ZCUSTOMOBJECT> candiList = dbContext.CreateCustomObjectListQuery(type, division);
                 var result = (await candiList.OrderResults(IsAlphabetical(config), config?.List.Sorting.IsAscending ?? true).ToArrayAsync())
@@ -137,7 +137,7 @@ namespace Shared.Repos
             string like = "%" + term + "%";
             CustomObjectConfig config = this.GetConfig(type);
 
-            using (IWelleLix dbContext = DbContextGenerator())
+            using (IContentDbContext dbContext = DbContextGenerator())
             {
                 IQueryable<ZCUSTOMOBJECT> q = dbContext.CreateCustomObjectListQuery(type, division);
                 q = q
@@ -168,7 +168,7 @@ namespace Shared.Repos
                 throw new InvalidOperationException("Cannot get related items for null params");
             }
             CustomObjectConfig config = this.GetConfig(targetModel);
-            using (IWelleLix dbContext = DbContextGenerator())
+            using (IContentDbContext dbContext = DbContextGenerator())
             {
                 var ids = await dbContext.ZCUSTOMOBJECTRELATIONSHIP.AsNoTracking()
                     .Where(x => x.ZIDENTIFIER == id)
@@ -216,7 +216,7 @@ namespace Shared.Repos
 
         public async Task<JObject[]> GetSyncPendingItems()
         {
-            using (IWelleLix dbContext = DbContextGenerator())
+            using (IContentDbContext dbContext = DbContextGenerator())
             {
                 var items = dbContext.ZCUSTOMOBJECT.AsNoTracking()
                         .Where(x => x.ZNEEDSYNC == 1)
@@ -237,7 +237,7 @@ namespace Shared.Repos
 
         public async Task UnMarkPending(string[] ids)
         {
-            using (IWelleLix dbContext = DbContextGenerator())
+            using (IContentDbContext dbContext = DbContextGenerator())
             {
                 var zcustomobjects = dbContext.ZCUSTOMOBJECT.Where(x => x.ZNEEDSYNC == 1).ToArray();
                 foreach (var zcustomobject in zcustomobjects)
@@ -254,7 +254,7 @@ namespace Shared.Repos
         public async Task<bool> MergeSyncItems(JObject[] jsonObjects)
         {
             var modifications = new List<DataModifiedEvent.ModifiedItem>();
-            using (IWelleLix dbContext = DbContextGenerator())
+            using (IContentDbContext dbContext = DbContextGenerator())
             {
                 HashSet<string> pending = dbContext.ZCUSTOMOBJECT.AsNoTracking()
                     .Where(x => x.ZNEEDSYNC == 1)

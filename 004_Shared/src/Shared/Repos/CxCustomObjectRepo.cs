@@ -10,7 +10,7 @@ namespace Shared.Repos
 {
     public static class CxCustomObjectRepoExtensions
     {
-        public static IQueryable<ZCUSTOMOBJECT> CreateCustomObjectListQuery(this IWelleLix dbContext, string type, string division)
+        public static IQueryable<ZCUSTOMOBJECT> CreateCustomObjectListQuery(this IContentDbContext dbContext, string type, string division)
         {
             var query = dbContext.ZCUSTOMOBJECT.AsNoTracking()
                 .Where(x => x.ZISINLIST == 1)

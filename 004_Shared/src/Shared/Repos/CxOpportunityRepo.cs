@@ -27,7 +27,7 @@ namespace Shared.Repos
 
 
         /// <inheritdoc />
-        public CxOpportunityRepo(IServiceInteractions serviceInteractions, Func<IWelleLix> dbContextGenerator) : base(serviceInteractions, dbContextGenerator) { }
+        public CxOpportunityRepo(IServiceInteractions serviceInteractions, Func<IContentDbContext> dbContextGenerator) : base(serviceInteractions, dbContextGenerator) { }
 
         /// <inheritdoc />
         public override async Task<CxOpportunity> Get(string id)

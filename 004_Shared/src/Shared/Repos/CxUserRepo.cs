@@ -15,7 +15,7 @@ namespace Shared.Repos
 {
     public class CxUserRepo : CxBaseRepo<CxUser>
     {
-        private IQueryable<ZSALESFORCEUSER> GetListQuery(IWelleLix dbContext, string division)
+        private IQueryable<ZSALESFORCEUSER> GetListQuery(IContentDbContext dbContext, string division)
         {
             return dbContext.ZSALESFORCEUSER
                 .AsNoTracking()
@@ -24,7 +24,7 @@ namespace Shared.Repos
                 .Where(x => x.ZDIVISION == null || x.ZDIVISION == division);
         }
 
-        public CxUserRepo(IServiceInteractions serviceInteractions, Func<IWelleLix> dbContextGenerator) : base(serviceInteractions, dbContextGenerator)
+        public CxUserRepo(IServiceInteractions serviceInteractions, Func<IContentDbContext> dbContextGenerator) : base(serviceInteractions, dbContextGenerator)
         {
         }
 

@@ -19,7 +19,7 @@ namespace Shared
         private static AmoRuntime _oldInstance;
         private readonly MemoryCache _cache;
         private readonly IServiceInteractions _serviceInteractions;
-        private readonly Func<IWelleLix> _dbContextGenerator;
+        private readonly Func<IContentDbContext> _dbContextGenerator;
         private readonly IDisposable _dataObserver;
 
         public CxCustomObjectRepo CustomObjectRepo { get; set; }
@@ -52,7 +52,7 @@ namespace Shared
             CurrentOrganization = await UserRepo.GetCurrentOrg();
         }
 
-        public AmoRuntime(IServiceInteractions serviceInteractions, Func<IWelleLix> dbContextGenerator)
+        public AmoRuntime(IServiceInteractions serviceInteractions, Func<IContentDbContext> dbContextGenerator)
         {
             lock (_locker)
             {

@@ -10,7 +10,7 @@ namespace Shared.Repos
 {
     public static class CxOpportunityRepoExtensions
     {
-        public static IQueryable<ZOPPORTUNITY> CreateListQuery(this IWelleLix dbContext, string division = null)
+        public static IQueryable<ZOPPORTUNITY> CreateListQuery(this IContentDbContext dbContext, string division = null)
         {
             IQueryable<ZOPPORTUNITY> query = dbContext.ZOPPORTUNITY
                 .AsNoTracking()

@@ -12,7 +12,7 @@ namespace Shared.Data.Repository.Client {
     {
         private readonly SalesforceUserWebClient _webClient;
 
-        public ClientSalesforceUserRepository(Func<IWelleLix> dbContextGenerator,
+        public ClientSalesforceUserRepository(Func<IContentDbContext> dbContextGenerator,
                                               IMetadataProvider metadataProvider,
                                               ISourcesProvider  sourcesProvider,
                                               IVelririxLogFactory   logFactory,

@@ -26,7 +26,7 @@ namespace Shared.Data.Repository.Service
         internal ImmutableList<ZOPPORTUNITYROLE>        OpptyRoles;
         internal ImmutableList<ZSALESFORCEUSERFIELD>    SalesforceUserFields;
 
-        private Func<IWelleLix>    DbContextGenerator { get; }
+        private Func<IContentDbContext>    DbContextGenerator { get; }
         private IMetadataProvider       MetadataProvider   { get; }
         private ISourcesProvider        SourcesProvider    { get; }
         private IVelririxLogFactory         LogFactory         { get; }
@@ -38,7 +38,7 @@ namespace Shared.Data.Repository.Service
         /// <summary>
         /// Constructor: Used ONLY by Service-based Data sets.
         /// </summary>
-        internal ChildTableDataSet(Func<IWelleLix>             dbContextGenerator,
+        internal ChildTableDataSet(Func<IContentDbContext>             dbContextGenerator,
                                    IMetadataProvider                metadataProvider,
                                    ISourcesProvider                 sourcesProvider,
                                    IVelririxLogFactory                  logFactory,

@@ -15,7 +15,7 @@ namespace Shared.Data.Repository.Client
     {
         private readonly ContactWebClient _webClient;
 
-        public ClientContactRepository(Func<IWelleLix> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null) :
+        public ClientContactRepository(Func<IContentDbContext> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null) :
             base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
         {
             Logger.Info("N-Tier Contact (Client-Side) Repo Created");

@@ -13,7 +13,7 @@ namespace Shared.Data.Repository.Client
     {
         private readonly CustomObjectWebClient _webClient;
 
-        public ClientCustomObjectRepository(Func<IWelleLix> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null) 
+        public ClientCustomObjectRepository(Func<IContentDbContext> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null) 
             : base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
         {
             Logger.Info("N-Tier Custom Object Repo Proxy Created");

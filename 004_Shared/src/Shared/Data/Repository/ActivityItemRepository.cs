@@ -16,7 +16,7 @@ namespace Shared.Data.Repository
         /// </summary>
         protected volatile bool isStop = false;
 
-        protected Func<NorvoRo.IWelleLix> DbContextGenerator { get; }
+        protected Func<NorvoRo.IContentDbContext> DbContextGenerator { get; }
         protected IMetadataProvider MetadataProvider { get; }
         protected ISourcesProvider SourcesProvider { get; }
         protected IVelririxLogFactory LogFactory { get; }
@@ -24,7 +24,7 @@ namespace Shared.Data.Repository
         protected IClientServiceProvider ServiceProvider { get; }
 
         protected ActivityItemRepository(
-            Func<NorvoRo.IWelleLix> dbContextGenerator,
+            Func<NorvoRo.IContentDbContext> dbContextGenerator,
             IMetadataProvider metadataProvider,
             ISourcesProvider sourcesProvider,
             IVelririxLogFactory logFactory,

@@ -15,14 +15,14 @@ namespace Shared.Data.Repository
         private static ImmutableList<string> TABLE_FIELDS;
         private static ImmutableDictionary<string, string> SEARCH_FIELDS;
 
-        private readonly Func<IWelleLix> _dbContextGenerator;
+        private readonly Func<IContentDbContext> _dbContextGenerator;
         private readonly IMetadataProvider _metadataProvider;
         private readonly ISourcesProvider _sourcesProvider;
         private readonly IVelririxLogFactory _logFactory;
         private readonly IVelririxLogger _logger;
         private readonly IClientServiceProvider _clientServiceProvider;
 
-        public ContactRelationshipRepository(Func<IWelleLix> dbContextGenerator, IMetadataProvider metadataProvider,
+        public ContactRelationshipRepository(Func<IContentDbContext> dbContextGenerator, IMetadataProvider metadataProvider,
             ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null)
         {
             _dbContextGenerator = dbContextGenerator;
@@ -76,7 +76,7 @@ namespace Shared.Data.Repository
 
             return await Task.Run(async () =>
             {
-                using (IWelleLix dbContext = _dbContextGenerator())
+                using (IContentDbContext dbContext = _dbContextGenerator())
                 using (await dbContext.Lock(CONTACT_RELATIONSHIP_DB_LOCK_NAME))
                 {
                     List<ContactRelationship> items =
@@ -94,7 +94,7 @@ namespace Shared.Data.Repository
 
             return await Task.Run(() =>
             {
-                using (IWelleLix dbContext = _dbContextGenerator())
+                using (IContentDbContext dbContext = _dbContextGenerator())
                 {
                     List<ContactRelationship> items =
                         dbContext.ZCONTACTRELATIONSHIP.ToList()
@@ -114,7 +114,7 @@ namespace Shared.Data.Repository
 
             return await Task.Run(() =>
             {
-                using (IWelleLix dbContext = _dbContextGenerator())
+                using (IContentDbContext dbContext = _dbContextGenerator())
                 {
                     List<ContactRelationship> items =
                         dbContext.ZCONTACTRELATIONSHIP.ToList()
@@ -134,7 +134,7 @@ namespace Shared.Data.Repository
 
             return await Task.Run(() =>
             {
-                using (IWelleLix dbContext = _dbContextGenerator())
+                using (IContentDbContext dbContext = _dbContextGenerator())
                 {
                     List<ContactRelationship> items =
                         dbContext.ZCONTACTRELATIONSHIP.ToList()

@@ -36,7 +36,7 @@ namespace Shared.Data.Repository
             this.Logger.Info("Stop all db tasks", "StopAllTasks");
         }
 
-        protected Func<IWelleLix> DbContextGenerator { get; }
+        protected Func<IContentDbContext> DbContextGenerator { get; }
         protected IMetadataProvider MetadataProvider { get; }
         protected ISourcesProvider SourcesProvider { get; }
         protected IVelririxLogFactory LogFactory { get; }
@@ -64,7 +64,7 @@ namespace Shared.Data.Repository
 
 
         protected OrganizationRepository(
-            Func<IWelleLix> dbContextGenerator,
+            Func<IContentDbContext> dbContextGenerator,
             IMetadataProvider metadataProvider,
             ISourcesProvider sourcesProvider,
             IVelririxLogFactory logFactory,

@@ -26,7 +26,7 @@ namespace Shared.Data.Repository
         /// </summary>
         protected volatile bool isStop = false;
 
-        protected Func<IWelleLix> DbContextGenerator { get; }
+        protected Func<IContentDbContext> DbContextGenerator { get; }
         protected IMetadataProvider MetadataProvider { get; }
         protected ISourcesProvider SourcesProvider { get; }
         protected IVelririxLogFactory LogFactory { get; }
@@ -54,7 +54,7 @@ namespace Shared.Data.Repository
 
 
         protected UserRoleRepository(
-            Func<IWelleLix> dbContextGenerator,
+            Func<IContentDbContext> dbContextGenerator,
             IMetadataProvider metadataProvider,
             ISourcesProvider sourcesProvider,
             IVelririxLogFactory logFactory,

@@ -25,7 +25,7 @@ namespace Shared.Models.Concrete
             "is_favorite", "is_hidden",
         }.ToImmutableHashSet();
 
-        public CxContact(Func<IWelleLix> contextGenerator) : base(contextGenerator)
+        public CxContact(Func<IContentDbContext> contextGenerator) : base(contextGenerator)
         {
             // main
             Components.Add<MainComponent>(new Lazy<ICruxComponent>(() => new MainComponent(MainKeys)));
@@ -529,7 +529,7 @@ namespace Shared.Models.Concrete
             return json;
         }
 
-        protected string CreateMergedParent(IWelleLix dbContext)
+        protected string CreateMergedParent(IContentDbContext dbContext)
         {
             if (!string.IsNullOrEmpty(MergedParent))
             {

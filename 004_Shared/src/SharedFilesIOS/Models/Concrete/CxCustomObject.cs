@@ -16,7 +16,7 @@ namespace Shared.Models.Concrete
 			nameof(Id), "Division__s", "SortKey", "SectionName", "RecordTypeId"
 		};
 		
-		public CxCustomObject(Func<IWelleLix> contextGenerator): base(contextGenerator)
+		public CxCustomObject(Func<IContentDbContext> contextGenerator): base(contextGenerator)
 		{
 			Components.Add<CustomComponent>(new Lazy<ICruxComponent>(() => new CustomComponent(MainKeys)));
 			Components.Add<RelationsComponent>(new Lazy<ICruxComponent>(() => new RelationsComponent(LoadRelations)));

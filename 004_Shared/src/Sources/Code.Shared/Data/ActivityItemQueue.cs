@@ -46,7 +46,7 @@ namespace Shared.Data
         /// <summary>
         /// Returns a new context for retrieving database objects
         /// </summary>
-        public Func<IWelleLix> DbContextGenerator { get; set; }
+        public Func<IContentDbContext> DbContextGenerator { get; set; }
 
         /// <summary>
         /// Sole constructor
@@ -508,13 +508,13 @@ namespace Shared.Data
 
         public void InsertNewItem(VelririxActivityItem item, IDictionary<string, DataModifiedEvent.ModifiedItem> modifications)
         {
-            using (IWelleLix welleLix = DbContextGenerator.Invoke())
+            using (IContentDbContext contentDbContext = DbContextGenerator.Invoke())
             {
 
                 //insert the provided item into the database
                 ZFROZENACTIVITYITEM frozenActivityItem = VelririxActivityItemConverter.ConvertItemToDb(item);
-                welleLix.ZFROZENACTIVITYITEM.Add(frozenActivityItem);
-                welleLix.SaveChanges();
+                contentDbContext.ZFROZENACTIVITYITEM.Add(frozenActivityItem);
+                contentDbContext.SaveChanges();
                 string infoIdentifier = item.GetIdentifier();
 
                 if (!modifications.ContainsKey(infoIdentifier))
@@ -532,12 +532,12 @@ namespace Shared.Data
         /// <param name="modifications">Dictionary collection of all modifications to be applied</param>
         public void UpdateItem(VelririxActivityItem item, IDictionary<string, DataModifiedEvent.ModifiedItem> modifications)
         {
-            using (IWelleLix welleLix = DbContextGenerator.Invoke())
+            using (IContentDbContext contentDbContext = DbContextGenerator.Invoke())
             {
                 string id = item.GetIdentifier();
-                ZFROZENACTIVITYITEM itemFound = welleLix.ZFROZENACTIVITYITEM.Single(i => i.ZIDENTIFIER == id);
+                ZFROZENACTIVITYITEM itemFound = contentDbContext.ZFROZENACTIVITYITEM.Single(i => i.ZIDENTIFIER == id);
                 VelririxActivityItemConverter.UpdateItemToLoadedFrozenActivityItem(itemFound, item);
-                welleLix.SaveChanges();
+                contentDbContext.SaveChanges();
 
                 if (!modifications.ContainsKey(id))
                 {
@@ -548,11 +548,11 @@ namespace Shared.Data
 
         private void DeleteRelationshipRecordsByIdentifier(string identifier)
         {
-            using (IWelleLix welleLix = DbContextGenerator.Invoke())
+            using (IContentDbContext contentDbContext = DbContextGenerator.Invoke())
             {
-                List<ZACTIVITYITEMRELATIONSHIP> foundRelationships = welleLix.ZACTIVITYITEMRELATIONSHIP.Where(relationship => relationship.ZIDENTIFIER == identifier).ToList();
-                welleLix.ZACTIVITYITEMRELATIONSHIP.RemoveRange(foundRelationships);
-                welleLix.SaveChanges();
+                List<ZACTIVITYITEMRELATIONSHIP> foundRelationships = contentDbContext.ZACTIVITYITEMRELATIONSHIP.Where(relationship => relationship.ZIDENTIFIER == identifier).ToList();
+                contentDbContext.ZACTIVITYITEMRELATIONSHIP.RemoveRange(foundRelationships);
+                contentDbContext.SaveChanges();
             }
         }
 
@@ -572,10 +572,10 @@ namespace Shared.Data
                 newRelationships.Add(newRelationship);
             }
 
-            using (IWelleLix welleLix = DbContextGenerator.Invoke())
+            using (IContentDbContext contentDbContext = DbContextGenerator.Invoke())
             {
-                welleLix.ZACTIVITYITEMRELATIONSHIP.AddRange(newRelationships);
-                welleLix.SaveChanges();
+                contentDbContext.ZACTIVITYITEMRELATIONSHIP.AddRange(newRelationships);
+                contentDbContext.SaveChanges();
             }
         }
 
@@ -586,7 +586,7 @@ namespace Shared.Data
                 _logger = ServiceInteractions?.LogFactory.Create(this);
             }
 
-            using (IWelleLix welleLix = DbContextGenerator.Invoke())
+            using (IContentDbContext contentDbContext = DbContextGenerator.Invoke())
             {
                 //first, set any master event's metadata for all activity items
                 foreach (VelririxActivityItem activityItem in changeSet.ActivityItemList)
@@ -632,7 +632,7 @@ namespace Shared.Data
 
                 //get the stored master events for the incoming original events in the set,
                 //update them and add them to the set
-                var masterItemDict = welleLix.ZFROZENACTIVITYITEM
+                var masterItemDict = contentDbContext.ZFROZENACTIVITYITEM
                     .ToList()
                     .Where(item => originalEventDict.Keys.Contains(item.ZIDENTIFIER))
                     .Select(frozenItem => VelririxActivityItemConverter.ConvertDbToItem(frozenItem, SourceProvider, MetadataProvider, ServiceInteractions))
@@ -659,7 +659,7 @@ namespace Shared.Data
                 }
 
                 //now query all activity items in the db that are contained in the change set identifiers
-                Dictionary<string, VelririxActivityItem> activityItemMergeDict = welleLix.ZFROZENACTIVITYITEM
+                Dictionary<string, VelririxActivityItem> activityItemMergeDict = contentDbContext.ZFROZENACTIVITYITEM
                     .ToList()
                     .Where(item => identifiers.Contains(item.ZIDENTIFIER))
                     .Select(frozenItem => VelririxActivityItemConverter.ConvertDbToItem(frozenItem, SourceProvider, MetadataProvider, ServiceInteractions))

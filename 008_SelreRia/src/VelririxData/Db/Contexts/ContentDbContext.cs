@@ -5,7 +5,7 @@ using NorvoRo;
 
 namespace SelreRia.Db.Contexts
 {
-    public class ContentDbContext : BaseDbContext, IWelleLix
+    public class ContentDbContext : BaseDbContext, IContentDbContext
     {
          public ContentDbContext()
             : base(Path.Combine(ServiceContext.Instance.User.DataFolder, "content", "db.sqlite"))

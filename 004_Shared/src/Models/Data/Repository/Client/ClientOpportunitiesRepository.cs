@@ -14,7 +14,7 @@ namespace Shared.Data.Repository.Client
     {
         private readonly OpportunityWebClient _webClient;
 
-        public ClientOpportunitiesRepository(Func<IWelleLix> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null) : base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
+        public ClientOpportunitiesRepository(Func<IContentDbContext> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null) : base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
         {
             Logger.Info("N-Tier Opportunities (Client-Side) Repo Created");
             _webClient = new OpportunityWebClient(logFactory);

@@ -43,7 +43,7 @@ namespace Shared.Data.Repository
         //  To service lookups
         //
         private readonly IServiceInteractions _serviceInteractions;
-        private readonly System.Func<IWelleLix> _dbContextGenerator;
+        private readonly System.Func<IContentDbContext> _dbContextGenerator;
         private readonly IMetadataProvider _metadataProvider;
         private readonly ISourcesProvider _sourcesProvider;
         private readonly IVelririxLogger _logger;
@@ -65,7 +65,7 @@ namespace Shared.Data.Repository
 
         public OpportunitiesLiteRepo(
             IServiceInteractions serviceInteractions, 
-            System.Func<IWelleLix> dbContextGenerator, 
+            System.Func<IContentDbContext> dbContextGenerator, 
             IMetadataProvider metadataProvider, 
             ISourcesProvider sourcesProvider, 
             IVelririxLogFactory logFactory
@@ -1110,7 +1110,7 @@ namespace Shared.Data.Repository
             return JToken.Parse(raw).ToObject<T>();
         }
 
-        private void LoadFields(IWelleLix dbContext, OpportunityLite oppty)
+        private void LoadFields(IContentDbContext dbContext, OpportunityLite oppty)
         {
             //
             //  Read in all of the fields for this opportunity
@@ -1228,7 +1228,7 @@ namespace Shared.Data.Repository
             oppty.SourceType = _sourcesProvider.GetSourceById(oppty.Source).SourceType;
         }
 
-        private void LoadContactRoles(IWelleLix dbContext, OpportunityLite oppty)
+        private void LoadContactRoles(IContentDbContext dbContext, OpportunityLite oppty)
         {
             //
             //  Load up all of the roles
@@ -1255,7 +1255,7 @@ namespace Shared.Data.Repository
             }).ToArray();
         }
 
-        private async Task PreLoadReferences(IWelleLix dbContext, OpportunityLite oppty)
+        private async Task PreLoadReferences(IContentDbContext dbContext, OpportunityLite oppty)
         {
             var relationships = dbContext.ZOPPORTUNITYRELATIONSHIP
                 .Where(x => x.ZOPPORTUNITY == oppty.Id)
@@ -1346,7 +1346,7 @@ namespace Shared.Data.Repository
             oppty.AppData["References"] = resolved;
         }
 
-        private void RemoveFieldsAndRelationships(IWelleLix dbContext, OpportunityLite oppty)
+        private void RemoveFieldsAndRelationships(IContentDbContext dbContext, OpportunityLite oppty)
         {
             var fields = dbContext.ZOPPORTUNITYFIELD
                     .Where(x => x.ZOPPORTUNITY == oppty.Id)
@@ -1380,7 +1380,7 @@ namespace Shared.Data.Repository
             }
         }
 
-        private void SaveFieldsAndRelationships(IWelleLix dbContext, OpportunityLite oppty)
+        private void SaveFieldsAndRelationships(IContentDbContext dbContext, OpportunityLite oppty)
         {
             //
             //  Save the fields

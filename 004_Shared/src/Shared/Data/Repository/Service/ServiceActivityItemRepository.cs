@@ -15,7 +15,7 @@ namespace Shared.Data.Repository.Service
     public class ServiceActivityItemRepository : ActivityItemRepository
     {
         public ServiceActivityItemRepository(
-            Func<IWelleLix> dbContextGenerator,
+            Func<IContentDbContext> dbContextGenerator,
             IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider,
             IVelririxLogFactory logFactory, IClientServiceProvider csp)
              : base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
@@ -27,7 +27,7 @@ namespace Shared.Data.Repository.Service
         {
             return await Task.Run(async () =>
             {
-                using (IWelleLix dbContext = DbContextGenerator())
+                using (IContentDbContext dbContext = DbContextGenerator())
                 {
                     using (await dbContext.Lock(DbLockName))
                     {
@@ -229,7 +229,7 @@ namespace Shared.Data.Repository.Service
         {
             return await Task.Run(async () =>
             {
-                using (IWelleLix dbContext = DbContextGenerator())
+                using (IContentDbContext dbContext = DbContextGenerator())
                 {
                     if (dbContext == null)
                     {
@@ -263,7 +263,7 @@ namespace Shared.Data.Repository.Service
         {
             await Task.Run(async () =>
             {
-                using (IWelleLix dbContext = DbContextGenerator())
+                using (IContentDbContext dbContext = DbContextGenerator())
                 {
                     if (dbContext == null)
                     {
@@ -300,7 +300,7 @@ namespace Shared.Data.Repository.Service
         {
             return await Task.Run(async () =>
             {
-                using (IWelleLix dbContext = DbContextGenerator())
+                using (IContentDbContext dbContext = DbContextGenerator())
                 {
                     if (dbContext == null)
                     {

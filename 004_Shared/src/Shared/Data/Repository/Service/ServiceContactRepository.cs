@@ -33,7 +33,7 @@ namespace Shared.Data.Repository.Service
         /// <summary>
         /// Creates the repository over the content database that <paramref name="dbContextGenerator"/> opens.
         /// </summary>
-        public ServiceContactRepository(Func<IWelleLix> dbContextGenerator,
+        public ServiceContactRepository(Func<IContentDbContext> dbContextGenerator,
                                         IMetadataProvider metadataProvider,
                                         ISourcesProvider sourcesProvider,
                                         IVelririxLogFactory logFactory,
@@ -876,7 +876,7 @@ namespace Shared.Data.Repository.Service
         /// <summary>
         /// The contacts that are neither hidden nor tombstoned.
         /// </summary>
-        private static IQueryable<ZCONTACT> VisibleContacts(IWelleLix dbContext)
+        private static IQueryable<ZCONTACT> VisibleContacts(IContentDbContext dbContext)
         {
             return dbContext.ZCONTACT.AsNoTracking()
                 .Where(x => (x.ZISTOMBSTONED == null || x.ZISTOMBSTONED == 0) && (x.ZISHIDDEN == null || x.ZISHIDDEN == 0));
@@ -887,7 +887,7 @@ namespace Shared.Data.Repository.Service
         /// <paramref name="findHidden"/>), ordered by
         /// <paramref name="sortClause"/> or the sort key, narrowed by the SQL <paramref name="whereClause"/>.
         /// </summary>
-        private static IQueryable<ZCONTACT> ListQuery(IWelleLix dbContext, string whereClause, IList<string> bindVars, bool findHidden, string sortClause)
+        private static IQueryable<ZCONTACT> ListQuery(IContentDbContext dbContext, string whereClause, IList<string> bindVars, bool findHidden, string sortClause)
         {
             IQueryable<ZCONTACT> query;
             if (string.IsNullOrWhiteSpace(whereClause) && string.IsNullOrWhiteSpace(sortClause))
@@ -912,7 +912,7 @@ namespace Shared.Data.Repository.Service
         /// The visible contacts related to an account: its persons and the contacts whose account relationship names it,
         /// each original replaced by its merged contact.
         /// </summary>
-        private static IQueryable<ZCONTACT> AccountRelatedQuery(IWelleLix dbContext, string accountId)
+        private static IQueryable<ZCONTACT> AccountRelatedQuery(IContentDbContext dbContext, string accountId)
         {
             var accountKey = LanveTro.FIELD_ACCOUNTID;
             var related = dbContext.ZCONTACTRELATIONSHIP.AsNoTracking()
@@ -978,7 +978,7 @@ namespace Shared.Data.Repository.Service
         /// <summary>
         /// Runs a query on a new context off the calling thread; logs and returns <paramref name="fallback"/> on failure.
         /// </summary>
-        private async Task<TResult> Read<TResult>(Func<IWelleLix, TResult> query, TResult fallback)
+        private async Task<TResult> Read<TResult>(Func<IContentDbContext, TResult> query, TResult fallback)
         {
             return await Task.Run(() =>
             {
@@ -1006,7 +1006,7 @@ namespace Shared.Data.Repository.Service
         /// Runs a change under the contacts lock and saves it when <paramref name="change"/> returns true;
         /// the child-table cache is dropped after a save unless <paramref name="invalidateCache"/> is false.
         /// </summary>
-        private async Task<bool> Write(Func<IWelleLix, bool> change, bool invalidateCache = true)
+        private async Task<bool> Write(Func<IContentDbContext, bool> change, bool invalidateCache = true)
         {
             var saved = await Task.Run(async () =>
             {
@@ -1054,7 +1054,7 @@ namespace Shared.Data.Repository.Service
         /// <summary>
         /// Loads the contacts of a query (at most <paramref name="limit"/>) with their child rows.
         /// </summary>
-        private async Task<List<AbstractContact>> Load(Func<IWelleLix, IQueryable<ZCONTACT>> query, int limit = int.MaxValue, bool withAddresses = true, bool withFields = true)
+        private async Task<List<AbstractContact>> Load(Func<IContentDbContext, IQueryable<ZCONTACT>> query, int limit = int.MaxValue, bool withAddresses = true, bool withFields = true)
         {
             var rows = await Read(dbContext => query(dbContext).Take(limit).ToList(), new List<ZCONTACT>());
             var contacts = ToContacts(rows);
@@ -1078,7 +1078,7 @@ namespace Shared.Data.Repository.Service
         /// <summary>
         /// Loads the list items of a query; a merged contact gets the list items of its originals.
         /// </summary>
-        private async Task<List<IContactLite>> LoadLite(Func<IWelleLix, IQueryable<ZCONTACT>> query, int limit = int.MaxValue)
+        private async Task<List<IContactLite>> LoadLite(Func<IContentDbContext, IQueryable<ZCONTACT>> query, int limit = int.MaxValue)
         {
             return await Read(dbContext =>
             {
@@ -1220,7 +1220,7 @@ namespace Shared.Data.Repository.Service
             });
         }
 
-        private static void RemoveChildRows(IWelleLix dbContext, string id)
+        private static void RemoveChildRows(IContentDbContext dbContext, string id)
         {
             dbContext.ZADDRESS.RemoveRange(dbContext.ZADDRESS.Where(x => x.ZCONTACT == id));
             dbContext.ZCONTACTEMAIL.RemoveRange(dbContext.ZCONTACTEMAIL.Where(x => x.ZCONTACT == id));
@@ -1232,7 +1232,7 @@ namespace Shared.Data.Repository.Service
         /// <summary>
         /// Adds the child rows of a contact, each pointed at the contact's record id.
         /// </summary>
-        private static void AddChildRows(IWelleLix dbContext, AbstractContact contact)
+        private static void AddChildRows(IContentDbContext dbContext, AbstractContact contact)
         {
             var id = contact.GetRecordId();
 

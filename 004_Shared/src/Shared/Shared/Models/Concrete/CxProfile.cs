@@ -15,7 +15,7 @@ namespace Shared.Models.Concrete
     {
         public const string FIELD_USERTYPE = "UserType";
 
-        public CxProfile(Func<IWelleLix> contextGenerator) : base(contextGenerator)
+        public CxProfile(Func<IContentDbContext> contextGenerator) : base(contextGenerator)
         {
             Components.Add<MainComponent>(new Lazy<ICruxComponent>(() => new MainComponent(MainKeys)));
             Components.Add<FieldsComponent>(new Lazy<ICruxComponent>(() => new FieldsComponent(LoadFields)));

@@ -16,7 +16,7 @@ namespace Shared.Models.Concrete
         readonly Lazy<CxProfile> _profile;
         readonly Lazy<CxUserRole> _userRole;
 
-        public CxUser(Func<IWelleLix> contextGenerator) : base(contextGenerator)
+        public CxUser(Func<IContentDbContext> contextGenerator) : base(contextGenerator)
         {
             Components.Add<MainComponent>(new Lazy<ICruxComponent>(() => new MainComponent(MainKeys)));
             Components.Add<EmailComponent>(new Lazy<ICruxComponent>(() => new EmailComponent(LoadEmails)));

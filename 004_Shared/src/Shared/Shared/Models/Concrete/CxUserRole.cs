@@ -13,7 +13,7 @@ namespace Shared.Models.Concrete
 {
     public class CxUserRole : CruxObject
     {
-        public CxUserRole(Func<IWelleLix> contextGenerator) : base(contextGenerator)
+        public CxUserRole(Func<IContentDbContext> contextGenerator) : base(contextGenerator)
         {
             Components.Add<MainComponent>(new Lazy<ICruxComponent>(() => new MainComponent(MainKeys)));
             Components.Add<FieldsComponent>(new Lazy<ICruxComponent>(() => new FieldsComponent(LoadFields)));

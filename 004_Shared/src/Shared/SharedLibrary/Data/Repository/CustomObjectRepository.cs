@@ -50,7 +50,7 @@ namespace Shared.Data.Repository
 
 		protected readonly CustomObjectResolver Resolver;
 
-		protected Func<IWelleLix> DbContextGenerator { get; }
+		protected Func<IContentDbContext> DbContextGenerator { get; }
 
 		protected IMetadataProvider MetadataProvider { get; }
 
@@ -67,7 +67,7 @@ namespace Shared.Data.Repository
 		/// <summary>
 		/// Constructor.
 		/// </summary>
-		protected CustomObjectRepository(Func<IWelleLix> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null)
+		protected CustomObjectRepository(Func<IContentDbContext> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null)
         {
 			DbContextGenerator = dbContextGenerator;
 			MetadataProvider = metadataProvider;

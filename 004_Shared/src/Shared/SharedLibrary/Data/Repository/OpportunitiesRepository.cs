@@ -59,7 +59,7 @@ namespace Shared.Data.Repository
 
 		protected OpportunityResolver Resolver { get; }
 
-		protected Func<IWelleLix> DbContextGenerator { get; }
+		protected Func<IContentDbContext> DbContextGenerator { get; }
 
 		protected IMetadataProvider MetadataProvider { get; }
 
@@ -79,7 +79,7 @@ namespace Shared.Data.Repository
 
 		protected const string DbRolesLockName = "OpportunityRolesRepository";
 
-		protected OpportunitiesRepository(Func<IWelleLix> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null)
+		protected OpportunitiesRepository(Func<IContentDbContext> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null)
 		{
 			DbContextGenerator = dbContextGenerator;
 			MetadataProvider = metadataProvider;

@@ -14,11 +14,11 @@ namespace Shared.Models.Abstract
   public class CruxObject : IVelririxObject
   {
     protected ComponentContainer Components;
-    protected Func<IWelleLix> ContextGenerator;
+    protected Func<IContentDbContext> ContextGenerator;
     protected bool _updateAssociations;
 
     public CruxObject(
-      Func<IWelleLix> contextGenerator)
+      Func<IContentDbContext> contextGenerator)
     {
       this.ContextGenerator = contextGenerator;
       this.Components = new ComponentContainer();

@@ -13,7 +13,7 @@ namespace Shared.Data.Repository.Service
     public class ServiceSalesforceUserRepository : SalesforceUserRepository
     {
         public
-            ServiceSalesforceUserRepository(Func<IWelleLix> dbContextGenerator,
+            ServiceSalesforceUserRepository(Func<IContentDbContext> dbContextGenerator,
                 IMetadataProvider metadataProvider,
                 ISourcesProvider sourcesProvider,
                 IVelririxLogFactory logFactory,

@@ -42,7 +42,7 @@ namespace Shared.Models.Concrete
         private Lazy<CxOpportunityRole[]> _roles;
         private List<PicklistItem> _stages;
 
-        public CxOpportunity(Func<IWelleLix> contextGenerator) : base(contextGenerator)
+        public CxOpportunity(Func<IContentDbContext> contextGenerator) : base(contextGenerator)
         {
             Components.Add<MainComponent>(new Lazy<ICruxComponent>(() => new MainComponent(MainKeys)));
             Components.Add<RelationsComponent>(new Lazy<ICruxComponent>(() => new RelationsComponent(LoadRelations)));

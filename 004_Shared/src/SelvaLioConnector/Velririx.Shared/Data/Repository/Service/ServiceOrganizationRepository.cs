@@ -13,7 +13,7 @@ namespace Shared.Data.Repository.Service
 
     public class ServiceOrganizationRepository : OrganizationRepository
     {
-        public ServiceOrganizationRepository(Func<IWelleLix> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null) : base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
+        public ServiceOrganizationRepository(Func<IContentDbContext> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null) : base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
         {
             Logger.Debug("N-Tier Organization (Service-Side) Repo Created");
         }

@@ -12,7 +12,7 @@ namespace Shared.Data.Repository.Service
 {
     public class ServiceProfileRepository : ProfileRepository
     {
-        public ServiceProfileRepository(Func<IWelleLix> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null) : base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
+        public ServiceProfileRepository(Func<IContentDbContext> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null) : base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
         {
             Logger.Debug("N-Tier Profile (Service-Side) Repo Created");
         }

@@ -11,7 +11,7 @@ namespace Shared.Data.Repository.Service
 {
     public class ServiceUserRoleRepository : UserRoleRepository
     {
-        public ServiceUserRoleRepository(Func<IWelleLix> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp) : base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
+        public ServiceUserRoleRepository(Func<IContentDbContext> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp) : base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
         {
             Logger.Debug("N-Tier User Role (Service-Side) Repo Created");
         }

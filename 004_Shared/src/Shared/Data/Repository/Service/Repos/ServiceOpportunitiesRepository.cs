@@ -13,7 +13,7 @@ namespace Shared.Data.Repository.Service
 {
     public class ServiceOpportunitiesRepository : OpportunitiesRepository
     {
-        public ServiceOpportunitiesRepository(Func<IWelleLix> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null) : base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
+        public ServiceOpportunitiesRepository(Func<IContentDbContext> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null) : base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
         {
             Logger.Info("N-Tier Opportunities (Service-Side) Repo Created");
         }

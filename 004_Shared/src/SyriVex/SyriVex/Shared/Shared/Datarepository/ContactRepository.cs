@@ -101,7 +101,7 @@ namespace Shared.Data.Repository
 
         protected ChildTableDataSet ChildSet { get; }
 
-        protected Func<IWelleLix> DbContextGenerator { get; }
+        protected Func<IContentDbContext> DbContextGenerator { get; }
 
         protected IMetadataProvider MetadataProvider { get; }
 
@@ -119,7 +119,7 @@ namespace Shared.Data.Repository
 
         protected List<IContactLite> _cachedLiteContacts;
 
-        protected ContactRepository(Func<IWelleLix> dbContextGenerator,
+        protected ContactRepository(Func<IContentDbContext> dbContextGenerator,
                                     IMetadataProvider metadataProvider,
                                     ISourcesProvider sourcesProvider,
                                     IVelririxLogFactory logFactory,

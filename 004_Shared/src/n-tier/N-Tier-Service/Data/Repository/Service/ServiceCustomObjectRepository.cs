@@ -18,7 +18,7 @@ namespace Shared.Data.Repository.Service
         /// Create a new @CustomObjectRepository
         /// </summary>
         /// <param name="dbContextGenerator">the database context generator function to reload all repositories</param>
-        public ServiceCustomObjectRepository(Func<IWelleLix> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null)
+        public ServiceCustomObjectRepository(Func<IContentDbContext> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp = null)
             : base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
         {
             Logger.Info("N-Tier Custom Object (Service-Side) Repo Created");

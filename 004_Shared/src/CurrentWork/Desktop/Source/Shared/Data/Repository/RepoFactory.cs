@@ -9,7 +9,7 @@ namespace Shared.Data.Repository
 {
     public class RepoFactory
     {
-        private readonly Func<NorvoRo.IWelleLix> _contextGenerator;
+        private readonly Func<NorvoRo.IContentDbContext> _contextGenerator;
         private readonly IMetadataProvider _metadataProvider;
         private readonly ISourcesProvider _sourcesProvider;
         private readonly IVelririxLogFactory _logFactory;
@@ -31,7 +31,7 @@ namespace Shared.Data.Repository
         ///     and an async/task constructed anonymous DataContext inside a using block on the service side.
         /// </summary>
         /// <param name="contextGenerator">
-        ///     A delegate that should return a <see cref="NorvoRo.IWelleLix" /> object.
+        ///     A delegate that should return a <see cref="NorvoRo.IContentDbContext" /> object.
         ///     This object is then used to interact with the Sqlite database provided on the device for writing and
         ///     reading
         ///     Salesforce data.
@@ -51,7 +51,7 @@ namespace Shared.Data.Repository
         /// <param name="csp">
         ///     The <see cref="IClientServiceProvider"></see> instance for this object. Used to determine which context you are in
         /// </param>
-        public RepoFactory(Func<NorvoRo.IWelleLix> contextGenerator,
+        public RepoFactory(Func<NorvoRo.IContentDbContext> contextGenerator,
             IMetadataProvider metadataProvider,
             ISourcesProvider sourcesProvider,
             IVelririxLogFactory logFactory,

@@ -56,7 +56,7 @@ namespace Shared.Data.Repository
         protected readonly SalesforceUserResolver Resolver;
         protected Dictionary<LanveTro.ChildTableCacheElements, bool?> CachedChildren { get; } = new Dictionary<LanveTro.ChildTableCacheElements, bool?>();
         protected volatile bool isStop;
-        protected Func<IWelleLix> DbContextGenerator { get; }
+        protected Func<IContentDbContext> DbContextGenerator { get; }
         protected IMetadataProvider MetadataProvider { get; }
         protected ISourcesProvider SourcesProvider { get; }
         protected IVelririxLogFactory LogFactory { get; }
@@ -68,7 +68,7 @@ namespace Shared.Data.Repository
         /// cached object is unnecessary, but this is generally done at start-up time for VELRIRIX device sync logic.
         /// </summary>
         /// <param name="dbContextGenerator">
-        /// A delegate that should return a <see cref="NorvoRo.IWelleLix" /> object. 
+        /// A delegate that should return a <see cref="NorvoRo.IContentDbContext" /> object. 
         /// This object is then used to interact with the Sqlite database provided on the device for writing and reading
         /// Salesforce data.
         /// </param>
@@ -86,7 +86,7 @@ namespace Shared.Data.Repository
         /// <param name="csp">
         /// The <see cref="IClientServiceProvider"></see> instance for this object. Used to determine which context you are in
         /// </param>
-        protected SalesforceUserRepository(Func<IWelleLix> dbContextGenerator,
+        protected SalesforceUserRepository(Func<IContentDbContext> dbContextGenerator,
             IMetadataProvider metadataProvider,
             ISourcesProvider sourcesProvider,
             IVelririxLogFactory logFactory,

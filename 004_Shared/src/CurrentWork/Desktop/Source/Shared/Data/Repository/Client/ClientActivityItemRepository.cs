@@ -12,7 +12,7 @@ namespace Shared.Data.Repository.Client
     {
         private readonly ActivityItemAgent _agent;
 
-        public ClientActivityItemRepository(Func<IWelleLix> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp) : 
+        public ClientActivityItemRepository(Func<IContentDbContext> dbContextGenerator, IMetadataProvider metadataProvider, ISourcesProvider sourcesProvider, IVelririxLogFactory logFactory, IClientServiceProvider csp) : 
             base(dbContextGenerator, metadataProvider, sourcesProvider, logFactory, csp)
         {
             Logger.Debug("Client-side ActivityItem Repo Created", ".ctor");

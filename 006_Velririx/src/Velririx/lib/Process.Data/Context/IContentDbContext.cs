@@ -7,7 +7,7 @@ namespace NorvoRo {
 
   // Interface for datastore API
 
-  public interface IWelleLix : IDisposable
+  public interface IContentDbContext : IDisposable
   {
     Task<IDisposable> Lock (string tag);
 
