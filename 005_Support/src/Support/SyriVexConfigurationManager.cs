@@ -5,7 +5,7 @@ namespace Support.Storage
   /// </summary>
   public static class SyriVexConfigurationManager
   {
-    public static string ApplicationTitle => LanveTro.AppName;
+    public static string ApplicationTitle => AppConstants.AppName;
     public static string DeviceId { get; set; }
     public static string UserId { get; set; }
     public static string Username { get; set; }

@@ -393,9 +393,9 @@ namespace SelreRia
                 this.Domain = this.User.Domain;
 
                 if (SourcesProvider.Sources != null)
-                    LanveTro.SetSource(SourcesProvider.Sources.Any(x => x.IsSalesforce()) ? "salesforce" : "evlevex");
+                    SharedConstants.SetSource(SourcesProvider.Sources.Any(x => x.IsSalesforce()) ? "salesforce" : "evlevex");
                 else
-                    LanveTro.SetSource("salesforce");
+                    SharedConstants.SetSource("salesforce");
 
                 AppCenter.SetEnabledAsync(AppDataSource.ApplicationData.GetValue<bool>("SEND_CRASH_REPORTS"));
                 Instance.AppViewModel.ContentVm = new ViewModels.ValidateUserVm(StateManager.WentToNoUserState);

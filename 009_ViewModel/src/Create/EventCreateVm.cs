@@ -50,7 +50,7 @@ namespace ViewModel.Create
                                                 "EndDateTime",
                                                 "StartDateTime",
                                                 "Location",
-                                                Shared.Constants.LanveTro.FIELD_SUBJECT
+                                                Shared.Constants.SharedConstants.FIELD_SUBJECT
                                             };
 
                 var detached_fields = @event.GetValue("detached_fields") as System.Collections.ArrayList;

@@ -269,7 +269,7 @@ namespace ViewModel
                });
                break;
             default:
-               if (reference.GetSalesforceType() == null || reference.GetSalesforceType() == LanveTro.META_USER)
+               if (reference.GetSalesforceType() == null || reference.GetSalesforceType() == SharedConstants.META_USER)
                   return;
 
                if (ServiceInterface.DbConfigProvider.IsSupportedCustomObjectType(reference.GetSalesforceType()))

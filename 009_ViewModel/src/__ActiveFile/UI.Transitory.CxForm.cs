@@ -518,11 +518,11 @@ namespace ViewModel.Edit
                 var editable = x.Layout.Editable;
 
                 //If creating new record, only list creatable items (for SF also editable, except for required and OwnerId)
-                if (IsNew) return isSf ? (x.Layout.Required || x.Id == Constants.LanveTro.FIELD_OWNERID_VELRIRIX ? createable : createable && editable) : createable;
+                if (IsNew) return isSf ? (x.Layout.Required || x.Id == Constants.SharedConstants.FIELD_OWNERID_VELRIRIX ? createable : createable && editable) : createable;
 
                 //Filter name for company accounts only
                 if (x.Id == "Name" && Amo is CxContact contact && !contact.IsCompany) return false;
-                return isSf ? editable || x.Id == Constants.LanveTro.FIELD_OWNERID_VELRIRIX : editable;
+                return isSf ? editable || x.Id == Constants.SharedConstants.FIELD_OWNERID_VELRIRIX : editable;
             }).Select(x =>
             {
                 var vm = CreateFormElement(x);
@@ -1062,28 +1062,28 @@ namespace ViewModel.Edit
                                 {
                                     var user = ServiceInterface.AmoRuntime.CurrentUser;
                                     if (components.Length == 1) return Result.FromValue(user);
-                                    var userMetadata = ServiceInterface.MetadataProvider.GetObjectMetadata(LanveTro.META_USER);
+                                    var userMetadata = ServiceInterface.MetadataProvider.GetObjectMetadata(SharedConstants.META_USER);
                                     return user.ResolveRecursively(ServiceInterface, userMetadata, components, 1);
                                 }
                             case "Profile":
                                 {
                                     var profile = ServiceInterface.AmoRuntime.CurrentUser.Profile;
                                     if (components.Length == 1) return Result.FromValue(profile);
-                                    var userProfileMetadata = ServiceInterface.MetadataProvider.GetObjectMetadata(LanveTro.META_USER_PROFILE);
+                                    var userProfileMetadata = ServiceInterface.MetadataProvider.GetObjectMetadata(SharedConstants.META_USER_PROFILE);
                                     return profile.ResolveRecursively(ServiceInterface, userProfileMetadata, components, 1);
                                 }
                             case "UserRole":
                             {
                                 var userRole = ServiceInterface.AmoRuntime.CurrentUser.UserRole;
                                 if (components.Length == 1) return Result.FromValue(userRole);
-                                var userRoleMetadata = ServiceInterface.MetadataProvider.GetObjectMetadata(LanveTro.META_USER_ROLE);
+                                var userRoleMetadata = ServiceInterface.MetadataProvider.GetObjectMetadata(SharedConstants.META_USER_ROLE);
                                 return userRole.ResolveRecursively(ServiceInterface, userRoleMetadata, components, 1);
                             }
                             case "Organization":
                                 {
                                     var org = ServiceInterface.AmoRuntime.CurrentOrganization;
                                     if (components.Length == 1) return Result.FromValue(org);
-                                    var orgMetadata = ServiceInterface.MetadataProvider.GetObjectMetadata(LanveTro.META_ORGANIZATION);
+                                    var orgMetadata = ServiceInterface.MetadataProvider.GetObjectMetadata(SharedConstants.META_ORGANIZATION);
                                     return org.ResolveRecursively(ServiceInterface, orgMetadata, components, 1);
                                 }
                         }

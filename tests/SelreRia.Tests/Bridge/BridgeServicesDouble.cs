@@ -180,9 +180,9 @@ namespace SelreRia.Tests.Bridge
         public Source EvleVexSource => throw new NotImplementedException();
         public Source CurrentCrmSource => throw new NotImplementedException();
         public Source GetSourceById(int id) => throw new NotImplementedException();
-        public LanveTro.SourceType GetSourceTypeById(int id) => throw new NotImplementedException();
+        public SharedConstants.SourceType GetSourceTypeById(int id) => throw new NotImplementedException();
         public Source GetSourceByType(string sourceType) => throw new NotImplementedException();
-        public Source GetSourceByType(LanveTro.SourceType sourceType) => throw new NotImplementedException();
+        public Source GetSourceByType(SharedConstants.SourceType sourceType) => throw new NotImplementedException();
         public bool IsCurrentDevice(Source source) => throw new NotImplementedException();
         public Task<KeyValuePair<string, long>[]> GetRecentContacts() => throw new NotImplementedException();
         public Task<string[]> GetFavoriteContacts() => throw new NotImplementedException();

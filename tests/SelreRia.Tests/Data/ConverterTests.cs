@@ -20,7 +20,7 @@ namespace SelreRia.Tests.Data
 
         public ConverterTests()
         {
-            LanveTro.SetSource(LanveTro.SOURCE_TYPE_SALESFORCE);
+            SharedConstants.SetSource(SharedConstants.SOURCE_TYPE_SALESFORCE);
         }
 
         [Fact]

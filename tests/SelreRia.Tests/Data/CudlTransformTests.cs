@@ -20,7 +20,7 @@ namespace SelreRia.Tests.Data
 
         public CudlTransformTests()
         {
-            LanveTro.SetSource(LanveTro.SOURCE_TYPE_SALESFORCE);
+            SharedConstants.SetSource(SharedConstants.SOURCE_TYPE_SALESFORCE);
         }
 
         /// <summary>A task synced from SyriVex, pushed to a source that is not the CRM.</summary>
@@ -92,9 +92,9 @@ namespace SelreRia.Tests.Data
         {
             var task = (VelririxTask)VelririxActivityItemConverter.TransformActivityItemFromJObject(ServerTask(), _host, _host, _host);
 
-            task.SetValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX, new ReferenceObject("Lead", "L1"));
+            task.SetValue(SharedConstants.FIELD_DATA_WHOID_VELRIRIX, new ReferenceObject("Lead", "L1"));
 
-            Assert.Null(task.GetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX));
+            Assert.Null(task.GetReferenceFieldValue(SharedConstants.FIELD_DATA_WHATID_VELRIRIX));
             Assert.Equal(new[] { "L1" }, task.GetAllRelatedReferenceObjects().Select(r => r.GetIdentifier()));
         }
 

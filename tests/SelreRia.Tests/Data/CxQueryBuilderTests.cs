@@ -17,7 +17,7 @@ namespace SelreRia.Tests.Data
 
         public CxQueryBuilderTests()
         {
-            LanveTro.SetSource(LanveTro.SOURCE_TYPE_SALESFORCE);
+            SharedConstants.SetSource(SharedConstants.SOURCE_TYPE_SALESFORCE);
             _host.Metadata["Contact"] = new MetadataObject
             {
                 Fields = new Dictionary<string, FieldInfo> { ["AccountId_velririx"] = new FieldInfo { Name = "AccountId_velririx" } },

@@ -18,7 +18,7 @@ namespace SelreRia.Tests.Data
     /// </summary>
     /// <remarks>
     /// The field names the data layer uses (META_USER, FIELD_STAGE_NAME, ...) are set per CRM at login:
-    /// the tests call <see cref="LanveTro.SetSource"/> with "salesforce" first.
+    /// the tests call <see cref="SharedConstants.SetSource"/> with "salesforce" first.
     /// </remarks>
     internal sealed class DataLayerDouble : IServiceInteractions, IMetadataProvider, IDbConfigProvider, ISourcesProvider, IClientServiceProvider
     {
@@ -26,7 +26,7 @@ namespace SelreRia.Tests.Data
 
         public Dictionary<string, CustomObjectConfig> CustomObjects { get; } = new Dictionary<string, CustomObjectConfig>();
 
-        public Source CurrentCrmSource { get; } = new Source(1, LanveTro.SOURCE_TYPE_SALESFORCE);
+        public Source CurrentCrmSource { get; } = new Source(1, SharedConstants.SOURCE_TYPE_SALESFORCE);
 
         public IMetadataProvider MetadataProvider => this;
         public IDbConfigProvider DbConfigProvider => this;
@@ -49,9 +49,9 @@ namespace SelreRia.Tests.Data
         public Source SyriVexSource => throw new NotSupportedException();
         public Source EvleVexSource => throw new NotSupportedException();
         public Source GetSourceById(int id) => throw new NotSupportedException();
-        public LanveTro.SourceType GetSourceTypeById(int id) => throw new NotSupportedException();
+        public SharedConstants.SourceType GetSourceTypeById(int id) => throw new NotSupportedException();
         public Source GetSourceByType(string sourceType) => sourceType == CurrentCrmSource.SourceType ? CurrentCrmSource : null;
-        public Source GetSourceByType(LanveTro.SourceType sourceType) => throw new NotSupportedException();
+        public Source GetSourceByType(SharedConstants.SourceType sourceType) => throw new NotSupportedException();
         public object ServiceProvider() => throw new NotSupportedException();
         public IDeviceInfoProvider DeviceInfoProvider => throw new NotSupportedException();
         public IAppEvents AppEvents => throw new NotSupportedException();

@@ -131,7 +131,7 @@ namespace Shared.Models
             META_CONTACT,
             META_LEAD,
             META_OPPORTUNITY,
-            LanveTro.META_USER
+            SharedConstants.META_USER
         }.ToImmutableList();
 
         public static ImmutableList<string> STANDARD_SF_CONTACT_META_TYPES = new List<string>
@@ -176,16 +176,16 @@ namespace Shared.Models
                         MetaType = META_CONTACT;
                         break;
                     case VelririxObjectType.User:
-                        MetaType = LanveTro.META_USER;
+                        MetaType = SharedConstants.META_USER;
                         break;
                     case VelririxObjectType.Organization:
-                        MetaType = LanveTro.META_ORGANIZATION;
+                        MetaType = SharedConstants.META_ORGANIZATION;
                         break;
                     case VelririxObjectType.Profile:
-                        MetaType = LanveTro.META_USER_PROFILE;
+                        MetaType = SharedConstants.META_USER_PROFILE;
                         break;
                     case VelririxObjectType.Role:
-                        MetaType = LanveTro.META_USER_ROLE;
+                        MetaType = SharedConstants.META_USER_ROLE;
                         break;
                     default:
                         MetaType = string.Empty;
@@ -211,7 +211,7 @@ namespace Shared.Models
                     MetaType = s;
                     Type = VelririxObjectType.Company;
                 }
-                else if (s.Equals(LanveTro.META_USER))
+                else if (s.Equals(SharedConstants.META_USER))
                 {
                     MetaType = s;
                     Type = VelririxObjectType.User;
@@ -258,7 +258,7 @@ namespace Shared.Models
                     return VelririxObjectType.Company;
                 }
 
-                if (s.Equals(LanveTro.META_USER) || s.Equals(VelririxObjectType.User.ToString()))
+                if (s.Equals(SharedConstants.META_USER) || s.Equals(VelririxObjectType.User.ToString()))
                 {
                     return VelririxObjectType.User;
                 }

@@ -53,7 +53,7 @@ namespace Shared.Notification
             IconId = string.Empty;
             NotificationType = SyncErrorItem.NotificationTypes.SyncError;
             Title = amo.Display;
-            TimeStamp = (DateTime?)amo.GetValue(LanveTro.FIELD_LAST_MODIFIED_DATE, "date") ?? DateTime.Now;
+            TimeStamp = (DateTime?)amo.GetValue(SharedConstants.FIELD_LAST_MODIFIED_DATE, "date") ?? DateTime.Now;
             Message = string.Empty;
             IsRead = false;
             IsDismissed = false;
@@ -73,7 +73,7 @@ namespace Shared.Notification
             IconId = string.Empty;
             NotificationType = SyncErrorItem.NotificationTypes.SyncError;
             Title = activityItem.GetSubject();
-            TimeStamp = (DateTime?)activityItem.GetValue(LanveTro.FIELD_LAST_MODIFIED_DATE, "date") ?? DateTime.Now;
+            TimeStamp = (DateTime?)activityItem.GetValue(SharedConstants.FIELD_LAST_MODIFIED_DATE, "date") ?? DateTime.Now;
             Message = string.Empty;
             IsRead = false;
             IsDismissed = false;

@@ -5,7 +5,6 @@ using Shared.Models.Abstract.Components;
 using Shared.Models.Concrete;
 using Shared.Notification;
 using Support;
-using LanveTro = Shared.Constants.LanveTro;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -236,7 +235,7 @@ namespace Shared.Repos
             using var dbContext = DbContextGenerator();
 
             var relatedItems = dbContext.ZCONTACTRELATIONSHIP.AsNoTracking()
-                .Where(x => x.ZKEY == LanveTro.FIELD_ACCOUNTID && x.ZIDENTIFIER == account)
+                .Where(x => x.ZKEY == SharedConstants.FIELD_ACCOUNTID && x.ZIDENTIFIER == account)
                 .Join(dbContext.ZCONTACT, r => r.ZCONTACT, c => c.ZRECORDID, (r,c) => string.IsNullOrEmpty(c.ZMERGEDCONTACT) ? c.ZRECORDID : c.ZMERGEDCONTACT)
                 .Distinct()
                 .ToArray();

@@ -297,7 +297,7 @@ namespace Shared.Repos
                         {
                             zcustomObject.ZISTOMBSTONED = 1;
                         }
-                        var crmId = metadata[Shared.Constants.LanveTro.META_CRM_ID]?.ToString();
+                        var crmId = metadata[Shared.Constants.SharedConstants.META_CRM_ID]?.ToString();
                         modifications.Add(new DataModifiedEvent.ModifiedItem()
                         {
                             Id = id, NewId = crmId,       

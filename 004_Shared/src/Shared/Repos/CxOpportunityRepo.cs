@@ -81,7 +81,7 @@ namespace Shared.Repos
             {
                 var relatedItems = dbContext.ZOPPORTUNITYRELATIONSHIP
                     .AsNoTracking()
-                    .Where(x => x.ZKEY == LanveTro.FIELD_ACCOUNTID && x.ZIDENTIFIER == accountId)
+                    .Where(x => x.ZKEY == SharedConstants.FIELD_ACCOUNTID && x.ZIDENTIFIER == accountId)
                     .Select(x => x.ZOPPORTUNITY)
                     .ToArray();
 
@@ -421,7 +421,7 @@ namespace Shared.Repos
                             existing.ZISTOMBSTONED = 1;
                         }
 
-                        var newId = meta[LanveTro.META_CRM_ID]?.ToString();
+                        var newId = meta[SharedConstants.META_CRM_ID]?.ToString();
                         modifications.Add(new DataModifiedEvent.ModifiedItem()
                         {
                             Id = id,
@@ -455,11 +455,11 @@ namespace Shared.Repos
                     entry.ZPROBABILITY = JUtils.JGetDouble("Probability", data);
                     entry.ZQUANTITY = JUtils.JGetDouble("TotalOpportunityQuantity", data);
 
-                    entry.ZFORECASTCATEGORY = JUtils.JGetString(LanveTro.FIELD_FORECAST_CATEGORY_NAME, data);
+                    entry.ZFORECASTCATEGORY = JUtils.JGetString(SharedConstants.FIELD_FORECAST_CATEGORY_NAME, data);
                     entry.ZLEADSOURCE = JUtils.JGetString("LeadSource", data);
                     entry.ZNEXTSTEP = JUtils.JGetString("NextStep", data);
                     entry.ZOPPORTUNITYDESCRIPTION = JUtils.JGetString("Description", data);
-                    entry.ZSTAGENAME = JUtils.JGetString(LanveTro.FIELD_STAGE_NAME, data);
+                    entry.ZSTAGENAME = JUtils.JGetString(SharedConstants.FIELD_STAGE_NAME, data);
                     entry.ZTYPE = JUtils.JGetString("Type", data);
                     entry.ZCLOSEDATE = JUtils.JGetLong("CloseDate", data) - 978307200;
 

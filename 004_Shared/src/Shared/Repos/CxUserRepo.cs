@@ -7,7 +7,7 @@ using Shared.Models.Concrete;
 using Shared.Notification;
 using NorvoRo;
 using Newtonsoft.Json.Linq;
-using static Shared.Constants.LanveTro;
+using static Shared.Constants.SharedConstants;
 using System.Data.Entity;
 using Shared.Metadata;
 

@@ -115,7 +115,7 @@ namespace Shared.Repos
                         break;
 
                     default:
-                        if (_objectType == Constants.LanveTro.META_USER)
+                        if (_objectType == Constants.SharedConstants.META_USER)
                         {
                             _mainTable = "ZSALESFORCEUSER";
                             _fieldsTable = "ZSALESFORCEUSERFIELD";

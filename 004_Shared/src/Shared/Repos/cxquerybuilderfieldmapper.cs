@@ -29,7 +29,7 @@ namespace Shared.Repos
                 }
                 default:
                 {
-                    if (objectType == LanveTro.META_USER)
+                    if (objectType == SharedConstants.META_USER)
                     {
                         return MapUser();
                     }
@@ -85,10 +85,10 @@ namespace Shared.Repos
                 { @"DefaultCurrencyIsoCode", @"ZDEFAULTCURRENCYISOCODE" },
                 { @"source_id", @"ZSOURCE" },
                 { @"id", @"ZIDENTIFIER" },
-                { LanveTro.FIELD_USER_IS_ACTIVE, @"ZISACTIVE" },
+                { SharedConstants.FIELD_USER_IS_ACTIVE, @"ZISACTIVE" },
                 { @"IsCurrentUser", @"ZISCURRENTUSER" },
-                { LanveTro.FIELD_USER_FIRST_NAME, @"ZFIRSTNAME" },
-                { LanveTro.FIELD_USER_LAST_NAME, @"ZLASTNAME" },
+                { SharedConstants.FIELD_USER_FIRST_NAME, @"ZFIRSTNAME" },
+                { SharedConstants.FIELD_USER_LAST_NAME, @"ZLASTNAME" },
                 { @"Language", @"ZLANGUAGELOCALE" },
                 { @"SmallPhotoUrl", @"ZPHOTOURL" },
                 { @"Division__s", @"ZDIVISION" }
@@ -139,14 +139,14 @@ namespace Shared.Repos
                 { @"ExpectedRevenue", @"ZEXPECTEDREVENUE" },
                 { @"Probability", @"ZPROBABILITY" },
                 { @"TotalOpportunityQuantity", @"ZQUANTITY" },
-                { LanveTro.FIELD_FORECAST_CATEGORY_NAME, @"ZFORECASTCATEGORY" },
+                { SharedConstants.FIELD_FORECAST_CATEGORY_NAME, @"ZFORECASTCATEGORY" },
                 { @"id", @"ZIDENTIFIER" },
                 { @"LeadSource", @"ZLEADSOURCE" },
                 { @"Name", @"ZNAME" },
                 { @"NextStep", @"ZNEXTSTEP" },
                 { @"Description", @"ZOPPORTUNITYDESCRIPTION" },
                 { @"RecordTypeId", @"ZRECORDTYPEID" },
-                { LanveTro.FIELD_STAGE_NAME, @"ZSTAGENAME" },
+                { SharedConstants.FIELD_STAGE_NAME, @"ZSTAGENAME" },
                 { @"Type", @"ZTYPE" },
                 { @"Division__s", @"ZDIVISION" }
             };

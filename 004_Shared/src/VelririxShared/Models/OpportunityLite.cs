@@ -64,7 +64,7 @@ namespace Shared.Models.Model
                 opp.AppData = new JObject();
             }
 
-            var account = opp.Data[LanveTro.FIELD_ACCOUNTID_VELRIRIX]?.ToObject<JObject>();
+            var account = opp.Data[SharedConstants.FIELD_ACCOUNTID_VELRIRIX]?.ToObject<JObject>();
             if (account != null)
             {
                 opp.CompanyRecordId = account["identifier"].ToString();
@@ -233,8 +233,8 @@ namespace Shared.Models.Model
         [JsonIgnore]
         public string ForecastCategory
         {
-            get => GetData<string>(LanveTro.FIELD_FORECAST_CATEGORY_NAME);
-            set => Data[LanveTro.FIELD_FORECAST_CATEGORY_NAME] = value;
+            get => GetData<string>(SharedConstants.FIELD_FORECAST_CATEGORY_NAME);
+            set => Data[SharedConstants.FIELD_FORECAST_CATEGORY_NAME] = value;
         }
 
         [JsonIgnore]
@@ -261,8 +261,8 @@ namespace Shared.Models.Model
         [JsonIgnore]
         public string StageName
         {
-            get => GetData<string>(LanveTro.FIELD_STAGE_NAME);
-            set => Data[LanveTro.FIELD_STAGE_NAME] = value;
+            get => GetData<string>(SharedConstants.FIELD_STAGE_NAME);
+            set => Data[SharedConstants.FIELD_STAGE_NAME] = value;
         }
 
         [JsonIgnore]
@@ -287,7 +287,7 @@ namespace Shared.Models.Model
             {
                 try
                 {
-                    var owner = Data[LanveTro.FIELD_OWNERID_VELRIRIX];
+                    var owner = Data[SharedConstants.FIELD_OWNERID_VELRIRIX];
                     var ownerType = owner["type"]?.ToString();
                     var ownerIdentifier = owner["identifier"]?.ToString();
 

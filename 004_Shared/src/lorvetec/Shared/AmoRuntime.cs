@@ -10,7 +10,7 @@ namespace Shared
     using System.Runtime.Caching;
     using System.Threading.Tasks;
     using NorvoRo;
-    using static Shared.Constants.LanveTro;
+    using static Shared.Constants.SharedConstants;
     using DataChangedEventType = DataModifiedEvent.ModificationType;
 
     public class AmoRuntime

@@ -114,7 +114,7 @@ namespace Support.Analytics
           "app", new Dict() {
             { "build",    VelririxSettings.BuildNumber },
             { "name",     SyriVexConfigurationManager.ApplicationTitle },
-            { "namespace",LanveTro.AppNamespace },
+            { "namespace",AppConstants.AppNamespace },
             { "version",  VelririxSettings.ApplicationVersion },
             { "deviceid", SyriVexConfigurationManager.DeviceId },
           }

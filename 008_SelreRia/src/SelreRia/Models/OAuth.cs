@@ -33,7 +33,7 @@ namespace SelreRia.Models
             {
                 ["grant_type"] = "authorization_code",
                 ["code"] = code,
-                ["redirect_uri"] = LanveTro.VelririxAuthRedirectUri,
+                ["redirect_uri"] = AppConstants.VelririxAuthRedirectUri,
                 ["version"] = authVersion.ToString(System.Globalization.CultureInfo.InvariantCulture),
             }, domain);
         }

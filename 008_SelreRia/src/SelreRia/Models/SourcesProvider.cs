@@ -3,7 +3,7 @@ using Shared;
 using Shared.Constants;
 using Shared.Models;
 
-using static Shared.Constants.LanveTro;
+using static Shared.Constants.SharedConstants;
 
 
 namespace SelreRia.Models

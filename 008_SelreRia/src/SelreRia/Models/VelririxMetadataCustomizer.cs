@@ -193,12 +193,12 @@ namespace SelreRia.Models
             var layoutFields = new Dictionary<string, LayoutElementNullable>();
             var layoutFieldOverride = new Dictionary<string, string>();
 
-            var name = LanveTro.FIELD_OWNERID;
+            var name = SharedConstants.FIELD_OWNERID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_OWNERID_VELRIRIX;
+                var newName = SharedConstants.FIELD_OWNERID_VELRIRIX;
                 var info = f;
                 info.Nillable = false;
                 info.Name = newName;
@@ -208,37 +208,37 @@ namespace SelreRia.Models
             }
 
             // Customize the audit fields
-            name = LanveTro.FIELD_CREATED_BY_ID;
+            name = SharedConstants.FIELD_CREATED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_CREATED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_CREATED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable { Label = LocalizedString.GetLocalizedString("StrCreatedBy") });
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_BY_ID;
+            name = SharedConstants.FIELD_LAST_MODIFIED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable { Label = LocalizedString.GetLocalizedString("StrLastModifiedBy") });
             }
 
-            name = LanveTro.FIELD_CREATED_DATE;
+            name = SharedConstants.FIELD_CREATED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable { Label = LocalizedString.GetLocalizedString("StrDateCreated") });
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_DATE;
+            name = SharedConstants.FIELD_LAST_MODIFIED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable { Label = LocalizedString.GetLocalizedString("StrLastModified") });
@@ -252,12 +252,12 @@ namespace SelreRia.Models
             var layoutFields = new Dictionary<string, LayoutElementNullable>();
             var layoutFieldOverride = new Dictionary<string, string>();
 
-            var name = LanveTro.FIELD_DATA_WHOID;
+            var name = SharedConstants.FIELD_DATA_WHOID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_DATA_WHOID_VELRIRIX;
+                var newName = SharedConstants.FIELD_DATA_WHOID_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
@@ -268,12 +268,12 @@ namespace SelreRia.Models
                     }); // see task_layout_update.xlsx (originially it is name, </ panel label= "name">   <ccolumn     <layoutItem         label = "Contact Name" >
             }
 
-            name = LanveTro.FIELD_DATA_WHATID;
+            name = SharedConstants.FIELD_DATA_WHATID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_DATA_WHATID_VELRIRIX;
+                var newName = SharedConstants.FIELD_DATA_WHATID_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
@@ -293,7 +293,7 @@ namespace SelreRia.Models
                 layoutFields.Add(name, new LayoutElementNullable { Label = LocalizedString.GetLocalizedString("StrDueDate") }); // see task_layout_update.xlsx (originially it is due date)
             }
 
-            name = LanveTro.FIELD_SUBJECT;
+            name = SharedConstants.FIELD_SUBJECT;
             if (fields.ContainsKey(name))
             {
                 fields[name].Nillable = false;
@@ -326,12 +326,12 @@ namespace SelreRia.Models
                 layoutFields.Add(name, new LayoutElementNullable { Editable = true });
             }
 
-            name = LanveTro.FIELD_OWNERID;
+            name = SharedConstants.FIELD_OWNERID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_OWNERID_VELRIRIX;
+                var newName = SharedConstants.FIELD_OWNERID_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
@@ -343,37 +343,37 @@ namespace SelreRia.Models
             }
 
             // Customize the audit fields
-            name = LanveTro.FIELD_CREATED_BY_ID;
+            name = SharedConstants.FIELD_CREATED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_CREATED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_CREATED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable { Label = LocalizedString.GetLocalizedString("StrCreatedBy") });
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_BY_ID;
+            name = SharedConstants.FIELD_LAST_MODIFIED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable { Label = LocalizedString.GetLocalizedString("StrLastModifiedBy") });
             }
 
-            name = LanveTro.FIELD_CREATED_DATE;
+            name = SharedConstants.FIELD_CREATED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable { Label = LocalizedString.GetLocalizedString("StrDateCreated") });
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_DATE;
+            name = SharedConstants.FIELD_LAST_MODIFIED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable { Label = LocalizedString.GetLocalizedString("StrLastModified") });
@@ -401,7 +401,7 @@ namespace SelreRia.Models
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_DATA_SUBJECT;
+                var newName = SharedConstants.FIELD_DATA_SUBJECT;
                 f.Name = newName;
                 f.DataType = "string";
                 f.Length = 80;
@@ -431,12 +431,12 @@ namespace SelreRia.Models
                 layoutFields.Add(newName, new LayoutElementNullable {Editable = true, Label = LocalizedString.GetLocalizedString("StrBody"), SectionOrder = 1, Required = false, TabOrder = 3});
             }
 
-            name = LanveTro.FIELD_PARENTID;
+            name = SharedConstants.FIELD_PARENTID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_PARENTID_VELRIRIX;
+                var newName = SharedConstants.FIELD_PARENTID_VELRIRIX;
                 f.Name = newName;
                 f.DataType = "reference";
                 f.Nillable = true;
@@ -447,12 +447,12 @@ namespace SelreRia.Models
             }
 
             // Customize the audit fields
-            name = LanveTro.FIELD_OWNERID;
+            name = SharedConstants.FIELD_OWNERID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_OWNERID_VELRIRIX;
+                var newName = SharedConstants.FIELD_OWNERID_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
@@ -463,24 +463,24 @@ namespace SelreRia.Models
                     }); // see note_layout_update.xlsx ( original is "name")
             }
 
-            name = LanveTro.FIELD_CREATED_BY_ID;
+            name = SharedConstants.FIELD_CREATED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_CREATED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_CREATED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrCreatedBy")});
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_BY_ID;
+            name = SharedConstants.FIELD_LAST_MODIFIED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
@@ -499,36 +499,36 @@ namespace SelreRia.Models
             var layoutFields = new Dictionary<string, LayoutElementNullable>();
             var layoutFieldOverride = new Dictionary<string, string>();
 
-            var name = LanveTro.FIELD_DATA_WHOID;
+            var name = SharedConstants.FIELD_DATA_WHOID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_DATA_WHOID_VELRIRIX;
+                var newName = SharedConstants.FIELD_DATA_WHOID_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrName")});
             }
 
-            name = LanveTro.FIELD_DATA_WHATID;
+            name = SharedConstants.FIELD_DATA_WHATID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_DATA_WHATID_VELRIRIX;
+                var newName = SharedConstants.FIELD_DATA_WHATID_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrRelatedTo")});
             }
 
-            name = LanveTro.FIELD_OWNERID;
+            name = SharedConstants.FIELD_OWNERID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_OWNERID_VELRIRIX;
+                var newName = SharedConstants.FIELD_OWNERID_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
@@ -539,44 +539,44 @@ namespace SelreRia.Models
                     });
             }
 
-            name = LanveTro.FIELD_SUBJECT;
+            name = SharedConstants.FIELD_SUBJECT;
             if (fields.ContainsKey(name))
             {
                 fields[name].Nillable = false;
                 layoutFields.Add(name, new LayoutElementNullable {Required = true});
             }
 
-            name = LanveTro.FIELD_CREATED_DATE;
+            name = SharedConstants.FIELD_CREATED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrDateCreated")});
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_DATE;
+            name = SharedConstants.FIELD_LAST_MODIFIED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrLastModified")});
             }
 
             // Customize the audit fields
-            name = LanveTro.FIELD_CREATED_BY_ID;
+            name = SharedConstants.FIELD_CREATED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_CREATED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_CREATED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrCreatedBy")});
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_BY_ID;
+            name = SharedConstants.FIELD_LAST_MODIFIED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
@@ -620,12 +620,12 @@ namespace SelreRia.Models
             var layoutFieldOverride = new Dictionary<string, string>();
 
             // Customize for the Contact
-            var name = LanveTro.FIELD_OWNERID;
+            var name = SharedConstants.FIELD_OWNERID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_OWNERID_VELRIRIX;
+                var newName = SharedConstants.FIELD_OWNERID_VELRIRIX;
                 var info = f;
                 info.Nillable = false;
                 info.Name = newName;
@@ -634,49 +634,49 @@ namespace SelreRia.Models
                 layoutFields.Add(newName, new LayoutElementNullable {Required = true, Label = LocalizedString.GetLocalizedString("StrOwner")});
             }
 
-            name = LanveTro.FIELD_CREATED_BY_ID;
+            name = SharedConstants.FIELD_CREATED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_CREATED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_CREATED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrCreatedBy")});
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_BY_ID;
+            name = SharedConstants.FIELD_LAST_MODIFIED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrLastModifiedBy")});
             }
 
-            name = LanveTro.FIELD_ACCOUNTID;
+            name = SharedConstants.FIELD_ACCOUNTID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_ACCOUNTID_VELRIRIX;
+                var newName = SharedConstants.FIELD_ACCOUNTID_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrContactAccount")}); // see contact_layout_update.xlsx. original is account name
             }
 
-            name = LanveTro.FIELD_CREATED_DATE;
+            name = SharedConstants.FIELD_CREATED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrDateCreated")});
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_DATE;
+            name = SharedConstants.FIELD_LAST_MODIFIED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrLastModified")});
@@ -691,12 +691,12 @@ namespace SelreRia.Models
             var layoutFieldOverride = new Dictionary<string, string>();
 
             // Customize for the Opportunity
-            var name = LanveTro.FIELD_OWNERID;
+            var name = SharedConstants.FIELD_OWNERID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_OWNERID_VELRIRIX;
+                var newName = SharedConstants.FIELD_OWNERID_VELRIRIX;
                 var info = f;
                 info.Nillable = false;
                 info.Name = newName;
@@ -705,12 +705,12 @@ namespace SelreRia.Models
                 layoutFields.Add(newName, new LayoutElementNullable {Required = true, Label = LocalizedString.GetLocalizedString("StrOwner")});
             }
 
-            name = LanveTro.FIELD_ACCOUNTID;
+            name = SharedConstants.FIELD_ACCOUNTID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_ACCOUNTID_VELRIRIX;
+                var newName = SharedConstants.FIELD_ACCOUNTID_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
@@ -725,37 +725,37 @@ namespace SelreRia.Models
             }
 
             // Customize the audit fields
-            name = LanveTro.FIELD_CREATED_BY_ID;
+            name = SharedConstants.FIELD_CREATED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_CREATED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_CREATED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrCreatedBy")});
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_BY_ID;
+            name = SharedConstants.FIELD_LAST_MODIFIED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrLastModifiedBy")});
             }
 
-            name = LanveTro.FIELD_CREATED_DATE;
+            name = SharedConstants.FIELD_CREATED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrDateCreated")});
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_DATE;
+            name = SharedConstants.FIELD_LAST_MODIFIED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrLastModified")});
@@ -770,12 +770,12 @@ namespace SelreRia.Models
             var layoutFieldOverride = new Dictionary<string, string>();
 
             // Customize for the Account
-            var name = LanveTro.FIELD_OWNERID;
+            var name = SharedConstants.FIELD_OWNERID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_OWNERID_VELRIRIX;
+                var newName = SharedConstants.FIELD_OWNERID_VELRIRIX;
                 var info = f;
                 info.Nillable = false;
                 info.Name = newName;
@@ -785,37 +785,37 @@ namespace SelreRia.Models
             }
 
             // Customize the audit fields
-            name = LanveTro.FIELD_CREATED_BY_ID;
+            name = SharedConstants.FIELD_CREATED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_CREATED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_CREATED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrCreatedBy")});
             }
 
-            name = LanveTro.FIELD_CREATED_DATE;
+            name = SharedConstants.FIELD_CREATED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrDateCreated")});
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_BY_ID;
+            name = SharedConstants.FIELD_LAST_MODIFIED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrLastModifiedBy")});
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_DATE;
+            name = SharedConstants.FIELD_LAST_MODIFIED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrLastModified")});
@@ -830,12 +830,12 @@ namespace SelreRia.Models
             var layoutFieldOverride = new Dictionary<string, string>();
 
             // Customize for the Lead
-            var name = LanveTro.FIELD_OWNERID;
+            var name = SharedConstants.FIELD_OWNERID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_OWNERID_VELRIRIX;
+                var newName = SharedConstants.FIELD_OWNERID_VELRIRIX;
                 var info = f;
                 info.Nillable = false;
                 info.Name = newName;
@@ -845,37 +845,37 @@ namespace SelreRia.Models
             }
 
             // Customize the audit fields
-            name = LanveTro.FIELD_CREATED_BY_ID;
+            name = SharedConstants.FIELD_CREATED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_CREATED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_CREATED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrCreatedBy")});
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_BY_ID;
+            name = SharedConstants.FIELD_LAST_MODIFIED_BY_ID;
             if (fields.ContainsKey(name))
             {
                 var f = fields[name];
                 fields.Remove(name);
-                var newName = LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX;
+                var newName = SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX;
                 f.Name = newName;
                 fields.Add(newName, f);
                 layoutFieldOverride.Add(name, newName);
                 layoutFields.Add(newName, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrLastModifiedBy")});
             }
 
-            name = LanveTro.FIELD_CREATED_DATE;
+            name = SharedConstants.FIELD_CREATED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrDateCreated")});
             }
 
-            name = LanveTro.FIELD_LAST_MODIFIED_DATE;
+            name = SharedConstants.FIELD_LAST_MODIFIED_DATE;
             if (fields.ContainsKey(name))
             {
                 layoutFields.Add(name, new LayoutElementNullable {Label = LocalizedString.GetLocalizedString("StrLastModified")});

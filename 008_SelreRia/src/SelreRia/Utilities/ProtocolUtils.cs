@@ -14,7 +14,7 @@ namespace SelreRia.Utilities
     /// </summary>
     public static class ProtocolUtils
     {
-        private static readonly string Scheme = LanveTro.VelririxUri.Substring(0, LanveTro.VelririxUri.IndexOf(':'));
+        private static readonly string Scheme = AppConstants.VelririxUri.Substring(0, AppConstants.VelririxUri.IndexOf(':'));
 
         /// <summary>
         /// The velririx:// link on the program's command line, or null.
@@ -22,7 +22,7 @@ namespace SelreRia.Utilities
         public static string GetUrl()
         {
             return Environment.GetCommandLineArgs().Skip(1)
-                .FirstOrDefault(x => x.StartsWith(LanveTro.VelririxUri, StringComparison.OrdinalIgnoreCase));
+                .FirstOrDefault(x => x.StartsWith(AppConstants.VelririxUri, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace SelreRia.Utilities
         /// </summary>
         public static bool IsLogin(string url)
         {
-            return IsLink(url, LanveTro.VelririxLoginUri);
+            return IsLink(url, AppConstants.VelririxLoginUri);
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace SelreRia.Utilities
         /// </summary>
         public static bool IsAuthCallback(string url)
         {
-            return IsLink(url, LanveTro.VelririxAuthRedirectUri);
+            return IsLink(url, AppConstants.VelririxAuthRedirectUri);
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace SelreRia.Utilities
         /// </summary>
         public static bool IsAssistant(string url)
         {
-            return IsLink(url, LanveTro.VelririxUri + "assistant");
+            return IsLink(url, AppConstants.VelririxUri + "assistant");
         }
 
         /// <summary>

@@ -119,7 +119,7 @@ namespace SelreRia.ViewModels
                                 _logger.Info("Metadata changed. Parsing...");
                                 if (sourceToUse.IsSalesforce())
                                 {
-                                    LanveTro.SetSource("salesforce");
+                                    SharedConstants.SetSource("salesforce");
 
                                     var setupJObj = new JObject();
                                     if (objectSetup.ContainsKey("$Setup"))
@@ -137,7 +137,7 @@ namespace SelreRia.ViewModels
                                 }
                                 else
                                 {
-                                    LanveTro.SetSource("evlevex");
+                                    SharedConstants.SetSource("evlevex");
 
                                     var meta = new VelririxMetadata
                                     {

@@ -35,7 +35,7 @@ namespace SelreRia.ViewModels
             Domain = svc.Domain;
             AuthVersion = svc.AuthVersion;
 
-            var url = $"{LoginPage}?redirect_uri={HttpUtility.UrlEncode(LanveTro.VelririxAuthRedirectUri)}&version={AuthVersion}";
+            var url = $"{LoginPage}?redirect_uri={HttpUtility.UrlEncode(AppConstants.VelririxAuthRedirectUri)}&version={AuthVersion}";
             if (!string.IsNullOrEmpty(Domain))
             {
                 url += $"&domain={HttpUtility.UrlEncode(Domain)}";

@@ -34,7 +34,7 @@ namespace ViewModel
         private readonly SalesforceUserRepository _salesforceUserRepository;
 
         private readonly int _maxDbSearchResults = 20;
-        private readonly string[] _typesDbSearchImplemented = new string[] { LanveTro.META_USER };
+        private readonly string[] _typesDbSearchImplemented = new string[] { SharedConstants.META_USER };
         private readonly int _maxRecordsAfterWhichToUseDbSearch = 100;
         private readonly List<string> _typesDbSearchToUse = new List<string>();
 
@@ -446,9 +446,9 @@ namespace ViewModel
                     newlyAddedItems.AddRange(opptys);
 
                 }
-                else if (LanveTro.META_USER.Equals(type, StringComparison.OrdinalIgnoreCase))
+                else if (SharedConstants.META_USER.Equals(type, StringComparison.OrdinalIgnoreCase))
                 {
-                    AddTab<SalesforceUserModel>(Application.Current.Resources["StrCapsUsers"]?.ToString(), LanveTro.META_USER,
+                    AddTab<SalesforceUserModel>(Application.Current.Resources["StrCapsUsers"]?.ToString(), SharedConstants.META_USER,
                          "Name", isCreateEnabled: false, createTitle: string.Empty, noItem: "RefTxtNoUserFound",
                          searchText: Application.Current.Resources["StrSearchUser"]?.ToString(),
                          typeFilter: item => item is SalesforceUserModel);
@@ -532,7 +532,7 @@ namespace ViewModel
 
         private async Task<ObservableCollection<IListViewItem>> GetSearchResultsFromDb(string searchTerm, string objectType)
         {
-            if (objectType == LanveTro.META_USER)
+            if (objectType == SharedConstants.META_USER)
             {
                 bool noDivision = string.IsNullOrEmpty(DivisionContext);
                 string filterDivision = DivisionContext;
@@ -558,7 +558,7 @@ namespace ViewModel
 
         private async Task<int> GetDbRecordsCount(string objectType)
         {
-            if (objectType == LanveTro.META_USER)
+            if (objectType == SharedConstants.META_USER)
             {
                 return await _salesforceUserRepository.GetRecordsCount();
             }

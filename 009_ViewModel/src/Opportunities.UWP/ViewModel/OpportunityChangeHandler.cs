@@ -22,7 +22,7 @@ namespace ViewModel
                     if (field.Name == nameof(_baseOpportunity.Probability) ||
                         field.Name == nameof(_baseOpportunity.ExpectedRevenue) ||
                         field.Name == nameof(_baseOpportunity.IsWon) ||
-                        field.Name == LanveTro.FIELD_FORECAST_CATEGORY_NAME ||
+                        field.Name == SharedConstants.FIELD_FORECAST_CATEGORY_NAME ||
                         field.Name == nameof(_baseOpportunity.IsClosed))
                     {
                         _dynamicFields[field.Name] = field;
@@ -47,17 +47,17 @@ namespace ViewModel
         {
             switch (field)
             {
-                case {} when field.Name == LanveTro.FIELD_ACCOUNTID_VELRIRIX:
+                case {} when field.Name == SharedConstants.FIELD_ACCOUNTID_VELRIRIX:
                     {
                         _baseOpportunity.CompanyRecordId = field.ReferenceValue?.AsReferenceObject()?.GetIdentifier();
                         return;
                     }
-                case {} when field.Name == LanveTro.FIELD_STAGE_NAME:
+                case {} when field.Name == SharedConstants.FIELD_STAGE_NAME:
                     {
                         if (field.FieldValue is PickListItem pickListItem)
                         {
                             SetValue(nameof(Opportunity.Probability), pickListItem.DefaultProbability);
-                            SetValue(LanveTro.FIELD_FORECAST_CATEGORY_NAME, pickListItem.ForecastCategoryName);
+                            SetValue(SharedConstants.FIELD_FORECAST_CATEGORY_NAME, pickListItem.ForecastCategoryName);
                             SetValue(nameof(Opportunity.IsWon), pickListItem.IsWon);
                             SetValue(nameof(Opportunity.IsClosed), pickListItem.IsClosed);
                         }

@@ -959,7 +959,7 @@ namespace ViewModel
 							return;
 					}
 
-					if (refValue.GetSalesforceType() == LanveTro.META_USER)
+					if (refValue.GetSalesforceType() == SharedConstants.META_USER)
 					{
 						field.FieldIcon = Application.Current.Resources["IconUserRef"];
 					}

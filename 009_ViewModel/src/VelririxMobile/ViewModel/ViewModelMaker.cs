@@ -47,7 +47,7 @@ namespace ViewModel
 				IList<KeyValuePair<string, object>> prefilledDataFilteredForNotes = preFilledData;
 				if(objectType != "Note"  )
 				{
-					prefilledDataFilteredForNotes = prefilledDataFilteredForNotes?.Where(x => x.Key != LanveTro.FIELD_DATA_WHOID_VELRIRIX).ToList(); 
+					prefilledDataFilteredForNotes = prefilledDataFilteredForNotes?.Where(x => x.Key != SharedConstants.FIELD_DATA_WHOID_VELRIRIX).ToList(); 
 				}
 
 				if (prefilledDataFilteredForNotes?.Any() ?? false)

@@ -103,7 +103,7 @@ namespace ViewModel.Create {
 
             if (activity is VelririxTask or VelririxLog) {
                 Field whoField =
-                    AllField.FirstOrDefault(field => string.Equals(LanveTro.FIELD_DATA_WHOID_VELRIRIX, field?.Name));
+                    AllField.FirstOrDefault(field => string.Equals(SharedConstants.FIELD_DATA_WHOID_VELRIRIX, field?.Name));
 
                 if (whoField != null) {
                     AllField.Remove(whoField);

@@ -86,7 +86,7 @@ namespace ViewModel.Create {
         }
 
         protected override void CreateFields() {
-            FieldInfo info = metadataObj.Fields[LanveTro.FIELD_CONTACT];
+            FieldInfo info = metadataObj.Fields[SharedConstants.FIELD_CONTACT];
             info.Name = "Contact_velririx";
             List<Field> fields = new() {
                 new Field(info, new LayoutElement() {

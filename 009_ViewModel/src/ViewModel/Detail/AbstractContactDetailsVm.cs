@@ -182,8 +182,8 @@ namespace ViewModel.Detail
                 case "Event":
                     {
                         string type = iContact.MetaDataTypeName != "Account"
-                            ? LanveTro.FIELD_DATA_WHOID_VELRIRIX
-                            : LanveTro.FIELD_DATA_WHATID_VELRIRIX;
+                            ? SharedConstants.FIELD_DATA_WHOID_VELRIRIX
+                            : SharedConstants.FIELD_DATA_WHATID_VELRIRIX;
 
                         contextValues.Add(new KeyValuePair<string, object>(type, iContact.AsReferenceObject()));
 
@@ -193,7 +193,7 @@ namespace ViewModel.Detail
 
                 case "Note":
                     {
-                        contextValues.Add(new KeyValuePair<string, object>(LanveTro.FIELD_PARENTID_VELRIRIX, iContact.AsReferenceObject()));
+                        contextValues.Add(new KeyValuePair<string, object>(SharedConstants.FIELD_PARENTID_VELRIRIX, iContact.AsReferenceObject()));
                         createObjectVm = await _viewModelMaker.CreateActivityObjectVm(objectType, contextValues);
                         break;
                     }
@@ -206,7 +206,7 @@ namespace ViewModel.Detail
                         if (isCompany)
                         {
                             //Contact is assigned to a Company account
-                            contextValues.Add(new KeyValuePair<string, object>(LanveTro.FIELD_ACCOUNTID_VELRIRIX, new JObject
+                            contextValues.Add(new KeyValuePair<string, object>(SharedConstants.FIELD_ACCOUNTID_VELRIRIX, new JObject
                             {
                                 ["identifier"] = contactRecordId,
                                 ["type"] = "Account"

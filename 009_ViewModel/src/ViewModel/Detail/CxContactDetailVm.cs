@@ -161,7 +161,7 @@ namespace ViewModel.Detail
         {
           if (ServiceInterface.SourcesProvider.GetSourceById(Amo.Source)?.IsDevice() != true)
           {
-            var acc = await ResolveReference(Amo.GetValue(LanveTro.FIELD_ACCOUNTID_VELRIRIX, "reference") as AmoReference);
+            var acc = await ResolveReference(Amo.GetValue(SharedConstants.FIELD_ACCOUNTID_VELRIRIX, "reference") as AmoReference);
             if (acc is null)
             {
               return;
@@ -541,7 +541,7 @@ namespace ViewModel.Detail
 
     private async Task LoadRelatedContacts()
     {
-      var contacts = await ServiceInterface.AmoRuntime.ListRelatedItems("Contact", LanveTro.FIELD_ACCOUNTID, Amo.Id);
+      var contacts = await ServiceInterface.AmoRuntime.ListRelatedItems("Contact", SharedConstants.FIELD_ACCOUNTID, Amo.Id);
 
       await Current.Dispatcher.InvokeAsync(() =>
            {
@@ -570,7 +570,7 @@ namespace ViewModel.Detail
       Shared.Models.Abstract.CruxObject[] opptys;
       if (Amo.IsCompany)
       {
-        opptys = await ServiceInterface.AmoRuntime.ListRelatedItems("Opportunity", LanveTro.FIELD_ACCOUNTID, Amo.Id);
+        opptys = await ServiceInterface.AmoRuntime.ListRelatedItems("Opportunity", SharedConstants.FIELD_ACCOUNTID, Amo.Id);
       }
       else
       {

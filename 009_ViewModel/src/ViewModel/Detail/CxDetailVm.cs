@@ -667,7 +667,7 @@ namespace ViewModel.Detail
                         properties["Division__s"] = (object) this.Amo.Division;
                         if (amo.IsCompany)
                         {
-                            properties[LanveTro.FIELD_ACCOUNTID_VELRIRIX] = (object) amo;
+                            properties[SharedConstants.FIELD_ACCOUNTID_VELRIRIX] = (object) amo;
                             break;
                         }
                         if (amo.IsPerson)
@@ -696,7 +696,7 @@ namespace ViewModel.Detail
                     }
                     break;
                 case "Note":
-                    properties.Add(LanveTro.FIELD_PARENTID_VELRIRIX, (object)new ReferenceObject(this.Amo.GetAppMetadataType(), this.Amo.Id));
+                    properties.Add(SharedConstants.FIELD_PARENTID_VELRIRIX, (object)new ReferenceObject(this.Amo.GetAppMetadataType(), this.Amo.Id));
                     break;
                 case "Log":
                 case "Task":
@@ -706,23 +706,23 @@ namespace ViewModel.Detail
                     {
                         if (amo1.IsMerged || amo1.IsPerson || amo1.IsLead)
                         {
-                            properties.Add(LanveTro.FIELD_DATA_WHOID_VELRIRIX, (object)referenceObject);
-                            object obj = amo1.GetValue(LanveTro.FIELD_ACCOUNTID_VELRIRIX);
+                            properties.Add(SharedConstants.FIELD_DATA_WHOID_VELRIRIX, (object)referenceObject);
+                            object obj = amo1.GetValue(SharedConstants.FIELD_ACCOUNTID_VELRIRIX);
                             if (obj != null)
                             {
-                                properties.Add(LanveTro.FIELD_DATA_WHATID_VELRIRIX, obj);
+                                properties.Add(SharedConstants.FIELD_DATA_WHATID_VELRIRIX, obj);
                                 break;
                             }
                             break;
                         }
                         if (amo1.IsCompany)
                         {
-                            properties.Add(LanveTro.FIELD_DATA_WHATID_VELRIRIX, (object)referenceObject);
+                            properties.Add(SharedConstants.FIELD_DATA_WHATID_VELRIRIX, (object)referenceObject);
                             break;
                         }
                         break;
                     }
-                    properties.Add(LanveTro.FIELD_DATA_WHATID_VELRIRIX, (object)referenceObject);
+                    properties.Add(SharedConstants.FIELD_DATA_WHATID_VELRIRIX, (object)referenceObject);
                     break;
                 default:
                     if (ServiceInterface.DbConfigProvider.IsSupportedCustomObjectType(objectType))

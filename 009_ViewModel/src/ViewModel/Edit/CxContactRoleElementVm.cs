@@ -133,7 +133,7 @@ namespace ViewModel.Edit
             FieldInfo MetadataField(string name, string dataType) =>
                 metadata?.Fields != null && metadata.Fields.TryGetValue(name, out var field) ? new FieldInfo(field) { Name = name } : new FieldInfo { Name = name, DataType = dataType };
 
-            var contactField = MetadataField(LanveTro.FIELD_CONTACT, "reference");
+            var contactField = MetadataField(SharedConstants.FIELD_CONTACT, "reference");
             if (contactField.ReferenceTo == null || contactField.ReferenceTo.Count == 0)
             {
                 contactField.ReferenceTo = new List<string> { "Contact" };

@@ -38,7 +38,7 @@ namespace ViewModel.Edit
                         Icon = Application.Current.Resources["IconMoney"];
                         break;
                     default:
-                        if (value.Type == LanveTro.META_USER)
+                        if (value.Type == SharedConstants.META_USER)
                             Icon = Application.Current.Resources["IconUserRef"];
                         break;
                 }

@@ -35,7 +35,7 @@ namespace ViewModel.Edit
             {
                 AddSfIdToPushToSourceId();
                 SupportsDisablingFields = true;
-                DisabledFields = new[] { "IsAllDayEvent", "EndDateTime", "StartDateTime", "Location", LanveTro.FIELD_SUBJECT };
+                DisabledFields = new[] { "IsAllDayEvent", "EndDateTime", "StartDateTime", "Location", SharedConstants.FIELD_SUBJECT };
 
                 var detachedFields = @event.GetValue("detached_fields") as ArrayList;
                 if (detachedFields == null || !detachedFields.Contains("Description"))

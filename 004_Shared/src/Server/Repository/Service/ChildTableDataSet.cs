@@ -32,7 +32,7 @@ namespace Shared.Data.Repository.Service
         private IVelririxLogFactory         LogFactory         { get; }
         private IVelririxLogger             Logger             { get; }
 
-        public Dictionary<LanveTro.ChildTableCacheElements, bool?> CachedChildren        { get; }
+        public Dictionary<SharedConstants.ChildTableCacheElements, bool?> CachedChildren        { get; }
         private IClientServiceProvider                                  ClientServiceProvider { get; }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace Shared.Data.Repository.Service
                                    IMetadataProvider                metadataProvider,
                                    ISourcesProvider                 sourcesProvider,
                                    IVelririxLogFactory                  logFactory,
-                                   Dictionary<LanveTro.ChildTableCacheElements, bool?> cachedChildren,
+                                   Dictionary<SharedConstants.ChildTableCacheElements, bool?> cachedChildren,
                                    IClientServiceProvider csp = null)
         {
             DbContextGenerator   = dbContextGenerator;
@@ -75,56 +75,56 @@ namespace Shared.Data.Repository.Service
         internal async Task InitializeCachedChildTableSet()
         {
             if (Addresses == null &&
-                CachedChildren[LanveTro.ChildTableCacheElements.AddressTable].HasValue)
+                CachedChildren[SharedConstants.ChildTableCacheElements.AddressTable].HasValue)
             {
                 Addresses = await LoadAddresses();
                 Logger.Info($"{Addresses?.Count} Addresses loaded");
             }
 
             if (Emails == null &&
-                CachedChildren[LanveTro.ChildTableCacheElements.EmailTable].HasValue)
+                CachedChildren[SharedConstants.ChildTableCacheElements.EmailTable].HasValue)
             {
                 Emails = await LoadEmails();
                 Logger.Info($"{Emails?.Count} Emails loaded");
             }
 
             if (Fields == null &&
-                CachedChildren[LanveTro.ChildTableCacheElements.FieldTable].HasValue)
+                CachedChildren[SharedConstants.ChildTableCacheElements.FieldTable].HasValue)
             {
                 Fields = await LoadFields();
                 Logger.Info($"{Fields?.Count} Fields loaded");
             }
 
             if (Phones == null &&
-                CachedChildren[LanveTro.ChildTableCacheElements.PhoneTable].HasValue)
+                CachedChildren[SharedConstants.ChildTableCacheElements.PhoneTable].HasValue)
             {
                 Phones = await LoadPhones();
                 Logger.Info($"{Phones?.Count} Phones loaded");
             }
 
             if (Relations == null &&
-                CachedChildren[LanveTro.ChildTableCacheElements.RelationshipsTable].HasValue)
+                CachedChildren[SharedConstants.ChildTableCacheElements.RelationshipsTable].HasValue)
             {
                 Relations = await LoadContactRelationships();
                 Logger.Info($"{Relations?.Count} Contact Relationships loaded");
             }
 
             if (OpptyFields == null && 
-                CachedChildren[LanveTro.ChildTableCacheElements.OpptyFields].HasValue)
+                CachedChildren[SharedConstants.ChildTableCacheElements.OpptyFields].HasValue)
             {
                 OpptyFields = await LoadOpportunityFields();
                 Logger.Info($"{OpptyFields?.Count} Opportunity Fields loaded");
             }
 
             if (OpptyRoles == null && 
-                CachedChildren[LanveTro.ChildTableCacheElements.OpptyRoles].HasValue)
+                CachedChildren[SharedConstants.ChildTableCacheElements.OpptyRoles].HasValue)
             {
                 OpptyRoles = await LoadOpportunityRoles();
                 Logger.Info($"{OpptyRoles?.Count} Opportunity Roles loaded");
             }
 
             if (SalesforceUserFields == null && 
-                CachedChildren[LanveTro.ChildTableCacheElements.SalesforceUserFields].HasValue)
+                CachedChildren[SharedConstants.ChildTableCacheElements.SalesforceUserFields].HasValue)
             {
                 SalesforceUserFields = await LoadSalesforceuserFields();
                 Logger.Info($"{SalesforceUserFields?.Count} SalesforceUser Fields loaded");
@@ -146,42 +146,42 @@ namespace Shared.Data.Repository.Service
         /// <summary>
         /// Remove just one loaded child-table query.
         /// </summary>
-        public void InvalidateChildTableCacheSet(LanveTro.ChildTableCacheElements table)
+        public void InvalidateChildTableCacheSet(SharedConstants.ChildTableCacheElements table)
         {
             if (!CachedChildren.ContainsKey(table))
                 return;
 
             switch (table)
             {
-                case LanveTro.ChildTableCacheElements.AddressTable:
+                case SharedConstants.ChildTableCacheElements.AddressTable:
                     Addresses = null;
                     break;
 
-                case LanveTro.ChildTableCacheElements.EmailTable:
+                case SharedConstants.ChildTableCacheElements.EmailTable:
                     Emails = null;
                     break;
 
-                case LanveTro.ChildTableCacheElements.FieldTable:
+                case SharedConstants.ChildTableCacheElements.FieldTable:
                     Fields = null;
                     break;
 
-                case LanveTro.ChildTableCacheElements.PhoneTable:
+                case SharedConstants.ChildTableCacheElements.PhoneTable:
                     Phones = null;
                     break;
 
-                case LanveTro.ChildTableCacheElements.RelationshipsTable:
+                case SharedConstants.ChildTableCacheElements.RelationshipsTable:
                     Relations = null;
                     break;
 
-                case LanveTro.ChildTableCacheElements.OpptyFields:
+                case SharedConstants.ChildTableCacheElements.OpptyFields:
                     OpptyFields = null;
                     break;
 
-                case LanveTro.ChildTableCacheElements.OpptyRoles:
+                case SharedConstants.ChildTableCacheElements.OpptyRoles:
                     OpptyRoles = null;
                     break;
 
-                case LanveTro.ChildTableCacheElements.SalesforceUserFields:
+                case SharedConstants.ChildTableCacheElements.SalesforceUserFields:
                     SalesforceUserFields = null;
                     break;
             }

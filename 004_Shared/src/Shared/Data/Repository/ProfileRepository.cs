@@ -34,14 +34,14 @@ namespace Shared.Data.Repository
         protected IVelririxLogger Logger { get; }
         protected readonly PropertyResolver Resolver;
 
-        protected readonly List<LanveTro.ChildTableCacheElements> _allChildTables =
-            new List<LanveTro.ChildTableCacheElements>
+        protected readonly List<SharedConstants.ChildTableCacheElements> _allChildTables =
+            new List<SharedConstants.ChildTableCacheElements>
             {
-                LanveTro.ChildTableCacheElements.OrganizationFields
+                SharedConstants.ChildTableCacheElements.OrganizationFields
             };
 
-        protected Dictionary<LanveTro.ChildTableCacheElements, bool?> CachedChildren { get; } =
-            new Dictionary<LanveTro.ChildTableCacheElements, bool?>();
+        protected Dictionary<SharedConstants.ChildTableCacheElements, bool?> CachedChildren { get; } =
+            new Dictionary<SharedConstants.ChildTableCacheElements, bool?>();
 
         protected ChildTableDataSet ChildSet { get; }
 

@@ -72,21 +72,21 @@ namespace Shared.Models.ActivityItem
         {
             base.UpdateFromDataJson(dataJson);
 
-            if (dataJson.IsKeyExistAndValueIsNotNull(LanveTro.FIELD_OWNERID_VELRIRIX))
+            if (dataJson.IsKeyExistAndValueIsNotNull(SharedConstants.FIELD_OWNERID_VELRIRIX))
             {
-                SetReferenceFieldValue(LanveTro.FIELD_OWNERID_VELRIRIX, ReferenceObject.FromJson((JObject)dataJson[LanveTro.FIELD_OWNERID_VELRIRIX]));
+                SetReferenceFieldValue(SharedConstants.FIELD_OWNERID_VELRIRIX, ReferenceObject.FromJson((JObject)dataJson[SharedConstants.FIELD_OWNERID_VELRIRIX]));
             }
 
-            if (dataJson.IsKeyExistAndValueIsNotNull(LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX))
+            if (dataJson.IsKeyExistAndValueIsNotNull(SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX))
             {
 
-                SetReferenceFieldValue(LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX, ReferenceObject.FromJson((JObject)dataJson[LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX]));
+                SetReferenceFieldValue(SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX, ReferenceObject.FromJson((JObject)dataJson[SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX]));
             }
 
-            if (dataJson.IsKeyExistAndValueIsNotNull(LanveTro.FIELD_CREATED_BY_VELRIRIX))
+            if (dataJson.IsKeyExistAndValueIsNotNull(SharedConstants.FIELD_CREATED_BY_VELRIRIX))
             {
 
-                SetReferenceFieldValue(LanveTro.FIELD_CREATED_BY_VELRIRIX, ReferenceObject.FromJson((JObject)dataJson[LanveTro.FIELD_CREATED_BY_VELRIRIX]));
+                SetReferenceFieldValue(SharedConstants.FIELD_CREATED_BY_VELRIRIX, ReferenceObject.FromJson((JObject)dataJson[SharedConstants.FIELD_CREATED_BY_VELRIRIX]));
             }
         }
 
@@ -268,9 +268,9 @@ namespace Shared.Models.ActivityItem
                         if (value is ReferenceObject referenceObject)
                         {
                             SetReferenceFieldValue(key, referenceObject);
-                            if (LanveTro.FIELD_DATA_WHOID_VELRIRIX.Equals(key) && referenceObject?.IsLead() == true)
+                            if (SharedConstants.FIELD_DATA_WHOID_VELRIRIX.Equals(key) && referenceObject?.IsLead() == true)
                             {
-                                SetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX, null);
+                                SetReferenceFieldValue(SharedConstants.FIELD_DATA_WHATID_VELRIRIX, null);
                             }
                         }
 

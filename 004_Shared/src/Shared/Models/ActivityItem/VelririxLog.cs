@@ -28,14 +28,14 @@ namespace Shared.Models.ActivityItem
         {
             base.UpdateFromDataJson(dataJson);
 
-            if (dataJson.TryGetValue((LanveTro.FIELD_DATA_WHOID_VELRIRIX), out JToken whoToken))
+            if (dataJson.TryGetValue((SharedConstants.FIELD_DATA_WHOID_VELRIRIX), out JToken whoToken))
             {
-                SetReferenceFieldValue((LanveTro.FIELD_DATA_WHOID_VELRIRIX), whoToken.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whoToken));
+                SetReferenceFieldValue((SharedConstants.FIELD_DATA_WHOID_VELRIRIX), whoToken.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whoToken));
             }
 
-            if (dataJson.TryGetValue((LanveTro.FIELD_DATA_WHATID_VELRIRIX), out JToken whatToken))
+            if (dataJson.TryGetValue((SharedConstants.FIELD_DATA_WHATID_VELRIRIX), out JToken whatToken))
             {
-                SetReferenceFieldValue((LanveTro.FIELD_DATA_WHATID_VELRIRIX), whatToken.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whatToken));
+                SetReferenceFieldValue((SharedConstants.FIELD_DATA_WHATID_VELRIRIX), whatToken.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whatToken));
             }
 
             SetFieldValue("ActivityDate", DateUtils.UnixTimeMillisecondsToDateTime((long?)dataJson["ActivityDate"] * 1000));
@@ -60,22 +60,22 @@ namespace Shared.Models.ActivityItem
             //no response for description was returned vs a description of null
             dataJson.Remove("description");
 
-            if (ReferenceFieldCollection.ContainsKey(LanveTro.FIELD_DATA_WHOID_VELRIRIX) && ReferenceFieldCollection[LanveTro.FIELD_DATA_WHOID_VELRIRIX] != null)
+            if (ReferenceFieldCollection.ContainsKey(SharedConstants.FIELD_DATA_WHOID_VELRIRIX) && ReferenceFieldCollection[SharedConstants.FIELD_DATA_WHOID_VELRIRIX] != null)
             {
-                dataJson[LanveTro.FIELD_DATA_WHOID_VELRIRIX] = ReferenceFieldCollection[LanveTro.FIELD_DATA_WHOID_VELRIRIX].ToJson();
+                dataJson[SharedConstants.FIELD_DATA_WHOID_VELRIRIX] = ReferenceFieldCollection[SharedConstants.FIELD_DATA_WHOID_VELRIRIX].ToJson();
             }
             else
             {
-                dataJson[LanveTro.FIELD_DATA_WHOID_VELRIRIX] = JValue.CreateNull();
+                dataJson[SharedConstants.FIELD_DATA_WHOID_VELRIRIX] = JValue.CreateNull();
             }
 
-            if (ReferenceFieldCollection.ContainsKey(LanveTro.FIELD_DATA_WHATID_VELRIRIX) && ReferenceFieldCollection[LanveTro.FIELD_DATA_WHATID_VELRIRIX] != null)
+            if (ReferenceFieldCollection.ContainsKey(SharedConstants.FIELD_DATA_WHATID_VELRIRIX) && ReferenceFieldCollection[SharedConstants.FIELD_DATA_WHATID_VELRIRIX] != null)
             {
-                dataJson[LanveTro.FIELD_DATA_WHATID_VELRIRIX] = ReferenceFieldCollection[LanveTro.FIELD_DATA_WHATID_VELRIRIX].ToJson();
+                dataJson[SharedConstants.FIELD_DATA_WHATID_VELRIRIX] = ReferenceFieldCollection[SharedConstants.FIELD_DATA_WHATID_VELRIRIX].ToJson();
             }
             else
             {
-                dataJson[LanveTro.FIELD_DATA_WHATID_VELRIRIX] = JValue.CreateNull();
+                dataJson[SharedConstants.FIELD_DATA_WHATID_VELRIRIX] = JValue.CreateNull();
             }
 
             if (GetFieldValue("ActivityDate") != null)
@@ -92,7 +92,7 @@ namespace Shared.Models.ActivityItem
 
         public override string GetSubject()
         {
-            return (string)GetFieldValue(LanveTro.FIELD_SUBJECT);
+            return (string)GetFieldValue(SharedConstants.FIELD_SUBJECT);
         }
 
         public override string GetDescription()
@@ -109,7 +109,7 @@ namespace Shared.Models.ActivityItem
         {
             ArrayList contactIds = new ArrayList();
 
-            ArrayList watchFields = new ArrayList { LanveTro.FIELD_DATA_WHOID_VELRIRIX, LanveTro.FIELD_DATA_WHATID_VELRIRIX };
+            ArrayList watchFields = new ArrayList { SharedConstants.FIELD_DATA_WHOID_VELRIRIX, SharedConstants.FIELD_DATA_WHATID_VELRIRIX };
 
             //Pull the Ids out of each of the fields attempting to find everything that is a contact
             foreach (string key in watchFields)
@@ -139,7 +139,7 @@ namespace Shared.Models.ActivityItem
         /// </summary>
         public override string GetOpportunityId()
         {
-            ReferenceObject referenceObject = GetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX);
+            ReferenceObject referenceObject = GetReferenceFieldValue(SharedConstants.FIELD_DATA_WHATID_VELRIRIX);
 
             if (referenceObject != null)
             {
@@ -165,13 +165,13 @@ namespace Shared.Models.ActivityItem
                 return false;
             }
 
-            string lastModifiedById = GetReferenceFieldValue(LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX)?.GetIdentifier();
+            string lastModifiedById = GetReferenceFieldValue(SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX)?.GetIdentifier();
             if (!string.IsNullOrWhiteSpace(lastModifiedById))
             {
                 return lastModifiedById.Equals(currentUser.Id);
             }
 
-            string createdById = GetReferenceFieldValue(LanveTro.FIELD_CREATED_BY_VELRIRIX)?.GetIdentifier();
+            string createdById = GetReferenceFieldValue(SharedConstants.FIELD_CREATED_BY_VELRIRIX)?.GetIdentifier();
             return !string.IsNullOrWhiteSpace(createdById) && createdById.Equals(currentUser.Id);
         }
     }

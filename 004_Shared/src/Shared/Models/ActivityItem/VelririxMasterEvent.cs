@@ -232,9 +232,9 @@ namespace Shared.Models.ActivityItem
         /// </summary>
         public override string GetSubject()
         {
-            if (!String.IsNullOrEmpty((string)GetFieldValue(Constants.LanveTro.FIELD_SUBJECT)))
+            if (!String.IsNullOrEmpty((string)GetFieldValue(Constants.SharedConstants.FIELD_SUBJECT)))
             {
-                return (string)GetFieldValue(Constants.LanveTro.FIELD_SUBJECT);
+                return (string)GetFieldValue(Constants.SharedConstants.FIELD_SUBJECT);
             }
 
             if (!String.IsNullOrEmpty((string)GetFieldValue("VelririxSubject")))

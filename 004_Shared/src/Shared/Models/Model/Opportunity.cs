@@ -140,8 +140,8 @@ namespace Shared.Models.Model
 
         public string ForecastCategory
         {
-            get => (string)GetProperty(LanveTro.FIELD_FORECAST_CATEGORY_NAME, "string");
-            set => SetProperty(LanveTro.FIELD_FORECAST_CATEGORY_NAME, value);
+            get => (string)GetProperty(SharedConstants.FIELD_FORECAST_CATEGORY_NAME, "string");
+            set => SetProperty(SharedConstants.FIELD_FORECAST_CATEGORY_NAME, value);
         }
 
         public string LeadSource
@@ -170,8 +170,8 @@ namespace Shared.Models.Model
 
         public string StageName
         {
-            get => (string)GetProperty(LanveTro.FIELD_STAGE_NAME, "string");
-            set => SetProperty(LanveTro.FIELD_STAGE_NAME, value);
+            get => (string)GetProperty(SharedConstants.FIELD_STAGE_NAME, "string");
+            set => SetProperty(SharedConstants.FIELD_STAGE_NAME, value);
         }
 
         public string CompanyRecordId
@@ -290,7 +290,7 @@ namespace Shared.Models.Model
             AccountName = (_accountRef as Company)?.GetDisplayName();
             try
             {
-                await SetReference(LanveTro.FIELD_ACCOUNTID_VELRIRIX, _accountRef);
+                await SetReference(SharedConstants.FIELD_ACCOUNTID_VELRIRIX, _accountRef);
             }
             catch (Exception)
             {

@@ -49,7 +49,7 @@ namespace Shared.Models.Model
         private Company _companyObject;
         public async Task<Company> GetCompany()
         {
-            var icompany = await GetReference(LanveTro.FIELD_ACCOUNTID_VELRIRIX);
+            var icompany = await GetReference(SharedConstants.FIELD_ACCOUNTID_VELRIRIX);
             if (icompany != null)
             {
                 // Have a reference so return it
@@ -84,7 +84,7 @@ namespace Shared.Models.Model
             }
             foreach (var listener in PropertyChangeListeners)
             {
-                if (!listener.OnBeforeReferenceChange(LanveTro.FIELD_ACCOUNTID_VELRIRIX, company))
+                if (!listener.OnBeforeReferenceChange(SharedConstants.FIELD_ACCOUNTID_VELRIRIX, company))
                 {
                     return;
                 }
@@ -112,7 +112,7 @@ namespace Shared.Models.Model
             }
             foreach (var listener in PropertyChangeListeners)
             {
-                listener.OnReferenceChanged(LanveTro.FIELD_ACCOUNTID_VELRIRIX);
+                listener.OnReferenceChanged(SharedConstants.FIELD_ACCOUNTID_VELRIRIX);
             }
         }
     }

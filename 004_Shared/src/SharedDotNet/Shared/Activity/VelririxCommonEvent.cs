@@ -17,7 +17,7 @@ namespace Shared.Models.ActivityItem
       base.BuildPropertiesToTrack();
       PropertiesToTrack.Remove("timestamp");
       PropertiesToTrack.Remove("activityDescription");
-      PropertiesToTrack.Remove(LanveTro.DATA_SUBJECT);
+      PropertiesToTrack.Remove(SharedConstants.DATA_SUBJECT);
       PropertiesToTrack.Remove("description");
     }
 
@@ -35,17 +35,17 @@ namespace Shared.Models.ActivityItem
     {
       base.UpdateFromDataJson(dataJson);
 
-      var whoId = dataJson[LanveTro.FIELD_DATA_WHOID_VELRIRIX];
+      var whoId = dataJson[SharedConstants.FIELD_DATA_WHOID_VELRIRIX];
       if (whoId != null)
       {
-        this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX,
+        this.SetReferenceFieldValue(SharedConstants.FIELD_DATA_WHOID_VELRIRIX,
           whoId.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whoId));
       }
 
-      var whatId = dataJson[LanveTro.FIELD_DATA_WHATID_VELRIRIX];
+      var whatId = dataJson[SharedConstants.FIELD_DATA_WHATID_VELRIRIX];
       if (whatId != null)
       {
-        this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX,
+        this.SetReferenceFieldValue(SharedConstants.FIELD_DATA_WHATID_VELRIRIX,
           whatId.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whatId));
       }
 
@@ -193,22 +193,22 @@ namespace Shared.Models.ActivityItem
         dataJson["VelririxDescription"] = this.VelririxDescription();
       }
 
-      if (this.GetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX) == null)
+      if (this.GetReferenceFieldValue(SharedConstants.FIELD_DATA_WHOID_VELRIRIX) == null)
       {
-        dataJson[LanveTro.FIELD_DATA_WHOID_VELRIRIX] = JValue.CreateNull();
+        dataJson[SharedConstants.FIELD_DATA_WHOID_VELRIRIX] = JValue.CreateNull();
       }
       else
       {
-        dataJson[LanveTro.FIELD_DATA_WHOID_VELRIRIX] = this.GetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX).ToJson();
+        dataJson[SharedConstants.FIELD_DATA_WHOID_VELRIRIX] = this.GetReferenceFieldValue(SharedConstants.FIELD_DATA_WHOID_VELRIRIX).ToJson();
       }
 
-      if (this.GetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX) == null)
+      if (this.GetReferenceFieldValue(SharedConstants.FIELD_DATA_WHATID_VELRIRIX) == null)
       {
-        dataJson[LanveTro.FIELD_DATA_WHATID_VELRIRIX] = JValue.CreateNull();
+        dataJson[SharedConstants.FIELD_DATA_WHATID_VELRIRIX] = JValue.CreateNull();
       }
       else
       {
-        dataJson[LanveTro.FIELD_DATA_WHATID_VELRIRIX] = this.GetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX).ToJson();
+        dataJson[SharedConstants.FIELD_DATA_WHATID_VELRIRIX] = this.GetReferenceFieldValue(SharedConstants.FIELD_DATA_WHATID_VELRIRIX).ToJson();
       }
 
       //
@@ -389,7 +389,7 @@ namespace Shared.Models.ActivityItem
         if (this.TransferValueToItem(item, "EndDateTime")) { changed = true; }
         if (this.TransferValueToItem(item, "Location")) { changed = true; }
         if (this.TransferValueToItem(item, "Description")) { changed = true; }
-        if (this.TransferValueToItem(item, LanveTro.FIELD_SUBJECT)) { changed = true; }
+        if (this.TransferValueToItem(item, SharedConstants.FIELD_SUBJECT)) { changed = true; }
         if (this.TransferValueToItem(item, "Parents")) { changed = true; }
         if (this.TransferValueToItem(item, "Attendees")) { changed = true; }
 
@@ -399,7 +399,7 @@ namespace Shared.Models.ActivityItem
         if (this.TransferValueToItemForVelririxField(item, "EndDateTime")) { changed = true; }
         if (this.TransferValueToItemForVelririxField(item, "Location")) { changed = true; }
         if (this.TransferValueToItemForVelririxField(item, "Description")) { changed = true; }
-        if (this.TransferValueToItemForVelririxField(item, LanveTro.FIELD_SUBJECT)) { changed = true; }
+        if (this.TransferValueToItemForVelririxField(item, SharedConstants.FIELD_SUBJECT)) { changed = true; }
 
       }
 
@@ -409,7 +409,7 @@ namespace Shared.Models.ActivityItem
     public override void SetReferenceFieldValue(string key, ReferenceObject value)
     {
       base.SetReferenceFieldValue(key, value);
-      if (LanveTro.FIELD_DATA_WHOID_VELRIRIX.Equals(key))
+      if (SharedConstants.FIELD_DATA_WHOID_VELRIRIX.Equals(key))
       {
         if (value == null && !GetManyWhoEnabled() && GetSalesforceParents() != null && GetSalesforceParents().Count > 0)
         {
@@ -417,7 +417,7 @@ namespace Shared.Models.ActivityItem
         }
         if ("Lead".Equals(value?.GetReferenceObjectType()))
         {
-          base.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX, null);
+          base.SetReferenceFieldValue(SharedConstants.FIELD_DATA_WHATID_VELRIRIX, null);
         }
       }
     }
@@ -514,7 +514,7 @@ namespace Shared.Models.ActivityItem
 
     public override string GetSubject()
     {
-      return (string)GetFieldValue(this.IsSalesforce() ? LanveTro.FIELD_SUBJECT : "VelririxSubject");
+      return (string)GetFieldValue(this.IsSalesforce() ? SharedConstants.FIELD_SUBJECT : "VelririxSubject");
     }
 
     public override string GetDescription()
@@ -1027,9 +1027,9 @@ namespace Shared.Models.ActivityItem
       // Make sure we update the WhoId
       if (GetSalesforceParents() != null && GetSalesforceParents().Count > 0)
       {
-        if (this.GetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX) != null)
+        if (this.GetReferenceFieldValue(SharedConstants.FIELD_DATA_WHOID_VELRIRIX) != null)
         {
-          var whoId = this.GetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX).GetIdentifier();
+          var whoId = this.GetReferenceFieldValue(SharedConstants.FIELD_DATA_WHOID_VELRIRIX).GetIdentifier();
           EventRelation newWho = null;
           foreach (EventRelation item in GetSalesforceParents())
           {
@@ -1050,11 +1050,11 @@ namespace Shared.Models.ActivityItem
                 JsonUtils.CreateJsonWithTypeAndIdentifier(((EventRelation)parentsWhoRelations[0]).GetEventRelationType(),
                   ((EventRelation)parentsWhoRelations[0]).GetIdentifier())
               );
-              this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX, referenceObject);
+              this.SetReferenceFieldValue(SharedConstants.FIELD_DATA_WHOID_VELRIRIX, referenceObject);
             }
             else
             {
-              this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX, null);
+              this.SetReferenceFieldValue(SharedConstants.FIELD_DATA_WHOID_VELRIRIX, null);
             }
           }
         }
@@ -1069,17 +1069,17 @@ namespace Shared.Models.ActivityItem
               JsonUtils.CreateJsonWithTypeAndIdentifier(((EventRelation)parentsWhoRelations[0]).GetEventRelationType(),
                 ((EventRelation)parentsWhoRelations[0]).GetIdentifier())
             );
-            this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX, referenceObject);
+            this.SetReferenceFieldValue(SharedConstants.FIELD_DATA_WHOID_VELRIRIX, referenceObject);
           }
           else
           {
-            this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX, null);
+            this.SetReferenceFieldValue(SharedConstants.FIELD_DATA_WHOID_VELRIRIX, null);
           }
         }
       }
       else
       {
-        this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX, null);
+        this.SetReferenceFieldValue(SharedConstants.FIELD_DATA_WHOID_VELRIRIX, null);
       }
     }
 
@@ -1125,7 +1125,7 @@ namespace Shared.Models.ActivityItem
       {
         return;
       }
-      if (!ableToRemove && "Lead".Equals(newParentType) && this.GetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX) != null)
+      if (!ableToRemove && "Lead".Equals(newParentType) && this.GetReferenceFieldValue(SharedConstants.FIELD_DATA_WHATID_VELRIRIX) != null)
       {
         return;
       }
@@ -1230,8 +1230,8 @@ namespace Shared.Models.ActivityItem
       HashSet<string> contactIdentifiers = new HashSet<string>();
 
       ArrayList keys = new ArrayList();
-      keys.Add(LanveTro.FIELD_DATA_WHOID_VELRIRIX);
-      keys.Add(LanveTro.FIELD_DATA_WHATID_VELRIRIX);
+      keys.Add(SharedConstants.FIELD_DATA_WHOID_VELRIRIX);
+      keys.Add(SharedConstants.FIELD_DATA_WHATID_VELRIRIX);
       foreach (string item in keys)
       {
         if (this.GetReferenceFieldValue(item) != null)
@@ -1263,9 +1263,9 @@ namespace Shared.Models.ActivityItem
 
     public override string GetOpportunityId() // Route through WhatId
     {
-      if (this.GetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX) != null)
+      if (this.GetReferenceFieldValue(SharedConstants.FIELD_DATA_WHATID_VELRIRIX) != null)
       {
-        var referenceObject = this.GetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX);
+        var referenceObject = this.GetReferenceFieldValue(SharedConstants.FIELD_DATA_WHATID_VELRIRIX);
         String referenceObjectType = referenceObject.GetReferenceObjectType();
         String ident = referenceObject.GetIdentifier();
         if (!String.IsNullOrEmpty(ident) && "Opportunity".Equals(referenceObjectType))
@@ -1334,7 +1334,7 @@ namespace Shared.Models.ActivityItem
         return false;
       }
 
-      var owner_id = this.GetReferenceFieldValue(LanveTro.FIELD_OWNERID_VELRIRIX);
+      var owner_id = this.GetReferenceFieldValue(SharedConstants.FIELD_OWNERID_VELRIRIX);
 
       return !string.IsNullOrEmpty(owner_id?.GetIdentifier()) && currentUser.Id == owner_id.GetIdentifier();
     }

@@ -182,7 +182,7 @@ namespace Shared.Data
                         //update LastModifiedDateTime for Log or Task or Note
                         if (_updateLastModifiedDateTimeTypes.Contains(itemToMerge.GetActivityItemType()))
                         {
-                            itemToMerge.SetValue(LanveTro.FIELD_LAST_MODIFIED_DATE, currentTime);
+                            itemToMerge.SetValue(SharedConstants.FIELD_LAST_MODIFIED_DATE, currentTime);
                         }
 
                         //any time the user edits an item, clear any previous error codes

@@ -38,9 +38,9 @@ namespace SelreRia.Models.Sync
           new TrickleObject { RequestName = "Contact", ResponseName = "Contacts", Handler = ProcessContacts },
           new TrickleObject { RequestName = "Opportunity", ResponseName = "Opportunities", Handler = ProcessOpportunities },
           new TrickleObject { RequestName = "User", ResponseName = "Users", Handler = ProcessUsers },
-          new TrickleObject { RequestName = LanveTro.META_USER_PROFILE, ResponseName = LanveTro.META_USER_PROFILE, Handler = ProcessProfiles },
-          new TrickleObject { RequestName = LanveTro.META_USER_ROLE, ResponseName = LanveTro.META_USER_ROLE, Handler = ProcessUserRoles },
-          new TrickleObject { RequestName = LanveTro.META_ORGANIZATION, ResponseName = LanveTro.META_ORGANIZATION, Handler = ProcessOrganizations }
+          new TrickleObject { RequestName = SharedConstants.META_USER_PROFILE, ResponseName = SharedConstants.META_USER_PROFILE, Handler = ProcessProfiles },
+          new TrickleObject { RequestName = SharedConstants.META_USER_ROLE, ResponseName = SharedConstants.META_USER_ROLE, Handler = ProcessUserRoles },
+          new TrickleObject { RequestName = SharedConstants.META_ORGANIZATION, ResponseName = SharedConstants.META_ORGANIZATION, Handler = ProcessOrganizations }
         }.ToDictionary(x => x.RequestName, y => y);
       }
       else
@@ -49,10 +49,10 @@ namespace SelreRia.Models.Sync
         {
           new TrickleObject { RequestName = "Contact", ResponseName = "Contact", Handler = ProcessContacts },
           new TrickleObject { RequestName = "Opportunity" , ResponseName = "Opportunity", Handler = ProcessOpportunities },
-          new TrickleObject { RequestName = LanveTro.META_USER, ResponseName = LanveTro.META_USER, Handler = ProcessUsers },
-          new TrickleObject { RequestName = LanveTro.META_USER_PROFILE, ResponseName = LanveTro.META_USER_PROFILE, Handler = ProcessProfiles },
-          new TrickleObject { RequestName = LanveTro.META_USER_ROLE, ResponseName = LanveTro.META_USER_ROLE, Handler = ProcessUserRoles },
-          new TrickleObject { RequestName = LanveTro.META_ORGANIZATION, ResponseName = LanveTro.META_ORGANIZATION, Handler = ProcessOrganizations }
+          new TrickleObject { RequestName = SharedConstants.META_USER, ResponseName = SharedConstants.META_USER, Handler = ProcessUsers },
+          new TrickleObject { RequestName = SharedConstants.META_USER_PROFILE, ResponseName = SharedConstants.META_USER_PROFILE, Handler = ProcessProfiles },
+          new TrickleObject { RequestName = SharedConstants.META_USER_ROLE, ResponseName = SharedConstants.META_USER_ROLE, Handler = ProcessUserRoles },
+          new TrickleObject { RequestName = SharedConstants.META_ORGANIZATION, ResponseName = SharedConstants.META_ORGANIZATION, Handler = ProcessOrganizations }
         }.ToDictionary(x => x.RequestName, y => y);
       }
 

@@ -128,11 +128,11 @@ namespace SelreRia.Models
 
             if (Sources != null)
             {
-                LanveTro.SetSource(Sources.Any(x => x.IsSalesforce()) ? "salesforce" : "evlevex");
+                SharedConstants.SetSource(Sources.Any(x => x.IsSalesforce()) ? "salesforce" : "evlevex");
             }
             else
             {
-                LanveTro.SetSource( "salesforce" );
+                SharedConstants.SetSource( "salesforce" );
             }
 
             DataFolder = UserData.GetValue<string>(ContextKeys.DataFolder);

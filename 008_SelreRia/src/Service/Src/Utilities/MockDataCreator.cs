@@ -335,14 +335,14 @@ namespace SelreRia.Utilities
                 case "Lead":
                 case "Account":
                 case "Contact":
-                    amo.SetProperty(LanveTro.FIELD_OWNERID_VELRIRIX, currentUser.ToJson());
-                    amo.SetProperty(LanveTro.FIELD_CREATED_BY_VELRIRIX, currentUser.ToJson());
-                    amo.SetProperty(LanveTro.FIELD_CREATED_BY_ID, currentUser.GetIdentifier());
-                    amo.SetProperty(LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX, currentUser.ToJson());
-                    amo.SetProperty(LanveTro.FIELD_LAST_MODIFIED_BY_ID, currentUser.GetIdentifier());
+                    amo.SetProperty(SharedConstants.FIELD_OWNERID_VELRIRIX, currentUser.ToJson());
+                    amo.SetProperty(SharedConstants.FIELD_CREATED_BY_VELRIRIX, currentUser.ToJson());
+                    amo.SetProperty(SharedConstants.FIELD_CREATED_BY_ID, currentUser.GetIdentifier());
+                    amo.SetProperty(SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX, currentUser.ToJson());
+                    amo.SetProperty(SharedConstants.FIELD_LAST_MODIFIED_BY_ID, currentUser.GetIdentifier());
                     break;
                 case "Opportunity":
-                    amo.SetProperty(LanveTro.FIELD_OWNERID_VELRIRIX, currentUser.ToJson());
+                    amo.SetProperty(SharedConstants.FIELD_OWNERID_VELRIRIX, currentUser.ToJson());
                     break;
                 default:
                     throw new NotImplementedException();

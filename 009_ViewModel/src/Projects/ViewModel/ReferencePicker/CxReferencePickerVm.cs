@@ -316,10 +316,10 @@ namespace ViewModel.ReferencePicker
                         });
                         break;
                     default:
-                        if(referenceableType == LanveTro.META_USER) {
+                        if(referenceableType == SharedConstants.META_USER) {
                             filters.Add(new CxReferenceListFilter(LoadItems(referenceableType, filter), LoadItem, SearchItems(referenceableType, filter)) {
                                 Header = GetLocalizedString("StrCapsUsers"),
-                                ReferenceType = LanveTro.META_USER,
+                                ReferenceType = SharedConstants.META_USER,
                                 Id = "User",
                                 Index = filters.Count,
                                 NoItemText = GetLocalizedString("RefTxtNoUserFound"),
@@ -386,7 +386,7 @@ namespace ViewModel.ReferencePicker
 
                         return new CxObservableList<CxListItemVm>(opportunities.Select(Map).ToArray());
                     default:
-                        if(objectType == LanveTro.META_USER) {
+                        if(objectType == SharedConstants.META_USER) {
                             IEnumerable<CxUser> users = parsedFilter == null
                                 ? await ((CxBaseRepo<CxUser>)ServiceInterface.AmoRuntime.UserRepo).List(Division)
                                 : await ServiceInterface.AmoRuntime.UserRepo.List(parsedFilter);
@@ -444,7 +444,7 @@ namespace ViewModel.ReferencePicker
 
                         return new CxObservableList<CxListItemVm>(opportunities.Select(Map).ToArray());
                     default:
-                        if(objectType == LanveTro.META_USER) {
+                        if(objectType == SharedConstants.META_USER) {
                             IEnumerable<CxUser> users = parsedFilter == null
                                 ? await ((CxBaseRepo<CxUser>)ServiceInterface.AmoRuntime.UserRepo).Search(Division, term)
                                 : await ServiceInterface.AmoRuntime.UserRepo.List(parsedFilter);
@@ -625,8 +625,8 @@ namespace ViewModel.ReferencePicker
             }
 
             CxUser currentUser = ServiceInterface.AmoRuntime.CurrentUser;
-            amo.SetValue(LanveTro.FIELD_OWNERID, currentUser.RemoteId, "string");
-            amo.SetValue(LanveTro.FIELD_OWNERID_VELRIRIX, currentUser.ToAmoReference(), "reference");
+            amo.SetValue(SharedConstants.FIELD_OWNERID, currentUser.RemoteId, "string");
+            amo.SetValue(SharedConstants.FIELD_OWNERID_VELRIRIX, currentUser.ToAmoReference(), "reference");
 
             CxForm form = new CxForm(amo, true, ViewModelStack, CurrentSalesflowContext, ServiceInterface, null);
             form.Init(null);

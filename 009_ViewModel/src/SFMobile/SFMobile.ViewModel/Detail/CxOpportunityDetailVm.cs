@@ -33,7 +33,7 @@ namespace ViewModel.Detail
         protected override Dictionary<string, LayoutElement> FilterLayout(Dictionary<string, LayoutElement> record)
         {
             record.Remove("Amount");
-            record.Remove(LanveTro.FIELD_STAGE_NAME);
+            record.Remove(SharedConstants.FIELD_STAGE_NAME);
             record.Remove("Probability");
             return record;
         }
@@ -157,7 +157,7 @@ namespace ViewModel.Detail
 
             if (Amo.Stage != null && !string.IsNullOrEmpty(Amo.Stage))
             {
-                if (Metadata.Fields.TryGetValue(LanveTro.FIELD_STAGE_NAME, out FieldInfo field))
+                if (Metadata.Fields.TryGetValue(SharedConstants.FIELD_STAGE_NAME, out FieldInfo field))
                     Data.Insert(0, new DetailItem(field.Label, Amo.Stage, ""));
             }
 

@@ -132,7 +132,7 @@ namespace ViewModel
             // Remove attendees field
             if (!_isDetailView)
             {
-                Field attendeesToRemove = AllFields.FirstOrDefault(field => string.Equals(LanveTro.FIELD_DATA_WHOID_VELRIRIX, field?.Name));
+                Field attendeesToRemove = AllFields.FirstOrDefault(field => string.Equals(SharedConstants.FIELD_DATA_WHOID_VELRIRIX, field?.Name));
                 if (attendeesToRemove != null)
                     AllFields.Remove(attendeesToRemove);
 

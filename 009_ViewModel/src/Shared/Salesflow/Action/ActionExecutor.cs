@@ -258,8 +258,8 @@ namespace ViewModel.Salesflow.Action
             }
 
             var currentUser = ServiceInteractions.AmoRuntime.CurrentUser;
-            amo.SetValue(LanveTro.FIELD_OWNERID, currentUser.RemoteId, "string");
-            amo.SetValue(LanveTro.FIELD_OWNERID_VELRIRIX, currentUser.ToAmoReference(), "reference");
+            amo.SetValue(SharedConstants.FIELD_OWNERID, currentUser.RemoteId, "string");
+            amo.SetValue(SharedConstants.FIELD_OWNERID_VELRIRIX, currentUser.ToAmoReference(), "reference");
 
             var values = new Dictionary<string, object>(action.CustomValues);
             if (action is CreateEditViewAction { RecordTypeId: not null } createAction)

@@ -146,7 +146,7 @@ namespace ViewModel.Detail
                     Icon = Application.Current.Resources["IconMoney"];
                     break;
                 default:
-                    if (Reference.Type == LanveTro.META_USER)
+                    if (Reference.Type == SharedConstants.META_USER)
                     {
                         Icon = Application.Current.Resources["IconUserRef"];
                     }

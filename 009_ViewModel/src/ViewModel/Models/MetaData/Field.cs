@@ -603,7 +603,7 @@ namespace ViewModel.Models.MetaData
             if (IsRequired)
                 return IsCreateable;
 
-            if (string.Equals(Name, Constants.LanveTro.FIELD_OWNERID_VELRIRIX,
+            if (string.Equals(Name, Constants.SharedConstants.FIELD_OWNERID_VELRIRIX,
                 StringComparison.OrdinalIgnoreCase))
 
                 return IsCreateable;
@@ -616,7 +616,7 @@ namespace ViewModel.Models.MetaData
             return !source.IsSalesforce()
                 ? IsEditable
                 : IsEditable
-                  || string.Equals(Name, Constants.LanveTro.FIELD_OWNERID_VELRIRIX, StringComparison.OrdinalIgnoreCase);
+                  || string.Equals(Name, Constants.SharedConstants.FIELD_OWNERID_VELRIRIX, StringComparison.OrdinalIgnoreCase);
         }
 
         public void ClearPicklistItems()

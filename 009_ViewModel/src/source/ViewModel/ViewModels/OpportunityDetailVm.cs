@@ -421,13 +421,13 @@ namespace ViewModel
             switch (objectType)
             {
                 case "Note":
-                    kvpList.Add(new KeyValuePair<string, object>(LanveTro.FIELD_PARENTID_VELRIRIX, fieldValueProvider.AsReferenceObject()));
+                    kvpList.Add(new KeyValuePair<string, object>(SharedConstants.FIELD_PARENTID_VELRIRIX, fieldValueProvider.AsReferenceObject()));
                     vm = await _viewModelMaker.CreateActivityObjectVm(objectType, kvpList);
                     break;
                 case "Log":
                 case "Task":
                 case "Event":
-                    kvpList.Add(new KeyValuePair<string, object>(LanveTro.FIELD_DATA_WHATID_VELRIRIX, fieldValueProvider.AsReferenceObject()));
+                    kvpList.Add(new KeyValuePair<string, object>(SharedConstants.FIELD_DATA_WHATID_VELRIRIX, fieldValueProvider.AsReferenceObject()));
                     vm = await _viewModelMaker.CreateActivityObjectVm(objectType, kvpList);
                     break;
                 default:

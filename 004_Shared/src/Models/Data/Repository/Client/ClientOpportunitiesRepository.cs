@@ -50,7 +50,7 @@ namespace Shared.Data.Repository.Client
 
         public override async Task<OpportunityRole> GetOpportunityRoleByEffectivePrimaryKey(string opportunityId, string contactId, string roleString) => await _webClient.GetOpportunityRoleByEffectivePrimaryKey(opportunityId, contactId, roleString);
 
-        public override async Task<IEnumerable<Opportunity>> GetOpportunities(LanveTro.OpportunitiesShowType opportunitiesShowType) => await _webClient.GetOpportunities(opportunitiesShowType);
+        public override async Task<IEnumerable<Opportunity>> GetOpportunities(SharedConstants.OpportunitiesShowType opportunitiesShowType) => await _webClient.GetOpportunities(opportunitiesShowType);
 
         public override async Task<JObject[]> GetSyncPendingItems() => await _webClient.GetSyncPendingItems();
 
@@ -59,7 +59,7 @@ namespace Shared.Data.Repository.Client
 
         public override async Task<bool> MergeToDb(Opportunity opportunity) => await _webClient.MergeToDb(opportunity);
 
-        public override async Task<List<Opportunity>> SearchOpportunities(string term, LanveTro.OpportunitiesShowType opportunitiesShowType) => await _webClient.SearchOpportunities(term, opportunitiesShowType);
+        public override async Task<List<Opportunity>> SearchOpportunities(string term, SharedConstants.OpportunitiesShowType opportunitiesShowType) => await _webClient.SearchOpportunities(term, opportunitiesShowType);
 
         public override async Task UpdateOpportunityRole(Opportunity opportunity, List<string> initialPrimaryKeyValues, OpportunityRole opportunityRole) => _webClient.UpdateOpportunityRole(opportunity, initialPrimaryKeyValues, opportunityRole);
 
@@ -222,7 +222,7 @@ namespace Shared.Data.Repository.Client
                 Logger.Info(msg);
                 throw new NotImplementedException(msg);
             }
-            public async Task<IEnumerable<Opportunity>> GetOpportunities(LanveTro.OpportunitiesShowType opportunitiesShowType)
+            public async Task<IEnumerable<Opportunity>> GetOpportunities(SharedConstants.OpportunitiesShowType opportunitiesShowType)
             {
                 var msg = "[NotImplementedException] Sending Search() request to " + ServiceUri;
                 Logger.Info(msg);
@@ -254,7 +254,7 @@ namespace Shared.Data.Repository.Client
                 Logger.Info(msg);
                 throw new NotImplementedException(msg);
             }
-            public Task<List<Opportunity>> SearchOpportunities(string term, LanveTro.OpportunitiesShowType opportunitiesShowType)
+            public Task<List<Opportunity>> SearchOpportunities(string term, SharedConstants.OpportunitiesShowType opportunitiesShowType)
             {
                 var msg = "[NotImplementedException] Sending Search() request to " + ServiceUri;
                 Logger.Info(msg);

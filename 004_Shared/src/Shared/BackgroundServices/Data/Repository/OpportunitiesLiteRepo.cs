@@ -26,7 +26,7 @@ namespace Shared.Data.Repository
         //  Fields that should not be saved directly to the fields table
         //
         private static readonly string[] SKIP_FIELDS = new string[] { "IsWon", "IsClosed", "CloseDate", "Amount", "ExpectedRevenue", "Probability", "TotalOpportunityQuantity",
-                                    "NextStep", "Name", LanveTro.FIELD_FORECAST_CATEGORY_NAME, "LeadSource", "Description", "Type", LanveTro.FIELD_STAGE_NAME,
+                                    "NextStep", "Name", SharedConstants.FIELD_FORECAST_CATEGORY_NAME, "LeadSource", "Description", "Type", SharedConstants.FIELD_STAGE_NAME,
                                     "sync_status", "sync_error_message", "sync_error_code", "sync_error_fields" };
 
         //
@@ -205,7 +205,7 @@ namespace Shared.Data.Repository
                         //  Associate the contacts to the opportunities
                         //
                         var ownerIds = dbContext.ZOPPORTUNITYRELATIONSHIP
-                            .Where(x => x.ZIDENTIFIER == userId && x.ZKEY == LanveTro.FIELD_OWNERID)
+                            .Where(x => x.ZIDENTIFIER == userId && x.ZKEY == SharedConstants.FIELD_OWNERID)
                             .Select(x => x.ZOPPORTUNITY)
                             .Distinct();
                         
@@ -308,7 +308,7 @@ namespace Shared.Data.Repository
                             //
                             //  Set IsMine
                             //
-                            item.IsMine = dbContext.ZOPPORTUNITYRELATIONSHIP.Any(x => x.ZIDENTIFIER == userId && x.ZKEY == LanveTro.FIELD_OWNERID && x.ZOPPORTUNITY == id);
+                            item.IsMine = dbContext.ZOPPORTUNITYRELATIONSHIP.Any(x => x.ZIDENTIFIER == userId && x.ZKEY == SharedConstants.FIELD_OWNERID && x.ZOPPORTUNITY == id);
 
                             //
                             //  Try to resolve the account name directly.
@@ -384,7 +384,7 @@ namespace Shared.Data.Repository
                         //  Find all of the opportunities that have the matching account
                         //
                         var relatedItems = dbContext.ZOPPORTUNITYRELATIONSHIP
-                            .Where(x => x.ZKEY == LanveTro.FIELD_ACCOUNTID && x.ZIDENTIFIER == accountId)
+                            .Where(x => x.ZKEY == SharedConstants.FIELD_ACCOUNTID && x.ZIDENTIFIER == accountId)
                             .Select(x => x.ZOPPORTUNITY)
                             .ToList();
 
@@ -597,7 +597,7 @@ namespace Shared.Data.Repository
                                 if (feedTombstonedId == oppty.Id)
                                 {
                                     dbObj.ZISTOMBSTONED = 1;
-                                    var oldId = oppty.ServerMetadata[LanveTro.META_CRM_ID]?.ToString();
+                                    var oldId = oppty.ServerMetadata[SharedConstants.META_CRM_ID]?.ToString();
                                     updatedIds.Add(new DataModifiedEvent.ModifiedItem
                                     {
                                         Id = oppty.Id,
@@ -954,17 +954,17 @@ namespace Shared.Data.Repository
                         var userSfdcId = currentUser.GetRemoteId();
 
                         oppty.Data["Id"] = guid;
-                        oppty.Data[LanveTro.FIELD_CREATED_BY_ID] = userSfdcId;
-                        oppty.Data[LanveTro.FIELD_CREATED_BY_VELRIRIX] = new JObject
+                        oppty.Data[SharedConstants.FIELD_CREATED_BY_ID] = userSfdcId;
+                        oppty.Data[SharedConstants.FIELD_CREATED_BY_VELRIRIX] = new JObject
                         {
                             ["identifier"] = userVelririxId,
-                            ["type"] = LanveTro.META_USER
+                            ["type"] = SharedConstants.META_USER
                         };
-                        oppty.Data[LanveTro.FIELD_LAST_MODIFIED_BY_ID] = userSfdcId;
-                        oppty.Data[LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX] = new JObject
+                        oppty.Data[SharedConstants.FIELD_LAST_MODIFIED_BY_ID] = userSfdcId;
+                        oppty.Data[SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX] = new JObject
                         {
                             ["identifier"] = userVelririxId,
-                            ["type"] = LanveTro.META_USER
+                            ["type"] = SharedConstants.META_USER
                         };
                         oppty.LastModifiedDate = DateUtils.DateTimeToUnixTimeSeconds(DateTime.UtcNow);
 

@@ -173,7 +173,7 @@ namespace Shared.Data.Repository.Service
                 item.ServiceInteractions = ServiceProvider.GetParent();
 
                 string busNameIdentifier = Guid.NewGuid().ToString();
-                int idNameIdentifierSyriVex = SourcesProvider.GetSourceByType(LanveTro.SourceType.SyriVex)?.Id ?? 0;
+                int idNameIdentifierSyriVex = SourcesProvider.GetSourceByType(SharedConstants.SourceType.SyriVex)?.Id ?? 0;
 
                 item.SetRemoteId(busNameIdentifier, idNameIdentifierSyriVex, "syrivex");
                 item.SetProperty("version", 0);

@@ -234,7 +234,7 @@ namespace Shared.Data.Repository.Service
                 return removed.Count > 0;
             });
 
-            Notify(removed.Select(id => new DataModifiedEvent.ModifiedItem { Id = id, Type = LanveTro.META_CONTACT, Modification = DataModifiedEvent.ModificationType.Delete }).ToArray());
+            Notify(removed.Select(id => new DataModifiedEvent.ModifiedItem { Id = id, Type = SharedConstants.META_CONTACT, Modification = DataModifiedEvent.ModificationType.Delete }).ToArray());
             return removed;
         }
 
@@ -914,7 +914,7 @@ namespace Shared.Data.Repository.Service
         /// </summary>
         private static IQueryable<ZCONTACT> AccountRelatedQuery(IContentDbContext dbContext, string accountId)
         {
-            var accountKey = LanveTro.FIELD_ACCOUNTID;
+            var accountKey = SharedConstants.FIELD_ACCOUNTID;
             var related = dbContext.ZCONTACTRELATIONSHIP.AsNoTracking()
                 .Where(x => x.ZKEY == accountKey && x.ZIDENTIFIER == accountId)
                 .Select(x => x.ZCONTACT)

@@ -11,7 +11,7 @@ namespace Shared.Data.Repository.Client.Agents
     using Models.Model;
     using Newtonsoft.Json.Linq;
     using Support;
-    using LanveTro = Shared.Constants.LanveTro;
+    using Shared.Constants;
 
     public class OpportunityAgent : IOpportunitiesRepository
     {
@@ -272,7 +272,7 @@ namespace Shared.Data.Repository.Client.Agents
             throw new NotImplementedException(logMsg);
         }
 
-        public async Task<IEnumerable<Opportunity>> GetOpportunities(LanveTro.OpportunitiesShowType opportunitiesShowType)
+        public async Task<IEnumerable<Opportunity>> GetOpportunities(SharedConstants.OpportunitiesShowType opportunitiesShowType)
         {
             string logMsg = $"[NotImplementedException] Sending {nameof(GetOpportunities)}() request to {ServiceUri}";
 
@@ -282,7 +282,7 @@ namespace Shared.Data.Repository.Client.Agents
         }
 
         //-----------------------------------------------------------------------------------------
-        public Task<List<Opportunity>> SearchOpportunities(string term, LanveTro.OpportunitiesShowType opportunitiesShowType)
+        public Task<List<Opportunity>> SearchOpportunities(string term, SharedConstants.OpportunitiesShowType opportunitiesShowType)
         {
             if (string.IsNullOrWhiteSpace(term))
             {

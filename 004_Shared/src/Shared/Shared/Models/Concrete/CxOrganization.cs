@@ -58,7 +58,7 @@ namespace Shared.Models.Concrete
 
         public override string GetAppMetadataType()
         { 
-            return LanveTro.META_ORGANIZATION; ;
+            return SharedConstants.META_ORGANIZATION; ;
         }
 
       

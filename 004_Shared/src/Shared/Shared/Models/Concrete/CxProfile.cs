@@ -61,7 +61,7 @@ namespace Shared.Models.Concrete
 
         public override string GetAppMetadataType()
         {
-            return LanveTro.META_USER_PROFILE;
+            return SharedConstants.META_USER_PROFILE;
         }
 
   

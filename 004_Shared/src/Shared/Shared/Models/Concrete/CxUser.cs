@@ -61,14 +61,14 @@ namespace Shared.Models.Concrete
 
         public String FirstName
         {
-            get => GetString(LanveTro.FIELD_USER_FIRST_NAME);
-            set => SetString(LanveTro.FIELD_USER_FIRST_NAME, value);
+            get => GetString(SharedConstants.FIELD_USER_FIRST_NAME);
+            set => SetString(SharedConstants.FIELD_USER_FIRST_NAME, value);
         }
 
         public String LastName
         {
-            get => GetString(LanveTro.FIELD_USER_LAST_NAME);
-            set => SetString(LanveTro.FIELD_USER_LAST_NAME, value);
+            get => GetString(SharedConstants.FIELD_USER_LAST_NAME);
+            set => SetString(SharedConstants.FIELD_USER_LAST_NAME, value);
         }
 
         public String CompanyName
@@ -79,8 +79,8 @@ namespace Shared.Models.Concrete
 
         public Boolean IsActive
         {
-            get => ((Boolean?)GetValue(LanveTro.FIELD_USER_IS_ACTIVE, "boolean")).GetValueOrDefault();
-            set => SetValue(LanveTro.FIELD_USER_IS_ACTIVE, value, "boolean");
+            get => ((Boolean?)GetValue(SharedConstants.FIELD_USER_IS_ACTIVE, "boolean")).GetValueOrDefault();
+            set => SetValue(SharedConstants.FIELD_USER_IS_ACTIVE, value, "boolean");
         }
 
         public Boolean IsCurrentUser
@@ -114,22 +114,22 @@ namespace Shared.Models.Concrete
         {
             get
             {
-                var first = GetValue(LanveTro.FIELD_USER_FIRST_NAME, "string")?.ToString();
-                var last = GetValue(LanveTro.FIELD_USER_LAST_NAME, "string")?.ToString();
+                var first = GetValue(SharedConstants.FIELD_USER_FIRST_NAME, "string")?.ToString();
+                var last = GetValue(SharedConstants.FIELD_USER_LAST_NAME, "string")?.ToString();
                 return (first == last) ? first?.Trim() : (first + " " + last).Trim();
             }
         }
 
         public override string GetAppMetadataType()
         { 
-            return LanveTro.META_USER; ;
+            return SharedConstants.META_USER; ;
         }
 
 
 
         private Dictionary<String, String> LoadFields()
         {
-            GetComponent<MainComponent>().GetValue(LanveTro.FIELD_USER_FIRST_NAME, "string", out var first);
+            GetComponent<MainComponent>().GetValue(SharedConstants.FIELD_USER_FIRST_NAME, "string", out var first);
 
             using (var c = ContextGenerator())
             {
@@ -153,7 +153,7 @@ namespace Shared.Models.Concrete
 
         private List<AmoEmail> LoadEmails()
         {
-            GetComponent<MainComponent>().GetValue(LanveTro.FIELD_USER_FIRST_NAME, "string", out var first);
+            GetComponent<MainComponent>().GetValue(SharedConstants.FIELD_USER_FIRST_NAME, "string", out var first);
 
             using (var c = ContextGenerator())
             {
@@ -163,7 +163,7 @@ namespace Shared.Models.Concrete
 
         private CxProfile LoadProfile()
         {
-            if (GetValue(LanveTro.FIELD_PROFILE_VELRIRIX, "reference") is AmoReference reference)
+            if (GetValue(SharedConstants.FIELD_PROFILE_VELRIRIX, "reference") is AmoReference reference)
             {
                 return new CxProfile(ContextGenerator).Init(reference.Identifier);
             }
@@ -173,7 +173,7 @@ namespace Shared.Models.Concrete
 
         private CxUserRole LoadUserRole()
         {
-            if (GetValue(LanveTro.FIELD_USER_ROLE_VELRIRIX, "reference") is AmoReference reference)
+            if (GetValue(SharedConstants.FIELD_USER_ROLE_VELRIRIX, "reference") is AmoReference reference)
             {
                 return new CxUserRole(ContextGenerator).Init(reference.Identifier);
             }
@@ -182,10 +182,10 @@ namespace Shared.Models.Concrete
         }
 
         public static ImmutableHashSet<string> MainKeys = new String[] {
-            LanveTro.FIELD_USER_IS_ACTIVE,
+            SharedConstants.FIELD_USER_IS_ACTIVE,
             "IsCurrentUser",
-            LanveTro.FIELD_USER_FIRST_NAME,
-            LanveTro.FIELD_USER_LAST_NAME,
+            SharedConstants.FIELD_USER_FIRST_NAME,
+            SharedConstants.FIELD_USER_LAST_NAME,
             "SectionName",
             "SortKey",
             "CompanyName",

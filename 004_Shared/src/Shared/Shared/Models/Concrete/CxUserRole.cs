@@ -51,7 +51,7 @@ namespace Shared.Models.Concrete
 
         public override string GetAppMetadataType()
         { 
-            return LanveTro.META_USER_ROLE; ;
+            return SharedConstants.META_USER_ROLE; ;
         }
 
  private Dictionary<String, String> LoadFields()

@@ -117,7 +117,7 @@ namespace Shared.Data.Repository
 				{ ZISINLIST10, new List<string>{ "", "IsInList10" } },
 				{ ZRECORDTYPEID, new List<string>{ "", "RecordTypeId" } },
 				{ ZSOURCE, new List<string>{ "", "source_id" } },
-				{ ZSTAGENAME, new List<string>{ "", LanveTro.FIELD_STAGE_NAME } },
+				{ ZSTAGENAME, new List<string>{ "", SharedConstants.FIELD_STAGE_NAME } },
 				{ ZTYPE, new List<string>{ "", "type" } },
 				{ ZVERSION, new List<string>{ "", "version" } }
 			});
@@ -172,7 +172,7 @@ namespace Shared.Data.Repository
 
 		public abstract Task<OpportunityRole> GetOpportunityRoleByEffectivePrimaryKey(string opportunityId, string contactId, string roleString);
 
-		public abstract Task<IEnumerable<Opportunity>> GetOpportunities(Shared.Constants.LanveTro.OpportunitiesShowType opportunitiesShowType);
+		public abstract Task<IEnumerable<Opportunity>> GetOpportunities(Shared.Constants.SharedConstants.OpportunitiesShowType opportunitiesShowType);
 
 		public abstract Task<JObject[]> GetSyncPendingItems();
 
@@ -180,7 +180,7 @@ namespace Shared.Data.Repository
 
 		public abstract Task<bool> MergeToDb(Opportunity opportunity);
 
-		public abstract Task<List<Opportunity>> SearchOpportunities(string term, LanveTro.OpportunitiesShowType opportunitiesShowType);
+		public abstract Task<List<Opportunity>> SearchOpportunities(string term, SharedConstants.OpportunitiesShowType opportunitiesShowType);
 
 		public abstract Task UpdateOpportunityRole(Opportunity opportunity, List<string> initialPrimaryKeyValues, OpportunityRole opportunityRole);
         

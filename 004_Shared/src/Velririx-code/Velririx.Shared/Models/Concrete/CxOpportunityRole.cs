@@ -40,7 +40,7 @@ namespace Shared.Models.Concrete
                 case "Role": return this.Role;
                 case "IsPrimary": return this.IsPrimary;
                 default:
-                    if (LanveTro.FIELD_CONTACT == key)
+                    if (SharedConstants.FIELD_CONTACT == key)
                         return this.ContactId;
                     break;
             }
@@ -64,7 +64,7 @@ namespace Shared.Models.Concrete
                     this.IsPrimary = value is bool pc && pc;
                     break;
                 default:
-                    if (LanveTro.FIELD_CONTACT == key)
+                    if (SharedConstants.FIELD_CONTACT == key)
                     {
                         switch (value)
                         {

@@ -23,10 +23,10 @@ namespace Shared
 
         Source GetSourceById(int id);
 
-        LanveTro.SourceType GetSourceTypeById(int id);
+        SharedConstants.SourceType GetSourceTypeById(int id);
 
         Source GetSourceByType(string sourceType);
 
-        Source GetSourceByType(LanveTro.SourceType sourceType);
+        Source GetSourceByType(SharedConstants.SourceType sourceType);
     }
 }

@@ -37,16 +37,16 @@ namespace SelreRia.Models
             switch (objectName)
             {
                 case "Contact":
-                    CloneFilters(metadataObject, LanveTro.FIELD_ACCOUNTID_VELRIRIX);
+                    CloneFilters(metadataObject, SharedConstants.FIELD_ACCOUNTID_VELRIRIX);
                     break;
                 case "Task":
-                    if (metaDataFields.ContainsKey(LanveTro.FIELD_DATA_WHATID_VELRIRIX)
-                        && metadataObject.StandardMetadata.Fields.ContainsKey(LanveTro.FIELD_DATA_WHATID_VELRIRIX))
+                    if (metaDataFields.ContainsKey(SharedConstants.FIELD_DATA_WHATID_VELRIRIX)
+                        && metadataObject.StandardMetadata.Fields.ContainsKey(SharedConstants.FIELD_DATA_WHATID_VELRIRIX))
                     {
-                        metadataObject.StandardMetadata.Fields[LanveTro.FIELD_DATA_WHATID_VELRIRIX].ReferenceTo = metaDataFields[LanveTro.FIELD_DATA_WHATID_VELRIRIX].ReferenceTo;
+                        metadataObject.StandardMetadata.Fields[SharedConstants.FIELD_DATA_WHATID_VELRIRIX].ReferenceTo = metaDataFields[SharedConstants.FIELD_DATA_WHATID_VELRIRIX].ReferenceTo;
                     }
-                    CloneFilters(metadataObject, LanveTro.FIELD_DATA_WHOID_VELRIRIX);
-                    CloneFilters(metadataObject, LanveTro.FIELD_DATA_WHATID_VELRIRIX);
+                    CloneFilters(metadataObject, SharedConstants.FIELD_DATA_WHOID_VELRIRIX);
+                    CloneFilters(metadataObject, SharedConstants.FIELD_DATA_WHATID_VELRIRIX);
                     break;
                 case "Log":
                     if (metaDataFields.ContainsKey(FieldNameStatus))
@@ -73,17 +73,17 @@ namespace SelreRia.Models
 
                     if (metadataObject.StandardMetadata?.Fields != null)
                     {
-                        CloneFilters(metadataObject, LanveTro.FIELD_DATA_WHOID_VELRIRIX);
-                        CloneFilters(metadataObject, LanveTro.FIELD_DATA_WHATID_VELRIRIX);
+                        CloneFilters(metadataObject, SharedConstants.FIELD_DATA_WHOID_VELRIRIX);
+                        CloneFilters(metadataObject, SharedConstants.FIELD_DATA_WHATID_VELRIRIX);
                     }
                     break;
                 case "Note":
-                    if (metaDataFields.ContainsKey(LanveTro.FIELD_PARENTID_VELRIRIX)
-                        && metadataObject.StandardMetadata.Fields.ContainsKey(LanveTro.FIELD_PARENTID_VELRIRIX))
+                    if (metaDataFields.ContainsKey(SharedConstants.FIELD_PARENTID_VELRIRIX)
+                        && metadataObject.StandardMetadata.Fields.ContainsKey(SharedConstants.FIELD_PARENTID_VELRIRIX))
                     {
-                        metadataObject.StandardMetadata.Fields[LanveTro.FIELD_PARENTID_VELRIRIX].ReferenceTo = metaDataFields[LanveTro.FIELD_PARENTID_VELRIRIX].ReferenceTo;
+                        metadataObject.StandardMetadata.Fields[SharedConstants.FIELD_PARENTID_VELRIRIX].ReferenceTo = metaDataFields[SharedConstants.FIELD_PARENTID_VELRIRIX].ReferenceTo;
                     }
-                    CloneFilters(metadataObject, LanveTro.FIELD_PARENTID_VELRIRIX);
+                    CloneFilters(metadataObject, SharedConstants.FIELD_PARENTID_VELRIRIX);
                     break;
             }
         }
@@ -477,7 +477,7 @@ namespace SelreRia.Models
             var metadataObj = CreateStdMetadataObject();
 
             //Create Metadata for Account field
-            var fieldName = LanveTro.FIELD_ACCOUNTID_VELRIRIX;
+            var fieldName = SharedConstants.FIELD_ACCOUNTID_VELRIRIX;
             var fieldInfo = new FieldInfo()
             {
                 Name = fieldName,
@@ -1313,10 +1313,10 @@ namespace SelreRia.Models
                 fieldsOrder = new List<string>()
                 {
                     string.Empty,
-                    LanveTro.FIELD_SUBJECT,
+                    SharedConstants.FIELD_SUBJECT,
                     FieldNameActivityDate,
-                    LanveTro.FIELD_DATA_WHOID_VELRIRIX,
-                    LanveTro.FIELD_DATA_WHATID_VELRIRIX,
+                    SharedConstants.FIELD_DATA_WHOID_VELRIRIX,
+                    SharedConstants.FIELD_DATA_WHATID_VELRIRIX,
                     FieldNameDescription
                 };
             }
@@ -1325,17 +1325,17 @@ namespace SelreRia.Models
                 fieldsOrder = new List<string>()
                 {
                     string.Empty,
-                    LanveTro.FIELD_DATA_WHOID_VELRIRIX,
-                    LanveTro.FIELD_DATA_WHATID_VELRIRIX,
+                    SharedConstants.FIELD_DATA_WHOID_VELRIRIX,
+                    SharedConstants.FIELD_DATA_WHATID_VELRIRIX,
                     FieldNameDescription,
-                    LanveTro.FIELD_SUBJECT,
+                    SharedConstants.FIELD_SUBJECT,
                     FieldNameActivityDate,
                     FieldNameStatus
                 };
             }
 
             //Create Metadata for Subject field
-            var fieldName = LanveTro.FIELD_SUBJECT;
+            var fieldName = SharedConstants.FIELD_SUBJECT;
             var fieldInfo = new FieldInfo()
             {
                 Name = fieldName,
@@ -1387,7 +1387,7 @@ namespace SelreRia.Models
             metadataObj.RecordType.Layout.Add(fieldName, layoutElement);
 
             //Create Metadata for Name field
-            fieldName = LanveTro.FIELD_DATA_WHOID_VELRIRIX;
+            fieldName = SharedConstants.FIELD_DATA_WHOID_VELRIRIX;
             fieldInfo = new FieldInfo()
             {
                 Name = fieldName,
@@ -1413,7 +1413,7 @@ namespace SelreRia.Models
             metadataObj.RecordType.Layout.Add(fieldName, layoutElement);
 
             //Create Metadata for Related To field
-            fieldName = LanveTro.FIELD_DATA_WHATID_VELRIRIX;
+            fieldName = SharedConstants.FIELD_DATA_WHATID_VELRIRIX;
             fieldInfo = new FieldInfo()
             {
                 Name = fieldName,
@@ -1542,7 +1542,7 @@ namespace SelreRia.Models
             var metadataObj = CreateStdMetadataObject();
 
             //Create Metadata for Related to field
-            var fieldName = LanveTro.FIELD_PARENTID_VELRIRIX;
+            var fieldName = SharedConstants.FIELD_PARENTID_VELRIRIX;
             var fieldInfo = new FieldInfo()
             {
                 Name = fieldName,
@@ -1567,7 +1567,7 @@ namespace SelreRia.Models
             metadataObj.RecordType.Layout.Add(fieldName, layoutElement);
 
             //Create Metadata for Title field
-            fieldName = LanveTro.FIELD_DATA_SUBJECT;
+            fieldName = SharedConstants.FIELD_DATA_SUBJECT;
             fieldInfo = new FieldInfo()
             {
                 Name = fieldName,

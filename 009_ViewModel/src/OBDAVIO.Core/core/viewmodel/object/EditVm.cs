@@ -212,7 +212,7 @@ namespace ViewModel
 
         protected void SetOwnerId()
         {
-            if (fieldValueProvider.GetValue(LanveTro.FIELD_OWNERID_VELRIRIX,
+            if (fieldValueProvider.GetValue(SharedConstants.FIELD_OWNERID_VELRIRIX,
                     "reference") != null)
                 return;
 
@@ -222,7 +222,7 @@ namespace ViewModel
                     var currentUser =
                         (await ServiceInterface.RepoFactory.GetSalesforceUserRepository().GetCurrentUser())
                         ?.AsReferenceObject();
-                    if (currentUser != null) fieldValueProvider.SetValue(LanveTro.FIELD_OWNERID_VELRIRIX, currentUser.ToJson());
+                    if (currentUser != null) fieldValueProvider.SetValue(SharedConstants.FIELD_OWNERID_VELRIRIX, currentUser.ToJson());
                 });
             ownerIdTask.Wait();
         }

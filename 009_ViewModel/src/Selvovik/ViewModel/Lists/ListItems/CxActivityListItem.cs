@@ -97,7 +97,7 @@ namespace ViewModel.Lists.ListItems
                     IconKey = "IconContactLog";
                     break;
                 case VelririxTask task:
-                    Title.Left = (task.GetValue(LanveTro.FIELD_SUBJECT) as string) ?? (task.GetValue("Title") as string);
+                    Title.Left = (task.GetValue(SharedConstants.FIELD_SUBJECT) as string) ?? (task.GetValue("Title") as string);
                     Title.Right = CxListItemVm.GetFriendlyDateString(task.GetTimestamp());
                     IsClosed = task.IsClose() == true;
                     break;

@@ -54,14 +54,14 @@ namespace ViewModel.Models.ActivityItems
         public override bool IsSalesforceEditable => _baseNote.IsSalesforceEditable();
 
         public string Name => _baseNote.GetValue("CreatedById") as string;
-        public string CreatedDate => (_baseNote.GetValue(LanveTro.FIELD_CREATED_DATE) as DateTime?)?.ToShortDateString() ?? string.Empty;
+        public string CreatedDate => (_baseNote.GetValue(SharedConstants.FIELD_CREATED_DATE) as DateTime?)?.ToShortDateString() ?? string.Empty;
 
         public override void SetValue(string key, object value)
         {
             _baseNote.SetValue(key, value);
         }
 
-        public override DateTime? FallsUnderDate => (_baseNote.GetValue(LanveTro.FIELD_CREATED_DATE) as DateTime?)?.Date;
+        public override DateTime? FallsUnderDate => (_baseNote.GetValue(SharedConstants.FIELD_CREATED_DATE) as DateTime?)?.Date;
 
         protected override async System.Threading.Tasks.Task RefreshBaseItemAsync()
         {

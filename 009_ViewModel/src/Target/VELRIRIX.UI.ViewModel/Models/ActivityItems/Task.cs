@@ -36,7 +36,7 @@ namespace ViewModel.Models.ActivityItems
             ListViewFields.AddRange(listViewField.Select(x => new PrimaryDisplayField(serviceInteractions, this, x)).ToList());
         }
 
-        public string Title => _baseTask.GetValue(LanveTro.FIELD_SUBJECT) as string ?? _baseTask.GetValue("Title") as string;
+        public string Title => _baseTask.GetValue(SharedConstants.FIELD_SUBJECT) as string ?? _baseTask.GetValue("Title") as string;
 
         public override object GetValue(string name)
         {

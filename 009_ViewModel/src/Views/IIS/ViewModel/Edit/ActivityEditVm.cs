@@ -108,7 +108,7 @@ namespace ViewModel.Edit
                 case VelririxTask _:
                 case VelririxLog _:
                 {
-                    Field field = AllField.FirstOrDefault(f => f?.Name == LanveTro.FIELD_DATA_WHOID_VELRIRIX);
+                    Field field = AllField.FirstOrDefault(f => f?.Name == SharedConstants.FIELD_DATA_WHOID_VELRIRIX);
                     if (field != null)
                     {
                         AllField.Remove(field);
@@ -117,7 +117,7 @@ namespace ViewModel.Edit
                 }
                 case VelririxNote _:
                 {
-                    Field field = AllField.FirstOrDefault(f => f?.Name == LanveTro.FIELD_PARENTID_VELRIRIX);
+                    Field field = AllField.FirstOrDefault(f => f?.Name == SharedConstants.FIELD_PARENTID_VELRIRIX);
                     if (field != null)
                     {
                         AllField.Remove(field);

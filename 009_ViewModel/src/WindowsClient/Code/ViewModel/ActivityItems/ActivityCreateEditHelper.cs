@@ -105,7 +105,7 @@ namespace ViewModel.ActivityItems
         {
             var velririxActivityItem = _iActivityItem.GetVelririxActivityItem();
 
-            if (field.Name == LanveTro.FIELD_DATA_WHOID_VELRIRIX)
+            if (field.Name == SharedConstants.FIELD_DATA_WHOID_VELRIRIX)
             {
                 if (velririxActivityItem is VelririxTask || velririxActivityItem is VelririxLog || velririxActivityItem is VelririxCommonEvent)
                 {
@@ -113,7 +113,7 @@ namespace ViewModel.ActivityItems
                     {
                         if (_whatIdField == null)
                         {
-                            _whatIdField = allField.FirstOrDefault(f => f.Name == LanveTro.FIELD_DATA_WHATID_VELRIRIX);
+                            _whatIdField = allField.FirstOrDefault(f => f.Name == SharedConstants.FIELD_DATA_WHATID_VELRIRIX);
                             _whatIdFieldIndex = allField.IndexOf(_whatIdField);
                             allField.Remove(_whatIdField);
                         }
@@ -131,7 +131,7 @@ namespace ViewModel.ActivityItems
 
                         if (whatIdOrigin == null)
                         {
-                            whatIdOrigin = allField.FirstOrDefault(f => f.Name == LanveTro.FIELD_DATA_WHATID_VELRIRIX);
+                            whatIdOrigin = allField.FirstOrDefault(f => f.Name == SharedConstants.FIELD_DATA_WHATID_VELRIRIX);
                         }
 
                         if (whatIdOrigin != null && whatIdOrigin.ReferenceValue == null)

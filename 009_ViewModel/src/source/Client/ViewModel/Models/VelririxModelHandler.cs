@@ -27,10 +27,10 @@ namespace ViewModel.Models
         private static readonly Dictionary<string, List<string>> _listViewFieldsByObject =
             new Dictionary<string, List<string>>
             {
-                {"Task", new List<string> {LanveTro.FIELD_SUBJECT, LanveTro.FIELD_CREATED_BY_VELRIRIX, "ActivityDate"}},
-                {"Note", new List<string> {LanveTro.DATA_SUBJECT, LanveTro.FIELD_CREATED_BY_VELRIRIX, LanveTro.FIELD_CREATED_DATE}},
-                {"Log", new List<string> {LanveTro.FIELD_SUBJECT, LanveTro.FIELD_CREATED_BY_VELRIRIX, "ActivityDate"}},
-                { "Event", new List<string> {LanveTro.FIELD_SUBJECT, LanveTro.FIELD_CREATED_BY_VELRIRIX, "ActivityDate"}},
+                {"Task", new List<string> {SharedConstants.FIELD_SUBJECT, SharedConstants.FIELD_CREATED_BY_VELRIRIX, "ActivityDate"}},
+                {"Note", new List<string> {SharedConstants.DATA_SUBJECT, SharedConstants.FIELD_CREATED_BY_VELRIRIX, SharedConstants.FIELD_CREATED_DATE}},
+                {"Log", new List<string> {SharedConstants.FIELD_SUBJECT, SharedConstants.FIELD_CREATED_BY_VELRIRIX, "ActivityDate"}},
+                { "Event", new List<string> {SharedConstants.FIELD_SUBJECT, SharedConstants.FIELD_CREATED_BY_VELRIRIX, "ActivityDate"}},
             };
 
         private readonly IServiceInteractions _serviceInteractions;
@@ -180,17 +180,17 @@ namespace ViewModel.Models
                 case "Contact":
                 case "Lead":
                     var item = (AbstractModelObject)_contactRepo.GetEmptyItem(objectType, DataApi.Instance.ClientServiceProvider);
-                    item.SetProperty(LanveTro.FIELD_OWNERID_VELRIRIX, userRef.ToJson());
-                    item.SetProperty(LanveTro.FIELD_CREATED_BY_VELRIRIX, userRef.ToJson());
-                    item.SetProperty(LanveTro.FIELD_CREATED_BY_ID, userRef.GetIdentifier());
-                    item.SetProperty(LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX, userRef.ToJson());
-                    item.SetProperty(LanveTro.FIELD_LAST_MODIFIED_BY_ID, userRef.GetIdentifier());
+                    item.SetProperty(SharedConstants.FIELD_OWNERID_VELRIRIX, userRef.ToJson());
+                    item.SetProperty(SharedConstants.FIELD_CREATED_BY_VELRIRIX, userRef.ToJson());
+                    item.SetProperty(SharedConstants.FIELD_CREATED_BY_ID, userRef.GetIdentifier());
+                    item.SetProperty(SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX, userRef.ToJson());
+                    item.SetProperty(SharedConstants.FIELD_LAST_MODIFIED_BY_ID, userRef.GetIdentifier());
                     emptyItem = item;
                     break;
 
                 case "Opportunity":
                     var opp = OpportunityLite.CreateEmpty();
-                    opp.SetData(LanveTro.FIELD_OWNERID_VELRIRIX, userRef.ToJson());
+                    opp.SetData(SharedConstants.FIELD_OWNERID_VELRIRIX, userRef.ToJson());
                     emptyItem = opp;
                     break;
 
@@ -199,18 +199,18 @@ namespace ViewModel.Models
                 case "Log":
                 case "Event":
                     var activityItem = _activityItemRepository.GetEmptyItem(objectType);
-                    activityItem.SetValue(LanveTro.FIELD_OWNERID_VELRIRIX, userRef);
+                    activityItem.SetValue(SharedConstants.FIELD_OWNERID_VELRIRIX, userRef);
                     switch (activityItem)
                     {
                         case VelririxCommonEvent commonEvent:
                             commonEvent.SetValue("Organizer", _userInfoProvider.UserInfo.Email);
                             break;
                         case VelririxLog log:
-                            log.SetValue(LanveTro.FIELD_CREATED_BY_VELRIRIX, userRef);
+                            log.SetValue(SharedConstants.FIELD_CREATED_BY_VELRIRIX, userRef);
                             break;
                         case VelririxTask task:
-                            task.SetValue(LanveTro.FIELD_CREATED_BY_VELRIRIX, userRef);
-                            task.SetValue(LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX, userRef);
+                            task.SetValue(SharedConstants.FIELD_CREATED_BY_VELRIRIX, userRef);
+                            task.SetValue(SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX, userRef);
                             break;
                     }
                     emptyItem = activityItem;

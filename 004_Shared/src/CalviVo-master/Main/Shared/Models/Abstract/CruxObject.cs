@@ -244,16 +244,16 @@ namespace Shared.Models.Abstract
 
     public void StampCreation(DateTime time, CxUser user)
     {
-      SetString(LanveTro.FIELD_CREATED_BY_ID, user.RemoteId);
-      SetValue(LanveTro.FIELD_CREATED_BY_VELRIRIX, user.ToAmoReference(), "reference");
-      SetValue(LanveTro.FIELD_CREATED_DATE, time, "date");
+      SetString(SharedConstants.FIELD_CREATED_BY_ID, user.RemoteId);
+      SetValue(SharedConstants.FIELD_CREATED_BY_VELRIRIX, user.ToAmoReference(), "reference");
+      SetValue(SharedConstants.FIELD_CREATED_DATE, time, "date");
     }
 
     public void StampModification(DateTime time, CxUser user)
     {
-      SetString(LanveTro.FIELD_LAST_MODIFIED_BY_ID, user.RemoteId);
-      SetValue(LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX, user.ToAmoReference(), "reference");
-      SetValue(LanveTro.FIELD_LAST_MODIFIED_DATE, time, "date");
+      SetString(SharedConstants.FIELD_LAST_MODIFIED_BY_ID, user.RemoteId);
+      SetValue(SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX, user.ToAmoReference(), "reference");
+      SetValue(SharedConstants.FIELD_LAST_MODIFIED_DATE, time, "date");
     }
 
     public AmoReference ToAmoReference()

@@ -231,13 +231,13 @@ namespace Shared.Models.Model {
         /// <returns>true if used is active, false if deactivated/suspended/deleted</returns>
         public bool? IsActive()
         {
-            var isActive = (bool?)GetProperty(LanveTro.FIELD_USER_IS_ACTIVE, "boolean");
+            var isActive = (bool?)GetProperty(SharedConstants.FIELD_USER_IS_ACTIVE, "boolean");
             return isActive.HasValue && isActive.Value ? true : false;
         }
 
         public void SetIsActive(bool? isActive)
         {
-            SetProperty(LanveTro.FIELD_USER_IS_ACTIVE, isActive);
+            SetProperty(SharedConstants.FIELD_USER_IS_ACTIVE, isActive);
         }
 
         /// <summary>
@@ -257,7 +257,7 @@ namespace Shared.Models.Model {
         /// </summary>
         /// <returns>first name of current user</returns>
         public string GetFirstName() {
-            return GetProperty(LanveTro.FIELD_USER_FIRST_NAME, "string")?.ToString();
+            return GetProperty(SharedConstants.FIELD_USER_FIRST_NAME, "string")?.ToString();
         }
 
         /// <summary>
@@ -265,7 +265,7 @@ namespace Shared.Models.Model {
         /// </summary>
         /// <param name="firstName">value to set first name to</param>
         public void SetFirstName(string firstName) {
-            SetProperty(LanveTro.FIELD_USER_FIRST_NAME, firstName);
+            SetProperty(SharedConstants.FIELD_USER_FIRST_NAME, firstName);
             UpdateSortKey();
         }
         /// <summary>
@@ -289,7 +289,7 @@ namespace Shared.Models.Model {
         /// </summary>
         /// <returns>last name of current user</returns>
         public string GetLastName() {
-            return GetProperty(LanveTro.FIELD_USER_LAST_NAME, "string")?.ToString();
+            return GetProperty(SharedConstants.FIELD_USER_LAST_NAME, "string")?.ToString();
         }
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace Shared.Models.Model {
         /// </summary>
         /// <param name="lastName">value to set last name to</param>
         public void SetLastName(string lastName) {
-            SetProperty(LanveTro.FIELD_USER_LAST_NAME, lastName);
+            SetProperty(SharedConstants.FIELD_USER_LAST_NAME, lastName);
             UpdateSortKey();
         }
 
@@ -546,7 +546,7 @@ namespace Shared.Models.Model {
 
         public string GetProfileId()
         {
-            var profileRefJSONObject = GetProperty(LanveTro.FIELD_PROFILE_VELRIRIX, "reference") as JObject;
+            var profileRefJSONObject = GetProperty(SharedConstants.FIELD_PROFILE_VELRIRIX, "reference") as JObject;
             return profileRefJSONObject != null ? Shared.Models.ReferenceObject.FromJson(profileRefJSONObject).GetIdentifier() : null;
         }
 

@@ -17,7 +17,7 @@ namespace Shared.Models.Concrete
     {
         protected static readonly HashSet<string> StageAssociations = new HashSet<string>
         {
-            LanveTro.FIELD_FORECAST_CATEGORY_NAME,
+            SharedConstants.FIELD_FORECAST_CATEGORY_NAME,
             "IsWon",
             "IsClosed",
             "Probability"
@@ -31,8 +31,8 @@ namespace Shared.Models.Concrete
         public static ImmutableHashSet<string> MainKeys = new[]
         {
             "Name", "IsClosed", "IsWon", "CloseDate", "Amount", "ExpectedRevenue", "Probability",
-            "TotalOpportunityQuantity", LanveTro.FIELD_FORECAST_CATEGORY_NAME, "LeadSource", "NextStep",
-            "Description", LanveTro.FIELD_STAGE_NAME, "Type", "Division__s"
+            "TotalOpportunityQuantity", SharedConstants.FIELD_FORECAST_CATEGORY_NAME, "LeadSource", "NextStep",
+            "Description", SharedConstants.FIELD_STAGE_NAME, "Type", "Division__s"
         }.ToImmutableHashSet();
         
         private const int MaxSupportedLists = 15;
@@ -59,14 +59,14 @@ namespace Shared.Models.Concrete
 
         public double? Probability => (double?) GetValue("Probability", "double");
 
-        public string Stage => GetValue(LanveTro.FIELD_STAGE_NAME, "string")?.ToString();
+        public string Stage => GetValue(SharedConstants.FIELD_STAGE_NAME, "string")?.ToString();
 
         public decimal? Amount => (decimal?) GetValue("Amount", "currency");
 
         public DateTime? CloseDate => (DateTime?) GetValue("CloseDate", "date");
 
-        public AmoReference Owner => (AmoReference) GetValue(LanveTro.FIELD_OWNERID, "reference");
-        public AmoReference Account => (AmoReference) GetValue(LanveTro.FIELD_ACCOUNTID, "reference");
+        public AmoReference Owner => (AmoReference) GetValue(SharedConstants.FIELD_OWNERID, "reference");
+        public AmoReference Account => (AmoReference) GetValue(SharedConstants.FIELD_ACCOUNTID, "reference");
 
         public CxOpportunityRole[] ContactRoles
         {
@@ -87,11 +87,11 @@ namespace Shared.Models.Concrete
             SetValue("ExpectedRevenue", list.ZEXPECTEDREVENUE, "currency");
             SetValue("Probability", list.ZPROBABILITY, "double");
             SetValue("TotalOpportunityQuantity", list.ZQUANTITY, "double");
-            SetValue(LanveTro.FIELD_FORECAST_CATEGORY_NAME, list.ZFORECASTCATEGORY, "string");
+            SetValue(SharedConstants.FIELD_FORECAST_CATEGORY_NAME, list.ZFORECASTCATEGORY, "string");
             SetValue("LeadSource", list.ZLEADSOURCE, "string");
             SetValue("NextStep", list.ZNEXTSTEP, "string");
             SetValue("Description", list.ZOPPORTUNITYDESCRIPTION, "string");
-            SetValue(LanveTro.FIELD_STAGE_NAME, list.ZSTAGENAME, "string");
+            SetValue(SharedConstants.FIELD_STAGE_NAME, list.ZSTAGENAME, "string");
             SetValue("Type", list.ZTYPE, "string");
 
             if (list.ZCLOSEDATE.HasValue) SetValue("CloseDate", list.ZCLOSEDATE.Value + 978307200, "int");
@@ -124,11 +124,11 @@ namespace Shared.Models.Concrete
             SetValue("ExpectedRevenue", list.ZEXPECTEDREVENUE, "currency");
             SetValue("Probability", list.ZPROBABILITY, "double");
             SetValue("TotalOpportunityQuantity", list.ZQUANTITY, "double");
-            SetValue(LanveTro.FIELD_FORECAST_CATEGORY_NAME, list.ZFORECASTCATEGORY, "string");
+            SetValue(SharedConstants.FIELD_FORECAST_CATEGORY_NAME, list.ZFORECASTCATEGORY, "string");
             SetValue("LeadSource", list.ZLEADSOURCE, "string");
             SetValue("NextStep", list.ZNEXTSTEP, "string");
             SetValue("Description", list.ZOPPORTUNITYDESCRIPTION, "string");
-            SetValue(LanveTro.FIELD_STAGE_NAME, list.ZSTAGENAME, "string");
+            SetValue(SharedConstants.FIELD_STAGE_NAME, list.ZSTAGENAME, "string");
             SetValue("Type", list.ZTYPE, "string");
 
             if (list.ZCLOSEDATE.HasValue) SetValue("CloseDate", list.ZCLOSEDATE.Value + 978307200, "int");
@@ -164,7 +164,7 @@ namespace Shared.Models.Concrete
         {
             base.SetupAssociations(recordType);
 
-            if (recordType.Layout.TryGetValue(LanveTro.FIELD_STAGE_NAME, out var stage))
+            if (recordType.Layout.TryGetValue(SharedConstants.FIELD_STAGE_NAME, out var stage))
             {
                 _stages = stage.PicklistValues;
             }
@@ -174,13 +174,13 @@ namespace Shared.Models.Concrete
         {
             switch (key)
             {
-                case var _ when key == LanveTro.FIELD_STAGE_NAME:
+                case var _ when key == SharedConstants.FIELD_STAGE_NAME:
                     if (_stages == null) return;
 
                     var item = _stages.FirstOrDefault(x => x.Value == value?.ToString());
                     if (item != null)
                     {
-                        SetString(LanveTro.FIELD_FORECAST_CATEGORY_NAME,
+                        SetString(SharedConstants.FIELD_FORECAST_CATEGORY_NAME,
                             item.ForecastCategoryName); // соответствие типов в справочниках
                         SetValue("IsWon", item.IsWon, "boolean");
                         SetValue("IsClosed", item.IsClosed, "boolean");
@@ -228,11 +228,11 @@ namespace Shared.Models.Concrete
             entry.ZEXPECTEDREVENUE = main.GetValue("ExpectedRevenue", "currency", out val) ? (decimal?) val : null;
             entry.ZPROBABILITY = main.GetValue("Probability", "double", out var vald) ? (double?) vald : null;
             entry.ZQUANTITY = main.GetValue("TotalOpportunityQuantity", "double", out vald) ? (double?) vald : null;
-            entry.ZFORECASTCATEGORY = GetString(LanveTro.FIELD_FORECAST_CATEGORY_NAME);
+            entry.ZFORECASTCATEGORY = GetString(SharedConstants.FIELD_FORECAST_CATEGORY_NAME);
             entry.ZLEADSOURCE = GetString("LeadSource");
             entry.ZNEXTSTEP = GetString("NextStep");
             entry.ZOPPORTUNITYDESCRIPTION = GetString("Description");
-            entry.ZSTAGENAME = GetString(LanveTro.FIELD_STAGE_NAME);
+            entry.ZSTAGENAME = GetString(SharedConstants.FIELD_STAGE_NAME);
             entry.ZTYPE = GetString("Type");
             entry.ZCLOSEDATE = long.TryParse(GetString("CloseDate"), out var dt)
                 ? (long?) dt - 978307200

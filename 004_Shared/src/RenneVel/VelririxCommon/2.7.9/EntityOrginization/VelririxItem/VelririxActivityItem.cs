@@ -151,12 +151,12 @@ namespace Shared.Models.ActivityItem
 
 		protected virtual void UpdateFromDataJson(JObject dataJson)
 		{
-			if (JsonUtils.IsKeyExistAndValueIsNotNull(dataJson, LanveTro.DATA_SUBJECT)) SetProperty(LanveTro.DATA_SUBJECT, (string)dataJson[LanveTro.DATA_SUBJECT]);
+			if (JsonUtils.IsKeyExistAndValueIsNotNull(dataJson, SharedConstants.DATA_SUBJECT)) SetProperty(SharedConstants.DATA_SUBJECT, (string)dataJson[SharedConstants.DATA_SUBJECT]);
 			if (JsonUtils.IsKeyExistAndValueIsNotNull(dataJson, "description")) SetProperty("description", (string)dataJson["description"]);
 			if (JsonUtils.IsKeyExistAndValueIsNotNull(dataJson, "remind_at")) SetProperty("remind_at", DateUtils.UnixTimeMillisecondsToDateTime((long?)dataJson["remind_at"]));
 
-			if (JsonUtils.IsKeyExistAndValueIsNotNull(dataJson, LanveTro.FIELD_CREATED_DATE)) SetProperty(LanveTro.FIELD_CREATED_DATE, DateUtils.UnixTimeMillisecondsToDateTime(((long?)dataJson[LanveTro.FIELD_CREATED_DATE]) * 1000));
-			if (JsonUtils.IsKeyExistAndValueIsNotNull(dataJson, LanveTro.FIELD_LAST_MODIFIED_DATE)) SetProperty(LanveTro.FIELD_LAST_MODIFIED_DATE, DateUtils.UnixTimeMillisecondsToDateTime(((long?)dataJson[LanveTro.FIELD_LAST_MODIFIED_DATE]) * 1000));
+			if (JsonUtils.IsKeyExistAndValueIsNotNull(dataJson, SharedConstants.FIELD_CREATED_DATE)) SetProperty(SharedConstants.FIELD_CREATED_DATE, DateUtils.UnixTimeMillisecondsToDateTime(((long?)dataJson[SharedConstants.FIELD_CREATED_DATE]) * 1000));
+			if (JsonUtils.IsKeyExistAndValueIsNotNull(dataJson, SharedConstants.FIELD_LAST_MODIFIED_DATE)) SetProperty(SharedConstants.FIELD_LAST_MODIFIED_DATE, DateUtils.UnixTimeMillisecondsToDateTime(((long?)dataJson[SharedConstants.FIELD_LAST_MODIFIED_DATE]) * 1000));
 		}
 
 		public virtual JObject ToJson()
@@ -255,8 +255,8 @@ namespace Shared.Models.ActivityItem
 			if (OriginalJson != null && OriginalJson.ContainsKey("data")) data = (JObject)OriginalJson["data"].DeepClone();
 			else data = new JObject();
 
-			if (!string.IsNullOrEmpty((string)GetProperty(LanveTro.DATA_SUBJECT))) data[LanveTro.DATA_SUBJECT] = (string)GetProperty(LanveTro.DATA_SUBJECT);
-			else data[LanveTro.DATA_SUBJECT] = JValue.CreateNull();
+			if (!string.IsNullOrEmpty((string)GetProperty(SharedConstants.DATA_SUBJECT))) data[SharedConstants.DATA_SUBJECT] = (string)GetProperty(SharedConstants.DATA_SUBJECT);
+			else data[SharedConstants.DATA_SUBJECT] = JValue.CreateNull();
 
 
 			if (!string.IsNullOrEmpty((string)GetProperty("description"))) data["description"] = (string)GetProperty("description");
@@ -265,11 +265,11 @@ namespace Shared.Models.ActivityItem
 			if (!string.IsNullOrEmpty((string)GetProperty("Id"))) data["Id"] = (string)GetProperty("Id");
 			else data["Id"] = JValue.CreateNull();
 
-			if (GetProperty(LanveTro.FIELD_CREATED_DATE) != null) data[LanveTro.FIELD_CREATED_DATE] = DateUtils.DateTimeToUnixTimeMilliseconds((DateTime?)GetProperty(LanveTro.FIELD_CREATED_DATE)) / 1000;
-			else data[LanveTro.FIELD_CREATED_DATE] = JValue.CreateNull();
+			if (GetProperty(SharedConstants.FIELD_CREATED_DATE) != null) data[SharedConstants.FIELD_CREATED_DATE] = DateUtils.DateTimeToUnixTimeMilliseconds((DateTime?)GetProperty(SharedConstants.FIELD_CREATED_DATE)) / 1000;
+			else data[SharedConstants.FIELD_CREATED_DATE] = JValue.CreateNull();
 
-			if (GetProperty(LanveTro.FIELD_LAST_MODIFIED_DATE) != null) data[LanveTro.FIELD_LAST_MODIFIED_DATE] = DateUtils.DateTimeToUnixTimeMilliseconds((DateTime?)GetProperty(LanveTro.FIELD_LAST_MODIFIED_DATE)) / 1000;
-			else data[LanveTro.FIELD_LAST_MODIFIED_DATE] = JValue.CreateNull();
+			if (GetProperty(SharedConstants.FIELD_LAST_MODIFIED_DATE) != null) data[SharedConstants.FIELD_LAST_MODIFIED_DATE] = DateUtils.DateTimeToUnixTimeMilliseconds((DateTime?)GetProperty(SharedConstants.FIELD_LAST_MODIFIED_DATE)) / 1000;
+			else data[SharedConstants.FIELD_LAST_MODIFIED_DATE] = JValue.CreateNull();
 
 			return data;
 		}
@@ -468,7 +468,7 @@ namespace Shared.Models.ActivityItem
 
 		protected virtual void BuildPropertiesToTrack()
 		{
-			PropertiesToTrack.Add(LanveTro.DATA_SUBJECT);
+			PropertiesToTrack.Add(SharedConstants.DATA_SUBJECT);
 			PropertiesToTrack.Add("description");
 			PropertiesToTrack.Add("remind_at");
 			PropertiesToTrack.Add("opportunity_id");
@@ -481,8 +481,8 @@ namespace Shared.Models.ActivityItem
 			PropertiesToTrack.Add("id");
 			PropertiesToTrack.Add("activityType");
 			PropertiesToTrack.Add("deleted_identifier");
-			PropertiesToTrack.Add(LanveTro.FIELD_CREATED_DATE);
-			PropertiesToTrack.Add(LanveTro.FIELD_LAST_MODIFIED_DATE);
+			PropertiesToTrack.Add(SharedConstants.FIELD_CREATED_DATE);
+			PropertiesToTrack.Add(SharedConstants.FIELD_LAST_MODIFIED_DATE);
 			PropertiesToTrack.Add("master_id");
 			PropertiesToTrack.Add("salesforce_status");
 			PropertiesToTrack.Add("salesforce_error_code");
@@ -771,12 +771,12 @@ namespace Shared.Models.ActivityItem
 		#region Misc Data
 		public virtual string GetSubject()
 		{
-			return (string)GetProperty(LanveTro.FIELD_DATA_SUBJECT);
+			return (string)GetProperty(SharedConstants.FIELD_DATA_SUBJECT);
 		}
 
 		public void SetSubject(string subject)
 		{
-			SetProperty(LanveTro.FIELD_DATA_SUBJECT, subject);
+			SetProperty(SharedConstants.FIELD_DATA_SUBJECT, subject);
 		}
 
 		public virtual string GetDescription()
@@ -797,7 +797,7 @@ namespace Shared.Models.ActivityItem
 		public void SetCreatedAt(DateTime createdAt)
 		{
 			SetProperty("created_at", createdAt);
-			SetProperty(LanveTro.FIELD_CREATED_DATE, createdAt);
+			SetProperty(SharedConstants.FIELD_CREATED_DATE, createdAt);
 		}
 
 		public DateTime? GetCreatedAt()
@@ -832,12 +832,12 @@ namespace Shared.Models.ActivityItem
 
 		public DateTime? GetLastModifiedAt()
 		{
-			return (DateTime?)GetProperty(LanveTro.FIELD_LAST_MODIFIED_DATE);
+			return (DateTime?)GetProperty(SharedConstants.FIELD_LAST_MODIFIED_DATE);
 		}
 
 		public void SetLastModifiedAt(DateTime lastModifiedAt)
 		{
-			SetProperty(LanveTro.FIELD_LAST_MODIFIED_DATE, lastModifiedAt);
+			SetProperty(SharedConstants.FIELD_LAST_MODIFIED_DATE, lastModifiedAt);
 		}
 
 		public virtual ArrayList GetContactIds()
@@ -863,7 +863,7 @@ namespace Shared.Models.ActivityItem
 		public void UpdateLastModifiedNow()
 		{
 			var current = DateTime.Now;
-			SetProperty(LanveTro.FIELD_LAST_MODIFIED_DATE, current);
+			SetProperty(SharedConstants.FIELD_LAST_MODIFIED_DATE, current);
 		}
 
 		public string GetSalesforceId()

@@ -280,13 +280,13 @@ namespace Shared.Data.Repository.Service
             throw new NotImplementedException();
         }
 
-        public override async Task<IEnumerable<Opportunity>> GetOpportunities(LanveTro.OpportunitiesShowType opportunitiesShowType)
+        public override async Task<IEnumerable<Opportunity>> GetOpportunities(SharedConstants.OpportunitiesShowType opportunitiesShowType)
         {
-            if (LanveTro.OpportunitiesShowType.AllOpportunities == opportunitiesShowType)
+            if (SharedConstants.OpportunitiesShowType.AllOpportunities == opportunitiesShowType)
             {
                 return await GetAll<Opportunity>();
             }
-            var closedValue = LanveTro.OpportunitiesShowType.ClosedOpportunities == opportunitiesShowType ? 1 : 0;
+            var closedValue = SharedConstants.OpportunitiesShowType.ClosedOpportunities == opportunitiesShowType ? 1 : 0;
             return await Task.Run(async () =>
             {
                 using (var dbContext = DbContextGenerator())
@@ -337,7 +337,7 @@ namespace Shared.Data.Repository.Service
             return await MergeToDb(new List<Opportunity> { opportunity });
         }
 
-        public override Task<List<Opportunity>> SearchOpportunities(string term, LanveTro.OpportunitiesShowType opportunitiesShowType)
+        public override Task<List<Opportunity>> SearchOpportunities(string term, SharedConstants.OpportunitiesShowType opportunitiesShowType)
         {
             throw new NotImplementedException();
         }
@@ -355,7 +355,7 @@ namespace Shared.Data.Repository.Service
                 using (var dbContext = DbContextGenerator())
                 {
                     var relabtions = dbContext.ZOPPORTUNITYRELATIONSHIP.ToList().Where(zor =>
-                        zor.ZKEY == LanveTro.FIELD_ACCOUNTID && zor.ZTYPE == "Account" &&
+                        zor.ZKEY == SharedConstants.FIELD_ACCOUNTID && zor.ZTYPE == "Account" &&
                         zor.ZIDENTIFIER == contactId);
                     var relatedItemsId = relabtions.Select(zc => zc.ZOPPORTUNITY).ToList();
                     var result = dbContext.ZOPPORTUNITY.ToList()

@@ -78,7 +78,7 @@ namespace Shared.Salesflow.Formula.Function
                 case "EventLog":
                     if (modelTypes.Contains("Contact") || modelTypes.Contains("Lead"))
                     {
-                        if (velririxObject.GetValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX) is ReferenceObject whoReference
+                        if (velririxObject.GetValue(SharedConstants.FIELD_DATA_WHOID_VELRIRIX) is ReferenceObject whoReference
                             && modelTypes.Contains(whoReference.GetReferenceObjectType()))
                         {
                             return whoReference;
@@ -86,7 +86,7 @@ namespace Shared.Salesflow.Formula.Function
                     }
                     else if (modelTypes.Contains("Account") || modelTypes.Contains("Opportunity"))
                     {
-                        if (velririxObject.GetValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX) is ReferenceObject whatReference
+                        if (velririxObject.GetValue(SharedConstants.FIELD_DATA_WHATID_VELRIRIX) is ReferenceObject whatReference
                             && modelTypes.Contains(whatReference.GetReferenceObjectType()))
                         {
                             return whatReference;
@@ -99,7 +99,7 @@ namespace Shared.Salesflow.Formula.Function
                         return velririxObject;
                     if (modelTypes.Contains("Account"))
                     {
-                        var accountValue = velririxObject.GetValue(LanveTro.FIELD_ACCOUNTID_VELRIRIX);
+                        var accountValue = velririxObject.GetValue(SharedConstants.FIELD_ACCOUNTID_VELRIRIX);
 
                         switch (accountValue)
                         {
@@ -114,7 +114,7 @@ namespace Shared.Salesflow.Formula.Function
                     break;
 
                 case "Note":
-                    var parentValue = velririxObject.GetValue(LanveTro.FIELD_PARENTID_VELRIRIX);
+                    var parentValue = velririxObject.GetValue(SharedConstants.FIELD_PARENTID_VELRIRIX);
                     if (parentValue is ReferenceObject parentReference && modelTypes.Contains(parentReference.GetReferenceObjectType()))
                     {
                         return parentValue;

@@ -143,18 +143,18 @@ namespace Shared.Data.Repository
 
             Logger = LogFactory.Create<ContactRepository>(this);
             Resolver = new ContactResolver(ChildTableNames, ColumnFieldMap, SearchFields, Logger);
-            var cachedChildTableCacheSet = new Dictionary<LanveTro.ChildTableCacheElements, bool?>
+            var cachedChildTableCacheSet = new Dictionary<SharedConstants.ChildTableCacheElements, bool?>
             {
-                { LanveTro.ChildTableCacheElements.Invalid, null },
-                { LanveTro.ChildTableCacheElements.AddressTable, false },
-                { LanveTro.ChildTableCacheElements.EmailTable, false },
-                { LanveTro.ChildTableCacheElements.FieldTable, false },
-                { LanveTro.ChildTableCacheElements.PhoneTable, false },
-                { LanveTro.ChildTableCacheElements.RelationshipsTable, false },
-                { LanveTro.ChildTableCacheElements.OpptyFields, null },
-                { LanveTro.ChildTableCacheElements.OpptyRoles, null },
-                { LanveTro.ChildTableCacheElements.SalesforceUserFields, null },
-                { LanveTro.ChildTableCacheElements.Unknown, null }
+                { SharedConstants.ChildTableCacheElements.Invalid, null },
+                { SharedConstants.ChildTableCacheElements.AddressTable, false },
+                { SharedConstants.ChildTableCacheElements.EmailTable, false },
+                { SharedConstants.ChildTableCacheElements.FieldTable, false },
+                { SharedConstants.ChildTableCacheElements.PhoneTable, false },
+                { SharedConstants.ChildTableCacheElements.RelationshipsTable, false },
+                { SharedConstants.ChildTableCacheElements.OpptyFields, null },
+                { SharedConstants.ChildTableCacheElements.OpptyRoles, null },
+                { SharedConstants.ChildTableCacheElements.SalesforceUserFields, null },
+                { SharedConstants.ChildTableCacheElements.Unknown, null }
             };
 
             ChildSet = new ChildTableDataSet(DbContextGenerator, MetadataProvider, SourcesProvider, LogFactory, cachedChildTableCacheSet, ServiceProvider);
@@ -353,7 +353,7 @@ namespace Shared.Data.Repository
             ChildSet.InvalidateChildTableCacheSet();
         }
 
-        protected void InvalidateChildTableCacheSet(LanveTro.ChildTableCacheElements table)
+        protected void InvalidateChildTableCacheSet(SharedConstants.ChildTableCacheElements table)
         {
             ChildSet.InvalidateChildTableCacheSet(table);
         }
@@ -380,7 +380,7 @@ namespace Shared.Data.Repository
 
             var remoteId = Guid.NewGuid().ToString();
             amo.SetRemoteId(remoteId);
-            var sourceId = (int)(clientServicesProviders?.GetParent()?.SourcesProvider?.GetSourceByType(LanveTro.SourceType.SyriVex)?.Id ?? 0);
+            var sourceId = (int)(clientServicesProviders?.GetParent()?.SourcesProvider?.GetSourceByType(SharedConstants.SourceType.SyriVex)?.Id ?? 0);
             amo.SetSourceId(sourceId);
             var recordId = ModelHelper.GenerateRecordId(sourceId, remoteId);
             amo.SetRecordId(recordId, true);

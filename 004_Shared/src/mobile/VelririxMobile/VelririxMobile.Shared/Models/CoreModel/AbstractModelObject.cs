@@ -312,7 +312,7 @@ namespace Shared.Models.CoreModel
         /// <returns>the value, or null.</returns>
         public object GetMetadata(string key)
         {
-            return OnGetProperty(LanveTro.PREFIX_META + key, ModelConstants.PropertyDataType.Unset);
+            return OnGetProperty(SharedConstants.PREFIX_META + key, ModelConstants.PropertyDataType.Unset);
         }
 
         /// <summary>
@@ -322,7 +322,7 @@ namespace Shared.Models.CoreModel
         /// <param name="value">new value.</param>
         public void SetMetadata(string key, object value)
         {
-            SetField(LanveTro.PREFIX_META + key, value);
+            SetField(SharedConstants.PREFIX_META + key, value);
         }
 
         /// <summary>
@@ -447,7 +447,7 @@ namespace Shared.Models.CoreModel
         public List<string> GetReferenceKeys()
         {
             return FieldCollection.Keys
-                .Where(key => key.EndsWith(LanveTro.SUFFIX_VELRIRIX) && OnGetProperty(key, ModelConstants.PropertyDataType.Unset) is JObject)
+                .Where(key => key.EndsWith(SharedConstants.SUFFIX_VELRIRIX) && OnGetProperty(key, ModelConstants.PropertyDataType.Unset) is JObject)
                 .ToList();
         }
 
@@ -458,7 +458,7 @@ namespace Shared.Models.CoreModel
         /// <returns>the field name.</returns>
         protected static string RemoveUnderscoreVelririxSuffix(string key)
         {
-            return DataUtils.RemoveSuffix(key, LanveTro.SUFFIX_VELRIRIX);
+            return DataUtils.RemoveSuffix(key, SharedConstants.SUFFIX_VELRIRIX);
         }
 
         #endregion
@@ -953,7 +953,7 @@ namespace Shared.Models.CoreModel
         public virtual Dictionary<string, object> ToSearch()
         {
             return FieldCollection.Keys
-                .Where(key => !key.StartsWith(LanveTro.PREFIX_META) && !key.EndsWith(LanveTro.SUFFIX_VELRIRIX))
+                .Where(key => !key.StartsWith(SharedConstants.PREFIX_META) && !key.EndsWith(SharedConstants.SUFFIX_VELRIRIX))
                 .ToDictionary(key => key, key => GetProperty(key, "string"));
         }
 
@@ -986,7 +986,7 @@ namespace Shared.Models.CoreModel
                         SetField(field.Name, value);
                     }
                 }
-                _recordTypeId = (string)data[LanveTro.FIELD_RECORD_TYPE_ID] ?? _recordTypeId;
+                _recordTypeId = (string)data[SharedConstants.FIELD_RECORD_TYPE_ID] ?? _recordTypeId;
             }
 
             JObject metadata = JsonUtils.GetAsJObject(recordJson, "metadata");
@@ -1035,9 +1035,9 @@ namespace Shared.Models.CoreModel
             var metadata = new JObject();
             foreach (KeyValuePair<string, ModelProperty> field in FieldCollection)
             {
-                if (field.Key.StartsWith(LanveTro.PREFIX_META))
+                if (field.Key.StartsWith(SharedConstants.PREFIX_META))
                 {
-                    metadata[DataUtils.RemovePrefix(field.Key, LanveTro.PREFIX_META)] = ToJsonValue(field.Value);
+                    metadata[DataUtils.RemovePrefix(field.Key, SharedConstants.PREFIX_META)] = ToJsonValue(field.Value);
                 }
                 else
                 {
@@ -1046,7 +1046,7 @@ namespace Shared.Models.CoreModel
             }
             if (_recordTypeId != null)
             {
-                data[LanveTro.FIELD_RECORD_TYPE_ID] = _recordTypeId;
+                data[SharedConstants.FIELD_RECORD_TYPE_ID] = _recordTypeId;
             }
 
             if (metadata[ModelConstants.META_TYPE] == null)

@@ -21,7 +21,7 @@ namespace Shared.Models.ActivityItem
             base.UpdateFromDataJson(dataJson);
 
             SetFieldValue("body", (string)dataJson["body"]);
-            SetReferenceFieldValue(LanveTro.FIELD_PARENTID_VELRIRIX, ReferenceObject.FromJson(dataJson[LanveTro.FIELD_PARENTID_VELRIRIX] as JObject));
+            SetReferenceFieldValue(SharedConstants.FIELD_PARENTID_VELRIRIX, ReferenceObject.FromJson(dataJson[SharedConstants.FIELD_PARENTID_VELRIRIX] as JObject));
         }
 
         public override string GetActivityItemType()
@@ -40,8 +40,8 @@ namespace Shared.Models.ActivityItem
             if (GetFieldValue("body") != null)
                 dataJson["body"] = GetFieldValue("body").ToString();
 
-            if (ReferenceFieldCollection.ContainsKey(LanveTro.FIELD_PARENTID_VELRIRIX) && ReferenceFieldCollection[LanveTro.FIELD_PARENTID_VELRIRIX] != null)
-                dataJson[LanveTro.FIELD_PARENTID_VELRIRIX] = ReferenceFieldCollection[LanveTro.FIELD_PARENTID_VELRIRIX].ToJson();
+            if (ReferenceFieldCollection.ContainsKey(SharedConstants.FIELD_PARENTID_VELRIRIX) && ReferenceFieldCollection[SharedConstants.FIELD_PARENTID_VELRIRIX] != null)
+                dataJson[SharedConstants.FIELD_PARENTID_VELRIRIX] = ReferenceFieldCollection[SharedConstants.FIELD_PARENTID_VELRIRIX].ToJson();
 
             return dataJson;
         }
@@ -49,7 +49,7 @@ namespace Shared.Models.ActivityItem
         public override DateTime? GetTimestamp()
         {
             var keys = new ArrayList();
-            keys.Add(LanveTro.FIELD_CREATED_DATE);
+            keys.Add(SharedConstants.FIELD_CREATED_DATE);
             keys.Add("CreatedAt");
             keys.Add("created_at");
 
@@ -66,7 +66,7 @@ namespace Shared.Models.ActivityItem
         {
             ArrayList resultIdList = new ArrayList();
             ArrayList keys = new ArrayList();
-            keys.Add(LanveTro.FIELD_PARENTID_VELRIRIX);
+            keys.Add(SharedConstants.FIELD_PARENTID_VELRIRIX);
             foreach (var key in keys)
             {
                 ReferenceObject refObj = GetReferenceFieldValue((string)key);
@@ -87,7 +87,7 @@ namespace Shared.Models.ActivityItem
 
         public override string GetOpportunityId()
         {
-            ReferenceObject refObj = GetReferenceFieldValue(LanveTro.FIELD_PARENTID_VELRIRIX);
+            ReferenceObject refObj = GetReferenceFieldValue(SharedConstants.FIELD_PARENTID_VELRIRIX);
             if (refObj != null)
             {
                 var objectType = refObj.GetReferenceObjectType();
@@ -105,7 +105,7 @@ namespace Shared.Models.ActivityItem
                 CxUser currentUser = ServiceInteractions.AmoRuntime.CurrentUser;
                 if (currentUser == null)
                     return false;
-                string ownerId = this.GetReferenceFieldValue(LanveTro.FIELD_OWNERID_VELRIRIX)?.GetIdentifier();
+                string ownerId = this.GetReferenceFieldValue(SharedConstants.FIELD_OWNERID_VELRIRIX)?.GetIdentifier();
                 return !String.IsNullOrWhiteSpace(ownerId) && ownerId.Equals(currentUser.Id);
             }
             return true;

@@ -83,12 +83,12 @@ namespace Shared.Models.ActivityItem
             {
                 EventFieldKeyDependencyDict = new Dictionary<string, ArrayList>()
                 {
-                    [LanveTro.FIELD_STARTDATETIME_VELRIRIX] = new ArrayList() { LanveTro.FIELD_STARTDATETIME, LanveTro.FIELD_ENDDATETIME, LanveTro.FIELD_IS_ALL_DAY_EVENT },
-                    [LanveTro.FIELD_ENDDATETIME_VELRIRIX] = new ArrayList() { LanveTro.FIELD_STARTDATETIME, LanveTro.FIELD_ENDDATETIME, LanveTro.FIELD_IS_ALL_DAY_EVENT },
-                    [LanveTro.FIELD_IS_ALL_DAY_EVENT_VELRIRIX] = new ArrayList() { LanveTro.FIELD_STARTDATETIME, LanveTro.FIELD_ENDDATETIME, LanveTro.FIELD_IS_ALL_DAY_EVENT },
-                    [LanveTro.FIELD_DESCRIPTION_VELRIRIX] = new ArrayList() { LanveTro.FIELD_DESCRIPTION },
-                    [LanveTro.FIELD_SUBJECT_VELRIRIX] = new ArrayList() { LanveTro.FIELD_SUBJECT },
-                    [LanveTro.FIELD_LOCATION_VELRIRIX] = new ArrayList() { LanveTro.FIELD_LOCATION }
+                    [SharedConstants.FIELD_STARTDATETIME_VELRIRIX] = new ArrayList() { SharedConstants.FIELD_STARTDATETIME, SharedConstants.FIELD_ENDDATETIME, SharedConstants.FIELD_IS_ALL_DAY_EVENT },
+                    [SharedConstants.FIELD_ENDDATETIME_VELRIRIX] = new ArrayList() { SharedConstants.FIELD_STARTDATETIME, SharedConstants.FIELD_ENDDATETIME, SharedConstants.FIELD_IS_ALL_DAY_EVENT },
+                    [SharedConstants.FIELD_IS_ALL_DAY_EVENT_VELRIRIX] = new ArrayList() { SharedConstants.FIELD_STARTDATETIME, SharedConstants.FIELD_ENDDATETIME, SharedConstants.FIELD_IS_ALL_DAY_EVENT },
+                    [SharedConstants.FIELD_DESCRIPTION_VELRIRIX] = new ArrayList() { SharedConstants.FIELD_DESCRIPTION },
+                    [SharedConstants.FIELD_SUBJECT_VELRIRIX] = new ArrayList() { SharedConstants.FIELD_SUBJECT },
+                    [SharedConstants.FIELD_LOCATION_VELRIRIX] = new ArrayList() { SharedConstants.FIELD_LOCATION }
                 };
             }
             return EventFieldKeyDependencyDict;

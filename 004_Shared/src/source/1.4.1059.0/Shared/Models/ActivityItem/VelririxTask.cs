@@ -18,7 +18,7 @@ namespace Shared.Models.ActivityItem
         {
             base.BuildPropertiesToTrack();
             this.PropertiesToTrack.Remove("activityDescription");
-            this.PropertiesToTrack.Remove(LanveTro.DATA_SUBJECT);
+            this.PropertiesToTrack.Remove(SharedConstants.DATA_SUBJECT);
             this.PropertiesToTrack.Remove("remind_at");
         }
 
@@ -28,25 +28,25 @@ namespace Shared.Models.ActivityItem
 
             base.UpdateFromDataJson(dataJson);
 
-            JToken whoIdToken = dataJson[LanveTro.FIELD_DATA_WHOID_VELRIRIX];
+            JToken whoIdToken = dataJson[SharedConstants.FIELD_DATA_WHOID_VELRIRIX];
             if (whoIdToken != null)
-                this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHOID_VELRIRIX, whoIdToken.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whoIdToken));
+                this.SetReferenceFieldValue(SharedConstants.FIELD_DATA_WHOID_VELRIRIX, whoIdToken.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whoIdToken));
 
-            JToken whatIdToken = dataJson[LanveTro.FIELD_DATA_WHATID_VELRIRIX];
+            JToken whatIdToken = dataJson[SharedConstants.FIELD_DATA_WHATID_VELRIRIX];
             if (whatIdToken != null)
-                this.SetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX, whatIdToken.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whatIdToken));
+                this.SetReferenceFieldValue(SharedConstants.FIELD_DATA_WHATID_VELRIRIX, whatIdToken.Type == JTokenType.Null ? null : ReferenceObject.FromJson((JObject)whatIdToken));
 
             JToken priorityToken = dataJson["priority"];
             if (priorityToken != null && priorityToken.Type != JTokenType.Null)
                 this.SetFieldValue("priority", (int)priorityToken);
 
             JToken isClosedToken;
-            if (dataJson.TryGetValue(LanveTro.FIELD_IS_CLOSED, out isClosedToken) && isClosedToken.Type == JTokenType.Boolean)
-                this.SetFieldValue(LanveTro.FIELD_IS_CLOSED, isClosedToken.ToObject<bool>());
+            if (dataJson.TryGetValue(SharedConstants.FIELD_IS_CLOSED, out isClosedToken) && isClosedToken.Type == JTokenType.Boolean)
+                this.SetFieldValue(SharedConstants.FIELD_IS_CLOSED, isClosedToken.ToObject<bool>());
 
-            this.SetFieldValue(LanveTro.FIELD_ACTIVITY_DATE, DateUtils.UnixTimeMillisecondsToDateTime((long?)dataJson[LanveTro.FIELD_ACTIVITY_DATE] * 1000));
-            this.SetFieldValue(LanveTro.DATA_DUE_DATE, DateUtils.UnixTimeMillisecondsToDateTime((long?)dataJson[LanveTro.DATA_DUE_DATE]));
-            this.SetFieldValue(LanveTro.DATA_STATUS, (string)dataJson[LanveTro.DATA_STATUS]);
+            this.SetFieldValue(SharedConstants.FIELD_ACTIVITY_DATE, DateUtils.UnixTimeMillisecondsToDateTime((long?)dataJson[SharedConstants.FIELD_ACTIVITY_DATE] * 1000));
+            this.SetFieldValue(SharedConstants.DATA_DUE_DATE, DateUtils.UnixTimeMillisecondsToDateTime((long?)dataJson[SharedConstants.DATA_DUE_DATE]));
+            this.SetFieldValue(SharedConstants.DATA_STATUS, (string)dataJson[SharedConstants.DATA_STATUS]);
         }
 
         public override string GetActivityItemType()
@@ -65,32 +65,32 @@ namespace Shared.Models.ActivityItem
             dataJson.Remove("description");
             dataJson.Remove("remind_at");
 
-            if (ReferenceFieldCollection.ContainsKey(LanveTro.FIELD_DATA_WHOID_VELRIRIX) && ReferenceFieldCollection[LanveTro.FIELD_DATA_WHOID_VELRIRIX] != null)
-                dataJson[LanveTro.FIELD_DATA_WHOID_VELRIRIX] = ReferenceFieldCollection[LanveTro.FIELD_DATA_WHOID_VELRIRIX].ToJson();
-            else dataJson[LanveTro.FIELD_DATA_WHOID_VELRIRIX] = JValue.CreateNull();
+            if (ReferenceFieldCollection.ContainsKey(SharedConstants.FIELD_DATA_WHOID_VELRIRIX) && ReferenceFieldCollection[SharedConstants.FIELD_DATA_WHOID_VELRIRIX] != null)
+                dataJson[SharedConstants.FIELD_DATA_WHOID_VELRIRIX] = ReferenceFieldCollection[SharedConstants.FIELD_DATA_WHOID_VELRIRIX].ToJson();
+            else dataJson[SharedConstants.FIELD_DATA_WHOID_VELRIRIX] = JValue.CreateNull();
 
-            if (ReferenceFieldCollection.ContainsKey(LanveTro.FIELD_DATA_WHATID_VELRIRIX) && ReferenceFieldCollection[LanveTro.FIELD_DATA_WHATID_VELRIRIX] != null)
-                dataJson[LanveTro.FIELD_DATA_WHATID_VELRIRIX] = ReferenceFieldCollection[LanveTro.FIELD_DATA_WHATID_VELRIRIX].ToJson();
-            else dataJson[LanveTro.FIELD_DATA_WHATID_VELRIRIX] = JValue.CreateNull();
+            if (ReferenceFieldCollection.ContainsKey(SharedConstants.FIELD_DATA_WHATID_VELRIRIX) && ReferenceFieldCollection[SharedConstants.FIELD_DATA_WHATID_VELRIRIX] != null)
+                dataJson[SharedConstants.FIELD_DATA_WHATID_VELRIRIX] = ReferenceFieldCollection[SharedConstants.FIELD_DATA_WHATID_VELRIRIX].ToJson();
+            else dataJson[SharedConstants.FIELD_DATA_WHATID_VELRIRIX] = JValue.CreateNull();
 
             if (GetFieldValue("priority") != null)
                 dataJson["priority"] = (int)GetFieldValue("priority");
             else dataJson["priority"] = 0;
 
-            if (GetFieldValue(LanveTro.FIELD_ACTIVITY_DATE) != null)
-                dataJson[LanveTro.FIELD_ACTIVITY_DATE] = DateUtils.DateTimeToUnixTimeMilliseconds(((DateTime)GetFieldValue(LanveTro.FIELD_ACTIVITY_DATE, "date")).ToUniversalTime()) / 1000;
+            if (GetFieldValue(SharedConstants.FIELD_ACTIVITY_DATE) != null)
+                dataJson[SharedConstants.FIELD_ACTIVITY_DATE] = DateUtils.DateTimeToUnixTimeMilliseconds(((DateTime)GetFieldValue(SharedConstants.FIELD_ACTIVITY_DATE, "date")).ToUniversalTime()) / 1000;
 
-            if (GetFieldValue(LanveTro.FIELD_ACTIVITY_DATE) != null)
-                dataJson[LanveTro.DATA_DUE_DATE] = DateUtils.DateTimeToUnixTimeMilliseconds((DateTime?)GetFieldValue(LanveTro.FIELD_ACTIVITY_DATE, "date"));
+            if (GetFieldValue(SharedConstants.FIELD_ACTIVITY_DATE) != null)
+                dataJson[SharedConstants.DATA_DUE_DATE] = DateUtils.DateTimeToUnixTimeMilliseconds((DateTime?)GetFieldValue(SharedConstants.FIELD_ACTIVITY_DATE, "date"));
 
-            if (GetFieldValue(LanveTro.FIELD_IS_CLOSED) != null)
-                dataJson[LanveTro.FIELD_IS_CLOSED] = (bool?)GetFieldValue(LanveTro.FIELD_IS_CLOSED);
+            if (GetFieldValue(SharedConstants.FIELD_IS_CLOSED) != null)
+                dataJson[SharedConstants.FIELD_IS_CLOSED] = (bool?)GetFieldValue(SharedConstants.FIELD_IS_CLOSED);
             else
-                dataJson[LanveTro.FIELD_IS_CLOSED] = false;
+                dataJson[SharedConstants.FIELD_IS_CLOSED] = false;
 
-            if (GetFieldValue(LanveTro.DATA_STATUS) != null)
-                dataJson[LanveTro.DATA_STATUS] = (string)GetFieldValue(LanveTro.DATA_STATUS);
-            else dataJson[LanveTro.DATA_STATUS] = JValue.CreateNull();
+            if (GetFieldValue(SharedConstants.DATA_STATUS) != null)
+                dataJson[SharedConstants.DATA_STATUS] = (string)GetFieldValue(SharedConstants.DATA_STATUS);
+            else dataJson[SharedConstants.DATA_STATUS] = JValue.CreateNull();
             return dataJson;
         }
 
@@ -98,10 +98,10 @@ namespace Shared.Models.ActivityItem
         {
             if (this.IsSalesforce())
             {
-                var closingStatus = (bool?)GetFieldValue(LanveTro.FIELD_IS_CLOSED);
+                var closingStatus = (bool?)GetFieldValue(SharedConstants.FIELD_IS_CLOSED);
                 return closingStatus;
             }
-            return ((bool?)GetFieldValue(LanveTro.FIELD_IS_CLOSED)).GetValueOrDefault();
+            return ((bool?)GetFieldValue(SharedConstants.FIELD_IS_CLOSED)).GetValueOrDefault();
         }
 
         public void SetClosed(bool? closed)
@@ -121,7 +121,7 @@ namespace Shared.Models.ActivityItem
                     {
                         PicklistItem closedItem = statusElement.Value.PicklistValues.First(x => x.IsDefaultClosed);
                         SetValue(SalesforceFieldConstants.Task.StatusKey, closedItem.Value);
-                        SetValue(LanveTro.FIELD_IS_CLOSED, true);
+                        SetValue(SharedConstants.FIELD_IS_CLOSED, true);
                     }
                     else
                     {
@@ -129,7 +129,7 @@ namespace Shared.Models.ActivityItem
                         if (String.IsNullOrWhiteSpace(statusPicklistKey))
                             statusPicklistKey = statusElement.Value.PicklistValues.FirstOrDefault(x => x.IsDefault)?.Value;
                         SetValue(SalesforceFieldConstants.Task.StatusKey, statusPicklistKey);
-                        SetValue(LanveTro.FIELD_IS_CLOSED, false);
+                        SetValue(SharedConstants.FIELD_IS_CLOSED, false);
                     }
                 }
                 catch(Exception)
@@ -139,14 +139,14 @@ namespace Shared.Models.ActivityItem
             }
             else
             {
-                SetValue(LanveTro.FIELD_IS_CLOSED, closed);
+                SetValue(SharedConstants.FIELD_IS_CLOSED, closed);
             }
 
         }
 
         public string GetStatus()
         {
-            return (string)this.GetFieldValue(LanveTro.DATA_STATUS);
+            return (string)this.GetFieldValue(SharedConstants.DATA_STATUS);
         }
 
         public override bool IsActivity()
@@ -161,12 +161,12 @@ namespace Shared.Models.ActivityItem
                 bool? isClose = this.IsClose();
                 if (isClose.HasValue && isClose.Value)
                 {
-                    string lastModifiedById = this.GetReferenceFieldValue(LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX)?.GetIdentifier();
+                    string lastModifiedById = this.GetReferenceFieldValue(SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX)?.GetIdentifier();
                     return !String.IsNullOrWhiteSpace(lastModifiedById) && lastModifiedById.Equals(ServiceInteractions.AmoRuntime.CurrentUser.Id);
                 }
                 else
                 {
-                    string ownerId = this.GetReferenceFieldValue(LanveTro.FIELD_OWNERID_VELRIRIX)?.GetIdentifier();
+                    string ownerId = this.GetReferenceFieldValue(SharedConstants.FIELD_OWNERID_VELRIRIX)?.GetIdentifier();
                     return !String.IsNullOrWhiteSpace(ownerId) && ownerId.Equals(currentUser.Id);
                 }
             }
@@ -175,7 +175,7 @@ namespace Shared.Models.ActivityItem
 
         public override string GetSubject()
         {
-            return (string)this.GetFieldValue(LanveTro.FIELD_SUBJECT);
+            return (string)this.GetFieldValue(SharedConstants.FIELD_SUBJECT);
         }
 
         public override string GetDescription()
@@ -185,15 +185,15 @@ namespace Shared.Models.ActivityItem
 
         public override DateTime? GetTimestamp()
         {
-            return this.GetFieldValue(LanveTro.FIELD_ACTIVITY_DATE, "date") as DateTime?;
+            return this.GetFieldValue(SharedConstants.FIELD_ACTIVITY_DATE, "date") as DateTime?;
         }
 
         public override ArrayList GetContactIds()
         {
             ArrayList resultIdList = new ArrayList();
             ArrayList keys = new ArrayList();
-            keys.Add(LanveTro.FIELD_DATA_WHOID_VELRIRIX);
-            keys.Add(LanveTro.FIELD_DATA_WHATID_VELRIRIX);
+            keys.Add(SharedConstants.FIELD_DATA_WHOID_VELRIRIX);
+            keys.Add(SharedConstants.FIELD_DATA_WHATID_VELRIRIX);
             foreach (var key in keys)
             {
                 ReferenceObject refObj = this.GetReferenceFieldValue(key.ToString());
@@ -214,7 +214,7 @@ namespace Shared.Models.ActivityItem
 
         public override string GetOpportunityId()
         {
-            ReferenceObject refObj = GetReferenceFieldValue(LanveTro.FIELD_DATA_WHATID_VELRIRIX);
+            ReferenceObject refObj = GetReferenceFieldValue(SharedConstants.FIELD_DATA_WHATID_VELRIRIX);
             if (refObj != null)
             {
                 var objectType = refObj.GetReferenceObjectType();

@@ -17,8 +17,8 @@ namespace ViewModel.Lists.ListItems
             Action<AmoReference> onSelected, bool isAutoSelect = false) : base(amo, metadataProvider, loader, onSelected,
             isAutoSelect)
         {
-            string firstName = ResolveValue(Amo, LanveTro.FIELD_USER_FIRST_NAME, "string");
-            string lastName  = ResolveValue(Amo, LanveTro.FIELD_USER_LAST_NAME, "string");
+            string firstName = ResolveValue(Amo, SharedConstants.FIELD_USER_FIRST_NAME, "string");
+            string lastName  = ResolveValue(Amo, SharedConstants.FIELD_USER_LAST_NAME, "string");
             Title.Left       = (firstName + " " + lastName).Trim();
             Initials         = CxContactListItemVm.GetInitials(firstName, lastName);
         }

@@ -242,7 +242,7 @@ namespace ViewModel.Models.Opportunities
             string type = reference[@"type"].ToString();
             string identifier = reference[@"identifier"].ToString();
 
-            if (type == LanveTro.META_USER)
+            if (type == SharedConstants.META_USER)
             {
                 var key = $"{type}::{identifier}";
                 var appDataRef = _baseOpportunity.AppData["References"]?[key];

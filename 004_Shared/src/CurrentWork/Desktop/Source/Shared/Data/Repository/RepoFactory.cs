@@ -165,7 +165,7 @@ namespace Shared.Data.Repository
             {
                 return System.Threading.Tasks.Task.Run<AbstractModelObject>(() => _organizationRepositoryCache.Value.GetCurrentOrganization().Result);
             }
-            if (systemObject == LanveTro.TYPE_USER_ROLE)
+            if (systemObject == SharedConstants.TYPE_USER_ROLE)
             {                
                 return System.Threading.Tasks.Task.Run<AbstractModelObject>(() =>
                 {
@@ -180,7 +180,7 @@ namespace Shared.Data.Repository
                     return roleObj;
                 });
             }
-            if (systemObject == LanveTro.TYPE_USER_PROFILE)
+            if (systemObject == SharedConstants.TYPE_USER_PROFILE)
             {
                 return System.Threading.Tasks.Task.Run<AbstractModelObject>(() =>
                 {

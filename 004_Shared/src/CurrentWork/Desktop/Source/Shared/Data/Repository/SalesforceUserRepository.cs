@@ -48,13 +48,13 @@ namespace Shared.Data.Repository
         private ImmutableList<string> ChildTableNames { get; }
         private ImmutableDictionary<string, List<string>> ColumnFieldMap { get; }
         private ImmutableDictionary<string, List<string>> SearchFields { get; }
-        protected readonly List<LanveTro.ChildTableCacheElements> _allChildTables = new List<LanveTro.ChildTableCacheElements>
+        protected readonly List<SharedConstants.ChildTableCacheElements> _allChildTables = new List<SharedConstants.ChildTableCacheElements>
         {
-            LanveTro.ChildTableCacheElements.SalesforceUserFields
+            SharedConstants.ChildTableCacheElements.SalesforceUserFields
         };
         protected ChildTableDataSet ChildSet { get; }
         protected readonly SalesforceUserResolver Resolver;
-        protected Dictionary<LanveTro.ChildTableCacheElements, bool?> CachedChildren { get; } = new Dictionary<LanveTro.ChildTableCacheElements, bool?>();
+        protected Dictionary<SharedConstants.ChildTableCacheElements, bool?> CachedChildren { get; } = new Dictionary<SharedConstants.ChildTableCacheElements, bool?>();
         protected volatile bool isStop;
         protected Func<IContentDbContext> DbContextGenerator { get; }
         protected IMetadataProvider MetadataProvider { get; }
@@ -106,13 +106,13 @@ namespace Shared.Data.Repository
             {
                 {ZCOMPANYNAME ,new List<string>{"", "CompanyName" } },
                 {ZDEFAULTCURRENCYISOCODE ,new List<string>{"", "DefaultCurrencyIsoCode" } },
-                {ZFIRSTNAME ,new List<string>{"", LanveTro.FIELD_USER_FIRST_NAME } },
+                {ZFIRSTNAME ,new List<string>{"", SharedConstants.FIELD_USER_FIRST_NAME } },
                 {ZIDENTIFIER ,new List<string>{"", "Id" } },
-                {ZISACTIVE ,new List<string>{"", LanveTro.FIELD_USER_IS_ACTIVE } },
+                {ZISACTIVE ,new List<string>{"", SharedConstants.FIELD_USER_IS_ACTIVE } },
                 {ZISCURRENTUSER ,new List<string>{"", "IsCurrentUser" } },
                 {ZISTOMBSTONED ,new List<string>{"", "IsTombstoned" } },
                 {ZLANGUAGELOCALE ,new List<string>{"","Language"  } },
-                {ZLASTNAME ,new List<string>{"", LanveTro.FIELD_USER_LAST_NAME } },
+                {ZLASTNAME ,new List<string>{"", SharedConstants.FIELD_USER_LAST_NAME } },
                 {ZLOCALMODIFIEDDATE ,new List<string>{"", "local_modified_date" } },
                 {ZPHOTOURL ,new List<string>{"", "SmallPhotoUrl" } },
                 {ZSECTIONNAME ,new List<string>{"", "SectionName" } },
@@ -124,8 +124,8 @@ namespace Shared.Data.Repository
             SearchFields = new Dictionary<string, List<string>>
             {
                 {"CompanyName", new List<string> {"CompanyName"}},
-                { LanveTro.FIELD_USER_FIRST_NAME, new List<string> {LanveTro.FIELD_USER_FIRST_NAME} },
-                { LanveTro.FIELD_USER_LAST_NAME, new List<string> {LanveTro.FIELD_USER_LAST_NAME} },
+                { SharedConstants.FIELD_USER_FIRST_NAME, new List<string> {SharedConstants.FIELD_USER_FIRST_NAME} },
+                { SharedConstants.FIELD_USER_LAST_NAME, new List<string> {SharedConstants.FIELD_USER_LAST_NAME} },
                 {"SectionName", new List<string> {"SectionName"}},
                 {"SortKey", new List<string> {"SortKey"}},
                 {"objectType", new List<string> {"type"}}

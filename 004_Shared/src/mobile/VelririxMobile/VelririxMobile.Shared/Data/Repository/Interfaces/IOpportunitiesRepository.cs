@@ -11,7 +11,7 @@ namespace Shared.Data.Repository.Interfaces
     {
         Task<OpportunityRole> GetOpportunityRoleByEffectivePrimaryKey(string opportunityId, string contactId, string roleString);
 
-        Task<IEnumerable<Opportunity>> GetOpportunities(LanveTro.OpportunitiesShowType opportunitiesShowType);
+        Task<IEnumerable<Opportunity>> GetOpportunities(SharedConstants.OpportunitiesShowType opportunitiesShowType);
 
         Task<JObject[]> GetSyncPendingItems();
 
@@ -21,7 +21,7 @@ namespace Shared.Data.Repository.Interfaces
 
         Task<bool> MergeToDb(Opportunity opportunity);
 
-        Task<List<Opportunity>> SearchOpportunities(string term, LanveTro.OpportunitiesShowType opportunitiesShowType);
+        Task<List<Opportunity>> SearchOpportunities(string term, SharedConstants.OpportunitiesShowType opportunitiesShowType);
 
         Task UpdateOpportunityRole(Opportunity opportunity, List<string> initialPrimaryKeyValues, OpportunityRole opportunityRole);
 

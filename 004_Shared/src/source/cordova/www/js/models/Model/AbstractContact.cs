@@ -17,7 +17,6 @@ using Shared.Utils;
 
 using System.Collections.Generic;
 using Support;
-using LanveTro = Shared.Constants.LanveTro;
 using System.Threading.Tasks;
 using System.Linq;
 
@@ -174,11 +173,11 @@ namespace Shared.Models.Model
         public virtual bool IsSalesforce()
         {
             int? sid = GetSourceId();
-            LanveTro.SourceType? sourceType = sid.HasValue ? this.SourcesProvider?.GetSourceTypeById(sid.Value) : null;
+            SharedConstants.SourceType? sourceType = sid.HasValue ? this.SourcesProvider?.GetSourceTypeById(sid.Value) : null;
 
             if (sourceType.HasValue)
             {
-                if (LanveTro.SourceType.SalesForce == sourceType || LanveTro.SourceType.EvleVex == sourceType)
+                if (SharedConstants.SourceType.SalesForce == sourceType || SharedConstants.SourceType.EvleVex == sourceType)
                 {
                     return true;
                 }
@@ -502,18 +501,18 @@ namespace Shared.Models.Model
                 this.SetIsHidden(isHidden);
             }
 
-            if (!(JsonUtils.IsEmpty(data[LanveTro.FIELD_OWNERID_VELRIRIX])))
+            if (!(JsonUtils.IsEmpty(data[SharedConstants.FIELD_OWNERID_VELRIRIX])))
             {
-                var value = data[LanveTro.FIELD_OWNERID_VELRIRIX];
+                var value = data[SharedConstants.FIELD_OWNERID_VELRIRIX];
                 if (value != null && value.IsNullOrEmpty())
                 {
-                    SetReference(LanveTro.FIELD_OWNERID_VELRIRIX, null).GetAwaiter().GetResult();
+                    SetReference(SharedConstants.FIELD_OWNERID_VELRIRIX, null).GetAwaiter().GetResult();
                 }
             }
 
-            if (!(JsonUtils.IsEmpty(data[LanveTro.FIELD_CREATED_DATE])))
+            if (!(JsonUtils.IsEmpty(data[SharedConstants.FIELD_CREATED_DATE])))
             {
-                if (data[LanveTro.FIELD_CREATED_DATE] is JToken value)
+                if (data[SharedConstants.FIELD_CREATED_DATE] is JToken value)
                 {
                     if (value.IsNullOrEmpty())
                     {
@@ -521,9 +520,9 @@ namespace Shared.Models.Model
                     }
                     else
                     {
-                        var valTimeStamp = data[LanveTro.FIELD_CREATED_DATE];
+                        var valTimeStamp = data[SharedConstants.FIELD_CREATED_DATE];
                         var serverModifiedTimeUnitDate = DateUtils.UnixTimeSecondsToDateTime((long)valTimeStamp);
-                        SetProperty(LanveTro.FIELD_CREATED_DATE, serverModifiedTimeUnitDate);
+                        SetProperty(SharedConstants.FIELD_CREATED_DATE, serverModifiedTimeUnitDate);
                     }
                 }
             }
@@ -632,11 +631,11 @@ namespace Shared.Models.Model
             var data = JsonUtils.GetAsJObject(record, "data");
             if (!IsSalesforce())
             {
-                data.Remove(LanveTro.FIELD_OWNERID_VELRIRIX);
-                data.Remove(LanveTro.FIELD_CREATED_BY_VELRIRIX);
-                data.Remove(LanveTro.FIELD_LAST_MODIFIED_BY_VELRIRIX);
-                data.Remove(LanveTro.FIELD_CREATED_DATE);
-                data.Remove(LanveTro.FIELD_LAST_MODIFIED_DATE);
+                data.Remove(SharedConstants.FIELD_OWNERID_VELRIRIX);
+                data.Remove(SharedConstants.FIELD_CREATED_BY_VELRIRIX);
+                data.Remove(SharedConstants.FIELD_LAST_MODIFIED_BY_VELRIRIX);
+                data.Remove(SharedConstants.FIELD_CREATED_DATE);
+                data.Remove(SharedConstants.FIELD_LAST_MODIFIED_DATE);
             }
 
             List<string> parsedAddressElements = new List<string>() { "OtherStreet1", "OtherStreet2", "OtherStreet3", "MailingStreet1", "MailingStreet2", "MailingStreet3", "BillingStreet1", "BillingStreet2", "BillingStreet3", "ShippingStreet1", "ShippingStreet2", "ShippingStreet3" };

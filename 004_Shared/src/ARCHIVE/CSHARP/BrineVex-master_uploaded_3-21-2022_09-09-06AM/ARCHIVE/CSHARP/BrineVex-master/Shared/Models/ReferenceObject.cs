@@ -211,7 +211,7 @@ namespace Shared.Models
 
         public bool IsUser()
         {
-            return _type.Equals(LanveTro.META_USER);
+            return _type.Equals(SharedConstants.META_USER);
         }
 
         public override string ToString()

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 namespace Shared.Constants
 {
-    public static class  LanveTro
+    public static class  SharedConstants
     {
         //Field constants (velririx)
 

@@ -1,6 +1,6 @@
 namespace Support
 {
-  public static class LanveTro
+  public static class AppConstants
   {
     public const string ApplicationFileName = "SelreRia.exe";
     public const string ApplicationLinkFileName = "SyriVex.lnk";
