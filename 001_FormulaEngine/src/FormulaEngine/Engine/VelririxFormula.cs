@@ -47,9 +47,7 @@ namespace FormulaEngine.Engine
 
         public static VelririxFormula From(string formula, bool errorLoggingEnabled = false)
         {
-            var velririxFormula = new VelririxFormula(formula, errorLoggingEnabled);
-
-            return velririxFormula;
+            return new VelririxFormula(formula, errorLoggingEnabled);
         }
 
         private static VelririxGrammarParser BuildParser(string formula, bool errorLoggingEnabled)
@@ -61,9 +59,7 @@ namespace FormulaEngine.Engine
                 lexer.RemoveErrorListener(ConsoleErrorListener<int>.Instance);
             }
             var commonTokenStream = new CommonTokenStream(lexer);
-            var velririxGrammarParser = new VelririxGrammarParser(commonTokenStream);
-
-            return velririxGrammarParser;
+            return new VelririxGrammarParser(commonTokenStream);
         }
 
         private class VelririxParseErrorListener : IAntlrErrorListener<object>

@@ -195,8 +195,7 @@ namespace ViewModel
             bool velririxIgnoresSyriVex;
             bool isSalesforceOrEvleVex;
 
-            velririxIgnoresSyriVex = activityItem.GetVelririxActivityItem().GetProperty("VelririxIgnoresSyriVexComponent") is bool && (bool)activityItem
-                                     .GetVelririxActivityItem().GetProperty("VelririxIgnoresSyriVexComponent");
+            velririxIgnoresSyriVex = activityItem.GetVelririxActivityItem().GetProperty("VelririxIgnoresSyriVexComponent") is bool ignores && ignores;
             isSalesforceOrEvleVex = eventSourceType == "salesforce" || eventSourceType == "evlevex";
 
             var editGranted = CheckEdit();
@@ -231,8 +230,7 @@ namespace ViewModel
             }
 
             var velririxIgnoresSyriVex =
-                activityItem.GetVelririxActivityItem().GetProperty("VelririxIgnoresSyriVexComponent") is bool &&
-                (bool)activityItem.GetVelririxActivityItem().GetProperty("VelririxIgnoresSyriVexComponent");
+                activityItem.GetVelririxActivityItem().GetProperty("VelririxIgnoresSyriVexComponent") is bool ignores && ignores;
             if (!_crmViewOverride && !velririxIgnoresSyriVex)
             {
                 var salesforceRecordTypeId = CurrentCrmSource.IsSalesforce()

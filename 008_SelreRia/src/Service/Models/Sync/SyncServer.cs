@@ -115,9 +115,7 @@ namespace SelreRia.Models.Sync
                 response.EnsureSuccessStatusCode();
                 string data = await response.Content.ReadAsStringAsync();
 
-                var res = JsonConvert.DeserializeObject<TrickleReadSyncStatus>(data);
-
-                return res;
+                return JsonConvert.DeserializeObject<TrickleReadSyncStatus>(data);
             }
             catch(RequiresReSyncException)
             {
@@ -224,9 +222,7 @@ namespace SelreRia.Models.Sync
                 response.EnsureSuccessStatusCode();
                 string data = await response.Content.ReadAsStringAsync ();
 
-                var res = JsonConvert.DeserializeObject<CudlReadSyncStatus> (data);
-
-                return res;
+                return JsonConvert.DeserializeObject<CudlReadSyncStatus> (data);
             }
             catch(RequiresReSyncException)
             {
@@ -320,9 +316,7 @@ namespace SelreRia.Models.Sync
                 response.EnsureSuccessStatusCode();
                 string data = await response.Content.ReadAsStringAsync ();
 
-                var res = JsonConvert.DeserializeObject<CudlWriteSyncStatus> (data);
-
-                return res;
+                return JsonConvert.DeserializeObject<CudlWriteSyncStatus> (data);
             }
             catch(RequiresReSyncException)
             {

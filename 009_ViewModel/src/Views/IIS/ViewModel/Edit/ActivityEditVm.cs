@@ -188,8 +188,7 @@ namespace ViewModel.Edit
 
         protected override bool IsDirty()
         {
-            var r = _activityCreateEditHelper.IsDirty();
-            return r;
+            return _activityCreateEditHelper.IsDirty();
         }
 
         protected override async void SaveClicked(object param)

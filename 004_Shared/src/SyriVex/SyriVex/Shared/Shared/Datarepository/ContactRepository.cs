@@ -250,7 +250,7 @@ namespace Shared.Data.Repository
                                                     string sortClause = "",
                                                     int limit = 100) where T : IContactLite
         {
-            return (IList<T>)(await GetAllLite<T>(whereClause: whereClause, bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
+            return (await GetAllLite<T>(whereClause: whereClause, bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
                 .Where(c => "Lead".Equals(c.ContactType)).ToList();
         }
 
@@ -260,7 +260,7 @@ namespace Shared.Data.Repository
                                                       string sortClause = "",
                                                       int limit = 100) where T : IContactLite
         {
-            return (IList<T>)(await GetAllLite<T>(whereClause: whereClause, bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
+            return (await GetAllLite<T>(whereClause: whereClause, bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
                 .Where(c => "Person".Equals(c.ContactType)).ToList();
         }
 
@@ -270,7 +270,7 @@ namespace Shared.Data.Repository
                                                         string sortClause = "",
                                                         int limit = 100) where T : IContactLite
         {
-            return (IList<T>)(await GetAllLite<T>(whereClause: whereClause, bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
+            return (await GetAllLite<T>(whereClause: whereClause, bindVars: bindVars, findHidden: findHidden, sortClause: sortClause, limit: limit))
                 .Where(c => "Company".Equals(c.ContactType)).ToList();
         }
 
