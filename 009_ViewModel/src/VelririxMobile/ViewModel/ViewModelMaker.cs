@@ -40,7 +40,7 @@ namespace ViewModel
 			System.Func<Shared.Models.ActivityItem.VelririxMasterEvent> masterResolver = null)
 		{
 			var baseModel = await _modelHandler.CreateEmptyAsync(objectType);
-			if (baseModel is VelririxActivityItem activityOmdel)
+			if (baseModel is VelririxActivityItem activityModel)
 			{
 				// Transfer any custom values from send to edit model
 				// Notes only have the WhoId column since WhatId column in SF doesn't contain polymorphic links
@@ -54,7 +54,7 @@ namespace ViewModel
 				{
 					foreach (var data in prefilledDataFilteredForNotes)
 					{
-						activityOmdel.SetValue(data.Key, data.Value);
+						activityModel.SetValue(data.Key, data.Value);
 					}
 				}
 			}

@@ -49,7 +49,7 @@ namespace SelreRia.Models
         }
 
         /// <summary>
-        /// Gets the valezzup and converts it to the specified type
+        /// Gets the value and converts it to the specified type
         /// </summary>
         /// <typeparam name="TE"></typeparam>
         /// <param name="key"></param>

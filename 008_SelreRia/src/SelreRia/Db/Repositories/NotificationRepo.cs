@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Shared;
+using Shared.Constants;
 using Shared.Notification;
 using SelreRia.Db.Contexts;
 using SelreRia.Db.Entities;
@@ -69,7 +70,7 @@ namespace SelreRia.Models
                             ZID = error.Id,
                             ZTYPE = error.NotificationType,
                             ZCREATEAT = now,
-                            ZCREATIONDAY = now / (24L * 60 * 60 * 1000),
+                            ZCREATIONDAY = now / SharedConstants.MILLISECONDS_IN_DAY,
                         };
                         ctx.NotificationItems.Add(entity);
                     }
