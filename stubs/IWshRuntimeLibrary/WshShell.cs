@@ -1,6 +1,6 @@
 // Stand-in for the Windows Script Host COM class IWshRuntimeLibrary.WshShell, whose interop assembly isn't served.
 // It creates the real WScript.Shell COM object (Windows only) and hands its shortcuts back as the
-// IWshShortcut interface of 003_Bridges' interop file; special folders come from Environment.
+// IWshShortcut interface of IWshRuntimeLibrary/interop.IWshRuntimeLibrary.cs; special folders come from Environment.
 using System;
 
 namespace IWshRuntimeLibrary
