@@ -5,7 +5,7 @@ using Shared;
 using Shared.Notification;
 using Xunit;
 
-namespace SelreRia.Tests.ViewModel2
+namespace SelreRia.Tests.ViewModel
 {
     public class NavigationItemsTests
     {
