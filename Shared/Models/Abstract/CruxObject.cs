@@ -318,14 +318,10 @@ namespace Shared.Models.Abstract
       var fieldLower = fieldValue.ToLowerInvariant();
       var isHtml = DataUtils.HtmlTags.Any(x => fieldLower.Contains(x));
 
-      if (isHtml)
+      if (isHtml || fieldValue.StartsWith("\""))
       {
         var serializerSettings = new Newtonsoft.Json.JsonSerializerSettings { StringEscapeHandling = Newtonsoft.Json.StringEscapeHandling.EscapeHtml };
         return JToken.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(DataUtils.DeQuote(fieldValue), serializerSettings));
-      }
-      else if (fieldValue.StartsWith("\""))
-      {
-        return JToken.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(DataUtils.DeQuote(fieldValue)));
       }
       else
       {
