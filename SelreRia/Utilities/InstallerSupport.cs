@@ -72,12 +72,12 @@ namespace SelreRia.Utilities
         public bool DeleteDataDirectory()
         {
             logger.Debug("", "DeleteDataDirectory");
-            if (Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Tact"))
-                Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Tact", true);
-            if (Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Example_Vendor"))
-                Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Example_Vendor", true);
-            if (Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\TactApp"))
-                Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\TactApp", true);
+            foreach (var folder in new[] { @"\Tact", @"\Example_Vendor", @"\TactApp" })
+            {
+                var path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + folder;
+                if (Directory.Exists(path))
+                    Directory.Delete(path, true);
+            }
 
             return true;
         }
