@@ -512,10 +512,6 @@ namespace Shared.Data.Repository.Service
                 return;
             }
             var rolesToSave = oppty.GetCopyOfChildTable<OpportunityRole>("roles");
-            if (rolesToSave == null)
-            {
-                return;
-            }
             await Task.Run(async () =>
             {
                 var id = oppty.GetRecordId();
