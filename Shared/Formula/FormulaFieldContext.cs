@@ -44,7 +44,7 @@ namespace Shared.Formula
                     case "string":
                         return FormulaFieldType.String;
                     default:
-                        return FormulaFieldType.Null;
+                        return FormulaUtil.GetFormulaFieldType(_field.DataType);
                 }
             }
         }

@@ -128,7 +128,7 @@ namespace Shared.Formula
             };
         }
 
-        private static FormulaFieldType GetFormulaFieldType(string dataType)
+        internal static FormulaFieldType GetFormulaFieldType(string dataType)
         {
             switch (dataType)
             {

@@ -100,6 +100,8 @@ namespace SelreRia.Tests.Shared
         [InlineData("string", 0, 0, 0, "TEXT(Amount)", "19.99")]
         [InlineData("string", 0, 0, 0, "Amount * 2", "error")]
         [InlineData("boolean", 0, 0, 0, "Amount > 10", "True")]
+        [InlineData("checkbox", 0, 0, 0, "Amount * 2", "error")]
+        [InlineData("date", 0, 0, 0, "Amount", "error")]
         public void ResultTakesTheFieldType(string dataType, int precision, int scale, int digits, string formula, string expected)
         {
             var field = new FieldInfo { Name = "F__c", DataType = dataType, Precision = precision, Scale = scale, Digits = digits, Calculated = true, CalculatedFormula = formula };
