@@ -17,7 +17,7 @@ namespace Shared.Utils
                 }
                 else
                 {
-                    data[name] = JsonConvert.SerializeObject(value).Replace("\r", string.Empty).Replace("\n", string.Empty).Replace("\\",string.Empty).Replace("\"",string.Empty);
+                    data[name] = value is string text ? text : JsonConvert.SerializeObject(value).Replace("\r", string.Empty).Replace("\n", string.Empty).Replace("\\",string.Empty).Replace("\"",string.Empty);
                 }
             }
             else if (value != null && !ModelProperty.IsEmpty(value.ToString()))
@@ -28,7 +28,7 @@ namespace Shared.Utils
                 }
                 else
                 {
-                    data.Add(name, JsonConvert.SerializeObject(value).Replace("\r", string.Empty).Replace("\n", string.Empty).Replace("\\", string.Empty).Replace("\"", string.Empty));
+                    data.Add(name, value is string text ? text : JsonConvert.SerializeObject(value).Replace("\r", string.Empty).Replace("\n", string.Empty).Replace("\\", string.Empty).Replace("\"", string.Empty));
                 }
             }
             else

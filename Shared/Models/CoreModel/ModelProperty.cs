@@ -123,7 +123,7 @@ namespace Shared.Models.CoreModel
 
         public void SetValue(string value)
         {
-            SetValueWithJson(value);
+            SetValueAsString(value);
         }
 
         public string GetValueAsJson()

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Shared.Models.Concrete;
+using Shared.Models.CoreModel;
 using Shared.Models.Model;
+using Shared.Utils;
 using Xunit;
 
 namespace SelreRia.Tests.Shared
@@ -72,6 +74,18 @@ namespace SelreRia.Tests.Shared
             var contact = new CxContact(null) { Name = name };
 
             Assert.Equal(name, contact.Name);
+        }
+
+        [Fact]
+        public void PlainTextIsSetOnAPropertyAndWrittenToJsonAsItIs()
+        {
+            const string text = "12 \"big\" deals\nC:\\temp";
+            var property = new ModelProperty("Note__c");
+            property.SetValue(text);
+            var data = new JObject();
+            JsonUtils.AddToJson(data, "Note__c", property.GetValue());
+
+            Assert.Equal(text, (string)data["Note__c"]);
         }
 
         [Theory]
