@@ -513,6 +513,7 @@ namespace ViewModel.Edit
 
             var fields = LayoutElements.Where(x =>
             {
+                if (x.Field == null) return false; //No metadata for this layout item, so no element can show it.
                 //Allow all editable layout items or if creating new, creatable layout items
                 var createable = x.Layout.Creatable ?? x.Field?.Createable ?? false;
                 var editable = x.Layout.Editable;
@@ -655,7 +656,7 @@ namespace ViewModel.Edit
                 divMap.TryGetValue(DivisionContext, out var divisionIndex))
             {
                 return items.Where(x =>
-                    string.IsNullOrEmpty(x.Field.UsedBy) ||
+                    string.IsNullOrEmpty(x.Field?.UsedBy) ||
                     (x.Field.UsedBy.Length > divisionIndex && x.Field.UsedBy[divisionIndex] == '1')).ToArray();
             }
 
