@@ -209,8 +209,7 @@ namespace Shared.Salesflow.Formula.Function
                             a.salesflowFormulaContext,
                             result = VelririxFormula.From(sortFormula).Evaluate(a.salesflowFormulaContext)
                         })
-                    .Where(a => a.result.IsValidAndNotNull())
-                    .Select(a => new SortModel(a.contact, a.result.Value, sortOrder)));
+                    .Select(a => new SortModel(a.contact, a.result.IsValidAndNotNull() ? a.result.Value : null, sortOrder)));
                 var stableSorted = sortModels.OrderBy(s => s).ToList();
                 filteredContacts.Clear();
                 filteredContacts.AddRange(stableSorted.Select(s => s.Contact));
@@ -256,7 +255,7 @@ namespace Shared.Salesflow.Formula.Function
             {
                 if (_value == null)
                 {
-                    return 1;
+                    return other._value == null ? 0 : 1;
                 }
 
                 if (other._value == null)
