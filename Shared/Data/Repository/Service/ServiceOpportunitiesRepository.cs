@@ -92,7 +92,13 @@ namespace Shared.Data.Repository.Service
             {
                 using (var dbContext = DbContextGenerator())
                 {
-                    var result = dbContext.ZOPPORTUNITY.ToList().Select(VelririxOpportunityConverter.ConvertDbToItem).Take(limit).ToList();
+                    var rows = string.IsNullOrWhiteSpace(whereClause) && string.IsNullOrWhiteSpace(sortClause)
+                        ? dbContext.ZOPPORTUNITY.ToList()
+                        : dbContext.ZOPPORTUNITY.SqlQuery("SELECT * FROM ZOPPORTUNITY"
+                            + (string.IsNullOrWhiteSpace(whereClause) ? string.Empty : $" WHERE {whereClause}")
+                            + (string.IsNullOrWhiteSpace(sortClause) ? string.Empty : $" ORDER BY {sortClause}"),
+                            (bindVars ?? new List<string>()).Cast<object>().ToArray()).ToList();
+                    var result = rows.Select(VelririxOpportunityConverter.ConvertDbToItem).Take(limit).ToList();
                     foreach (var oppty in result)
                     {
                         oppty.SetClientServicesProviders(ServiceProvider);
@@ -100,7 +106,7 @@ namespace Shared.Data.Repository.Service
                         Resolver.Synchronize(oppty);
                     }
 
-                    return result;
+                    return result.Where(x => findHidden || !x.IsHidden()).ToList();
                 }
             }) as List<T>;
         }
