@@ -457,7 +457,13 @@ namespace Shared.Data.Repository.Service
                             throw new NoDbConnectionException();
                         }
 
-                        var found = dbContext.ZSALESFORCEUSER.ToList()
+                        var key = term?.Trim().ToLower();
+                        var rows = string.IsNullOrWhiteSpace(whereClause)
+                            ? dbContext.ZSALESFORCEUSER.ToList()
+                            : dbContext.ZSALESFORCEUSER.SqlQuery($"SELECT * FROM ZSALESFORCEUSER WHERE {whereClause}",
+                                (bindVars ?? new List<string>()).Cast<object>().ToArray()).ToList();
+                        var found = rows
+                            .Where(x => string.IsNullOrEmpty(key) || new[] { x.ZFIRSTNAME, x.ZLASTNAME, x.ZCOMPANYNAME }.Any(v => v?.ToLower().Contains(key) == true))
                             .Select(VelririxSalesforceUserConverter.ConvertDbToItem)
                             .Where(x => false == string.IsNullOrWhiteSpace(x.GetRecordId()))
                             .ToList();
