@@ -155,7 +155,13 @@ namespace Shared.Data.Repository.Service
                             return new List<SalesforceUser>();
                         }
 
-                        var found = dbContext.ZSALESFORCEUSER.ToList()
+                        var rows = string.IsNullOrWhiteSpace(whereClause) && string.IsNullOrWhiteSpace(sortClause)
+                            ? dbContext.ZSALESFORCEUSER.ToList()
+                            : dbContext.ZSALESFORCEUSER.SqlQuery("SELECT * FROM ZSALESFORCEUSER"
+                                + (string.IsNullOrWhiteSpace(whereClause) ? string.Empty : $" WHERE {whereClause}")
+                                + (string.IsNullOrWhiteSpace(sortClause) ? string.Empty : $" ORDER BY {sortClause}"),
+                                (bindVars ?? new List<string>()).Cast<object>().ToArray()).ToList();
+                        var found = rows
                             .Select(VelririxSalesforceUserConverter.ConvertDbToItem)
                             .Where(x => false == string.IsNullOrWhiteSpace(x.GetRecordId()) &&
                             true == x.IsActive() && (findHidden || false == x.IsHidden()))
