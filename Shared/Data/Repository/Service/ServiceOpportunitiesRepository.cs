@@ -168,7 +168,7 @@ namespace Shared.Data.Repository.Service
 
         public override async Task<IList<T>> GetMultiple<T>(IList<string> recordList)
         {
-            var allOpptyOfPassedType = await GetAll<T>();
+            var allOpptyOfPassedType = await GetAll<T>(limit: int.MaxValue);
             var keys = recordList.ToDictionary(x => x, y => 1);
             return allOpptyOfPassedType.Where(x => keys.ContainsKey(x.GetRecordId())).ToList();
         }
@@ -290,7 +290,7 @@ namespace Shared.Data.Repository.Service
         {
             if (SharedConstants.OpportunitiesShowType.AllOpportunities == opportunitiesShowType)
             {
-                return await GetAll<Opportunity>();
+                return await GetAll<Opportunity>(limit: int.MaxValue);
             }
             var closedValue = SharedConstants.OpportunitiesShowType.ClosedOpportunities == opportunitiesShowType ? 1 : 0;
             return await Task.Run(async () =>
