@@ -159,7 +159,7 @@ namespace Shared.Models.CoreModel
                     // Need to do this here or JToken.Parse will fail;  Also remove encode values literal (\)
                     if (!val.StartsWith("{") || !val.EndsWith("}"))
                     {
-                        if (val.Contains("\"") || val.Contains("\\"))
+                        if (val.Length > 1 && val.StartsWith("\"") && val.EndsWith("\""))
                         {
                             val = val.Replace("\"", "").Replace("\\", "");
                         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
+using Shared.Models;
 using Shared.Models.Concrete;
 using Shared.Models.CoreModel;
 using Shared.Models.Model;
@@ -85,6 +86,7 @@ namespace SelreRia.Tests.Shared
             var data = new JObject();
             JsonUtils.AddToJson(data, "Note__c", property.GetValue());
 
+            Assert.Equal(text, property.GetValue(ModelConstants.PropertyDataType.String));
             Assert.Equal(text, (string)data["Note__c"]);
         }
 
