@@ -5,6 +5,7 @@ using FormulaEngine.Engine;
 using Newtonsoft.Json.Linq;
 using Shared.Formula;
 using Shared.Metadata;
+using Shared.Models.Concrete;
 using Shared.Models.Model;
 using Shared.Salesflow;
 using Shared.Salesflow.Formula;
@@ -59,6 +60,25 @@ namespace SelreRia.Tests.Shared
             var result = VelririxFormula.From("VelririxDateTime(DATE(2024, 5, 6), \"13:30\")").Evaluate(_resolver);
 
             Assert.Equal(new DateTime(2024, 5, 6, 13, 30, 0), result.Value);
+        }
+
+        [Fact]
+        public void MergedContactWhoseOriginalsHaveNoSortValueStillYieldsAContact()
+        {
+            var services = new ServiceInteractionsDouble(new Dictionary<string, MetadataObject>
+            {
+                ["Contact"] = new MetadataObject { Fields = new Dictionary<string, FieldInfo> { ["Title"] = new FieldInfo { Name = "Title", DataType = "string" } } },
+            });
+            new SalesflowManager(services); // registers VelririxChooseFromMergedContact
+            var first = new CxContact(null) { Id = "1-003A" };
+            var merged = new CxContact(null) { Id = "1-003M" };
+            merged.AttachOriginalContacts(new[] { first, new CxContact(null) { Id = "1-003B" } });
+            var context = SalesflowFormulaContext.From(new SalesflowContext(null, Mode.Viewed, new ModelObject(merged)), services);
+
+            // neither original has a Title: both are kept, in their order
+            var result = VelririxFormula.From("VelririxChooseFromMergedContact(VelririxSalesflowValueForModelTypes(\"Contact\"), \"\", Title, \"descending\")").Evaluate(context);
+
+            Assert.Same(first, result.Value);
         }
 
         [Theory]
